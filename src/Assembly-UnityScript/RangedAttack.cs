@@ -1,0 +1,97 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class RangedAttack : DirectionalAttack
+{
+    [Serializable]
+    public enum HitTargettingType
+    {
+        Range,
+        AreaOfEffect
+    }
+
+    [Serializable]
+    public enum HitLocationEffect
+    {
+        None,
+        Bounces,
+        BouncesAndFinal,
+        BouncesElseFinal
+    }
+
+    public RangedAttack.HitTargettingType targettingType;
+
+    public float rangeByWeight = 0.0f;
+
+    public float rangeDropPerCreatureHit = 2.0f;
+
+    public float rangeDropPerItemHit = 0.5f;
+
+    public float rangeDropPerDecorationHit = 0.1f;
+
+    public float rangeDropPerWallBounce = 1.0f;
+
+    public bool bounceOffDoors = true;
+
+    public float areaOfEffectRadius = 2.0f;
+
+    public string targetHotSpot;
+
+    public bool affectCreatures = true;
+
+    public bool affectItems = true;
+
+    public bool affectDecorations = true;
+
+    public RangedAttack.HitLocationEffect affectLocations = RangedAttack.HitLocationEffect.None;
+
+    public bool maxOncePerCreature;
+
+    public bool maxOncePerItem;
+
+    public GameObject visualEffect;
+
+    public bool alwaysIdenfify;
+
+    [NonSerialized]
+    public static float maxRange = 40f;
+
+    public override bool ShouldCast(EffectInput input)
+    {
+        bool result;
+        if (input.itemType == null || !(bool)input.itemType.weaponAttack.effect)
+        {
+            result = base.ShouldCast(input);
+        }
+        else
+        {
+            EffectFunctions component = input.itemType.weaponAttack.effect.GetComponent<EffectFunctions>();
+            result = (bool)component ? component.ShouldCast(input) : base.ShouldCast(input);
+        }
+        return result;
+    }
+
+    public override float Range(Item item)
+    {
+        Weapon weapon = item.owner.FirstEquipped(ItemCategory.Weapon) as Weapon;
+        if ((bool)weapon && !weapon.IsLauncherFor(item))
+        {
+            weapon = null;
+        }
+        float num = item.type.weaponAttack.range;
+        if ((bool)weapon)
+        {
+            num *= (float)weapon.type.weaponAttack.range * (float)weapon.type.weaponAttack.range;
+        }
+        else if (this.rangeByWeight != 0f && item.type.category != ItemCategory.Wand)
+        {
+            num = this.rangeByWeight / (float)(10 + item.type.weight) * (float)(10 + item.owner.STR.Value());
+            if (!(num <= RangedAttack.maxRange))
+            {
+                num = RangedAttack.maxRange;
+            }
+        }
+        return num;
+    }
+}

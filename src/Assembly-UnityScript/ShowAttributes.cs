@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ShowAttributes : MonoBehaviour
+{
+    public virtual void ActivateEffect(EffectInput input)
+    {
+        if (input.activator.IsPlayer())
+        {
+            if ((bool)input.item)
+            {
+                input.item.IdentifyAfterUse();
+            }
+            string text = input.target.ProbeInfo();
+            UI.DoMessage(input.item.LabelX(), text, input.target);
+        }
+    }
+}

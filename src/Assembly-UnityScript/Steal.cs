@@ -1,0 +1,123 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class Steal : MonoBehaviour
+{
+    public bool preferEquipped = true;
+
+    public ItemCategory[] preferences;
+
+    public ItemMaterialType[] materialPreferences = new ItemMaterialType[]
+    {
+        ItemMaterialType.Unknown
+    };
+
+    public bool orAnythingElse = true;
+
+    public string noneMessage = "find(s) nothing on";
+
+    public float fleeTime;
+
+    public float fleeTimeIfFailed;
+
+    public float proportion = 1f;
+
+    public int minimumCount = 999999;
+
+    public int maximumCount = 999999;
+
+    public virtual void ActivateEffect(EffectInput input)
+    {
+        Item item = null;
+        if ((bool)input.activator && (bool)input.activator.targetItem && input.activator.targetItem.owner == input.target)
+        {
+            item = input.activator.targetItem;
+        }
+        if (!item && this.preferEquipped)
+        {
+            int i = 0;
+            ItemCategory[] array = this.preferences;
+            for (int length = array.Length; i < length; i++)
+            {
+                Item item2 = input.target.FirstEquipped(array[i]);
+                if ((bool)item2 && System.Array.IndexOf(this.materialPreferences, item2.type.mainMaterial) >= 0 || System.Array.IndexOf(this.materialPreferences, ItemMaterialType.Unknown) >= 0)
+                {
+                    item = item2;
+                }
+                if ((bool)item)
+                {
+                    break;
+                }
+            }
+        }
+        if (!item)
+        {
+            int j = 0;
+            ItemMaterialType[] array2 = this.materialPreferences;
+            for (int length2 = array2.Length; j < length2; j++)
+            {
+                foreach (Item item3 in input.target.inventory.items)
+                {
+                    if (array2[j] == ItemMaterialType.Unknown || item3.type.mainMaterial == array2[j])
+                    {
+                        if (System.Array.IndexOf(this.preferences, item3.type.category) >= 0)
+                        {
+                            item = item3;
+                            break;
+                        }
+                    }
+                }
+                if ((bool)item)
+                {
+                    break;
+                }
+            }
+        }
+        if (!item && this.orAnythingElse && input.target.inventory.items.Length > 0)
+        {
+            item = input.target.inventory.items[input.target.rnd.Next(input.target.inventory.items.Length)];
+        }
+        if ((bool)item)
+        {
+            float num = (float)item.count * this.proportion;
+            if (!(num >= 1f))
+            {
+                num = 1f;
+            }
+            if (!((float)this.minimumCount <= num))
+            {
+                num = (float)this.minimumCount;
+            }
+            if (!(num <= (float)this.maximumCount))
+            {
+                num = (float)this.maximumCount;
+            }
+            if (!((float)item.count <= num))
+            {
+                item = item.Unmerge((int)num);
+            }
+            if (Player.CanSee(input.target))
+            {
+                UI.DoQuickMessage(input.activator.I("steal") + " " + item.LabelYour());
+            }
+            item.RemoveFromInventories();
+            input.activator.AddToInventory(item);
+            if (this.fleeTime > 0f)
+            {
+                input.activator.flee.AddTime(this.fleeTime);
+            }
+        }
+        else
+        {
+            if (Player.CanSee(input.target))
+            {
+                UI.DoQuickMessage(input.activator.I() + " " + input.activator.PluralVerb(this.noneMessage) + " " + input.target.I());
+            }
+            if (this.fleeTimeIfFailed > 0f)
+            {
+                input.activator.flee.AddTime(this.fleeTimeIfFailed);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+[System.Serializable]
+public class ChatMessage {
+	
+	public PlayerInfo player;
+	public string message;
+	
+}

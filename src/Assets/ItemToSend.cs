@@ -1,0 +1,14 @@
+using System;
+
+[System.Serializable]
+public class ItemToSend {
+	public Item item;
+	public int count;
+	
+	public ItemToSend(Item it, int n)
+	{
+		item = it;
+		count = n;
+	}
+
+}

@@ -1,0 +1,8 @@
+using System;
+
+[System.Serializable]
+public enum VisualEffectLocation {
+	AtTargetUnrotated,
+	AtAttackerTowardsTarget,
+	FromAttackerToTarget,
+}

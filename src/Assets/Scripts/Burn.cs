@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class Burn : MonoBehaviour {
+	public virtual void ActivateEffect (EffectInput input) {
+		input.item.IdentifyAfterUse();
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class DirectionalAttack : EffectFunctions {
+	public override CastSty CastStyle () {
+		return CastSty.Direction;
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class GenerateSceneObjects : MonoBehaviour
+{
+
+		    public  virtual void  Foo (){
+		    }
+		    public  virtual void  Main (){}
+}

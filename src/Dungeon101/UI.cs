@@ -1,0 +1,4 @@
+using UnityEngine;
+
+public partial class UI : MonoBehaviour {
+}

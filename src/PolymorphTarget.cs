@@ -1,0 +1,14 @@
+using UnityEngine;
+
+[System.Serializable]
+public class PolymorphTarget : MonoBehaviour {
+  public PolymorphTarget() {}
+
+  public override void Main() {}    
+  public override void ActivateEffect(EffectInput input) {
+    if (input.item)
+      input.item.IdentifyAfterUse();
+    if (input.target)
+      input.target.Polymorph();
+  }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CreatureAndTime
+{
+    public Creature creature;
+    public float deltaT;
+    public CreatureAndTime(Creature c, float t)
+    {
+        creature = c; deltaT = t;
+    }
+}
