@@ -18,8 +18,8 @@ public class LightningTitle : MonoBehaviour {
     persistTime = 0.1f;
     effectPositions = new Transform[0];
   }
-  public override void Main() {}
-  public override IEnumerator Start() {
+  public virtual void Main() {}
+  public virtual IEnumerator Start() {
     for (;;) {
       while (UI.mode != UIMode.Menus || UI.menu != Menu.Main) {
 	soundSource.audio.volume = 0;

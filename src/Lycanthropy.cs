@@ -3,8 +3,8 @@ using UnityEngine;
 [System.Serializable]
 public class Lycanthropy : MonoBehaviour {
   public Lycanthropy() {}
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     var monsterType = input.activator.monsterType;
     var food = input.item as Food;
     if (food && food.FromMonster() != null)

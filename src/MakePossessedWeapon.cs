@@ -9,8 +9,8 @@ public class MakePossessedWeapon : MonoBehaviour {
     alwaysAlert = true;
   }
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     var inv = input.target.inventory.items;
     var weapon = input.target.FirstEquipped(ItemCategory.Weapon);
     if (weapon) {

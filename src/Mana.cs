@@ -11,8 +11,8 @@ public class Mana : MonoBehaviour {
     messageYou = string.Empty;
   }
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     var a = input.target.rnd.Dice(amountDice);
     var ppm = input.target.mana;
     input.target.mana += a;

@@ -11,8 +11,8 @@ public class Message : MonoBehaviour {
     title = string.Empty;
   }
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     var msg = string.Empty;
     if (input.target.IsAlive()) {
       if (input.target.IsPlayer()) {

@@ -12,7 +12,7 @@ public class MushroomEffect : MonoBehaviour {
     positiveMana = 10;
   }
 
-  public override void Awake() {
+  public virtual void Awake() {
     if (negativeAttack.effect) {    
       negativeAttack.effect = (GameObject)MonoBehaviour.Instantiate(negativeAttack.effect);	
       negativeAttack.effect.transform.parent = transform;
@@ -20,8 +20,8 @@ public class MushroomEffect : MonoBehaviour {
     baseDamage = RandomStream.DiceAverage(negativeAttack.damageDice);
   }
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     if (input.item.enchantment < 0) {
       negativeAttack.damageDice = Mathf.FloorToInt(-input.item.enchantment * baseDamage).ToString();
       input.target.BeAttacked(negativeAttack, input.activator, input.item, null);

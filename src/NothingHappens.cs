@@ -4,8 +4,8 @@ using UnityEngine;
 public class NothingHappens : MonoBehaviour {
   public NothingHappens() {}
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     if (input.activator == Player.creature) {
       Player.NothingHappens(input.item);
     }

@@ -6,8 +6,8 @@ public class Nutrition : MonoBehaviour {
   public Nutrition() {
     amountDice = "2d6";
   }
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     if (input.target.IsAlive())
       input.item.IdentifyType();
     input.target.nutrition += input.target.rnd.Dice(amountDice);

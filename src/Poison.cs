@@ -6,8 +6,8 @@ public class Poison : MonoBehaviour {
   public Poison() {
     damageTime = "1d4";
   }
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     if (input.target.IsPlayer() && Player.gastronomy.Value() > 2)
       return;
     

@@ -4,8 +4,8 @@ using UnityEngine;
 public class PolymorphTarget : MonoBehaviour {
   public PolymorphTarget() {}
 
-  public override void Main() {}    
-  public override void ActivateEffect(EffectInput input) {
+  public virtual void Main() {}    
+  public virtual void ActivateEffect(EffectInput input) {
     if (input.item)
       input.item.IdentifyAfterUse();
     if (input.target)

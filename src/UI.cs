@@ -47,7 +47,7 @@ public partial class UI : MonoBehaviour {
 		}
 	
 	public virtual IEnumerator  SendBugReport (String gamedata,bool screenshot,bool newWindow){
-		return new gt(gamedata,screenshot,this).GetEnumerator();
+		return new BugReportGenerator(gamedata,screenshot,this).GetEnumerator();
 	}
 	
 	public virtual void  RefreshGuildHighScores (){

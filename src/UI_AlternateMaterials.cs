@@ -13,16 +13,16 @@ public class AlternateMaterials : MonoBehaviour {
 
 	public virtual void SetVisibility(Visibility vis) {
 		if (initialMaterials.Length == 2) {
-			if (vis <= Visibility.VisibleNowDisabled && disabled)
+			if (vis <= Visibility.Disabled && disabled)
 				this.renderer.sharedMaterials = new Material[] { disabled, disabled };
-			else if (vis <= Visibility.Lightable && dark)
+			else if (vis <= Visibility.Dark && dark)
 				this.renderer.sharedMaterials = new Material[] { dark, !secondDarkMaterial ? initialMaterials[1] : secondDarkMaterial };
 			else
 				this.renderer.sharedMaterials = initialMaterials;
 		} else {
-			if (vis <= Visibility.VisibleNowDisabled && disabled)
+			if (vis <= Visibility.Disabled && disabled)
 				this.renderer.sharedMaterial = disabled;
-			else if (vis <= Visibility.Lightable && dark)
+			else if (vis <= Visibility.Dark && dark)
 				this.renderer.sharedMaterial = dark;
 			else
 				this.renderer.sharedMaterial = initialMaterials[0];

@@ -7,6 +7,9 @@ using System;
 [System.Serializable]
 public class Util
 {
+	public delegate bool ItemFilter(Item it);
+	public delegate void pickupPostProcess(Item it);
+
 	public static float PathLength(Vector3[] p){
 		float len = 0;
 		for (var i=0; i+1<p.Length; i++) len += (p[i]-p[i+1]).magnitude;

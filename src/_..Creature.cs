@@ -115,7 +115,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
     return string.IsNullOrEmpty (keyName) ? FirstInventoryItem (Dungeon.instance.keyItemType) : FirstInventoryItem (keyName);
   }
 
-  public virtual Item EquippedBag() { return tool[(int)ToolSlotType.Bag]; }
+  public virtual Item EquippedBag() { return tool[(int)ToolSlotType.Container]; }
   public virtual Item EquippedMusicalInstrument() { return tool[(int)ToolSlotType.MusicalInstrument]; }
 
   public virtual int CountEquipped(ItemCategory cat) {
@@ -308,7 +308,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 
   public virtual Attack[] SpecialAttacks() {
     var result = new Attack[0];
-    foreach (var it in monsterType.attacks) if ((int)it.type>=(int)AttackType.MissileLauncher) result = result.Concat(new Attack[1]{it}).ToArray();
+    foreach (var it in monsterType.attacks) if ((int)it.type>=(int)AttackType.Magic) result = result.Concat(new Attack[1]{it}).ToArray();
     return result;
   }
 
@@ -338,7 +338,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 	}
 	if (weaponrange < attack.range) weaponAttackCycle = attackCycle;
       } else if (range <= attack.range) {
-	if (IsPlayer() && (int)attack.type >= (int)AttackType.MissileLauncher) continue;
+	if (IsPlayer() && (int)attack.type >= (int)AttackType.Magic) continue;
 	if (stuckTo && attack.effect && attack.effect.GetComponent<Sticky>()) continue;
 	controlAttackNumber = attackCycle;
 	return attack;

@@ -1254,7 +1254,7 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			GUILayout.EndHorizontal();
 			break;
 		case Menu.EnterGuildInfo:
-		case Menu.EnterGuildInfoFromMiterenCreature:
+		case Menu.EnterGuildInfoFromWazCreature:
 			GUILayout.Label("If you have bought the Desura version, you can 'Connect' on Desura to get an account in the web version.", labelCenterWrapStyle );
 			if ( Application.loadedLevel == 0 && !Application.isWebPlayer && !Application.isEditor )
 				GUILayout.Label("Enter the Guild Login details provided to you with this preview.", labelCenterWrapStyle );
@@ -1304,7 +1304,7 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			break;
 		case Menu.JoinGuild:
 		case Menu.JoinGuildFriend:
-		case Menu.JoinGuildFromMiterenCreature:
+		case Menu.JoinGuildFromWazCreature:
 			if ( menu == Menu.JoinGuild ){
 				newFriend = string.Empty;
 				GUILayout.Label("Joining the Guild will give you access to extra statistics, and allow you to explore the whole of the Dungeons of MiterenHack.", labelCenterWrapStyle );
@@ -1484,7 +1484,7 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			else if ( Application.CanStreamedLevelBeLoaded(2) ){
 				GUILayout.Label("Loading...");
 				if ( Event.current.type == EventType.Repaint ){
-					mode = menu == Menu.Starting ? UIMode.Starting : UIMode.Loading;
+					mode = menu == Menu.Starting ? UIMode.Generating : UIMode.Loading;
 					Dungeon.loadingGame = !Dungeon.reloadingGame && menu == Menu.Loading;
 					if ( mobile )
 						StartCoroutine( LoadLevelNextFrame(2) );

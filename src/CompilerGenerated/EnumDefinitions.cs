@@ -398,6 +398,10 @@ public enum MenuAlign
 	CenterVFull,
 	Full,
 	IconList,
+	InformationMode,
+	BottomDoNotOverlap,
+	Left,
+	Right,
 }
 
 public interface MessageExtra

@@ -537,7 +537,7 @@ public partial class Creature: MonoBehaviour, SimpleIndexable {
     return false;
   }
   public virtual void GiveStatTutorial(StatType s, bool positive) {
-    if (IsPlayer() && s < StatType.RHP){
+    if (IsPlayer() && s < StatType.None){
       string[] tutes = statTutes[(int)s];
       for (int i = 0; i < tutes.Length; i++) {
         string str = tutes[i];

@@ -662,7 +662,7 @@ public partial class UI : MonoBehaviour
                                                 room.FakePlayerReenter();
                                             }
                                             locationCursor.transform.position = chosenLocation;
-                                            this.chosenLocation = chosenLocation;
+                                            UI.chosenLocation = chosenLocation;
                                             if (UIMode.Target == mode)
                                             {
                                                 Creature[] targets = Creature.AllInRange(chosenLocation, 2);

@@ -44,7 +44,7 @@ public class Food : Item {
 	}
 	public override Vore VoreType() {
 		if (fromMonster != null)
-			return fromMonster.IsVegetable() ? Vore.Herbivore : Vore.Carnivore;
+			return fromMonster.IsVegetable() ? Vore.Herbi : Vore.Carni;
 		if (fromItem != null)
 			return Vore.Special;
 		return base.VoreType();

@@ -5,7 +5,7 @@ public class MonsterAI : MonoBehaviour {
 	[NonSerialized]
 	public Creature creature;
 	private PeacefulFaceDirection pfd;
-	public void Awake() {
+	public virtual void Awake() {
 		creature = GetComponent<Creature>();
 		pfd = GetComponent<PeacefulFaceDirection>();
 	}
@@ -55,7 +55,7 @@ public class MonsterAI : MonoBehaviour {
 		return false;
 	}
 	public virtual void Log(string s) {}
-	public void Update() {
+	public virtual void Update() {
 		if (!Player.creature || !creature.started) return;
 		Room room = creature.CurrentRoom();
 		if (!room) {
@@ -184,7 +184,7 @@ public class MonsterAI : MonoBehaviour {
 			if (!toRoom && creature.targetLocation != Vector3.zero)
 				Log("Cannot reach " + creature.targetLocation);
 			creature.control = Vector2.zero;
-		} else if (creature.monsterType.doorBypassType <= DoorBypassType.None 
+		} else if (creature.monsterType.doorBypassType <= DoorBypass.None 
 		    ? toRoom.IsDirectlyVisiblyConnectedTo(room) : toRoom.IsDirectlyConnectedTo(room)
 		   ) {
 			// target directly reachable
@@ -340,8 +340,8 @@ public class MonsterAI : MonoBehaviour {
 				creature.control = Vector2.zero;
 			}
 		} else { // target somewhere else
-			Vector2 control = room.FindConnectedRoom(toRoom, transform.position.x, !creature.tame.On() ? (!creature.peace.On() ? 6 : 12) : 7, creature.monsterType.doorBypassType > DoorBypassType.None, 
-			                                         (canFly || (creature.tame.On() && creature.CurrentRoom().visibility < Visibility.Sight) 
+			Vector2 control = room.FindConnectedRoom(toRoom, transform.position.x, !creature.tame.On() ? (!creature.peace.On() ? 6 : 12) : 7, creature.monsterType.doorBypassType > DoorBypass.None, 
+			                                         (canFly || (creature.tame.On() && creature.CurrentRoom().visibility < Visibility.Dark) 
 			                                          ? ConnectivityOption.AllowDownward : ConnectivityOption.None) | 
 			                                         (creature.canJump ? ConnectivityOption.AllowUpward : ConnectivityOption.None) | 
 			                                         ConnectivityOption.IgnorePlayer | ConnectivityOption.StrikeOutDilemmas);

@@ -117,50 +117,10 @@ public partial class UI : MonoBehaviour
         yield return FadeTo(Color.clear, 3);
     }
 
-    public IEnumerator GetUserServerInfo() {
-        if (wwwGetUserServerInfo != null)
-            yield break;
-        userServerInfo = new UserServerInfo();
-        wwwGetUserServerInfo = new WWW(welrevex.ScriptUrl("userinfo", new[] { "op=list" }.Concat(LoginParams()).ToArray()));
-        userServerInfo.busy = true;
-        yield return wwwGetUserServerInfo;
-        userServerInfo.busy = false;
-        if (!string.IsNullOrEmpty(wwwGetUserServerInfo.error))
-            userServerInfo.error = "Server Error: " + wwwGetUserServerInfo.error;
-        else {
-            try {
-                userServerInfo.Deserialize(TextTree.Read(wwwGetUserServerInfo.text));
-            } catch (System.Exception e) {
-                Debug.LogError(e);
-                userServerInfo.error = "Error parsing server response.";
-            }
-        }
-        wwwGetUserServerInfo = null;
-    }
-
-    public IEnumerator PollInteractWithFriend(PlayerInfo friend) {
-        Debug.Log("PollInteractWithFriend");
-        interactingWithFriend = friend;
-        tradeFriendConfirmed = false;
-        tradeOfferItems = new ItemToSend[0];
-
-        for (int i = 1; i < 20 && mode != UIMode.None && interactingWithFriend; i++) {
-            Debug.Log("Waiting for UI to trade");
-            yield return new WaitForSeconds(.25f);
-        }
-        if (mode == UIMode.None && interactingWithFriend) {
-            networkPlayerInfo.StartTradingWith(friend);
-            mode = UIMode.Menus;
-            GoInto(Menu.FriendInteractLive);
-        }
-        else if (interactingWithFriend)
-            networkPlayerInfo.StopTradingWith(interactingWithFriend);
-    }
-
     public IEnumerator DoOfferItemsAndWait() {
         var inv = Player.creature.inventory;
 
-        var waitInventory = DoInventorySelectMultipleFiltered(inv, "Inventory", "Offer", TradeAllowed);
+        var waitInventory = DoInventorySelectMultipleFiltered(inv, "Inventory", "Offer", CompilerGenerated.rr.Adapt(TradeAllowed));
 
         for (int i = 0; i < inv.items.Length; i++)
             for (int j = 0; j < tradeOfferItems.Length; j++) 
@@ -182,82 +142,6 @@ public partial class UI : MonoBehaviour
 
         mode = UIMode.Menus;
         GoInto(Menu.FriendInteractLive);
-    }
-
-    public IEnumerator TryChangeGuildNick(string newnick)
-    {
-        wwwTryChangeGuildNickNick = newnick;
-        if (!wwwTryChangeGuildNickWait)
-        {
-            wwwTryChangeGuildNickWait = true;
-            if(wwwTryChangeGuildNick!=null)
-                wwwTryChangeGuildNick.Dispose();
-            wwwTryChangeGuildNick=null;
-            yield return new WaitForSeconds(1);
-            wwwTryChangeGuildNickWait = false;
-            if (wwwTryChangeGuildNick == null)
-            {
-                newnick = wwwTryChangeGuildNickNick;
-                wwwTryChangeGuildNick = new WWW(welrevex.ScriptUrl("account", new[] { "simple=1", "nick=" + newnick }.Concat(LoginParams()).ToArray()));
-                var w = wwwTryChangeGuildNick;
-                yield return w;
-                if (w != null && w.isDone && string.IsNullOrEmpty(w.error) && (w.text == string.Empty || w.text.IndexOf("Nickname changed") >= 0))
-                {
-                    guildNick = newnick;
-                    PlayerPrefs.SetString("guildNick", newnick);
-                }
-                else if (w != null && !string.IsNullOrEmpty(w.error))
-                    Debug.LogError(w.error + " / " + w.text);
-                wwwTryChangeGuildNick = null;
-            }
-        }
-    }
-
-    public IEnumerator CheckFriendsWithServer(bool force = false) {
-        if (LoggedIn() && (force || guildFriends.Any(f=>f.memberPending) || guildFriends.Length==0)) {
-            wwwCheckFriendsWithServer = new WWW(welrevex.ScriptUrl("friends", new[] { "op=list" }.Concat(LoginParams()).ToArray()));
-            yield return wwwCheckFriendsWithServer;
-            if (!string.IsNullOrEmpty(wwwCheckFriendsWithServer.error))
-                Debug.LogError(wwwCheckFriendsWithServer.error);
-            else {
-                var savedCache = TextTree.Read(wwwCheckFriendsWithServer.text).Subtree("WazHackFL");
-                for (int i = 1; savedCache.GetBoolean(i.ToString()); i++) {
-                    var f=savedCache.Subtree(i.ToString());
-                    string emailhash = f.Get("id");
-
-                    GuildFriend friend = null;
-                    for (int j = 0; j < guildFriends.Length; j++)
-                        if (guildFriends[j].emailhash == emailhash) {
-                            friend = guildFriends[j];
-                            break;
-                        }
-                    if (friend == null) {
-                        friend = new GuildFriend();
-                        guildFriends = guildFriends.Concat(new[] { friend }).ToArray();
-                    }
-
-                    friend.emailhash = emailhash;
-                    friend.nick = f.Get("user");
-                    if (f.GetBoolean("invitegameseed")) {
-                        friend.invitegameseed = f.GetInt("invitegameseed");
-                        friend.invitesaveversion = f.GetInt("invitesaveversion");
-                        friend.invitestatus = f.Get("invitestatus");
-                        friend.invitetype = (GameMode)f.GetInt("invitetype");
-                    }
-                    else
-                        friend.invitegameseed = 0;
-                    friend.member = true;
-                    friend.memberPending = false;
-                }
-                for (int j = 0; j < guildFriends.Length; j++)
-                    if (guildFriends[j].memberPending) {
-                        guildFriends[j].memberPending = false;
-                        guildFriends[j].member = false;
-                    }
-                SaveFriends();
-            }
-            wwwCheckFriendsWithServer = null;
-        }
     }
 
     public IEnumerator FriendCheckValidityWithServer(string n) {

@@ -1,7 +1,7 @@
 #pragma warning disable 114,219,414
 public partial class UI : UnityEngine.MonoBehaviour
 {
-    private static UnityEngine.YieldInstruction DoInventoryFiltered(Inventory inv, string title, string button, System.Func<Item, string[], bool> filter, string[] filterArgs)
+    private static UnityEngine.YieldInstruction DoInventoryFiltered(Inventory inv, string title, string button, CompilerGenerated.qm filter, string[] filterArgs)
     {
         inventorySelectedItem = null;
         inventoryCallBackGetActions = null;
@@ -19,7 +19,7 @@ public partial class UI : UnityEngine.MonoBehaviour
             }
         }
         mode = UIMode.Inventory;
-        inventorySelectionType = (string.IsNullOrEmpty(button) ? SelectionType.Single : SelectionType.SingleWithNoDouble);
+        inventorySelectionType = SelectionType.Single;
         keyInventoryFocus = -1;
         inventorySort = Item.Compare;
         inv.Sort();
@@ -458,7 +458,7 @@ public partial class UI : UnityEngine.MonoBehaviour
                 {
                     inventory.ClearFlags();
                     StartCoroutine(EndMode());
-                    System.Action<Item, string> f = inventoryCallBackDoAction;
+                    CompilerGenerated.qo f = inventoryCallBackDoAction;
                     if (!(bool)(UnityEngine.Object)menuActionItem.owner)
                     {
                         menuActionItem.RemoveFromInventories();

@@ -3,7 +3,7 @@ using System;
 
 public partial class Creature : MonoBehaviour, SimpleIndexable {
 
-	override public void BecomeMonster(Creature newcreature) {
+	virtual public void BecomeMonster(Creature newcreature) {
 		newcreature.characterName = characterName;
 
 		LearnedSpell[] cspells = newcreature.spells;
@@ -144,7 +144,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		newcreature.GainXP(extraXp);
 	}
 
-	override public void Polymorph()
+	virtual public void Polymorph()
 	{
 		if (polymorphPrevention.On())
 		{
@@ -157,7 +157,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 			UncontrolledPolymorph();
 	}
 
-	public override void UncontrolledPolymorph()
+	public virtual void UncontrolledPolymorph()
 	{
 		if (polymorphPrevention.On())
 		{
@@ -209,11 +209,11 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		}
 	}
 
-	public override MonsterType LycanthropyType() {
+	public virtual MonsterType LycanthropyType() {
 		return lycanthropeType;
 	}
 
-	public override void SetLycanthropy(MonsterType type) {
+	public virtual void SetLycanthropy(MonsterType type) {
 		if (lycanthropeType == type)
 			return;
 		if (monsterType.statBasis == StatBasis.Mindless)
@@ -231,21 +231,21 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		}
 	}
 
-	override public void CreateInitialInventory() {
+	virtual public void CreateInitialInventory() {
 		AddInventory( monsterType.initialInventory );
 	}
 	
-	override public void CreateInitialMountedInventory() {
+	virtual public void CreateInitialMountedInventory() {
 		AddInventory( monsterType.initialMountedInventory );
 	}
 
-	override public void LearnSpells(InventorySpec[] newItemSpecs) {
+	virtual public void LearnSpells(InventorySpec[] newItemSpecs) {
 		ItemType[] newspells = InventorySpec.GenerateTypes(newItemSpecs, ItemCategory.Spellbook, rnd);
 		foreach (ItemType newspell in newspells) 
 			LearnSpell(newspell);
 	}
 	
-	override public void AddInventory( InventorySpec[] newItemSpecs, bool equip=true ) {
+	virtual public void AddInventory( InventorySpec[] newItemSpecs, bool equip=true ) {
 
 		Item[] newitems = InventorySpec.Generate( newItemSpecs, invrnd, (!currentRoom ? Dungeon.instance.startRoomBelow : currentRoom) );
 		bool weaponEquipped = false;
@@ -275,7 +275,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 			TryEquip(firstWand);
 	}
 
-	override public void InitIntrinsics() {
+	virtual public void InitIntrinsics() {
 		// Native resistances are done in TryResist()
 		
 		sickness.known = true;
@@ -305,7 +305,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		// Special case resistances are done in TryResist() too
 	}
 	
-	override public bool TryResist(AttackForm damageForm) {
+	virtual public bool TryResist(AttackForm damageForm) {
 		IntrinsicState resistance = attackFormResistance[(int)(damageForm)];
 		if (damageForm == AttackForm.Fire) {
 			Item helmet = FirstEquipped(ItemCategory.Cloak);
@@ -322,7 +322,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		return (resistance != null && resistance.On());
 	}
 	
-	override public bool TryResistMagic( Item item, Creature attacker ) {
+	virtual public bool TryResistMagic( Item item, Creature attacker ) {
 		string msg = ResistMagicResult(item, attacker);
 		if (!string.IsNullOrEmpty(msg)) {
 			if (Player.CanSee(this))
@@ -332,7 +332,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 			return false;
 	}
 
-	override public string ResistMagicResult(Item item, Creature attacker) {
+	virtual public string ResistMagicResult(Item item, Creature attacker) {
 		if (attacker == this)
 			return string.Empty;
 		float magicResValue = magicRes.Value();
@@ -380,12 +380,12 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		return string.Empty;
 	}
 
-	override public float IntrinsicDigestionMultiplier() {
+	virtual public float IntrinsicDigestionMultiplier() {
 		float mult = (slowDigestion.On() ? 35 : 100) + foodConsumption.Total() * 45;
 		return mult * 0.01f;
 	}
 
-	override public void AddIntrinsicVisual(Intrinsic intr) {
+	virtual public void AddIntrinsicVisual(Intrinsic intr) {
 		if (IsDead())
 			return;
 		if (intrinsic[(int)intr].useVisual) {
@@ -414,7 +414,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		}
 	}
 	
-	override public void RemoveIntrinsicVisual(Intrinsic intr) {
+	virtual public void RemoveIntrinsicVisual(Intrinsic intr) {
 		
 		if (intrinsic[(int)intr].useVisual) {
 			var visual = intrinsic[(int)intr].visual;
@@ -432,12 +432,12 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		return c.invisibility.On();
 	}
 
-	override public void GainedIntrinsic(Intrinsic intr)
+	virtual public void GainedIntrinsic(Intrinsic intr)
 	{
 		GainedIntrinsic(intr, (Item)null);
 	}
 	
-	override public void GainedIntrinsic(Intrinsic intr, Item it)
+	virtual public void GainedIntrinsic(Intrinsic intr, Item it)
 	{	
 		AddIntrinsicVisual(intr);
 		
@@ -665,7 +665,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		}
 	}
 	
-	override public void LostIntrinsic(Intrinsic intr)
+	virtual public void LostIntrinsic(Intrinsic intr)
 	{
 		LostIntrinsic(intr, (Item)null);
 	}

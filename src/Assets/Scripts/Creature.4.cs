@@ -220,7 +220,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
         cause = cause.Replace ("You died from a hit from", "You were killed by"); // make this line prettier, removes awkward "a hit from a thief" in favor of "you were killed by a thief"
         cause = cause.Replace ("You died from a bite from", "You were killed by");
         string contributing = string.Empty;
-        if(hungerStatus >= Hunger.Starving) contributing = "starving";
+        if(hungerStatus >= Hunger.Weak) contributing = "starving";
         else if(paralysis.On ()) contributing = "paralysed";
         if(!string.IsNullOrEmpty(contributing)){
             cause = cause.Replace("died from ", "died while " + contributing + ", from ");

@@ -56,7 +56,7 @@ public class GameInputKey : GameInputField {
         description = desc;
     }
 
-    public override void ClearEvents() {
+    public virtual void ClearEvents() {
         joyKeyDown = false;
         joyKeyUp = false;
     }
@@ -101,7 +101,7 @@ public class GameInputKey : GameInputField {
         }
     }
 
-    public override string FullLabelText(bool includeJoysticks) {
+    public virtual string FullLabelText(bool includeJoysticks) {
         string keystring = KeyLabel(key);
         if (!string.IsNullOrEmpty(keystring)) keystring = "[" + keystring + "]";
         string altstring = null;
@@ -114,27 +114,27 @@ public class GameInputKey : GameInputField {
         return (string.IsNullOrEmpty(keystring) ? string.Empty : keystring) + (string.IsNullOrEmpty(altstring) ? string.Empty : (string.IsNullOrEmpty(keystring) ? altstring : " or " + altstring));
     }
 
-    public override bool Pressed() {
+    public virtual bool Pressed() {
         return (!string.IsNullOrEmpty(joyAxis) && (joyAxisPositive ? Input.GetAxisRaw(joyAxis) > 0.1f : Input.GetAxisRaw(joyAxis) < -0.1f)) || Input.GetKey(key) || (altKey != 0 && Input.GetKey(altKey));
     }
 
-    public override bool Down() {
+    public virtual bool Down() {
         return (!string.IsNullOrEmpty(joyAxis) && joyAxisDown) || joyKeyDown || Input.GetKeyDown(key) || (altKey != 0 && Input.GetKeyDown(altKey));
     }
 
-    public override bool DownEvent() {
+    public virtual bool DownEvent() {
         return (!string.IsNullOrEmpty(joyAxis) && joyAxisDown) || (Event.current.type == EventType.Repaint && joyKeyDown) || (Event.current.type == EventType.KeyDown && (Event.current.keyCode == key || (altKey != 0 && Event.current.keyCode == altKey)));
     }
 
-    public override bool DownKeyEvent() {
+    public virtual bool DownKeyEvent() {
         return Event.current.type == EventType.KeyDown && (Event.current.keyCode == key || (altKey != 0 && Event.current.keyCode == altKey));
     }
 
-    public override bool Up() {
+    public virtual bool Up() {
         return (!string.IsNullOrEmpty(joyAxis) && joyAxisUp) || joyKeyUp || Input.GetKeyUp(key) || (altKey != 0 && Input.GetKeyUp(altKey));
     }
 
-    public override bool UpEvent() {
+    public virtual bool UpEvent() {
         return (!string.IsNullOrEmpty(joyAxis) && joyAxisUp) || (key == KeyCode.Escape ? Event.current.type == EventType.Repaint && Up() : ((Event.current.type == EventType.Repaint && joyKeyUp) || (Event.current.type == EventType.KeyUp && (Event.current.keyCode == key || (altKey != 0 && Event.current.keyCode == altKey)))));
     }
 
@@ -159,12 +159,12 @@ public class GameInputAxis : GameInputField {
         description = desc;
     }
 
-    public override int GetInt() {
+    public virtual int GetInt() {
         float v = Get();
         return v < -0.01f ? -1 : v > 0.01f ? 1 : 0;
     }
 
-    public override float Get() {
+    public virtual float Get() {
         float value = Input.GetAxisRaw(axisname);
         if (invert) value = -value;
         return value;

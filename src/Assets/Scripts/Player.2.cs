@@ -186,7 +186,7 @@ public partial class Player : MonoBehaviour {
 		UI.SkipTutorial("equip");
 
 		var inv = creature.inventory;
-		var y = UI.DoInventorySelectMultipleFilteredInitialized(inv, "Equipment", "OK", ItemIsEquipable, ItemIsEquipped);
+		var y = UI.DoInventorySelectMultipleFilteredInitialized(inv, "Equipment", "OK", CompilerGenerated.rr.Adapt(ItemIsEquipable), ItemIsEquipped);
 		if (y != null) {
 			yield return y;
 			if (UI.messageAnswer == 1) {
@@ -245,7 +245,7 @@ public partial class Player : MonoBehaviour {
 
 	public static bool DoChargeSomething(Item cause)
 	{
-		var y = UI.DoInventorySelectOneFiltered(creature.inventory, "Choose something to charge...", ItemHasAction, "Charge");
+		var y = UI.DoInventorySelectOneFiltered(creature.inventory, "Choose something to charge...", ItemHasAction, new string[] {"Charge"});
 		if (y != null) {
 			instance.StartChargeDialog(cause, y);
 			return true;
@@ -276,24 +276,6 @@ public partial class Player : MonoBehaviour {
 	public void StartPourPotion(Potion potion)
 	{
 		StartCoroutine(PourPotion(potion));
-	}
-	
-	public IEnumerator PourPotion(Potion potion)
-	{
-		yield return UI.DoModalDialog("Pour Potion", "You pour " + potion.LabelThe(), new string[]{"Cancel", "Onto..."});
-		if (UI.messageAnswer == 0) yield break;
-		
-		var n = 2;
-		if (creature.rnd.Next(8) == 0) n++;
-		if (creature.rnd.Next(8) == 0) n++;
-		int i;
-		for (i=0; i<n; i++) {
-			var title = "Pour " + (i != 0 ? "more of " : String.Empty) + potion.LabelA() + " on...";
-			yield return UI.DoInventorySelectOneFiltered(creature.inventory, title, potion.NotThis);
-			if (!UI.inventorySelectedItem) break;
-			potion.PourOn(UI.inventorySelectedItem);
-		}
-		if (i != 0) potion.UseUp();
 	}
 	
 	public IEnumerator Unidentify()

@@ -27,7 +27,7 @@ public partial class Player : MonoBehaviour {
                             Player.creature.inventory,
                             "Dip into Fountain",
                             "Dip",
-                            UI.inventorySelectedItem.IsThis
+                            CompilerGenerated.rr.Adapt(UI.inventorySelectedItem.IsThis)
                         );
                         if (UI.messageAnswer >= 1) {
                             item = null;
@@ -110,54 +110,6 @@ public partial class Player : MonoBehaviour {
 
         yield return StartCoroutine(MoveLift(2f, lc.up ? 10 : -10));
         lc.TurnOff();
-    }
-    
-    public IEnumerator MoveLift (float liftTime, float dy) {
-        Vector3 startLiftPos = Dungeon.instance.gnomishMines.lift.position;
-        Creature[] c = Creature.AllInRange(startLiftPos, 3, LiftControl.InLift);
-        Vector3[] creaturePos = new Vector3[c.Length];
-        for (int i = 0; i < c.Length; i++) {
-            creaturePos [i] = c [i].transform.position;
-            if (!c [i].IsPlayer()) {
-                Dungeon.instance.RemoveCreatureAt(creaturePos [i], c [i]);
-            }
-        }
-
-        float liftStart = Time.time;
-        float alpha = 0;
-        Vector3 deltaPos = new Vector3(0, dy, 0);
-        busy = true;
-        Room targetRoom = Dungeon.instance.RoomAt(startLiftPos + deltaPos);
-        targetRoom.PlayerEnter();
-
-        while (liftStart + liftTime > Time.time) {
-            alpha = Mathf.Lerp(0, 1, (Time.time - liftStart) / liftTime);
-            alpha = Easing.OutBackE(0, 1, Easing.InCubic(0, 1, alpha), 0.25f);
-            
-            Vector3 targetDeltaPos = deltaPos * alpha;
-            
-            for (int i = 0; i < c.Length; i++) {
-                if (c [i]) {
-                    c [i].transform.position = creaturePos [i] + targetDeltaPos * (dy <= 0 ? 0.999f : 1.001f);
-                }
-            }
-            Dungeon.instance.gnomishMines.lift.position = startLiftPos + targetDeltaPos;
-            yield return null;
-        }
-        
-        for (int i = 0; i < c.Length; i++) {
-            if (c [i]) {
-                c [i].transform.position = creaturePos [i] + deltaPos * (dy <= 0 ? 0.999f : 1.001f);
-                if (!c [i].IsPlayer()) {
-                    Dungeon.instance.SetCreatureAt(c [i].transform.position, c [i]);
-                }
-            }
-        }
-        Dungeon.instance.gnomishMines.lift.position = startLiftPos + deltaPos;
-        busy = false;
-
-        Player.creature.SetNewPlayerRoom(targetRoom);
-        Player.creature.UseTime(0.25f);
     }
     
     public IEnumerator ShopBrowse (Shop s) {
@@ -287,7 +239,7 @@ public partial class Player : MonoBehaviour {
             );
             if (dlg != null) {
                 UI.inventoryShop = s;
-                UI.inventoryShopMode = !s.ShopKeeperPresent() ? ShopMode.StealFromShelf : ShopMode.Buy;
+                UI.inventoryShopMode = !s.ShopKeeperPresent() ? ShopMode.Take : ShopMode.Buy;
                 yield return dlg;
             
                 if (shopInventory.flags != null) {
@@ -299,33 +251,7 @@ public partial class Player : MonoBehaviour {
             }
         }
         else {
-            StartCoroutine(SellToShop(s));
-        }
-    }
-    
-    public static IEnumerator SellToShop (Shop s) {
-        Inventory inv = Player.creature.inventory;
-        
-        UnityEngine.YieldInstruction dlg = UI.DoInventorySelectMultipleFilteredInitialized(
-            inv,
-            s.shopKeeper.LabelA(),
-            "Sell",
-            s.WillBuy,
-            s.OwnsItem
-        );
-        if (dlg != null) {
-            UI.inventoryShop = s;
-            UI.inventoryShopMode = ShopMode.Sell;
-            yield return dlg;
-        
-            if (inv.flags != null) {
-                Player.creature.UseTime(0.5f);
-
-                s.BuyFlagged();
-            }
-        }
-        else {
-            UI.DoQuickMessage("\"You have nothing I want, sorry.\"");
+            StartCoroutine(SellStuffToShop(s));
         }
     }
     
@@ -351,7 +277,7 @@ public partial class Player : MonoBehaviour {
             Player.creature.inventory,
             "Apply " + tool.LabelThe() + " to...",
             "Apply",
-            tool.ItemApplicable
+            CompilerGenerated.rr.Adapt(tool.ItemApplicable)
         );
         if (dlg != null) {
             yield return dlg;

@@ -396,7 +396,7 @@ public partial class Player : MonoBehaviour {
 							else UI.DoQuickMessage(newSteed.LabelThe() + " is out of range.");
 						}
 						else {
-							if (enemyAhead && newAttack.type < AttackType.Special) {
+							if (enemyAhead && newAttack.type < AttackType.Magic) {
 								if (UI.mobile) UI.AlertObject(enemyAhead.gameObject, enemyAhead.LabelX());
 								else UI.DoQuickMessage(enemyAhead.LabelThe() + " is in your way.");
 							}
@@ -407,7 +407,7 @@ public partial class Player : MonoBehaviour {
 					going = false;
 				}
 				if (newAttack != null) {
-					if (newAttack.name == "" && newAttack.type < AttackType.Special) {
+					if (newAttack.name == "" && newAttack.type < AttackType.Magic) {
 						if (creature.FirstEquipped(ItemCategory.Gauntlets)) {
 						    if (!glovedHandWarning) {
 						        glovedHandWarning = true;
@@ -525,99 +525,12 @@ public partial class Player : MonoBehaviour {
 		else Interrupt();
 	}
 
-	public virtual IEnumerator Interact() {
-        Room room = creature.CurrentRoom();
-	    if (room.InteractWithRoomFeatures(creature)) {}
-		else {
-			didInteract = false;
-			Interactive ia = creature.NearbyInteractive();
-			if (ia && ia.Interact(creature)) {
-				CancelClick();
-				didInteract = true;
-				yield break;
-			}
-			if (currentSpecialWalls) yield return StartCoroutine(currentSpecialWalls.Interact());
-			if (!didInteract) {
-				yield return StartCoroutine(LootContainer());
-				if (!didInteract) {
-					yield return StartCoroutine(PickUp(PickUpMode.Quick));
-					if (!didInteract) {
-						if (!didInteract) yield return StartCoroutine(LockDoor());
-						if (!didInteract) StartCoroutine(InteractCreatures(false));
-					}
-				}
-			}
-		}
-	}
-
 	public virtual IEnumerator InteractCreatureOrPickup(Creature c) {
 		didInteract = false;
 		yield return StartCoroutine(InteractCreature(true, c));
 		if (!didInteract) {
 			yield return StartCoroutine(LootContainer());
 			if (!didInteract) StartCoroutine(PickUp(PickUpMode.Full));
-		}
-	}
-	
-	public virtual IEnumerator InteractCreature(bool full, Creature c) {
-		if (c.tame.On()) {
-		    if (full) {
-			    UI.SkipTutorial("petchat");
-			    UI.GiveTutorial("petinfo", "Your pet will follow you around and fight weaker creatures. It will only eat if it is hungry.");
-				yield return StartCoroutine(PetInteraction(c));
-			}
-			else {
-				UI.GiveTutorialInventory("petchat", "Interact with your pet", UI.input.chat, "Chat");
-				UI.DoQuickMessage(c.BasicStatus());
-			}
-		}
-		else if (!string.IsNullOrEmpty(c.monsterType.ai.playerInteractFunction)) SendMessage(c.monsterType.ai.playerInteractFunction, c);
-		else if (c.peace.Off() && c.IsAlive() && c.Shop()) yield return StartCoroutine(ShopkeeperDemandPayment(c));
-		else if (c == waz) StartCoroutine(TalkToWaz());
-	}
-
-	public virtual IEnumerator InteractCreatures(bool full) {
-		ArrayList creatures = new ArrayList();
-		Vector3 pos = creature.HotSpot();
-		Creature one = null;
-		float distToTalk = (full ? 2f : 3.25f);
-		yield return null;
-
-		/**
-			Grab list of notable creatures worth interacting with
-		*/
-		for (int i = 0; i < Creature.all.Count; i++) {
-			Creature c = (Creature) Creature.all[i];
-			if (IsInteractableCreature(c)) {
-				float dist = creature.DistanceToBounded(c) - c.SpaceAhead(pos - c.HotSpot()) - 0.1f;		// 0.1 bounds by Floatiness delay
-				if (dist <= distToTalk && BasicLineOfSight(c)) {
-					creatures.Add(c);
-					if ((int)c.monsterType.ai.peace >= (int)AIPeace.Hates || threat > 0 && !c.peace.On()) {
-						if (threat <= 0) threat = Time.time + 0.999f;
-						UI.DoQuickMessage("A " + c.LabelThe() + " is too close. You are in danger.");
-						break;
-					}
-				}
-			}
-		}
-
-		if (creatures.Count == 1) {
-			yield return StartCoroutine(InteractCreature(full, (Creature) creatures[0]));
-		}
-		else if (creatures.Count > 1) {
-			if (full) {
-				yield return UI.DoMessage("Hello", "Who do you want to speak with?");
-		    	UI.ChooseObject(creatures, i => ((Creature)i).FacelessLabel(false, true, false), UI.defaultListSprites);
-		    	yield return null;
-				if (UI.messageAnswer >= 0 && (Creature) creatures[UI.messageAnswer]) {
-		     		yield return StartCoroutine(InteractCreature(true, (Creature) creatures[UI.messageAnswer]));
-				}
-			}
-			else {
-				UI.GiveTutorialInventory("petchat", "Interact with your pet", UI.input.chat, "Chat");
-				UI.DoQuickMessage("More than 1 creature is too close and you can't focus on them all.");
-				foreach(Creature cx in creatures) UI.IndicateObject(cx.gameObject, cx.BasicStatus());
-			}
 		}
 	}
 

@@ -128,7 +128,7 @@ public partial class Room : MonoBehaviour {
 	public virtual void SetBasicLight(bool on) {
 	}
 	public virtual void SetInitialLighting(bool on) {
-		lighting = on ? RoomLighting.Original : RoomLighting.Dark;
+		lighting = on ? RoomLighting.Original : RoomLighting.None;
 		if (built)
 			BuildLights();
 	}
@@ -1622,7 +1622,7 @@ public partial class Room : MonoBehaviour {
 	
 	public virtual void InitSpecialRoom() {
 		unbuildable = false;
-		lighting = lights.Length > 0 ? RoomLighting.Original : RoomLighting.Dark;
+		lighting = lights.Length > 0 ? RoomLighting.Original : RoomLighting.None;
 		built = true;
 		foreach (var sw in GetComponentsInChildren<SpecialWalls>(true))
 			AddSpecialWalls(new SpecialWallsInfo(), sw.transform.position.x, sw);

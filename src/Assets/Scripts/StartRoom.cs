@@ -487,7 +487,7 @@ public class StartRoom : MonoBehaviour
 		}
 		editingStatsFree = 75 - sum;
 		GUILayout.BeginHorizontal();
-		UI.DoStatsText(editingStatsFree == 0 ? StatTextMode.Normal : StatTextMode.SlaveMode, editingStats.stats,
+		UI.DoStatsText(editingStatsFree == 0 ? StatTextMode.EditNoInc : StatTextMode.Edit, editingStats.stats,
 		               "Label", UI.labelCenterStyle, UI.labelRightStyle,
 		               UI.screenHeight < 535 ? -8 : 0);
 		GUILayout.EndHorizontal();

@@ -808,5 +808,79 @@ public partial class UI : UnityEngine.MonoBehaviour
         {
             return new UI.hn.ho(owner);
         }
+
+        // MonitorResolution (src/UI.cs)
+        [System.Serializable]
+        internal sealed class ho : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.WaitForSeconds>, System.Collections.IEnumerator
+        {
+            internal int w;
+            internal int h;
+            internal bool fs;
+            internal UI owner;
+
+            public ho(UI self_)
+            {
+                this.owner = self_;
+            }
+
+            public override bool MoveNext()
+            {
+                switch (_state)
+                {
+                    case 0:
+                        w = UnityEngine.Screen.width;
+                        h = UnityEngine.Screen.height;
+                        fs = UnityEngine.Screen.fullScreen;
+                        return Yield(2, new UnityEngine.WaitForSeconds(0.1f));
+                    case 2:
+                        if (w != UnityEngine.Screen.width || h != UnityEngine.Screen.height || fs != UnityEngine.Screen.fullScreen)
+                        {
+                            w = UnityEngine.Screen.width;
+                            h = UnityEngine.Screen.height;
+                            fs = UnityEngine.Screen.fullScreen;
+                            owner.buttonBar = null;
+                            UI.cameraVisualControls.CalculateNormalFOV();
+                        }
+                        return Yield(2, new UnityEngine.WaitForSeconds(0.1f));
+                    default:
+                        return false;
+                }
+            }
+        }
+    }
+
+    // CheckGameSharing (src/Scripts/UI.cs): the generator and the enumerator's hoisted locals
+    internal sealed partial class gk
+    {
+        internal UI owner;
+
+        public gk(UI self_)
+        {
+            this.owner = self_;
+        }
+
+        public override System.Collections.Generic.IEnumerator<object> GetEnumerator()
+        {
+            return new UI.gk.gl(owner);
+        }
+
+        internal sealed partial class gl
+        {
+            internal bool ays;
+            internal int ayt;
+            internal UnityEngine.HostData[] ayu;
+            internal UnityEngine.HostData ayv;
+            internal UnityEngine.NetworkConnectionError ayw;
+            internal bool ayx;
+            internal int ayy;
+            internal GuildFriend[] ayz;
+            internal int aza;
+            internal UI azb;
+
+            public gl(UI self_)
+            {
+                this.azb = self_;
+            }
+        }
     }
 }

@@ -67,7 +67,7 @@ public class ValveTap : Interactive {
 		UpdateEnablements();
 	}
 	
-	public override void Update() {
+	public virtual void Update() {
 		angle = Vector3.Lerp(angle, on ? onAngle : offAngle, turnSpeed);
 		
 		float pressure = 1.0f;
@@ -93,7 +93,7 @@ public class ValveTap : Interactive {
 		transform.localRotation = Quaternion.Euler(angle);
 	}
 	
-	public override void UpdateEnablements() {
+	public virtual void UpdateEnablements() {
 		if(Dungeon.instance)
 			Dungeon.instance.gnomishMines.mineShaftOperational = on;
 		

@@ -289,7 +289,7 @@ public partial class UI : MonoBehaviour
         }
     }
 
-    public override void DoCharacterSheet(Creature creature)
+    public virtual void DoCharacterSheet(Creature creature)
     {
         Stat[] stats = creature.stats;
 
@@ -457,7 +457,7 @@ public partial class UI : MonoBehaviour
         return newQuickMessage;
     }
 
-    public override void StoreOldMessage (string message)
+    public virtual void StoreOldMessage (string message)
     {
         if (messagesOld.Count >= messagesOldMax)
             messagesOld.Dequeue();
@@ -598,7 +598,7 @@ public partial class UI : MonoBehaviour
         return instance.StartCoroutine(instance.WaitForDialogReply());
     }
 
-    public override IEnumerator WaitForDialogReply()
+    public virtual IEnumerator WaitForDialogReply()
     {
         while (true)
         {

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityScript.Lang;
 using Boo.Lang.Runtime;
 
-[System.Serializable]
 public partial class Creature : MonoBehaviour, SimpleIndexable {
 	public virtual IEnumerator DeathEffects (Vector3 killforce) {
 		while (UI.activeVisualEffects != 0) yield return null;
@@ -147,111 +146,5 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 			}
 			yield return null;
 		}
-	}
-
-	public virtual IEnumerator Die (string cause, Creature attacker, Vector3 killforce) {
-		hp = 0;
-		UnstickFromAll();
-		bool showMessage = true;
-		bool wasInvisible = invisibility.On();
-		invisibility.Set(false);
-		if (wasInvisible && !invisibility.On()) showMessage = false;
-		if (sweep) sweep.SetActive(false);
-		if (this == Player.creature) {
-			if (this != Player.originalCreature) {
-				if (polymorphPrevention.On()) UI.DoQuickMessage("You stay " + LabelA() + "!");
-				else {
-					UI.DoQuickMessage("Your " + (!hallucinatedForm ? monsterType.Label1() : hallucinatedForm.name) + " form dies.");
-					Unpolymorph();
-					yield break;
-				}
-			}
-			UI.DoQuickMessage("You die.");
-		}
-		else if (attacker) {
-			string verb = "kill";
-			if (monsterType.race == Race.Construct || monsterType.race == Race.Elemental || monsterType.race == Race.Machine || monsterType.race == Race.Vortex || monsterType.race == Race.Gargoyle || monsterType.isUndead) verb = "destroy";
-			if (attacker == this) {
-				if (Player.CanSee(this) && showMessage) UI.DoQuickMessage(attacker.I(verb) + " " + Myself());
-			}
-			else if (Player.CanSee(this) && showMessage) UI.DoQuickMessage(attacker.I(verb) + " " + Me());
-		}
-		else if (Player.CanSee(this) && showMessage) UI.DoQuickMessage(I() + " is killed.");
-		if (lifeSaving.On()) {
-			Item amulet = FirstEquippedOrCompounded(Dungeon.ItemTypeOnlyNamed("amulet of life saving"));
-			string amuletName = "amulet";
-			if (amulet.compoundedWith) {
-				amuletName = amulet.compoundedWith.type.Label();
-				amulet = amulet.compoundedWith;
-			}
-			if (IsPlayer()) {
-				UI.DoMessage("But wait!", My() + " " + amuletName + " begins to glow!");
-				amulet.IdentifyType();
-			}
-			else if (Player.CanSee(this)) UI.DoQuickMessage("But wait! " + My() + " " + amuletName + " begins to glow!");
-			amulet.UseUp();
-			CureAllDeadly();
-			if (IsPlayer()) UI.DoMessage("Saved!", IFeel("much better") + "! The " + amuletName + " crumbles to dust.");
-			else if (Player.CanSee(this)) UI.DoQuickMessage(IFeel("much better") + "! The " + amuletName + " crumbles to dust.");
-			yield break;
-		}
-		cause = "You died from " + cause + ".";
-		cause = cause.Replace("You died from a hit from", "You were killed by");
-		cause = cause.Replace("You died from a bite from", "You were killed by");
-		string condition = string.Empty;
-		if ((int) hungerStatus >= 5) condition = "starving";
-		else if (paralysis.On()) condition = "paralysed";
-		if (!System.String.IsNullOrEmpty(condition)) {
-			cause = cause.Replace("died from ", "died while " + condition + ", from ");
-			cause = cause.Replace("killed by ", "killed while " + condition + ", by ");
-		}
-		cause = cause.Replace("a possessed weapon wielding a ", "a possessed ");
-		cause = cause.Replace("a possessed weapon wielding an ", "a possessed ");
-		foreach (IntrinsicState state in intrinsic) {
-			if (state.useVisual) {
-				GameObject visual = state.visual;
-				if (visual) Destroy(visual);
-			}
-		}
-		if (this != Player.creature) {
-			AddInventory(monsterType.deathDrops, false);
-			if (!tame.On()) DropAllUnworn();
-			Room room = currentRoom;
-			Dungeon.instance.RemoveCreatureAt(transform.position, this);
-			if (!System.String.IsNullOrEmpty(monsterType.meatItemType) && meatCount > 0) {
-				float multiplier = Dungeon.gastronomyMeatMultiplier[(int) Player.gastronomy.Value()];
-				int count = Mathf.FloorToInt((float) ((rnd.NextDouble() + rnd.NextDouble() * multiplier * 1.5f) * (meatCount + 0.95f) / 2.95f));
-				for (int i = 0; i < count; i++) {
-					Item meat = Dungeon.ItemTypeNamed(monsterType.meatItemType, rnd).GenerateInactive(room);
-					(meat as Food).SetFromMonster(monsterType);
-					AddToInventory(meat);
-				}
-			}
-			StartCoroutine(Ragdollize(killforce));
-			CleanUpExcessiveNearbyRagdolls();
-			if (tame.On()) {
-				bool seen = Player.CanSee(this);
-				string message = !seen ? "You have a sad feeling for a moment, then it passes." : "You have a sad feeling as " + LabelThe() + " dies.";
-				if (firstDeadPet) {
-					firstDeadPet = false;
-					UI.DoMessage(!seen ? "R.I.P." : LabelThe(), message);
-				}
-				else UI.DoQuickMessage(message);
-			}
-			yield return null;
-			yield break;
-		}
-		if (Player.InDebugMode()) {
-			yield return UI.DoModalDialog("Cheat", "Die?", new string[]{"No","Die"});
-			if (UI.messageAnswer == 0) {
-				if (Player.CanSee(this)) UI.DoQuickMessage("But wait!");
-				CureAllDeadly();
-				if (Player.CanSee(this)) UI.DoQuickMessage(IFeel("much better") + "!");
-				yield break;
-			}
-		}
-		StartCoroutine(Ragdollize(killforce));
-		Player.GameOver(cause);
-		yield return null;
 	}
 }

@@ -51,7 +51,7 @@ public class EquipIncreaseStat : EquipChangeStat
                 || (input.item.type.category == ItemCategory.Helm && this.stat < StatType.AC)
                 || (input.item.type.category == ItemCategory.Gauntlets && this.stat < StatType.AC))
                     input.item.IdentifyTypeAndEnchantment();
-            if (this.stat < StatType.Luck || this.stat == StatType.AC)
+            if (this.stat < StatType.None || this.stat == StatType.AC)
                 UI.ShowChange(input.target, this.stat.ToString(), (int) valueChange);
         }
     }
@@ -61,7 +61,7 @@ public class EquipIncreaseStat : EquipChangeStat
         var item = input.item;
         if (!input.target.IsPlayer() || item.type.enchantStyle != EnchantStyle.Bonus) return;
         // This will only really work correctly as long as all stat bonuses are additive
-        if (this.stat >= StatType.Luck && this.stat != StatType.AC) return;
+        if (this.stat >= StatType.None && this.stat != StatType.AC) return;
         int oldChange = ChangeFor((int) (item.enchantment - input.amounts[0]), item.decay - input.amounts[1], item.erosion - input.amounts[2]);
         int newChange = ChangeFor((int) item.enchantment, item.decay, item.erosion);
         int change = newChange - oldChange;

@@ -60,11 +60,11 @@ public partial class UI : MonoBehaviour
     [System.NonSerialized]
     public static Shop inventoryShop;
 
-    static InventoryFilterCallback inventoryFilter = null;
+    static CompilerGenerated.qm inventoryFilter = null;
     static string[] inventoryFilterArgs = null;
 
-    static InventoryGetActionsCallback inventoryCallBackGetActions = null;
-    static InventoryDoActionCallback inventoryCallBackDoAction = null;
+    static CompilerGenerated.qn inventoryCallBackGetActions = null;
+    static CompilerGenerated.qo inventoryCallBackDoAction = null;
     static SelectionType inventorySelectionType;
     [System.NonSerialized]
     public static Item inventorySelectedItem;
@@ -405,7 +405,7 @@ public partial class UI : MonoBehaviour
     [System.NonSerialized]
     public static GameInputKey doubleDownInput;
     [System.NonSerialized]
-    public static InventorySortCallback inventorySort;
+    public static System.Comparison<Item> inventorySort;
 
     [System.NonSerialized]
     public static bool enableCategoryOpenClose;

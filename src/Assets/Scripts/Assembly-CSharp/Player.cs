@@ -206,43 +206,6 @@ public partial class Player : MonoBehaviour
 		}
 	}
 
-	public virtual IEnumerator TalkToWaz()
-	{
-		if (UI.LoggedIn())
-		{
-			yield return null;
-			if ((bool)waz)
-			{
-				UnityEngine.Object.Destroy(waz.gameObject);
-				waz = null;
-			}
-		}
-		else
-		{
-			if (UI.mode != UIMode.None)
-			{
-				yield break;
-			}
-			string msg = "\"Only members of the Hackers Guild are allowed down here!\n";
-			msg = ((!waz.peace.Off()) ? RuntimeServices.op_Addition(msg, "Will you join the Guild?") : RuntimeServices.op_Addition(msg, "Time to pay the piper... or the sword-wielding manic!"));
-			msg = RuntimeServices.op_Addition(msg, "\"");
-			yield return UI.DoModalDialog(waz.LabelThe(), msg, new string[3] { "\"No!\"", "I'm a member...", "Join..." });
-			if (UI.messageAnswer == 1)
-			{
-				UI.OfferLoginGuild();
-				yield break;
-			}
-			if (UI.messageAnswer == 2)
-			{
-				UI.OfferJoinGuild();
-				yield break;
-			}
-			UI.DoQuickMessage("\"Then die, trespasser!\"\n(chat if you change your mind...)");
-			waz.peace.Set(false);
-			waz.cancellation.AddTime(3f);
-		}
-	}
-
 	public static void DoShopkeeperDemandPayment(Creature sk)
 	{
 		instance.StartShopkeeperDemandPayment(sk);
@@ -870,7 +833,7 @@ public partial class Player : MonoBehaviour
 				if (y != null)
 				{
 					UI.inventoryShop = s;
-					UI.inventoryShopMode = ((!s.ShopKeeperPresent()) ? ShopMode.Buy : ShopMode.BackpackBuy);
+					UI.inventoryShopMode = ShopMode.Buy;
 					yield return y;
 					if (forSale.flags != null)
 					{

@@ -32,6 +32,8 @@ public class Shop : SpecialWalls
 		MultipleWithCounts
 	}
 
+	public delegate bool Filter(Item it);
+
 	[Serializable]
 	public class ShopServiceInfo
 	{
@@ -480,7 +482,7 @@ public class Shop : SpecialWalls
 		YieldInstruction wait;
 		if (service.selection == ShopServiceSelectionType.Single)
 		{
-			wait = UI.DoInventorySelectOneFiltered(Player.creature.inventory, service.action, service.filter);
+			wait = UI.DoInventorySelectOneFiltered(Player.creature.inventory, service.action, new CompilerGenerated.qi(service.filter));
 			if (wait != null)
 			{
 				yield return wait;
@@ -493,7 +495,7 @@ public class Shop : SpecialWalls
 		else if (service.selection == ShopServiceSelectionType.MultipleWithCounts)
 		{
 			UI.messageAnswer = 0;
-			wait = UI.DoInventorySelectMultipleFiltered(Player.creature.inventory, service.action, "Bless", it => service.filter(it));
+			wait = UI.DoInventorySelectMultipleFiltered(Player.creature.inventory, service.action, "Bless", (it, args) => service.filter(it));
 			if (wait != null)
 			{
 				yield return wait;

@@ -8,8 +8,10 @@ public enum Vore {
 	Omni = 3,
 	Processed = 4,
 	MeatOrProcessed = 6,
+	Special = 8,
 	Normal = 15,
 	Metali = 16,
 	Litho = 32,
+	Item = 64,
 	Anything = 0xFFFF,
 }

@@ -6,10 +6,47 @@ using Boo.Lang.Runtime;
 
 public partial class Creature : MonoBehaviour, SimpleIndexable 
 {
+	// DoStartRoomBehaviour(startRoomLadderPos, alreadySelected) (UnityScript_C_/Assets/Scripts/Creature.cs)
 	internal sealed partial class aj : Boo.Lang.GenericGenerator<object>
 	{
+		internal UnityEngine.Vector3 aad;
+		internal bool aae;
+		internal Creature aaf;
+
+		public aj(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
+		{
+			this.aad = startRoomLadderPos;
+			this.aae = alreadySelected;
+			this.aaf = self_;
+		}
+
+		public override System.Collections.Generic.IEnumerator<object> GetEnumerator()
+		{
+			return new Creature.aj.al(aad, aae, aaf);
+		}
+
 		internal sealed partial class al : Boo.Lang.GenericGeneratorEnumerator<object>, System.Collections.IEnumerator
 		{
+			internal UnityEngine.Vector3 zu;
+			internal UnityEngine.Vector3 zv;
+			internal string zw;
+			internal UnityEngine.Vector3 zx;
+			internal Creature.StartRoomMode zy;
+			internal float zz;
+			internal UnityEngine.Vector3 aaa;
+			internal UnityEngine.Vector3 aab;
+			internal UnityEngine.Quaternion aac;
+			internal UnityEngine.Vector3 aad;
+			internal bool aae;
+			internal Creature aaf;
+
+			public al(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
+			{
+				this.aad = startRoomLadderPos;
+				this.aae = alreadySelected;
+				this.aaf = self_;
+			}
+
 			public override bool MoveNext()
 			{
 				switch (_state)

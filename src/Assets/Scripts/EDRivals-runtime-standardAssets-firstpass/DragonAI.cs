@@ -76,7 +76,7 @@ public class DragonAI : MonsterAI
 		}
 	}
 
-	public override void LateUpdate()
+	public virtual void LateUpdate()
 	{
 		if (this.creature.IsDead())
 		{

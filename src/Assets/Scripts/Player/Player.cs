@@ -163,7 +163,7 @@ public partial class Player : MonoBehaviour {
 					UI.DoMessage(ct.creature.LabelThe(), "You have no boots. Come back later.");
 				}
 			} else if (UI.messageAnswer == 2) {
-				yield return self_.StartCoroutine(self_.SelectItemType("New Shoes", "Choose your new shoes...", self_.IsBootType).GetEnumerator());
+				yield return self_.StartCoroutine(self_.SelectItemType("New Shoes", "Choose your new shoes...", new Func<ItemType, bool>(self_.IsBootType)).GetEnumerator());
 				if (UI.messageAnswer >= 0){
 					Item item = Dungeon.instance.itemTypes[UI.messageAnswer].GenerateInactive(creature.CurrentRoom());
 					if (item) {

@@ -13,8 +13,22 @@ public partial class Player : MonoBehaviour
 {
 #pragma warning disable 1591
 
+    // BegForLife(beggar, reward, prompt, yesMessage) (_obj/Debug/Assembly-UnityScript/Player.cs)
     internal sealed partial class np : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
     {
+        internal Creature bum;
+        internal Item bun;
+        internal string buo;
+        internal string bup;
+        internal Player buq;
+        public np(Creature beggar, Item reward, string prompt, string yesMessage, Player self_)
+        {
+            bum = beggar;
+            bun = reward;
+            buo = prompt;
+            bup = yesMessage;
+            buq = self_;
+        }
         public override System.Collections.Generic.IEnumerator<UnityEngine.YieldInstruction> GetEnumerator()
         {
             return new np.Enumerator(bum, bun, buo, bup, buq);
@@ -784,9 +798,20 @@ public partial class Player : MonoBehaviour
             internal bool bxt;
             internal int bxu;
             internal Creature bxv;
+            private System.Collections.IEnumerator twin;
             public oq(Creature c)
             {
                 this.bxv = c;
+            }
+            // runs the readable twin, Player.DoGnomeKing (resources/scripts/clone/Player.cs)
+            public override bool MoveNext()
+            {
+                if (twin == null)
+                    twin = Player.instance.DoGnomeKing(bxv);
+                if (twin.MoveNext())
+                    return Yield(2, twin.Current as UnityEngine.YieldInstruction);
+                YieldDefault(1);
+                return false;
             }
         }
     }

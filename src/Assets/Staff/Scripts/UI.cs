@@ -42,8 +42,8 @@ public partial class UI : MonoBehaviour
 
 	public virtual void SavePlayerImageSettings()
 	{
-		PlayerPrefs.SetInt("playerImageUrlType", (int)UI.playerImageUrlType);
-		PlayerPrefs.SetString("playerImageUrl", UI.playerImageUrl);
+		PlayerPrefs.SetInt("playerImageUrlType", (int)playerImageUrlType);
+		PlayerPrefs.SetString("playerImageUrl", playerImageUrl);
 		if (networkPlayerInfo) networkPlayerInfo.SetNameAndImage();
 	}
 	
@@ -131,8 +131,8 @@ public partial class UI : MonoBehaviour
 	{
 		UI.vsyncChoice = PlayerPrefs.GetInt("vsync", 1) == 1;
 		UI.uiScale = PlayerPrefs.GetFloat("uiScale", 1f);
-		UI.resolutionChoice = PlayerPrefs.GetInt("resolutionChoice", -1);
-		UI.fullScreenChoice = PlayerPrefs.GetInt("fullScreenChoice", 1) == 1;
+		resolutionChoice = PlayerPrefs.GetInt("resolutionChoice", -1);
+		fullScreenChoice = PlayerPrefs.GetInt("fullScreenChoice", 1) == 1;
 		screenDpi = Screen.dpi;
 		if (screenDpi == 0)
 			screenDiagonalInches = 0;
@@ -152,16 +152,16 @@ public partial class UI : MonoBehaviour
 				forcedResolutions = (Resolution[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Resolution), forcedResolutions, new Resolution[]{(Resolution)MakeRez(640, aspect)});
 			if (DisplayMetricsAndroid.WidthPixels < 1280)
 				forcedResolutions = (Resolution[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Resolution), forcedResolutions, new Resolution[]{(Resolution)MakeRez(1280, aspect)});
-			if (UI.resolutionChoice == -1)
+			if (resolutionChoice == -1)
 				Screen.SetResolution(DisplayMetricsAndroid.WidthPixels, DisplayMetricsAndroid.HeightPixels, true);
 			else
-				Screen.SetResolution(this.forcedResolutions[UI.resolutionChoice].width, this.forcedResolutions[UI.resolutionChoice].height, true);
+				Screen.SetResolution(this.forcedResolutions[resolutionChoice].width, this.forcedResolutions[resolutionChoice].height, true);
 			StartCoroutine_Auto(this.UpdateQuality());
 		}
 		else
 			forcedResolutions = new Resolution[0];
 		
-		this.mainCamera.enabled = false;
+		mainCamera.enabled = false;
 		QualitySettings.vSyncCount = !UI.vsyncChoice ? 0 : 1;
 	}
 
@@ -171,25 +171,25 @@ public partial class UI : MonoBehaviour
 		Screen.sleepTimeout = -2;
 		if (UI.defaultScreenTimeout < 0)
 			UI.defaultScreenTimeout = Screen.sleepTimeout;
-		if (this.fonts == null && this.fontsInit != null)
-			this.fonts = this.fontsInit;
+		if (fonts == null && this.fontsInit != null)
+			fonts = this.fontsInit;
 		if (UI.mobile)
 		{
 			Application.LoadLevelAdditive(4);
 			Room.enableRange = 6;
 		}
-		this.mainCamera = Camera.main;
+		mainCamera = Camera.main;
 		if ((bool)this.tombstone) this.tombstone.SetActive(false);
 		if ((bool)this.tombstoneMobile) this.tombstoneMobile.SetActive(false);
-		this.cameraVisualControls = this.mainCamera.GetComponent<CameraVisualControls>();
+		cameraVisualControls = mainCamera.GetComponent<CameraVisualControls>();
 		UI.instance = this;
 		Application.RegisterLogCallback(new Application.LogCallback(this.HandleLog));
 		this.welrevex = this.GetComponent<WelrevexEngine>();
-		if (this.news == null)
+		if (news == null)
 			if (PlayerPrefs.GetString("LastNewsDay") != DateTime.Today.ToString("yyyyMMdd")) GetNews();
-		this.logWindow = new LogWindow();
+		logWindow = new LogWindow();
 		logWindow.open = false;
-		this.messageQueue = new UnityScript.Lang.Array();
+		messageQueue = new UnityScript.Lang.Array();
 		if (input == null)
 		{
 			input = new GameInput();
@@ -214,7 +214,7 @@ public partial class UI : MonoBehaviour
 		UI.ssaoChoice = PlayerPrefs.GetInt("ssao", !UI.ssaoChoice ? 0 : 1) == 1;
 		UI.anisoChoice = PlayerPrefs.GetInt("aniso", !UI.anisoChoice ? 0 : 1) == 1;
 		UI.showFps = PlayerPrefs.GetInt("showFps", 0) == 1;
-		UI.serverAddr = PlayerPrefs.GetString("serverAddr");
+		serverAddr = PlayerPrefs.GetString("serverAddr");
 		fakeLighting = PlayerPrefs.GetInt("fakeLighting", 0) == 1;
 		if (UI.mobile)
 			qualityChoice = 1;
@@ -231,7 +231,7 @@ public partial class UI : MonoBehaviour
 		QualitySettings.SetQualityLevel((int)UI.qualityChoice);
 		var fontName = PlayerPrefs.GetString("font");
 		if (!string.IsNullOrEmpty(fontName))
-			foreach (var font in this.fonts)
+			foreach (var font in fonts)
 				if (font.name == fontName)
 				{
 					this.skin.font = font;
@@ -243,8 +243,8 @@ public partial class UI : MonoBehaviour
 		UI.volumeMusic = PlayerPrefs.GetFloat("volumeMusic", UI.volumeMusic);
 		UI.volumeMusicSpecial = PlayerPrefs.GetFloat("volumeMusicSpecial", UI.volumeMusicSpecial);
 		UI.volumeUI = PlayerPrefs.GetFloat("volumeUI", UI.volumeUI);
-		UI.tutorialsDone = PlayerPrefs.GetString("tutorialsDone").Split(new char[]{","[0]}, StringSplitOptions.RemoveEmptyEntries);
-		UI.registerName = PlayerPrefs.GetInt("registerName") == 1;
+		tutorialsDone = PlayerPrefs.GetString("tutorialsDone").Split(new char[]{","[0]}, StringSplitOptions.RemoveEmptyEntries);
+		registerName = PlayerPrefs.GetInt("registerName") == 1;
 		UI.registerNameMD5 = PlayerPrefs.GetString("registerNameMD5");
 		UI.gameStarted = false;
 		UI.activeVisualEffects = 0;
@@ -262,61 +262,6 @@ public partial class UI : MonoBehaviour
 			lineRenderer.gameObject.SetActive(false);
 		UI.fadeToText = string.Empty;
 		UI.fadeToColor = new Color(0, 0, 0, 0);
-	}
-
-	public virtual IEnumerator Start()
-	{
-		while (DisplayMetricsAndroid.WidthPixels < DisplayMetricsAndroid.HeightPixels) yield return null;
-		InitDisplay();
-		if (!this.mainCamera.enabled)
-		{
-			yield return null;
-			this.mainCamera.enabled = true;
-		}
-		if (UI.mobile)
-		{
-			yield return null;
-			Dungeon.generatedIcons = GameObject.Find("/GeneratedIcons").GetComponent<GeneratedIcons>();
-			ModifiedSkin modifier = GameObject.Find("/ModifiedSkin").GetComponent<ModifiedSkin>();
-			this.skin = modifier.skin;
-			modifier.Customize(this.barButtonStyle);
-		}
-		DrawIntrinisicIcons();
-		this.labelRightStyle = new GUIStyle(this.skin.label);
-		this.labelRightStyle.alignment += 2;
-		this.labelWrapStyle = new GUIStyle(this.skin.label);
-		this.labelWrapStyle.wordWrap = true;
-		this.labelCenterStyle = new GUIStyle(this.skin.label);
-		this.labelCenterStyle.alignment += 1;
-		this.labelCenterWrapStyle = new GUIStyle(this.labelCenterStyle);
-		this.labelCenterWrapStyle.wordWrap = true;
-		this.labelSmallStyle = this.skin.GetStyle("LabelSmall");
-		this.labelSmallRightStyle = new GUIStyle(this.labelSmallStyle);
-		this.labelSmallRightStyle.alignment = this.labelRightStyle.alignment;
-		this.labelSmallWrapStyle = new GUIStyle(this.labelSmallStyle);
-		this.labelSmallWrapStyle.wordWrap = true;
-		if (!this.labelSmallWrapStyle.font) this.labelSmallWrapStyle.font = this.skin.font;
-		this.labelBigCenterStyle = new GUIStyle(this.skin.GetStyle("LabelBig"));
-		this.labelBigCenterStyle.alignment = this.labelCenterStyle.alignment;
-		this.itemMenuToggleStyle = this.skin.GetStyle("ItemMenuToggle");
-		this.itemMenuButtonStyle = this.skin.GetStyle("ItemMenuButton");
-		this.itemMenuHeadingStyle = this.skin.GetStyle("ItemMenuHeading");
-		this.keyFocusStyle = !UI.mobile ? this.skin.GetStyle("KeyFocus") : this.skin.GetStyle("KeyFocusMobile");
-		this.itemMenuButtonCurrentStyle = this.skin.GetStyle("ItemMenuButtonCurrent");
-		this.itemMenuButtonDuringActionPopupStyle = this.skin.GetStyle("ItemMenuButtonDuringActionPopup");
-		this.itemMenuButtonSingleStyle = this.skin.GetStyle("ItemMenuButtonSingle");
-		this.itemMenuButtonTextOnlyStyle = this.skin.GetStyle("ItemMenuButtonTextOnly");
-		this.itemMenuNoSelectStyle = skin.GetStyle("ItemMenuNoSelect");
-		this.toolButtonStyle = this.skin.GetStyle("ToolButton");	
-		this.itemMenuButtonSecondLineStyle = this.skin.GetStyle("ItemMenuButtonSecondLine");
-		this.infoScrollViewStyle = this.skin.GetStyle("InfoScrollView");
-		this.quickMessageStyle = this.skin.GetStyle("QuickMessage");
-		this.floatingTextStyle = this.skin.GetStyle("FloatingText");
-		this.floatingTextShadowStyle = this.skin.GetStyle("FloatingTextShadow");
-		this.menuDualButtonStyle = this.skin.GetStyle("MenuDualButton");
-		StartCoroutine_Auto(this.MonitorResolution());
-		CheckServer();
-		StartLogin();
 	}
 	
 	public virtual void SetUserAgent(string s) => userAgent = s;
@@ -401,21 +346,21 @@ public partial class UI : MonoBehaviour
 	void RedrawPlayerPortraitSoon()
 	{
 		UI gui = this;
-		if (!UI.willRedrawPortraitSoon && Player.creature && Player.creature.started && !Player.creature.IsDead())
+		if (!willRedrawPortraitSoon && Player.creature && Player.creature.started && !Player.creature.IsDead())
 			StartCoroutine_Auto(gui.RedrawPlayerPortraitCR());
 	}
 	
 	IEnumerator RedrawPlayerPortraitCR()
 	{
-		UI.willRedrawPortraitSoon = true;
+		willRedrawPortraitSoon = true;
 		if (!UI.mobile)
 		{
 			yield return new WaitForSeconds(0.2f);
 			while (Time.deltaTime > 0.1f) yield return null;
 		}
-		playerPortrait = Dungeon.RenderCreatureIcon(UI.portraitMaskMaterial, Player.creature, UI.portraitDistance, UI.portraitOffset, UnityEngine.Quaternion.Euler(UI.portraitRotation));
-		if (!playerPortrait) playerPortrait = UI.beastAbilityIcon;
-		UI.willRedrawPortraitSoon = false;
+		playerPortrait = Dungeon.RenderCreatureIcon(portraitMaskMaterial, Player.creature, portraitDistance, portraitOffset, UnityEngine.Quaternion.Euler(portraitRotation));
+		if (!playerPortrait) playerPortrait = beastAbilityIcon;
+		willRedrawPortraitSoon = false;
 	}
 
 	public virtual void OnQualityChanged()

@@ -2516,11 +2516,11 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 	public virtual bool CorrodeOrRot ()	{ return !type.IsCorrodible() ? Rot() : Corrode(); }
 	public virtual Vore VoreType()
 	{
-		return type.mainMaterial == ItemMaterialType.FoodProcessed ? Vore.Junk :
-			type.mainMaterial == ItemMaterialType.FoodPlant ? Vore.Plant :
-			type.mainMaterial == ItemMaterialType.FoodMeat ? Vore.Meat :
-			type.IsMetal() ? Vore.Metallic :
-			type.IsMineral() ? Vore.Rock :
+		return type.mainMaterial == ItemMaterialType.FoodProcessed ? Vore.Processed :
+			type.mainMaterial == ItemMaterialType.FoodPlant ? Vore.Herbi :
+			type.mainMaterial == ItemMaterialType.FoodMeat ? Vore.Carni :
+			type.IsMetal() ? Vore.Metali :
+			type.IsMineral() ? Vore.Litho :
 			Vore.Item;
 	}
 	public virtual void EatBy (Creature by)

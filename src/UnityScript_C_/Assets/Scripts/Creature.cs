@@ -197,7 +197,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		{
 			result = "something";
 		}
-		else if (this.lastNounCreature == this)
+		else if (lastNounCreature == this)
 		{
 			if (!this.hallucinatedForm)
 			{
@@ -221,7 +221,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		else
 		{
-			this.lastNounCreature = this;
+			lastNounCreature = this;
 			result = this.LabelThe();
 		}
 		return result;
@@ -240,7 +240,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		else
 		{
-			this.lastNounCreature = this;
+			lastNounCreature = this;
 			result = this.LabelThe();
 		}
 		return result;
@@ -287,7 +287,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 			{
 				result = "something's";
 			}
-			else if (this == this.lastNounCreature)
+			else if (this == lastNounCreature)
 			{
 				result = this.MyP();
 			}
@@ -605,7 +605,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				Vector3 ladderPos = startRoomLadderPos;
 				if (this.startRoomMode == Creature.StartRoomMode.PetGoDownStairs)
 				{
-					ladderPos += this.petStartOffset;
+					ladderPos += petStartOffset;
 				}
 				Vector3 position = Easing.Hermite(pos + forward * 0.7f, this.transform.parent.TransformPoint(ladderPos), (this.startRoomForwardness - 1f) * 0.8f);
 				position.y += 2.5f * (0.36f - arc * arc);
@@ -782,7 +782,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				}
 			}
 		}
-		float knowledgeTime = this.spellKnowledgeIncrement * this.WIS.Value() * this.WIS.Value() / 16f / 16f;
+		float knowledgeTime = spellKnowledgeIncrement * this.WIS.Value() * this.WIS.Value() / 16f / 16f;
 		if (this.reading.On())
 		{
 			knowledgeTime *= 1.25f;
@@ -791,7 +791,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		{
 			if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(this.spells[i].type, item.type))
 			{
-				if (this == Player.creature && this.spells[i].forgetTime - this.time >= this.maxSpellKnowledgeTime)
+				if (this == Player.creature && this.spells[i].forgetTime - this.time >= maxSpellKnowledgeTime)
 				{
 					UI.DoMessage(item.LabelX(), "You know that spell quite well already.");
 					return false;
@@ -806,9 +806,9 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 					this.spells[i].forgetTime = this.spells[i].forgetTime + knowledgeTime;
 					if (this == Player.creature)
 					{
-						if (this.spells[i].forgetTime > this.maxSpellKnowledgeTime + this.time)
+						if (this.spells[i].forgetTime > maxSpellKnowledgeTime + this.time)
 						{
-							this.spells[i].forgetTime = this.maxSpellKnowledgeTime + this.time;
+							this.spells[i].forgetTime = maxSpellKnowledgeTime + this.time;
 							UI.DoMessage(item.LabelX(), Boo.Lang.Runtime.RuntimeServices.op_Addition("You perfect your memory of ", item.type.identifiedName));
 						}
 						else

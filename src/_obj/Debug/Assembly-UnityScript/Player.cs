@@ -74,7 +74,7 @@ public partial class Player : MonoBehaviour
     public virtual  bool DetectMonsters(float range, bool telepathic) {
         bool result = false;
         Creature[] found = creature.OthersInRange(range);
-        foreach ( Creature monster in found) if (monster.Detect(((!telepathic) ? DetectionType.Monsters : DetectionType.Telepathic))) {
+        foreach ( Creature monster in found) if (monster.Detect(((!telepathic) ? DetectionType.Permanent : DetectionType.Telepathic))) {
             UI.DoQuickMessage("You sense " + monster.LabelA());
             result = true;
         }

@@ -182,7 +182,7 @@ public partial class Player : MonoBehaviour
   
   public virtual  IEnumerator BindGem(Staff staff)
   {
-    return new Player.oh(staff, this).GetEnumerator();
+    return new BindGemGenerator(staff, this).GetEnumerator();
   }
   
   public static void DoLevelUp(string msg)
@@ -525,7 +525,7 @@ public partial class Player : MonoBehaviour
   
   public virtual  IEnumerator DoLeprechaunKing(CreatureAndTime ct)
   {
-    return new Player.ou(ct, this).GetEnumerator();
+    return HelpLostLeprechaun(ct, this).GetEnumerator();
   }
   
   public static bool DoAttackDecoration(Decoration d)
@@ -986,8 +986,20 @@ public partial class Player : MonoBehaviour
       
       internal Player self;
       
+      private System.Collections.IEnumerator twin;
+      
       public RoomInteractionEnumerator(Player self_) {
         this.self = self_;
+      }
+      
+      // runs the readable twin, Player.Interact
+      public override bool MoveNext() {
+        if (twin == null)
+          twin = self.Interact();
+        if (twin.MoveNext())
+          return Yield(2, twin.Current as Coroutine);
+        YieldDefault(1);
+        return false;
       }
     }
   }

@@ -9,12 +9,12 @@ public class IntrinsicState : NoBoolean
         intrinsic = i;
     }
 
-    public override bool Off()
+    public virtual bool Off()
     {
         return !On();
     }
 
-    public override bool On()
+    public virtual bool On()
     {
         if (intrinsically || timeRemaining > 0)
         {
@@ -29,17 +29,17 @@ public class IntrinsicState : NoBoolean
         return false;
     }
 
-    public override int Total()
+    public virtual int Total()
     {
         return (intrinsically ? 1 : 0) + ((timeRemaining > 0) ? 1 : 0) + extrinsicCauses;
     }
 
-    public override int Total_Protection()
+    public virtual int Total_Protection()
     {
         return (intrinsically ? 3 : 0) + ((timeRemaining > 0) ? 3 : 0) + extrinsicCauses;
     }
 
-    public override bool RelevantTotal()
+    public virtual bool RelevantTotal()
     {
         if (intrinsic == Intrinsic.Speed)
         {
@@ -64,17 +64,17 @@ public class IntrinsicState : NoBoolean
         return false;
     }
 
-    public override float TimeRemaining()
+    public virtual float TimeRemaining()
     {
         return timeRemaining;
     }
 
-    public override bool Intrinsically()
+    public virtual bool Intrinsically()
     {
         return intrinsically;
     }
 
-    public override void AddTime(float t)
+    public virtual void AddTime(float t)
     {
         bool prevState = On() && (!RelevantTotal() || timeRemaining > 0);
         timeRemaining += t;
@@ -82,7 +82,7 @@ public class IntrinsicState : NoBoolean
             creature.GainedIntrinsic(intrinsic);
     }
 
-    public override void AddTime(float t, Item it)
+    public virtual void AddTime(float t, Item it)
     {
         bool prevState = On() && (!RelevantTotal() || timeRemaining > 0);
         timeRemaining += t;
@@ -90,7 +90,7 @@ public class IntrinsicState : NoBoolean
             creature.GainedIntrinsic(intrinsic, it);
     }
 
-    public override void MaximateTime(float m)
+    public virtual void MaximateTime(float m)
     {
         if (timeRemaining > m)
         {
@@ -98,7 +98,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void TimePasses(float t)
+    public virtual void TimePasses(float t)
     {
         if (timeRemaining <= 0)
         {
@@ -117,7 +117,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void AddCause(Item it)
+    public virtual void AddCause(Item it)
     {
         bool prevState = On();
         extrinsicCauses++;
@@ -127,7 +127,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void RemoveCause(Item it)
+    public virtual void RemoveCause(Item it)
     {
         bool prevState = On();
         if (prevState)
@@ -140,7 +140,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void Set(bool i)
+    public virtual void Set(bool i)
     {
         var oldState = On();
         intrinsically = i;
@@ -162,7 +162,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void Set(bool i, Item cause)
+    public virtual void Set(bool i, Item cause)
     {
         bool oldState = On();
         intrinsically = i;
@@ -184,7 +184,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void SetSilently(bool i)
+    public virtual void SetSilently(bool i)
     {
         intrinsically = i;
         if (!i)
@@ -193,7 +193,7 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void SetExtrinsicCauses(int i)
+    public virtual void SetExtrinsicCauses(int i)
     {
         bool prevState = On();
         extrinsicCauses = i;
@@ -210,24 +210,24 @@ public class IntrinsicState : NoBoolean
         }
     }
 
-    public override void SetExtrinsicCausesSilently(int i)
+    public virtual void SetExtrinsicCausesSilently(int i)
     {
         extrinsicCauses = i;
     }
 
-    public override int CountExtrinsicCauses()
+    public virtual int CountExtrinsicCauses()
     {
         return extrinsicCauses;
     }
 
-    public override void SerializeTo(TextTree t)
+    public virtual void SerializeTo(TextTree t)
     {
         t.Add("intrinsically", intrinsically);
         t.Add("extrinsicCauses", extrinsicCauses);
         t.Add("timeRemaining", timeRemaining);
     }
 
-    public override void Deserialize(TextTree t)
+    public virtual void Deserialize(TextTree t)
     {
         intrinsically = t.GetBoolean("intrinsically");
         extrinsicCauses = t.GetInt("extrinsicCauses");

@@ -99,7 +99,7 @@ public class Stat
             return valueMin;
         }
 
-        if (type < StatType.Grace)
+        if (type < StatType.None)
         {
             if (value > 25)
             {

@@ -2,14 +2,14 @@ using System;
 using UnityEngine;
 
 [Serializable]
-public class RandomStreamJS
+public class RandomStream
 {
 	private ulong state = 1;
 
-	private RandomStreamJS (){
+	private RandomStream (){
 	}
 
-	public RandomStreamJS(int cede) {
+	public RandomStream(int cede) {
  		state = (uint)cede*2+1234567;
  		if ((int)state==0) state = 1;
  	}
@@ -17,10 +17,14 @@ public class RandomStreamJS
  	public virtual string State (){
  		return state.ToString();
  	}
- 	public static RandomStreamJS FromState ( string s  ){
- 		RandomStreamJS rs = new RandomStreamJS();
+ 	public static RandomStream FromState ( string s  ){
+ 		RandomStream rs = new RandomStream();
  		rs.state = ulong.Parse(s);
  		return rs;
+ 	}
+ 	public static RandomStream TimeDependent (){
+ 		// Unity seeds its own generator from the clock at start up
+ 		return new RandomStream(UnityEngine.Random.Range(0, int.MaxValue));
  	}
 
  	public virtual int Next (){
@@ -33,10 +37,23 @@ public class RandomStreamJS
  	public virtual int Next ( int min ,  int overMax  ){
  		return Next(overMax-min)+min;
  	}
+ 	public virtual T Next<T> ( T[] a ){
+ 		return a[Next(a.Length)];
+ 	}
 
  	public virtual double NextDouble (){
  		state = (ulong)((long)(state*25214903917+11)%281474976710656);// 1<<48
  		return (state%281474976710656)/281474976710656.0;// 1<<48
+ 	}
+ 	public virtual float NextSingle (){
+ 		return (float)NextDouble();
+ 	}
+ 	public virtual float NextSingle (float min, float max){
+ 		return min + (max-min)*NextSingle();
+ 	}
+ 	// true with the chance that an event happening 'rate' times a second on average happens within dt
+ 	public virtual bool PerSecond (float rate, float dt){
+ 		return NextDouble() < 1 - Math.Exp(-rate*dt);
  	}
  	public virtual Vector3 Direction (){
  		return new Vector3((float)(NextDouble()-0.5f),(float)(NextDouble()-0.5f),(float)(NextDouble()-0.5f)).normalized;
@@ -63,18 +80,18 @@ public class RandomStreamJS
  		return def.StartsWith("Inf") ? float.PositiveInfinity : Dice(def); 	
  	}
  	public virtual int Dice (string def){
- 		return Dice(def, 0);
+ 		return Dice(this, def, 0);
  	}
- 	public virtual int DiceMin (string def){
- 		return Dice(def, -1);
+ 	public static int DiceMin (string def){
+ 		return Dice(null, def, -1);
  	}
- 	public virtual int DiceMax (string def){
- 		return Dice(def, 1);
+ 	public static int DiceMax (string def){
+ 		return Dice(null, def, 1);
  	}
- 	public virtual float DiceAverage (string def){
+ 	public static float DiceAverage (string def){
  		return (DiceMin(def)+DiceMax(def))/2f;
  	}
- 	private int Dice (string def, int force){
+ 	private static int Dice (RandomStream rs, string def, int force){
  		var l = def.Length;
  		var val = 0;
  		var i = 0;
@@ -110,7 +127,7 @@ public class RandomStreamJS
  				val = neg ? val-q : val+q;
  			} else {
  				for (var j = 0; j<q; j++){
- 					var d = (force!=0 ? force==-1==neg ? k : 1 : Next(k)+1);
+ 					var d = (force!=0 ? force==-1==neg ? k : 1 : rs.Next(k)+1);
  					val = neg ? val-d : val+d;
  				}
  			}

@@ -1,0 +1,34 @@
+using System;
+
+// The generic array helpers of the C# scripts (Util holds the UnityScript ones).
+public static class UtilCS
+{
+	public static void Shuffle<T>(T[] a, RandomStream rnd)
+	{
+		var len = a.Length;
+		for (int i = 0; i < len; i++)
+		{
+			var j = rnd.Next(i, len);
+			if (i != j)
+			{
+				var t = a[i];
+				a[i] = a[j];
+				a[j] = t;
+			}
+		}
+	}
+
+	public static T[] ArrayRemoveItem<T>(T[] a, T item)
+	{
+		int i = Array.IndexOf(a, item);
+		return i < 0 ? a : ArrayRemoveItemAt(a, i);
+	}
+
+	public static T[] ArrayRemoveItemAt<T>(T[] a, int i)
+	{
+		T[] r = new T[a.Length - 1];
+		Array.Copy(a, 0, r, 0, i);
+		Array.Copy(a, i + 1, r, i, a.Length - i - 1);
+		return r;
+	}
+}

@@ -1,0 +1,65 @@
+// Stand-in for Prime31's Google in-app billing plugin (GoogleIAB, GoogleIABManager, GooglePurchase, GoogleSkuInfo, Prime31.Utils): the billing service is not rebuilt, so it answers unpaid; see README.md.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GooglePurchase
+{
+    public enum GooglePurchaseState { Purchased = 0, Canceled = 1, Refunded = 2 }
+    public string productId, originalJson, signature;
+    public GooglePurchaseState purchaseState;
+    public override string ToString() { return "GooglePurchase " + productId + " " + purchaseState; }
+}
+
+public class GoogleSkuInfo
+{
+    public string productId, title, description, price;
+    public override string ToString() { return "GoogleSkuInfo " + productId + " " + title + " " + price; }
+}
+
+public static class GoogleIABManager
+{
+    public static event Action billingSupportedEvent;
+    public static event Action<string> billingNotSupportedEvent;
+    public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+    public static event Action<string> queryInventoryFailedEvent;
+    public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
+    public static event Action<GooglePurchase> purchaseSucceededEvent;
+    public static event Action<string> purchaseFailedEvent;
+
+    internal const string NoService = "billing is not available: the billing service is not rebuilt here";
+    internal static void NotSupported() { billingNotSupportedEvent?.Invoke(NoService); }
+    internal static void QueryFailed() { queryInventoryFailedEvent?.Invoke(NoService); }
+    internal static void PurchaseFailed() { purchaseFailedEvent?.Invoke(NoService); }
+}
+
+// Every call answers at once: billing is not supported, nothing can be queried or bought.
+public static class GoogleIAB
+{
+    static bool logging;
+    public static void enableLogging(bool shouldEnable) { logging = shouldEnable; }
+    public static void setAutoVerifySignatures(bool shouldVerify) { }
+    public static void init(string publicKey) { Log("init"); GoogleIABManager.NotSupported(); }
+    public static void queryInventory(string[] skus) { Log("queryInventory"); GoogleIABManager.QueryFailed(); }
+    public static void purchaseProduct(string sku) { purchaseProduct(sku, ""); }
+    public static void purchaseProduct(string sku, string developerPayload) { Log("purchaseProduct " + sku); GoogleIABManager.PurchaseFailed(); }
+    static void Log(string s) { if (logging) Debug.Log("GoogleIAB: " + s + ": " + GoogleIABManager.NoService); }
+}
+
+namespace Prime31
+{
+    public static class Utils
+    {
+        public static void logObject(object obj)
+        {
+            if (obj is IEnumerable e && !(obj is string))
+            {
+                var items = new List<string>();
+                foreach (var o in e) items.Add(o + "");
+                Debug.Log("[" + string.Join(", ", items) + "]");
+            }
+            else Debug.Log(obj);
+        }
+    }
+}

@@ -1,0 +1,329 @@
+// Stand-in for UnityEngine (Unity 3.5/4.0): IMGUI (GUI, GUILayout, GUILayoutUtility, GUIUtility) drawn as a text screen (TextScreen); see README.md.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    // The text screen: the host calls BeginFrame, then for each event pass sets Event.current, calls BeginPass and every
+    // OnGUI, then EndFrame. Lines are collected in the Repaint pass and printed when they differ from the last printed.
+    internal static class TextScreen
+    {
+        internal static readonly List<string> lines = new List<string>();
+        static List<string> printed = new List<string>();
+        static string row;              // the line of the open BeginHorizontal
+        static int horizontal;          // BeginHorizontal depth
+        static bool repaint;
+        static string nextName;         // from GUI.SetNextControlName, taken by the next control
+        internal static string focusName = "";  // from GUI.FocusControl
+        static bool focusTaken;         // the focused control is drawn already in this pass
+        static int fields, fieldsBefore; // text fields drawn in this pass and the one before
+        static float x, y, x0, rowHeight;
+        static Rect last;
+        static readonly Stack<Vector3> areas = new Stack<Vector3>();
+        internal static TouchScreenKeyboard keyboard;
+
+        public static void BeginFrame()
+        {
+            lines.Clear();
+            if (keyboard != null && keyboard.active)
+            {
+                if (!string.IsNullOrEmpty(Input.inputString)) keyboard.text = Input.inputString;
+                if (Input.GetKeyDown(KeyCode.Return)) { keyboard.done = true; keyboard.active = false; }
+            }
+        }
+
+        public static void BeginPass()
+        {
+            Flush();
+            repaint = Event.current != null && Event.current.type == EventType.Repaint;
+            if (repaint) lines.Clear();
+            GUI.color = new Color(1, 1, 1, 1); GUI.enabled = true; GUI.matrix = Matrix4x4.identity;
+            horizontal = 0; nextName = null; focusTaken = false;
+            fieldsBefore = fields; fields = 0;
+            x = y = x0 = rowHeight = 0; last = new Rect(0, 0, 1, 1); areas.Clear();
+        }
+
+        public static void EndFrame()
+        {
+            Flush();
+            bool same = lines.Count == printed.Count;
+            for (int i = 0; same && i < lines.Count; i++) same = lines[i] == printed[i];
+            if (same) return;
+            Console.WriteLine("--- frame " + Time.frameCount + " ---");
+            foreach (string l in lines) Console.WriteLine(l);
+            printed = new List<string>(lines);
+        }
+
+        static void Flush()
+        {
+            if (row != null && repaint) lines.Add(row);
+            row = null;
+        }
+
+        // adds the text a control shows (in the Repaint pass, unless GUI.color is transparent)
+        internal static void Show(string text)
+        {
+            if (!repaint || GUI.color.a == 0) return;
+            if (horizontal > 0) row = row == null ? text : row + "  " + text;
+            else lines.Add(text);
+        }
+
+        // a control that takes the name given by SetNextControlName: is it the focused one?
+        internal static bool Focused()
+        {
+            string n = nextName; nextName = null;
+            if (n == null || n != focusName || focusTaken) return false;
+            return focusTaken = true;
+        }
+
+        internal static void Name(string name) { nextName = name; }
+
+        // a text field's text, with the typed text applied once a frame (in the Repaint pass) when it is focused or alone
+        internal static string Field(string text, int max, bool focused)
+        {
+            fields++;
+            if (text == null) text = "";
+            if (repaint && (focused || fieldsBefore == 1))
+            {
+                text += Input.inputString;
+                if (Input.GetKeyDown(KeyCode.Backspace) && text.Length > 0) text = text.Substring(0, text.Length - 1);
+                if (max >= 0 && text.Length > max) text = text.Substring(0, max);
+            }
+            return text;
+        }
+
+        internal static void BeginHorizontal()
+        {
+            if (horizontal++ == 0) { Flush(); x = x0; rowHeight = 0; }
+        }
+
+        internal static void EndHorizontal()
+        {
+            if (horizontal == 0 || --horizontal > 0) return;
+            Flush();
+            x = x0; y += rowHeight; rowHeight = 0;
+        }
+
+        internal static void BeginArea(Rect r)
+        {
+            areas.Push(new Vector3(x0, x, y));
+            x0 = x = r.x; y = r.y;
+        }
+
+        internal static void EndArea()
+        {
+            if (areas.Count == 0) return;
+            Vector3 v = areas.Pop();
+            x0 = v.x; x = v.y; y = v.z;
+        }
+
+        // the next rect of the layout: across in a horizontal group, else down the screen
+        internal static Rect Place(float w, float h, GUILayoutOption[] options)
+        {
+            if (options != null)
+                foreach (GUILayoutOption o in options)
+                {
+                    if (o.kind == GUILayoutOption.Type.Width || (o.kind == GUILayoutOption.Type.MinWidth && w < o.value)) w = o.value;
+                    if (o.kind == GUILayoutOption.Type.Height) h = o.value;
+                }
+            last = new Rect(x, y, w, h);
+            if (horizontal > 0) { x += w; rowHeight = Math.Max(rowHeight, h); }
+            else y += h;
+            return last;
+        }
+
+        internal static Rect Place(GUIContent c, GUIStyle s, GUILayoutOption[] options)
+        {
+            Vector2 v = (s ?? GUIStyle.none).CalcSize(c);
+            return Place(v.x, v.y, options);
+        }
+
+        internal static void Space(float pixels) { if (horizontal > 0) Place(pixels, 0, null); else Place(0, pixels, null); }
+
+        internal static Rect Last => last;
+    }
+
+    public class GUI
+    {
+        public delegate void WindowFunction(int id);
+
+        static GUISkin _skin;
+        public static Color color = new Color(1, 1, 1, 1);
+        public static bool enabled = true;
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+
+        public static GUISkin skin
+        {
+            get { return _skin ?? (_skin = new GUISkin()); }
+            set { _skin = value; }
+        }
+
+        internal static string Text(GUIContent c) => c == null || c.text == null ? "" : c.text;
+
+        internal static void ShowLabel(GUIContent c) { string t = Text(c); if (t.Length > 0) TextScreen.Show(t); }
+        internal static bool ShowButton(GUIContent c)
+        {
+            bool f = TextScreen.Focused();
+            TextScreen.Show(f ? ">[" + Text(c) + "]<" : "[" + Text(c) + "]");
+            return false;
+        }
+        internal static bool ShowToggle(bool value, GUIContent c)
+        {
+            bool f = TextScreen.Focused();
+            string t = Text(c);
+            TextScreen.Show((f ? ">" : "") + (value ? "[x]" : "[ ]") + (t.Length > 0 ? " " + t : ""));
+            return value;
+        }
+        internal static string ShowField(string text, int max, char mask)
+        {
+            bool f = TextScreen.Focused();
+            text = TextScreen.Field(text, max, f);
+            TextScreen.Show((f ? ">{" : "{") + (mask == 0 ? text : new string(mask, text.Length)) + "}");
+            return text;
+        }
+        internal static float ShowSlider(float value)
+        {
+            bool f = TextScreen.Focused();
+            TextScreen.Show((f ? "><" : "<") + value + ">");
+            return value;
+        }
+
+        public static void Label(Rect r, string text) { ShowLabel(new GUIContent(text)); }
+        public static void Label(Rect r, Texture image) { }
+        public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
+        public static void Label(Rect r, Texture image, GUIStyle style) { }
+        public static void Label(Rect r, GUIContent content, GUIStyle style) { ShowLabel(content); }
+
+        public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
+
+        public static bool Button(Rect r, string text) => ShowButton(new GUIContent(text));
+        public static bool Button(Rect r, Texture image) => ShowButton(new GUIContent(image));
+        public static bool Button(Rect r, string text, GUIStyle style) => ShowButton(new GUIContent(text));
+        public static bool Button(Rect r, Texture image, GUIStyle style) => ShowButton(new GUIContent(image));
+        public static bool Button(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
+
+        public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
+
+        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text));
+        public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content);
+
+        public static void DrawTexture(Rect r, Texture image) { }
+        public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect texCoords) { }
+
+        public static Rect Window(int id, Rect r, WindowFunction func, string title)
+        {
+            if (!string.IsNullOrEmpty(title)) TextScreen.Show(title);
+            func(id);
+            return r;
+        }
+        public static void DragWindow() { }
+        public static void FocusWindow(int id) { }
+
+        public static void SetNextControlName(string name) { TextScreen.Name(name); }
+        public static void FocusControl(string name) { TextScreen.focusName = name ?? ""; }
+        public static string GetNameOfFocusedControl() => TextScreen.focusName;
+    }
+
+    public sealed class GUILayoutOption
+    {
+        internal enum Type { Width, Height, MinWidth, ExpandWidth, ExpandHeight }
+        internal Type kind;
+        internal float value;
+        internal GUILayoutOption(Type kind, float value) { this.kind = kind; this.value = value; }
+    }
+
+    public class GUILayout
+    {
+        static void DoLabel(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.label, o); GUI.ShowLabel(c); }
+        static bool DoButton(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.button, o); return GUI.ShowButton(c); }
+        static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.toggle, o); return GUI.ShowToggle(v, c); }
+
+        public static void Label(string text, params GUILayoutOption[] options) { DoLabel(new GUIContent(text), null, options); }
+        public static void Label(Texture image, params GUILayoutOption[] options) { DoLabel(new GUIContent(image), null, options); }
+        public static void Label(GUIContent content, params GUILayoutOption[] options) { DoLabel(content, null, options); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { DoLabel(new GUIContent(text), style, options); }
+        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { DoLabel(new GUIContent(image), style, options); }
+        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { DoLabel(content, style, options); }
+
+        public static bool Button(string text, params GUILayoutOption[] options) => DoButton(new GUIContent(text), null, options);
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => DoButton(new GUIContent(text), style, options);
+        public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) => DoButton(new GUIContent(image), style, options);
+        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => DoButton(content, style, options);
+
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => DoToggle(value, new GUIContent(text), null, options);
+        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => DoToggle(value, new GUIContent(text), style, options);
+        public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) => DoToggle(value, new GUIContent(image), style, options);
+        public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => DoToggle(value, content, style, options);
+
+        public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
+        {
+            TextScreen.Place(new GUIContent(text), GUI.skin.textField, options);
+            return GUI.ShowField(text, maxLength, (char)0);
+        }
+        public static string PasswordField(string password, char maskChar, int maxLength, params GUILayoutOption[] options) =>
+            PasswordField(password, maskChar, maxLength, GUI.skin.textField, options);
+        public static string PasswordField(string password, char maskChar, int maxLength, GUIStyle style, params GUILayoutOption[] options)
+        {
+            TextScreen.Place(new GUIContent(password), style, options);
+            return GUI.ShowField(password, maxLength, maskChar);
+        }
+
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) =>
+            HorizontalSlider(value, leftValue, rightValue, GUI.skin.horizontalSlider, GUI.skin.horizontalSliderThumb, options);
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options)
+        {
+            TextScreen.Place(100, 20, options);
+            return GUI.ShowSlider(value);
+        }
+
+        public static void Space(float pixels) { TextScreen.Space(pixels); }
+        public static void FlexibleSpace() { }
+
+        public static void BeginHorizontal(params GUILayoutOption[] options) { TextScreen.BeginHorizontal(); }
+        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { TextScreen.BeginHorizontal(); }
+        public static void EndHorizontal() { TextScreen.EndHorizontal(); }
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+
+        public static void BeginArea(Rect screenRect) { TextScreen.BeginArea(screenRect); }
+        public static void EndArea() { TextScreen.EndArea(); }
+
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
+
+        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) =>
+            GUI.Window(id, screenRect, func, text);
+
+        public static GUILayoutOption Width(float width) => new GUILayoutOption(GUILayoutOption.Type.Width, width);
+        public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Type.Height, height);
+        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption(GUILayoutOption.Type.MinWidth, minWidth);
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Type.ExpandWidth, expand ? 1 : 0);
+        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Type.ExpandHeight, expand ? 1 : 0);
+    }
+
+    public class GUILayoutUtility
+    {
+        public static Rect GetLastRect() => TextScreen.Last;
+        public static Rect GetRect(float width, float height) => TextScreen.Place(width, height, null);
+        public static Rect GetRect(float width, float height, GUIStyle style) => TextScreen.Place(width, height, null);
+        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => TextScreen.Place(width, height, options);
+    }
+
+    public class GUIUtility
+    {
+        // GUI.matrix holds a scale and an offset (the game sets a scale)
+        public static Vector2 ScreenToGUIPoint(Vector2 p)
+        {
+            Matrix4x4 m = GUI.matrix;
+            return new Vector2((p.x - m.m03) / m.m00, (p.y - m.m13) / m.m11);
+        }
+
+        public static Vector2 GUIToScreenPoint(Vector2 p)
+        {
+            Vector3 v = GUI.matrix.MultiplyPoint3x4(new Vector3(p.x, p.y, 0));
+            return new Vector2(v.x, v.y);
+        }
+    }
+}
