@@ -203,6 +203,8 @@ public partial class Dungeon : MonoBehaviour {
 	public virtual void Awake() {
 		instance = this;
 		applicationIsQuitting = false;
+		serializedComponents.Clear();
+		prewarmProgress = 1;
 		Creature.ResetGlobals();
 		if (!generatedIcons) {
 			GameObject gi = GameObject.Find("/GeneratedIcons");
@@ -252,7 +254,7 @@ public partial class Dungeon : MonoBehaviour {
 	}
 
 	public virtual IEnumerator Start() {
-		if (UI.mode == UIMode.None && !loadingGame) {
+		if (UI.mode == UIMode.Menus && UI.menu == Menu.Main && !loadingGame) {
 			// The game level was started on its own: offer the menus, which load it again properly
 			testNoLoader = true;
 			UI.DoMainMenu();

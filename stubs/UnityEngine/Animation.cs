@@ -7,20 +7,9 @@ namespace UnityEngine
 {
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
     public enum AnimationBlendMode { Blend = 0, Additive = 1 }
 
-    public struct Keyframe
-    {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-    }
-
-    public class AnimationCurve
-    {
-        public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-    }
+    public class AnimationCurve { }
 
     public class AnimationEvent
     {
@@ -47,7 +36,7 @@ namespace UnityEngine
                 stringParameter = e.stringParameter, objectReferenceParameter = e.objectReferenceParameter, messageOptions = e.messageOptions
             });
         }
-        // A curve sets the clip's length to its last key when that is later; null removes the curve.
+        // Sets the curve of one property; null removes it.
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
             string key = relativePath + "|" + type + "|" + propertyName;
@@ -55,7 +44,6 @@ namespace UnityEngine
             if (i >= 0) { curvePaths.RemoveAt(i); curves.RemoveAt(i); }
             if (curve == null) return;
             curvePaths.Add(key); curves.Add(curve);
-            foreach (var k in curve.keys) length = Math.Max(length, k.time);
         }
     }
 

@@ -28,7 +28,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f, panLevel = 1f;
         public bool loop, mute, playOnAwake = true;
-        public int priority = 128;
         public AudioRolloffMode rolloffMode;
         bool playing;
         float start, position, oneShotEnd;   // start: the virtual time at which the clip's position was 0

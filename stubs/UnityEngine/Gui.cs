@@ -63,7 +63,7 @@ namespace UnityEngine
         // adds the text a control shows (in the Repaint pass, unless GUI.color is transparent)
         internal static void Show(string text)
         {
-            if (!repaint || GUI.color.a == 0) return;
+            if (!repaint || GUI.color.a <= 0) return;
             if (horizontal > 0) row = row == null ? text : row + "  " + text;
             else lines.Add(text);
         }

@@ -6,13 +6,11 @@
 //   Host.prefabs[path] = obj             the table Resources.Load reads.
 //   Host.NewAsset(name)                  a new asset (prefab) GameObject: not in the scene, gets no messages, is not
 //                                        found by Find, survives LoadLevel; its children and components are assets too.
-//   Host.AfterUpdate                     event raised each frame after Update and the coroutines, before LateUpdate
-//                                        (where Unity advances animations), for the engine stand-ins that need it.
 //   Host.Run(keyScript, dataDir, level)  loads PlayerPrefs from dataDir, loads the level, runs frames until the key script
 //                                        ("-" = standard input) has ended and 40 more frames ran, or Application.Quit;
 //                                        then saves PlayerPrefs and returns 0.
 // A frame: the virtual clock advances; the key script's next instruction; Start of new behaviours; FixedUpdate; Update;
-// coroutines; AfterUpdate; LateUpdate; the OnGUI passes (key events, Layout, Repaint) on the text screen;
+// coroutines; LateUpdate; the OnGUI passes (key events, Layout, Repaint) on the text screen;
 // WaitForEndOfFrame coroutines; deferred Destroys; pending level loads.
 using System;
 using System.Collections;
@@ -26,7 +24,6 @@ namespace UnityEngine
     {
         public static readonly Dictionary<int, (string name, Action build)> levels = new Dictionary<int, (string name, Action build)>();
         public static readonly Dictionary<string, Object> prefabs = new Dictionary<string, Object>();
-        public static event Action AfterUpdate;
 
         internal static readonly List<Object> all = new List<Object>();              // every Object, in creation order
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -66,7 +63,6 @@ namespace UnityEngine
             Each("FixedUpdate");
             Each("Update");
             Resume(false);
-            AfterUpdate?.Invoke();
             Each("LateUpdate");
             TextScreen.BeginFrame();
             var events = new List<Event>();
@@ -320,14 +316,14 @@ namespace UnityEngine
 
         static bool Core(Type t) => t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Object) || t == typeof(object) || t == null;
 
-        // What Unity serializes: in the game's types, public or [SerializeField] fields, not [NonSerialized] nor readonly;
-        // in the engine's own types (namespace UnityEngine), every field not [NonSerialized]; in both, of a serializable type.
+        // What Unity serializes: public or [SerializeField] fields, not [NonSerialized] nor readonly, of a serializable type;
+        // in the engine's own types (namespace UnityEngine) also the fields behind auto-properties.
         static void CopyFields(object src, object dst, Type type, Dictionary<object, object> map)
         {
             for (var t = type; !Core(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && Serialized(f.FieldType) &&
-                        (t.Namespace == "UnityEngine" || (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))))
+                    if (!f.IsNotSerialized && Serialized(f.FieldType) && ((t.Namespace == "UnityEngine" && f.Name.StartsWith("<")) ||
+                        (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))))
                         f.SetValue(dst, Copy(f.GetValue(src), map));
         }
 

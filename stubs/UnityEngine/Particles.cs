@@ -7,13 +7,13 @@ namespace UnityEngine
     public struct Particle
     {
         public Vector3 position, velocity;
-        public float size, rotation, angularVelocity, energy, startEnergy;
+        public float size, rotation, energy, startEnergy;
         public Color color;
     }
 
     public class ParticleEmitter : Component
     {
-        public bool enabled = true, emit = true, useWorldSpace = true;
+        public bool emit = true;
         public float minSize = 0.1f, maxSize = 0.1f, minEnergy = 3f, maxEnergy = 3f, minEmission = 50f, maxEmission = 50f;
         public Vector3 worldVelocity, localVelocity, rndVelocity;
         List<Particle> live = new List<Particle>();
@@ -36,10 +36,9 @@ namespace UnityEngine
                 Particle p = live[i];
                 p.energy -= deltaTime;
                 p.position += p.velocity * deltaTime;
-                p.rotation += p.angularVelocity * deltaTime;
                 if (p.energy <= 0) live.RemoveAt(i); else live[i] = p;
             }
-            if (emit && enabled)
+            if (emit)
             {
                 carry += (minEmission + maxEmission) * 0.5f * deltaTime;
                 int n = (int)carry; carry -= n;
@@ -60,11 +59,6 @@ namespace UnityEngine
         public int particleCount { get { Sync(); return live.Count; } }
         public void Emit() { Sync(); Add((int)Range(minEmission, maxEmission)); }
         public void Emit(int count) { Sync(); Add(count); }
-        public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color)
-        {
-            Sync();
-            live.Add(new Particle { position = pos, velocity = velocity, size = size, energy = energy, startEnergy = energy, color = color });
-        }
         public void ClearParticles() { live.Clear(); }
     }
 
@@ -101,18 +95,18 @@ namespace UnityEngine
             public Color color;
         }
 
-        public bool enableEmission = true, playOnAwake = true, loop = true;
-        public float emissionRate = 10f, startSize = 1f, startSpeed = 5f, startLifetime = 5f, duration = 5f;
+        public bool enableEmission = true;
+        public float emissionRate = 10f, startSize = 1f, startSpeed = 5f, startLifetime = 5f;
         public Color startColor = Color.white;
         List<Particle> live = new List<Particle>();
-        bool playing, started;
-        float last, playTime, carry;
+        bool playing = true, started;
+        float last, carry;
 
-        // Brings the particles up to the virtual clock (playing starts on first use when playOnAwake is set, as a scene's system would).
+        // Brings the particles up to the virtual clock: they move, age and die; while playing with emission on, new ones come at the rate.
         void Sync()
         {
             float now = Time.time;
-            if (!started) { started = true; playing = playOnAwake; last = now; }
+            if (!started) { started = true; last = now; }
             float dt = now - last;
             last = now;
             if (dt <= 0) return;
@@ -123,10 +117,7 @@ namespace UnityEngine
                 p.position += p.velocity * dt;
                 if (p.lifetime <= 0) live.RemoveAt(i); else live[i] = p;
             }
-            if (!playing) return;
-            playTime += dt;
-            if (!loop && playTime >= duration) { playing = false; return; }
-            if (enableEmission)
+            if (playing && enableEmission)
             {
                 carry += emissionRate * dt;
                 int n = (int)carry; carry -= n;
@@ -143,9 +134,8 @@ namespace UnityEngine
                 });
         }
         public bool isPlaying { get { Sync(); return playing; } }
-        public bool isStopped { get { Sync(); return !playing && live.Count == 0; } }
         public int particleCount { get { Sync(); return live.Count; } }
-        public void Play() { Sync(); if (!playing) { playing = true; playTime = 0; } }
+        public void Play() { Sync(); playing = true; }
         public void Stop() { Sync(); playing = false; }
         public void Clear() { Sync(); live.Clear(); }
         public void Emit(int count) { Sync(); Add(count); }

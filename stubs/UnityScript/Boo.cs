@@ -20,7 +20,7 @@ namespace Boo.Lang
         public T Current { get { return _current; } }
         object IEnumerator.Current { get { return _current; } }
         protected bool Yield(int state, T value) { _state = state; _current = value; return true; }
-        protected bool YieldDefault(int state) { _state = state; _current = default(T); return false; }
+        protected bool YieldDefault(int state) { _state = state; _current = default(T); return true; }
         public virtual void Reset() { throw new NotSupportedException(); }
         public virtual void Dispose() { }
     }

@@ -662,6 +662,11 @@ public partial class Room : MonoBehaviour {
 		ClearFlow();
 		return dir;
 	}
+	// Left and right are always allowed; this Room's flow knows nothing of the player or of dilemmas.
+	public virtual Vector2 FindConnectedRoom(Room other, float x, int maxRooms, bool ignoreDoors, ConnectivityOption options) {
+		return FindConnectedRoom(other, x, maxRooms, ignoreDoors,
+			4 | 8 | (int)(options & (ConnectivityOption.AllowUpward | ConnectivityOption.AllowDownward)));
+	}
 	
 	public virtual void OnEnable() {
 		StartCoroutine(Mapper());
