@@ -95,6 +95,8 @@ public partial class Dungeon {
 			if (r != startRoom && !r.isPassage && !r.IsBuilt()) AddSpecialWalls(r, rnd); // not in the hand-built special rooms
 			r.CalculatePositionInfo();
 		}
+		foreach (MineShaft ms in GetComponentsInChildren<MineShaft>(true))
+			if (ms.lift) gnomishMines.lift = ms.lift.transform; // the one lift of the mines' shaft
 		generated = true;
 		generationProgress = 1;
 	}

@@ -94,10 +94,12 @@ public partial class Dungeon {
 
 	public virtual void Save() {
 		if (!Player.creature) return; // no game before there is a character
+		List<int> ids = SavedGameIds();
 		if (gameId < 0) {
-			List<int> ids = SavedGameIds();
 			gameId = 1;
 			while (ids.Contains(gameId)) gameId++;
+		}
+		if (!ids.Contains(gameId)) {
 			ids.Add(gameId);
 			SetSavedGameIds(ids);
 		}

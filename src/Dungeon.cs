@@ -55,6 +55,7 @@ public partial class Dungeon : MonoBehaviour {
 	public GameObject magicLightPrefab;
 	public GameObject shatteredPotionPrefab;
 	public GameObject genericFrozenDeathPrefab;
+	public GameObject hallucinatedFormPrefab; // a HallucinatedForm: what the player sees the others as while hallucinating
 	public GameObject teleportInVisual;
 	public GameObject teleportOutVisual;
 	public GameObject winObject;

@@ -27,4 +27,17 @@ public class EffectFunctions : MonoBehaviour
 	public virtual void Main()
 	{
 	}
+
+	// The hooks an item's effect object answers (by SendMessage): a kind of effect that does not answer one has no effect then.
+	public virtual void ActivateEffect(EffectInput input)
+	{
+	}
+
+	public virtual void ActivateEquipEffect(EffectInput input)
+	{
+	}
+
+	public virtual void DeactivateEquipEffect(EffectInput input)
+	{
+	}
 }

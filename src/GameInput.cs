@@ -370,6 +370,15 @@ public partial class GameInput
 	if (focus == -1) TryGetFocus();
 	focus = (focus+1)%endfocus;
     }
+    // Takes up the focus from the control the GUI has focused (FocusStyle names them "F"+n), if any.
+    public virtual void TryGetFocus() {
+	string n = GUI.GetNameOfFocusedControl();
+	int f;
+	if (!string.IsNullOrEmpty(n) && n[0] == 'F' && int.TryParse(n.Substring(1), out f)) {
+	    focus = f;
+	    focusChanged = true;
+	}
+    }
     public virtual void FocusPrevious() {
 	focusChanged = true;
 	if (focus == -1) TryGetFocus();

@@ -9,7 +9,7 @@ public class LightningAttack : DirectionalAttack {
   public LightningAttack() {	  
     excludeActivator = true;
   }
-  public override void DoVisual(Vector3[] effectPoints, float destroyDelay) {
+  public virtual void DoVisual(Vector3[] effectPoints, float destroyDelay) {
     GameObject veo = (GameObject)MonoBehaviour.Instantiate(visualEffectPrefab.gameObject, effectPoints[0], Quaternion.identity);
     LineRenderer lr = veo.GetComponent<LineRenderer>();
     lr.SetVertexCount(effectPoints.Length * 2 - 2);
@@ -19,7 +19,7 @@ public class LightningAttack : DirectionalAttack {
     }
     Destroy(veo, destroyDelay);
   }
-  public override IEnumerator ActivateEffect(EffectInput input) {
+  public virtual IEnumerator ActivateEffect(EffectInput input) {
     var debug = Dungeon.instance.debugEffects;
 
     if (justVisualFromItem) {

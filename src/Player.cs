@@ -212,7 +212,7 @@ public partial class Player : MonoBehaviour
 		}
 	}
 
-	public virtual IEnumerator PickUpFull(PickUpMode mode)
+	public virtual IEnumerator PickUp(PickUpMode mode)
 	{
 		UI.messageAnswer = 0;
 		if (!WakeHiders())

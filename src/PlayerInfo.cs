@@ -18,6 +18,7 @@ public class PlayerInfo : MonoBehaviour {
 	public ItemToReceive[] tradeReceiveItems;
 	[System.NonSerialized]
 	public static bool confirmingTrade = false;
+	private Item goldItem, cureItem;
 	
 	[System.NonSerialized]
 	public static PlayerInfo[] all = new PlayerInfo[0];
@@ -276,6 +277,21 @@ public class PlayerInfo : MonoBehaviour {
 		}
 	}
 	
+	// The items a trade offers for gold, and for a potion of cure (UI.AddTradeItems); made when first asked for.
+	public virtual Item goldInstance {
+		get {
+			if (!goldItem) goldItem = Dungeon.ItemTypeNamed("coin", ItemCategory.Coin).CreateUnstoredInstance();
+			return goldItem;
+		}
+	}
+
+	public virtual Item cureInstance {
+		get {
+			if (!cureItem) cureItem = Dungeon.ItemTypeNamed("cure", ItemCategory.Potion).CreateUnstoredInstance();
+			return cureItem;
+		}
+	}
+
 	public virtual void SendOfferItems(PlayerInfo to, ItemToSend[] its) {
 		TextTree tt = new TextTree("WazHackTrade");
 		for (int i = 0; i < its.Length; ++i) {

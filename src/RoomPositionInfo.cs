@@ -40,6 +40,12 @@ public class RoomPositionInfo {
 	[System.NonSerialized]
 	public const int ClosedDoorToRight = 16;
 	
+	// The flags Door sets on the places either side of it: the left place has the closed door to its right, and so on
+	public static class Flag {
+		public const int leftHasDoor = ClosedDoorToRight;
+		public const int rightHasDoor = ClosedDoorToLeft;
+	}
+	
 	public RoomPositionInfo(Room r) {
 		room = r;
 		creatures = new Creature[2];

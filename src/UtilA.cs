@@ -280,6 +280,10 @@ public class Util
 		return Event.current.type == EventType.KeyDown ? (int) char.GetNumericValue(Event.current.character): -1;
 	}
 
+	public static bool GetGUIButtonDown(string name) {
+		return Event.current.type == EventType.KeyDown && Event.current.keyCode != KeyCode.None && Input.GetButtonDown(name);
+	}
+
 	public static bool GetGUIButtonUp(string name) {
 		return Event.current.type == EventType.KeyUp && Event.current.keyCode != KeyCode.None && Input.GetButtonUp(name);
 	}

@@ -18,6 +18,25 @@ public static class UtilCS
 		}
 	}
 
+	// The array with more on its end, as UnityScript's array += gives it
+	public static T[] Add<T>(this T[] a, T item)
+	{
+		return Utility.AddArrays(a, new T[] { item });
+	}
+
+	public static T[] AddArray<T>(this T[] a, params T[] b)
+	{
+		return Utility.AddArrays(a, b);
+	}
+
+	// The elements from index start up to (not including) end
+	public static T[] RangeSubset<T>(this T[] a, int start, int end)
+	{
+		T[] r = new T[end - start];
+		Array.Copy(a, start, r, 0, r.Length);
+		return r;
+	}
+
 	public static T[] ArrayRemoveItem<T>(T[] a, T item)
 	{
 		int i = Array.IndexOf(a, item);

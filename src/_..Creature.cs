@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Pathfinding;
 
 using UnityEngine;
 
@@ -422,6 +421,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
     moveDirection = transform.TransformDirection(Vector3.forward);
     _animation = GetComponentInChildren (typeof(Animation)) as Animation;
     if (_animation) _animation.playAutomatically = false;
+    ProcessAnimations();
     DoCustomizations();
     ExtractRagdollColliders();
     Index();
@@ -467,5 +467,55 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
     if (!result) result = name.StartsWith ("thrust");
     if (!result) result = name.StartsWith ("pound");
     return result;
+  }
+
+  bool animationsProcessed;
+
+  // The clip of the name if the creature's Animation has it, else the fallback
+  private string AnimOr (string name, string fallback) {
+    return _animation[name] != null ? name : fallback;
+  }
+
+  // Picks the clips this creature plays for each state (once), and hangs the footstep and ladder sounds on them
+  public virtual void ProcessAnimations () {
+    if (animationsProcessed || !_animation) return;
+    animationsProcessed = true;
+    idleAnim = AnimOr ("idle", AnimOr ("fly", null));
+    idleTameAnim = AnimOr ("idletame", idleAnim);
+    sleepAnim = AnimOr ("sleep", idleAnim);
+    paralysisAnim = AnimOr ("paralysed", idleAnim);
+    walkAnim = AnimOr ("walk", idleAnim);
+    flyAnim = AnimOr ("fly", idleAnim);
+    jumpAnim = AnimOr ("jump", flyAnim);
+    fallAnim = AnimOr ("falling", jumpAnim);
+    landAnim = AnimOr ("land", jumpAnim);
+    climbUpAnim = AnimOr ("climbup", AnimOr ("climb", walkAnim));
+    climbDownAnim = AnimOr ("climbdown", climbUpAnim);
+    mountAnim = AnimOr ("mount", idleAnim);
+    dieAnim = AnimOr ("die", string.Empty);
+    zapSelfAnim = AnimOr ("zapself", string.Empty);
+    zapCircleAnim = AnimOr ("zapcircle", string.Empty);
+    bowCircleAnim = AnimOr ("bowcircle", string.Empty);
+    if (GetComponentInChildren<CreatureSounds>()) {
+      if (walkAnim != idleAnim) SetupFootStepSounds (walkAnim);
+      if (climbUpAnim != walkAnim) SetupClimbLadderSounds (climbUpAnim);
+      if (climbDownAnim != climbUpAnim) SetupClimbLadderSounds (climbDownAnim);
+    }
+  }
+
+  public virtual string IdleAnim () {
+    ProcessAnimations();
+    if (peace.On() && !string.IsNullOrEmpty (idlePeacefulAnim) && _animation[idlePeacefulAnim] != null) return idlePeacefulAnim;
+    return tame.On() ? idleTameAnim : idleAnim;
+  }
+
+  public virtual string SleepAnim () {
+    ProcessAnimations();
+    return sleepAnim;
+  }
+
+  // Filter: armour worn by some other creature
+  public virtual bool IsOtherCreatureArmour (Item it) {
+    return it.owner && it.owner != this && it.equipped && it.type.IsArmour();
   }
 }

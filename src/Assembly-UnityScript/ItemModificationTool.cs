@@ -8,12 +8,12 @@ public class ItemModificationTool : Item
         return (string[])global::Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(string), base.GetValidInventoryActions(userActionsOnly), new[] { "Apply" });
     }
 
-    public override bool ItemApplicable(Item i)
+    public virtual bool ItemApplicable(Item i)
     {
         return i != this;
     }
 
-    public override bool ApplyTo(Item i)
+    public virtual bool ApplyTo(Item i)
     {
         if (type.enchantStyle == EnchantStyle.Charge)
         {

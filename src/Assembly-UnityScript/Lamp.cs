@@ -4,7 +4,7 @@ using UnityEngine;
 [Serializable]
 public class Lamp : EquipableTool
 {
-    public override bool IsMagic()
+    public virtual bool IsMagic()
     {
         return enchantment == Mathf.Infinity;
     }
@@ -113,7 +113,7 @@ public class Lamp : EquipableTool
         return base.DoAction(action, giveNegativeFeedback);
     }
 
-    public override void DoRub()
+    public virtual void DoRub()
     {
         if (IsMagic())
         {

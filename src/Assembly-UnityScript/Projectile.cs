@@ -34,7 +34,7 @@ public class Projectile : Weapon
         return validActions;
     }
 
-    public override bool FireAt(Vector3 targetLocation)
+    public virtual bool FireAt(Vector3 targetLocation)
     {
         Weapon launcher = owner.FirstEquipped(ItemCategory.Weapon) as Weapon;
         if (launcher && launcher.IsLauncherFor(this))
@@ -78,7 +78,7 @@ public class Projectile : Weapon
         UpdateVisual();
     }
 
-    public override void Update()
+    public virtual void Update()
     {
         if (count != cn)
         {
@@ -87,7 +87,7 @@ public class Projectile : Weapon
         }
     }
 
-    public override void UpdateVisual()
+    public virtual void UpdateVisual()
     {
         int c = count;
         var cstr = "0";

@@ -72,7 +72,7 @@ public class RangedAttack : DirectionalAttack
         return result;
     }
 
-    public override float Range(Item item)
+    public virtual float Range(Item item)
     {
         Weapon weapon = item.owner.FirstEquipped(ItemCategory.Weapon) as Weapon;
         if ((bool)weapon && !weapon.IsLauncherFor(item))

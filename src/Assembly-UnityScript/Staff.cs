@@ -72,7 +72,7 @@ public class Staff : Weapon
         FixCompoundedGem();
     }
 
-    public override void FixCompoundedGem()
+    public virtual void FixCompoundedGem()
     {
         if (compoundedItem)
         {
@@ -97,7 +97,7 @@ public class Staff : Weapon
         return lab;
     }
 
-    public override int Charges()
+    public virtual int Charges()
     {
         return imbuedSpell != null ? (int)Mathf.Floor(mana / imbuedSpell.ManaRequired()) : 0;
     }
@@ -227,7 +227,7 @@ public class Staff : Weapon
         }
     }
 
-    public override void AddMana(float m)
+    public virtual void AddMana(float m)
     {
         mana += m;
         float max = (!compoundedItem ? 1 : compoundedItem.type.maxRecharges == 0 ? 10 : compoundedItem.type.maxRecharges) * imbuedSpell.ManaRequired();

@@ -67,7 +67,7 @@ public class Wand : Weapon
         return base.DoAction(action, giveNegativeFeedback);
     }
 
-    public override void ZapOwner()
+    public virtual void ZapOwner()
     {
         if (!(enchantment <= 0))
         {
@@ -78,7 +78,7 @@ public class Wand : Weapon
         }
     }
 
-    public override void ZapAt(Vector3 towards)
+    public virtual void ZapAt(Vector3 towards)
     {
         if (!(enchantment <= 0))
         {

@@ -18,7 +18,7 @@ public class WritingImplement : Item
         return (string[])global::Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(string), base.GetValidInventoryActions(userActionsOnly), new[] { "Write" });
     }
 
-    public override void WriteOn(Item it, ItemType t = null, Potion ink = null)
+    public virtual void WriteOn(Item it, ItemType t = null, Potion ink = null)
     {
         if (requiresInk)
         {

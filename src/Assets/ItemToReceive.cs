@@ -8,7 +8,7 @@ public class ItemToReceive {
 	
 	public ItemToReceive(Item it, int n)
 	{
-		label = it.Label (count);
+		label = it.Label (n);
 		count = n;
 		type = it.type;
 	}

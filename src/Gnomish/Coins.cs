@@ -13,7 +13,7 @@ public class Coins : Item {
 	
 	AudioSource sound;
 	
-	public override bool Numerous () { return true; }
+	public virtual bool Numerous () { return true; }
 	
 	public override void Awake () {
 		base.Awake();
@@ -62,7 +62,7 @@ public class Coins : Item {
 		}
 	}
 	
-	public override void UpdateVisual () {
+	public virtual void UpdateVisual () {
 		int n = count;
 		n -= falling.particleCount;
 		

@@ -3,8 +3,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Objects;
-using SimpleJSON;
 
 [Serializable]
 public class Equipment : Item {
@@ -295,7 +293,7 @@ public class Equipment : Item {
 		return op.ToArray(typeof(Hit)) as Hit[];
 	}
 	
-	public override Hit[] GetHitsTowards (Vector3 towards, float range, bool bounce) {
+	public virtual Hit[] GetHitsTowards (Vector3 towards, float range, bool bounce) {
 		return GetHitsTowards(owner, transform.position, towards, type.category == ItemCategory.Wand, range, bounce);
 	}
 	public static Hit[] GetHitsTowards (Creature exclude, Vector3 from, Vector3 towards, bool backAdjust, float range, bool bounce) {
@@ -318,7 +316,7 @@ public class Equipment : Item {
 		return ConvertHits(location, 0, moreHits, exclude, exclude, false, nearRoom);
 	}
 	
-	public override Hit[] GetAreaHits(Vector3 location, float radius) {
+	public virtual Hit[] GetAreaHits(Vector3 location, float radius) {
 		return GetAreaHits(location, radius, owner, CurrentRoom());
 	}
 }

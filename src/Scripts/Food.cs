@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using Objects;
-using SimpleJSON;
 
 [Serializable]
 public class Food : Item {
@@ -23,10 +21,10 @@ public class Food : Item {
 		fromItem = t.GetItemType("fromItem");
 	}
 	
-	public override MonsterType FromMonster() {
+	public virtual MonsterType FromMonster() {
 		return fromMonster;
 	}
-	public override void SetFromMonster(MonsterType mt) {
+	public virtual void SetFromMonster(MonsterType mt) {
 		fromMonster = mt;
 		if (mt != null) {
 			transform.localScale = Vector3.one*0.5f*mt.meatSize;
@@ -34,11 +32,11 @@ public class Food : Item {
 				fromItem = Dungeon.ItemTypeNamed(mt.meatItemType, ItemCategory.Food);
 		}
 	}
-	public override void SetFromIngredient(Food f) {
+	public virtual void SetFromIngredient(Food f) {
 		fromMonster = f.fromMonster;
 		fromItem = f.type;
 	}
-	public override void SetFromIngredient(ItemType f) {
+	public virtual void SetFromIngredient(ItemType f) {
 		fromMonster = null;
 		fromItem = f;
 	}
@@ -49,7 +47,7 @@ public class Food : Item {
 			return Vore.Special;
 		return base.VoreType();
 	}
-	public override string CompareLabel() {
+	public virtual string CompareLabel() {
 		string op = fromMonster == null ? "" : "_"+fromMonster.name;
 		return op + (fromItem == null ? type.identifiedName : "_"+fromItem.Label(false, false, true));
 	}
@@ -81,7 +79,7 @@ public class Food : Item {
 			return base.DoAction(action, giveNegativeFeedback);
 		return false;
 	}
-	public override float NutritionalValue() {
+	public virtual float NutritionalValue() {
 		float freshness = Freshness();
 		float nutrition = type.nutrition;
 		if (fromMonster != null) // not factoring in meat type here

@@ -127,7 +127,7 @@ public partial class UI : MonoBehaviour {
 	
 	public virtual IEnumerator AddTradeItems() {
 
-		Inventory inv = Player.inventory;
+		Inventory inv = Player.creature.inventory;
 		
 		inventory = inv;
 		
@@ -167,15 +167,15 @@ public partial class UI : MonoBehaviour {
 			
 			offeritems[c] = new ItemToSend();
 			offeritems[c].item = it;
-			offeritems[c].count = it.combineRepeats? it.itemsMerged : 1;
+			offeritems[c].count = it.type.multiple != 0 ? it.count : 1;
 			
 			c++;
 		}
 		
 		tradeOfferItems = c==offeritems.Length? offeritems : offeritems.RangeSubset(0,c);
-		interactingWithFriend.tradeReceiveItems = newitems;
+		interactingWithFriend.tradeReceiveItems = System.Array.ConvertAll(newitems, n => new ItemToReceive(n.item, n.count));
 		
-		networkCheckTimer = 0;
+		networkPlayerInfo.SendOfferItems(interactingWithFriend, tradeOfferItems);
 	}
 
 	public virtual void ToggleFullScreen() {

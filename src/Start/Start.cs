@@ -5,6 +5,8 @@ public static class Start {
 	public static int Main(string[] args) {
 		string keys = args.Length > 0 ? args[0] : "-";
 		string data = args.Length > 1 ? args[1] : "data";
+		Scenes.AddLevels();
+		Game.Register();
 		return Host.Run(keys, data, Levels.Loader);
 	}
 }

@@ -19,7 +19,7 @@ public partial class UI : UnityEngine.MonoBehaviour
             }
         }
         mode = UIMode.Inventory;
-        inventorySelectionType = SelectionType.Single;
+        inventorySelectionType = string.IsNullOrEmpty(button) ? SelectionType.Single : SelectionType.MultipleWithCounts;
         keyInventoryFocus = -1;
         inventorySort = Item.Compare;
         inv.Sort();
@@ -436,6 +436,184 @@ public partial class UI : UnityEngine.MonoBehaviour
             UnityEngine.GUILayout.Space(((float)(200)));
         UnityEngine.GUILayout.EndHorizontal();
         self_.EndPopup();
+    }
+    // The rows of the inventory popup: an item's index, or -1 - c for the heading of category c.
+    private System.Collections.Generic.List<int> inventoryRows = new System.Collections.Generic.List<int>();
+    private bool InventoryMultiple()
+    {
+        return inventorySelectionType == SelectionType.Multiple || inventorySelectionType == SelectionType.MultipleWithCounts;
+    }
+    private string GetInventoryRowText(int row)
+    {
+        int i = inventoryRows[row];
+        if (i < 0)
+            return Dungeon.inventoryCategoryHeading[-1 - i];
+        Item it = inventory.items[i];
+        if (inventoryLabelCache == null || inventoryLabelCache.Length != inventory.items.Length)
+            inventoryLabelCache = new string[inventory.items.Length];
+        if (inventoryLabelCache[i] == null)
+        {
+            string t = it.Label(it.count, false, true);
+            if ((bool)(UnityEngine.Object)inventoryShop && (inventoryShopMode == ShopMode.Sell || it.shopOwner == inventoryShop))
+                t = t + (t.IndexOf("\n"[0]) >= 0 ? ", " : "\n") + inventoryShop.PriceLabel(it, it.count);
+            inventoryLabelCache[i] = t;
+        }
+        if (!InventoryMultiple() || inventory.flags == null)
+            return inventoryLabelCache[i];
+        int f = inventory.flags[i];
+        return (f == 0 ? "[ ] " : f >= it.count ? "[x] " : "[" + f + "] ") + inventoryLabelCache[i];
+    }
+    private UnityEngine.Texture GetInventoryRowIcon(int row)
+    {
+        int i = inventoryRows[row];
+        if (i >= 0)
+            return inventory.items[i].Icon();
+        if (!enableCategoryOpenClose)
+            return null;
+        return inventoryCategoryClosed[-1 - i] ? categoryClosedIcon : categoryOpenIcon;
+    }
+    // The inventory popup of UIMode.Inventory, as set up by DoInventoryFiltered: a single choice (or a verb menu per item
+    // when inventoryCallBackGetActions is set), ticked choices with counts in inventory.flags, or a plain list.
+    private void PopupInventory(Flickable flick)
+    {
+        Inventory inv = inventory;
+        bool multiple = InventoryMultiple();
+        bool actionMenuOpen = menuActions != null;
+        if (inventoryCategoryClosed == null)
+            inventoryCategoryClosed = new bool[Dungeon.nItemCategory];
+        if (inv.flags == null || inv.flags.Length != inv.items.Length)
+            inv.SetFlags(0);
+        if (selectAll)
+        {
+            selectAll = false;
+            for (int i = 0; i < inv.items.Length; ++i)
+                if (inventoryFilter == null || inventoryFilter(inv.items[i], inventoryFilterArgs))
+                    inv.flags[i] = inv.items[i].count;
+        }
+        bool headings = enableCategoryOpenClose || inventorySort == (System.Comparison<Item>)Item.Compare;
+        inventoryRows.Clear();
+        string lastHeading = null;
+        for (int i = 0; i < inv.items.Length; ++i)
+        {
+            Item it = inv.items[i];
+            if (inventoryFilter != null && !inventoryFilter(it, inventoryFilterArgs))
+                continue;
+            int c = System.Array.IndexOf(Dungeon.inventoryCategoryHeading, Dungeon.inventoryCategoryHeading[(int)it.type.category]);
+            if (headings && Dungeon.inventoryCategoryHeading[c] != lastHeading)
+            {
+                lastHeading = Dungeon.inventoryCategoryHeading[c];
+                inventoryRows.Add(-1 - c);
+            }
+            if (!enableCategoryOpenClose || !inventoryCategoryClosed[c])
+                inventoryRows.Add(i);
+        }
+        UnityEngine.Rect popup = mobile ? popupAreaMobileInventory : popupArea;
+        BeginPopup(inventoryTitle, popup, MenuAlign.Bottom);
+        if (!string.IsNullOrEmpty(messageText))
+            UnityEngine.GUILayout.Label(messageText, "Message");
+        flick.Begin();
+        int g = DrawIconList(flick, inventorySelectionType == SelectionType.None ? SelectionType.None : SelectionType.Single, inventoryRows.Count, GetInventoryRowText, GetInventoryRowIcon, multiple ? itemMenuToggleStyle : itemMenuButtonSingleStyle);
+        flick.End();
+        if (inv.flags == null)
+        {
+            // an item's verb was chosen in ActionPopup, which closes the popup
+            EndPopup();
+            return;
+        }
+        bool done = false;
+        if (g >= 0 && inventoryRows[g] < 0)
+        {
+            inventoryCategoryClosed[-1 - inventoryRows[g]] = !inventoryCategoryClosed[-1 - inventoryRows[g]];
+        }
+        else if (g >= 0)
+        {
+            int i = inventoryRows[g];
+            Item it = inv.items[i];
+            if (multiple)
+                inv.flags[i] = inv.flags[i] == 0 ? it.count : 0;
+            else if (inventoryCallBackGetActions != null)
+            {
+                string[] actions = inventoryCallBackGetActions(it);
+                if (actions != null && actions.Length > 0)
+                {
+                    menuActionItem = it;
+                    menuActionIndex = g;
+                    menuActions = actions;
+                    menuActionKeyFocus = keyInventoryFocus >= 0 ? 0 : -1;
+                }
+            }
+            else
+            {
+                inventorySelectedItem = it;
+                messageAnswer = 1;
+                done = true;
+            }
+        }
+        // Counts: left and right on the focused item
+        if (inventorySelectionType == SelectionType.MultipleWithCounts && !actionMenuOpen && keyInventoryFocus >= 0 && keyInventoryFocus < inventoryRows.Count && inventoryRows[keyInventoryFocus] >= 0 && UnityEngine.Event.current.type == UnityEngine.EventType.Repaint)
+        {
+            int i = inventoryRows[keyInventoryFocus];
+            int adjh = input.GetAxisHStepped();
+            if (adjh != 0)
+                inv.flags[i] = UnityEngine.Mathf.Clamp(inv.flags[i] + adjh, 0, inv.items[i].count);
+        }
+        bool any = false;
+        for (int i = 0; i < inv.flags.Length; ++i)
+            if (inv.flags[i] != 0)
+                any = true;
+        if ((bool)(UnityEngine.Object)inventoryShop && multiple && (inventoryShopMode == ShopMode.Buy || inventoryShopMode == ShopMode.Sell))
+            UnityEngine.GUILayout.Label("Total: " + inventoryShop.Price(inv) + " coins", labelCenterStyle);
+        UnityEngine.GUILayout.BeginHorizontal();
+        if (!string.IsNullOrEmpty(inventoryCancelButton) && (UnityEngine.GUILayout.Button(inventoryCancelButton) || !actionMenuOpen && (Util.GetGUIButtonDown("Cancel") || input.back.DownEvent())))
+        {
+            Sound.UIcancel.PlayUI();
+            inventorySelectedItem = null;
+            messageAnswer = 0;
+            inv.ClearFlags();
+            done = true;
+        }
+        if (!done && multiple)
+        {
+            if (UnityEngine.GUILayout.Button("All") || input.selectAll.DownEvent())
+            {
+                for (int r = 0; r < inventoryRows.Count; ++r)
+                    if (inventoryRows[r] >= 0)
+                        inv.flags[inventoryRows[r]] = any ? 0 : inv.items[inventoryRows[r]].count;
+                any = !any;
+            }
+            if (UnityEngine.GUILayout.Button("Weight") || input.sortWeight.DownEvent())
+            {
+                ConfirmTutorial("sortbyweight");
+                SortInventory(ByWeight);
+                any = false;
+            }
+        }
+        if (!done && !string.IsNullOrEmpty(inventoryButton))
+        {
+            UnityEngine.GUI.enabled = !multiple || any || inventoryAllowNotAny;
+            if (UnityEngine.GUILayout.Button(inventoryButton) || UnityEngine.GUI.enabled && Util.GetGUIButtonDown("Confirm"))
+            {
+                Sound.UIconfirm.PlayUI();
+                if (!multiple)
+                    inventorySelectedItem = null;
+                messageAnswer = 1;
+                done = true;
+            }
+            UnityEngine.GUI.enabled = true;
+        }
+        else if (!done && inventorySelectionType == SelectionType.None && Util.GetGUIButtonDown("Confirm"))
+        {
+            messageAnswer = 0;
+            done = true;
+        }
+        UnityEngine.GUILayout.EndHorizontal();
+        EndPopup();
+        if (done)
+        {
+            menuActions = null;
+            actionItemRect.width = ((float)(0));
+            StartCoroutine(EndMode());
+        }
     }
     public virtual void ActionPopup(int windowID)
     {

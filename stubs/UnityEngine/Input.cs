@@ -17,6 +17,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => key != KeyCode.None && key == up;
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
+        public static bool GetButtonDown(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
         public static bool GetMouseButton(int button) => false;

@@ -47,7 +47,7 @@ public class Cancel : MonoBehaviour {
 		EnchantStyle style = it.type.enchantStyle;
 		if (style == EnchantStyle.Bonus) {
 			if (it.enchantment != 0) {
-				it.ChangeEnchantments(-it.enchantment, 0, 0);
+				it.ChangeEnchantments((int)-it.enchantment, 0, 0);
 				printMessage = printMessage || it.enchantmentKnown;
 			}
 		} else if (style == EnchantStyle.Charge || style == EnchantStyle.EquipTime) {

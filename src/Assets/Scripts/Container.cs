@@ -57,7 +57,7 @@ public class Container : Item {
     }
   }
     
-  public override bool ItemNotEquippedAndNotContainer(Item it) { return !it.equipped && it != this; }
+  public virtual bool ItemNotEquippedAndNotContainer(Item it) { return !it.equipped && it != this; }
   public override int ScoreValue() {
     int n = base.ScoreValue();
     foreach (Item it in inventory.items) n += it.ScoreValue();
@@ -78,9 +78,9 @@ public class Container : Item {
     if(lockRenderer) UnmanageRenderer(lockRenderer);
   }
 
-  public override void Add(Item it) { inventory.Add(it); }
+  public virtual void Add(Item it) { inventory.Add(it); }
     
-  public override void DestroyContents() { while(inventory.items.Length > 0) inventory.items[0].UseUp(); }
+  public virtual void DestroyContents() { while(inventory.items.Length > 0) inventory.items[0].UseUp(); }
   public override String[] GetValidInventoryActions(bool userActionsOnly) {
     string[] a = base.GetValidInventoryActions(userActionsOnly);
         
@@ -200,7 +200,7 @@ public class Container : Item {
     } else return base.DoAction(action, giveNegativeFeedback);
   }
 
-  public override void SetLocked(bool on) {
+  public virtual void SetLocked(bool on) {
     if(lockBroken && on) return;
     locked = on;
     if(lockRenderer) lockRenderer.enabled = locked;
@@ -219,7 +219,7 @@ public class Container : Item {
   }
     
   // Special methods
-  public override void GoMonster() {
+  public virtual void GoMonster() {
     Vector3 p = transform.position;
     Quaternion rot = transform.rotation;
     UseUp();
@@ -228,15 +228,15 @@ public class Container : Item {
     if(mon) mon.transform.rotation = rot;
   }
     
-  public override ItemType GoldType(Item it) {
+  public virtual ItemType GoldType(Item it) {
     ItemType ty = Dungeon.ItemTypeNamed("gold " + it.type.Label(true, false, false), Player.creature.rnd);
     if(ty == null && it.type.category == ItemCategory.Potion) ty = Dungeon.ItemTypeNamed("golden potion", Player.creature.rnd);
     if(ty == null && it.type.category == ItemCategory.Spellbook) ty = Dungeon.ItemTypeNamed("gold spellbook", Player.creature.rnd);
     return ty;
   }
     
-  public override bool IsMidasBag() { return type.identifiedName == "midas bag"; }
-  public override void ProcessIfMidasBag() {
+  public virtual bool IsMidasBag() { return type.identifiedName == "midas bag"; }
+  public virtual void ProcessIfMidasBag() {
     if(!IsMidasBag()) return;
     int total = 0;
     int coins = 0;

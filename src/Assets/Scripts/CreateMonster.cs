@@ -24,7 +24,7 @@ public class CreateMonster : EffectFunctions {
 	}
 
 	public override void ActivateEffect (EffectInput input) {
-		lastCreated = null;
+		this.lastCreated = null;
 		int created = 0;
 		Creature lastCreated = null;
 		int count = input.activator.rnd.Dice(countDice);

@@ -625,4 +625,109 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		if (string.IsNullOrEmpty(zapSelfAnim)) return;
 		_animation.CrossFade(zapSelfAnim);
 	}
+
+	// Takes an attack from attacker, made with weapon (shot from launcher; any of them may be null): blows may miss,
+	// the attack's form may be resisted; then the damage and the attack's effect, and the passive attacks strike back.
+	// True if it hit.
+	public virtual bool BeAttacked(Attack attack, Creature attacker, Item weapon, Item launcher) {
+		if (IsDead()) return false;
+		RandomStream r = attacker ? attacker.rnd : rnd;
+		bool blow = attack.type == AttackType.Weapon || attack.type == AttackType.Bodily;
+		bool seen = Player.CanSee(this) || (attacker && Player.CanSee(attacker));
+		if (attacker && attacker != this) {
+			sleep.Set(false);
+			alert.Set(true);
+			if (attacker.IsPlayer()) GetAngry();
+			if (!IsPlayer() && !targetCreature && WillAttack(attacker)) targetCreature = attacker;
+		}
+		if (attack.type == AttackType.Gaze && attacker && (blindness.On() || !CanSee(attacker))) return false;
+		
+		if (attacker && blow) {
+			float toHitRoll = 1 + attacker.xpLevel + attacker.toHit.Value() + attacker.BurdenToHitBonus()
+				+ 10 - armour.Value() - protection.Total_Protection();
+			if (sleep.On() || paralysis.On() || frozen.On()) toHitRoll += 4;
+			if (!string.IsNullOrEmpty(attack.toHitBonus)) toHitRoll += r.Dice(attack.toHitBonus);
+			if (weapon) {
+				toHitRoll += weapon.NetEnchantment();
+				if (weapon.type.category == ItemCategory.Weapon) toHitRoll += attacker.SkillToHitWith(weapon.type);
+			}
+			if (launcher) toHitRoll += launcher.NetEnchantment();
+			if (toHitRoll <= r.d(20)) {
+				if (seen) UI.DoQuickMessage(attacker.I("miss(es)") + " " + Me());
+				if (IsPlayer()) Player.Interrupt("the attack");
+				return false;
+			}
+		}
+
+		bool resisted = false;
+		if (attack.form == AttackForm.Magic)
+			resisted = TryResistMagic(weapon, attacker);
+		else if (attack.form != AttackForm.Physical && attack.form != AttackForm.Irresistable && TryResist(attack.form)) {
+			resisted = true;
+			string resist = attackFormResistanceDescription[(int)attack.form];
+			if (seen && resist != null) UI.DoQuickMessage(I() + " " + PluralVerb(resist));
+		}
+
+		bool byPlayer = attacker && attacker.IsPlayer();
+		string name = string.IsNullOrEmpty(attack.name) ? "hit" : attack.name;
+		string verb = Util.Plural(name, !byPlayer);
+		if (seen) {
+			string what = verb.IndexOf("%you") >= 0 ? verb.Replace("%you", Me())
+				: verb.IndexOf("%nyou") >= 0 ? verb.Replace("%nyou", string.Empty) : verb + " " + Me();
+			UI.DoQuickMessage((attacker ? attacker.I() : weapon ? weapon.LabelThe() : "something") + " " + what);
+		}
+
+		int damage = 0;
+		string dice = !string.IsNullOrEmpty(attack.damageDiceVsLarge) && monsterType.xSize * monsterType.ySize * monsterType.zSize > 1.5f
+			? attack.damageDiceVsLarge : attack.damageDice;
+		if (!resisted && !string.IsNullOrEmpty(dice)) {
+			damage = r.Dice(dice);
+			if (attacker && blow) {
+				damage += (int)attacker.damageBonus.Value();
+				if (weapon) {
+					damage += weapon.NetEnchantment();
+					if (weapon.type.category == ItemCategory.Weapon) damage += attacker.SkillDamageWith(weapon.type);
+				}
+				if (damage < 1) damage = 1;
+			}
+			if (System.Array.IndexOf(monsterType.weaknesses, attack.form) >= 0) damage *= 2;
+		}
+		if (byPlayer && blow && weapon && weapon.type.category == ItemCategory.Weapon) Player.ExerciseSkill(weapon.type);
+		if (damage > 0) {
+			string noun = Util.Plural(name, false).Split(' ')[0];
+			string cause = attacker ? "a " + noun + " from " + attacker.LabelKiller() : weapon ? weapon.LabelA() : "a " + noun;
+			Vector3 killforce = attacker ? (transform.position - attacker.transform.position).normalized * 2 : Vector3.zero;
+			LoseHP(damage, cause, attacker, killforce);
+		}
+
+		if (attack.effect && !resisted && IsAlive() && (attack.effectRate >= 1 || r.NextDouble() < attack.effectRate))
+			attack.effect.SendMessage("ActivateEffect", weapon ? new EffectInput(attacker, string.Empty, this, weapon)
+				: new EffectInput(attacker, string.Empty, this), SendMessageOptions.DontRequireReceiver);
+
+		// Passive attacks answer blows, but not other passive attacks
+		if (attacker && attacker != this && blow && System.Array.IndexOf(attacker.monsterType.passiveAttacks, attack) < 0)
+			foreach (Attack passive in monsterType.passiveAttacks)
+				if (attacker.IsAlive()) attacker.BeAttacked(passive, this, null, null);
+		return true;
+	}
+
+	// The attack clips have variants against foes well above or below ("Up", "Down"); DoAttack falls back to the plain clip
+	public virtual string AttackDirSuffix(Creature target) {
+		if (!target) return string.Empty;
+		float dy = target.HotSpot().y - HotSpot().y;
+		if (dy > monsterType.ySize * 0.5f) return "Up";
+		if (dy < -monsterType.ySize * 0.5f) return "Down";
+		return string.Empty;
+	}
+
+	// Where an aim from "from" at target really goes: stunned anywhere, confused now and then anywhere
+	public virtual Vector3 MaybeConfusedTarget(Vector3 target, Vector3 from) {
+		if (stun.Off() && (confusion.Off() || rnd.Next(5) != 0)) return target;
+		return from + Quaternion.AngleAxis(rnd.Next(360), Vector3.forward) * (target - from);
+	}
+
+	// Whether the attack under way is made with the item and strikes within window seconds of now
+	public virtual bool IsAttackingWith(Item item, float window) {
+		return attacking && (attackItem == item || attackLauncher == item) && Mathf.Abs(attackTimeRemaining - attackTimePoint) <= window;
+	}
 }

@@ -244,7 +244,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
                     AddToInventory(meat);
                 }
             }
-            StartCoroutine(Ragdollize(killforce));
+            StartCoroutine(DeathEffects(killforce));
             CleanUpExcessiveNearbyRagdolls ();
             if(tame.On()){
                 bool cansee = Player.CanSee(this);
@@ -264,7 +264,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
                     yield break;
                 }
             }
-            StartCoroutine( Ragdollize(killforce) );
+            StartCoroutine( DeathEffects(killforce) );
             Player.GameOver(cause);
         }
     }
@@ -311,7 +311,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
         hp -= loss;
         hitJiggle = 1f + 4f*loss/((float) hpMax);
         if(IsPlayer()){
-            AudioClip[] ra = (sex != Sex.Female)? Sound.malePlayerHit : Sound.femalePlayerHit;
+            SoundInfo[] ra = (sex != Sex.Female)? Sound.malePlayerHit : Sound.femalePlayerHit;
             int n = 2;
             if(loss < hp/7) n = 0;
             else if(loss < hp/4 || (hp > 0 && hpMax < 30)) n = 1;
@@ -352,6 +352,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
             return diff.magnitude;
         }
     }
+    public virtual int ByDistance(Creature a, Creature b) { return DistanceTo(a).CompareTo(DistanceTo(b)); } // nearest to me first
     public virtual float DistanceTo(Item item) {
         if(item.owner) return DistanceTo(item.owner);
         return DistanceTo(item.transform.position, 0f, 0f, Mathf.Infinity); 

@@ -29,8 +29,8 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		specialWallTriggerState = t.GetInt("specialWallTriggerState", -1);
 
 		characterName = t.Get("characterName");
-		sex = (Creature.Sex)t.GetInt("sex", 0);
-		alignment = (Creature.Alignment)t.GetInt("alignment");
+		sex = (Sex)t.GetInt("sex", 0);
+		alignment = (Alignment)t.GetInt("alignment");
 		tags = t.GetCommaList("tags");
 
 		levitationStoppable = t.GetBoolean("levitationStoppable");
@@ -78,7 +78,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		if (hp <= 0)
 		{
 			ProcessAnimations();
-			StartCoroutine_Auto(Ragdollize(Vector3.zero));
+			StartCoroutine_Auto(DeathEffects(Vector3.zero));
 			if (ragdollInfo!=null)
 			{
 				spellTree = t.Subtree("rigidbodies");
@@ -459,6 +459,39 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		inventory.Add(item);
 		item.owner = this;
 		item.SetShopForm(false);
+	}
+	
+	// The creature's equipment slots as its monster type lists them, each with the body part (found by name once per
+	// monster type) that shows what is equipped there, and that part's own mesh and materials for when nothing is.
+	public virtual void GenerateEquipmentSlots()
+	{
+		EquipmentSlot[] slots = monsterType.equipmentSlots;
+		equipmentSlots = new Item[slots.Length];
+		equipmentSlotTransform = new Transform[slots.Length];
+		equipmentSlotSMR = new SkinnedMeshRenderer[slots.Length];
+		equipmentSlotMesh = new Mesh[slots.Length];
+		equipmentSlotMaterial0 = new Material[slots.Length];
+		equipmentSlotMaterial1 = new Material[slots.Length];
+		for (int i = 0; i < slots.Length; i++)
+		{
+			if (!monsterType.transformPathsCalculated)
+			{
+				Transform found = string.IsNullOrEmpty(slots[i].bodyPart) ? null : Util.FindRecursively(transform, slots[i].bodyPart);
+				slots[i].transformPath = found ? Util.TransformPath(transform, found) : string.Empty;
+			}
+			Transform t = string.IsNullOrEmpty(slots[i].transformPath) ? null : transform.Find(slots[i].transformPath);
+			equipmentSlotTransform[i] = t;
+			SkinnedMeshRenderer smr = t ? t.GetComponent<SkinnedMeshRenderer>() : null;
+			equipmentSlotSMR[i] = smr;
+			if (smr)
+			{
+				equipmentSlotMesh[i] = smr.enabled ? smr.sharedMesh : null;
+				Material[] mats = smr.sharedMaterials;
+				equipmentSlotMaterial0[i] = mats.Length > 0 ? mats[0] : null;
+				equipmentSlotMaterial1[i] = mats.Length > 1 ? mats[1] : null;
+			}
+		}
+		monsterType.transformPathsCalculated = true;
 	}
 	
 	public virtual int FindEquipmentIndex(Item item)

@@ -1,6 +1,5 @@
 using Boo.Lang;
 using System;
-using DataStructures;
 using UnityEngine;
 
 [System.Serializable]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using DataStructures;
 using Boo.Lang;
 
 [System.Serializable]
@@ -121,11 +120,11 @@ public class Mushroom : Food {
 		}
 	}
 	
-	public override bool IsBlue() {
+	public virtual bool IsBlue() {
 		return type.identifiedName[0] == "b"[0];
 	}
 	
-	public override bool IsNearbyUnspawnedMushroom(Item i) {
+	public virtual bool IsNearbyUnspawnedMushroom(Item i) {
 		if (i.type.category != ItemCategory.Food) {
 			return false;
 		}

@@ -383,6 +383,15 @@ public partial class Player : MonoBehaviour {
         }
     }
     
+    // Throw's short list: potions, hand weapons other than launchers, and projectiles the wielded launcher fires.
+    public static bool ItemCommonlyThrown (Item it) {
+        if (it.IsProjectile()) {
+            Weapon launcher = it.owner ? it.owner.FirstEquipped(ItemCategory.Weapon) as Weapon : null;
+            return launcher && launcher.IsLauncherFor(it);
+        }
+        return it.type.category == ItemCategory.Potion || it.type.category == ItemCategory.Weapon && !it.IsLauncher();
+    }
+
     public IEnumerator ThrowAny () {
         UnityEngine.YieldInstruction dlg = UI.DoInventorySelectOneFilteredExtraButton(
             Player.creature.inventory,

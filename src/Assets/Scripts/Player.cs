@@ -319,7 +319,7 @@ public partial class Player : MonoBehaviour {
 			}
 			else if (UI.input.thro.Down()) {
 			    UI.input.thro.ClearEvents();
-				StartCoroutine(ThrowSomething());
+				StartCoroutine(ThrowAny());
 			}
 			else if (UI.input.castSpell.Down()) {
 			    UI.input.castSpell.ClearEvents();
@@ -370,7 +370,7 @@ public partial class Player : MonoBehaviour {
 						else if (!creature.attacking) newAttack = creature.NextAttack(enemyAhead, enemyAttackButtons);
 					if (!quickAttackTute && enemyAhead && newAttack != null && creature.controlAttackItem && creature.controlAttackItem.type.category == ItemCategory.Weapon) {
 						quickAttackTute = true;
-						if (SkillWith(creature.controlAttackItem.type) < 2) UI.GiveTutorial("wizattack", "You are totally unskilled at attacking with " + creature.controlAttackItem.LabelYour() + ". Be careful while you \"practice\".");
+						if (SkillWith(creature.controlAttackItem.type) < SkillLevel.Basic) UI.GiveTutorial("wizattack", "You are totally unskilled at attacking with " + creature.controlAttackItem.LabelYour() + ". Be careful while you \"practice\".");
 					}
 					if (!quickPassiveTute && enemyAhead && enemyAhead.monsterType.passiveAttacks.Length != 0 && newAttack == null) {
 						quickPassiveTute = true;

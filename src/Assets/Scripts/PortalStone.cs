@@ -124,7 +124,7 @@ public class PortalStone : Item
 		StopPortal();
 	}
 
-	public override bool IsActive()
+	public virtual bool IsActive()
 	{
 		return activated;
 	}

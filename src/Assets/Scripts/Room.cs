@@ -120,6 +120,7 @@ public partial class Room : MonoBehaviour {
 		}
 	}
 	
+	public virtual bool IsLit() { return visibility == Visibility.Light; }
 	public virtual bool HasLight() {
 		return 
 			lighting == RoomLighting.Original ||
@@ -283,6 +284,11 @@ public partial class Room : MonoBehaviour {
 	
 	public virtual Room PathLeft() { return roomLeft; }
 	public virtual Room PathRight() { return roomRight; }
+	public virtual bool HasPathLeft() { return roomLeft; }
+	public virtual bool HasPathRight() { return roomRight; }
+	// A path that light and walkers go through: no closed door in the way
+	public virtual bool HasOpenPathLeft() { return roomLeft && (!doorLeft || doorLeft.isOpen); }
+	public virtual bool HasOpenPathRight() { return roomRight && (!doorRight || doorRight.isOpen); }
 
 	public virtual bool IsDeadEnd() { return TotalExits() <= 1; }
 	public virtual int TotalExits() {

@@ -160,7 +160,7 @@ public class TrainController : SpecialWalls {
 		}
 	}
 	
-	public override void Update() {
+	public virtual void Update() {
 		if(!Player.creature) return;
 		double playerDt = Player.creature.time - time;
 		if (playerDt > 0) {
@@ -168,7 +168,7 @@ public class TrainController : SpecialWalls {
 		}
 	}
 	
-	public override void Advance(float dt) {
+	public virtual void Advance(float dt) {
 		if(!Player.creature) return;
 		if(!leftTunnel) return;
 		

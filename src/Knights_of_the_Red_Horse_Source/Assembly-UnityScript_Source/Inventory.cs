@@ -260,12 +260,12 @@ public class Inventory {
 	}
 
 	public virtual void AppendToTemporary(Inventory other) {
-		((items = (Item[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Item), items, other.items)));
+		items = (Item[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Item), items, other.items);
 		flags = null;
 	}
 
 	public virtual void AppendToTemporary(Item i) {
-		((items = (Item[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Item), items, new Item[] { i })));
+		items = (Item[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Item), items, new Item[] { i });
 		flags = null;
 	}
 

@@ -105,7 +105,7 @@ public class IdentifyEffectCause : EffectFunctions
         if (onUse) DoIt(input);
     }
 
-    public override void DoIt(EffectInput input)
+    public virtual void DoIt(EffectInput input)
     {
         if (input.target && Player.CanSee(input.target) || (!input.target && Player.CanSee(input.activator)))
         {

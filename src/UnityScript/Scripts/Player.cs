@@ -24,7 +24,7 @@ public partial class Player : MonoBehaviour {
 
 	public virtual void StartApplyToolToItem (ItemModificationTool tool)
 	{
-		StartCoroutine_Auto (ApplyToolToItem (tool));
+		StartCoroutine_Auto (ApplyKit (tool));
 	}
 
 	public static void StartReadingSpellbook (Spellbook sb)

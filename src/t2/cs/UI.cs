@@ -132,6 +132,7 @@ public partial class UI : MonoBehaviour
     public Color popupContentColorLoaderMain = Color.white;
     public string popupContent;
     public int minimumTradeColumnWidth = 300;
+    public bool allowGold; // trades may offer gold (and a potion of cure)
     public GUIStyle popupButtonStyle;
     public Vector2 actionMenuOffset = Vector2.zero;
 
@@ -155,6 +156,7 @@ public partial class UI : MonoBehaviour
     public Texture keyFocusMarker;
     public Texture voteMarker;
     public Texture2D wazIcon;
+    public Texture miterenIcon;
     public Texture2D payPal;
     public Texture2D downloadIcon;
 

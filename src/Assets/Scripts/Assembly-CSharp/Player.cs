@@ -347,8 +347,8 @@ public partial class Player : MonoBehaviour
 			time += num;
 			if (time > creature.time)
 			{
-				creature.Proceed(time - creature.time);
-				time = creature.time;
+				creature.Proceed((float)(time - creature.time));
+				time = (float)creature.time;
 			}
 			else
 			{
@@ -564,7 +564,7 @@ public partial class Player : MonoBehaviour
 
 	public static IEnumerator DoFountain(FountainWall f)
 	{
-		return instance.DoFountainInteraction(f);
+		return instance.EatFountain(f);
 	}
 
 	public static void DoLift(LiftControl lc)

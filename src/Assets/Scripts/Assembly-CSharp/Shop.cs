@@ -219,6 +219,17 @@ public class Shop : SpecialWalls
 		};
 	}
 
+	public virtual bool ShopKeeperAlive()
+	{
+		return (bool)(UnityEngine.Object)shopKeeper && shopKeeper.IsAlive();
+	}
+
+	// Alive and in the shop's room, minding the shop
+	public virtual bool ShopKeeperPresent()
+	{
+		return ShopKeeperAlive() && shopKeeper.CurrentRoom() == room;
+	}
+
 	public override Color MapColor()
 	{
 		if ((bool)(UnityEngine.Object)shopKeeper)
@@ -469,7 +480,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override IEnumerator ProvideService(ShopService ss)
+	public virtual IEnumerator ProvideService(ShopService ss)
 	{
 		ShopServiceInfo.currentShop = this;
 		ShopServiceInfo service = allServices[(int)ss];
@@ -674,7 +685,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override IEnumerator DoServices()
+	public virtual IEnumerator DoServices()
 	{
 		ShopServiceInfo.currentShop = this;
 		string[] ans = new string[0];
@@ -698,7 +709,7 @@ public class Shop : SpecialWalls
 		StartCoroutine_Auto(ProvideService(services[UI.messageAnswer]));
 	}
 
-	public override void Update()
+	public virtual void Update()
 	{
 		if ((bool)(UnityEngine.Object)shopKeeper && shopKeeper.IsAlive() && shopKeeper.peace.Off() && !shopKeeperInHall && shopKeeper.transform.position.z > 2f)
 		{
@@ -840,7 +851,7 @@ public class Shop : SpecialWalls
 		chest.SetActive(true);
 	}
 
-	public override void AddToStock(Item it)
+	public virtual void AddToStock(Item it)
 	{
 		ItemType type = it.type;
 		ItemCategory category = type.category;
@@ -893,7 +904,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override void OnDisable()
+	public virtual void OnDisable()
 	{
 		if (sneakyTheft)
 		{
@@ -991,7 +1002,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override void Steal(Item[] items)
+	public virtual void Steal(Item[] items)
 	{
 		int num = Price(items);
 		Item[] array = items;
@@ -1024,7 +1035,7 @@ public class Shop : SpecialWalls
 		return Player.DoShop(this);
 	}
 
-	public override float CustomerFavourAdjustment()
+	public virtual float CustomerFavourAdjustment()
 	{
 		float value = Player.creature.CHA.Value();
 		if (customerStatus == CustomerStatus.Bad)
@@ -1043,7 +1054,7 @@ public class Shop : SpecialWalls
 		return num;
 	}
 
-	public override int Price(Item it)
+	public virtual int Price(Item it)
 	{
 		int num = it.ShopCost();
 		int result;
@@ -1076,7 +1087,7 @@ public class Shop : SpecialWalls
 		return result;
 	}
 
-	public override int Price(Item[] items)
+	public virtual int Price(Item[] items)
 	{
 		int num = 0;
 		Item[] array = items;
@@ -1090,7 +1101,7 @@ public class Shop : SpecialWalls
 		return num;
 	}
 
-	public override int Price(Inventory inv)
+	public virtual int Price(Inventory inv)
 	{
 		int num = 0;
 		for (int i = 0; i < inv.items.Length; i++)
@@ -1108,7 +1119,7 @@ public class Shop : SpecialWalls
 		return num;
 	}
 
-	public override string PriceLabel(Item it, int n)
+	public virtual string PriceLabel(Item it, int n)
 	{
 		if (it == chest)
 		{
@@ -1122,17 +1133,17 @@ public class Shop : SpecialWalls
 		return "" + Price(it) + ((n <= 1 && it.count <= 1) ? " coins" : " coins each");
 	}
 
-	public override bool OwnsItem(Item it)
+	public virtual bool OwnsItem(Item it)
 	{
 		return ShopKeeperAlive() && it.shopOwner == this;
 	}
 
-	public override bool OwnsItemNotChest(Item it)
+	public virtual bool OwnsItemNotChest(Item it)
 	{
 		return it != chest && ShopKeeperAlive() && it.shopOwner == this;
 	}
 
-	public override bool NotOwnsItem(Item it)
+	public virtual bool NotOwnsItem(Item it)
 	{
 		if (!ShopKeeperAlive() || it.shopOwner != this)
 		{
@@ -1141,7 +1152,7 @@ public class Shop : SpecialWalls
 		return false;
 	}
 
-	public override Item[] GetOwned(Inventory inv)
+	public virtual Item[] GetOwned(Inventory inv)
 	{
 		Item[] array = new Item[0];
 		Item[] items = inv.items;
@@ -1163,7 +1174,7 @@ public class Shop : SpecialWalls
 		return array;
 	}
 
-	public override bool CanIdentify(Item it)
+	public virtual bool CanIdentify(Item it)
 	{
 		if (Array.IndexOf(sell, it.type.category) < 0)
 		{
@@ -1176,7 +1187,7 @@ public class Shop : SpecialWalls
 		return true;
 	}
 
-	public override bool WillBuy(Item it)
+	public virtual bool WillBuy(Item it)
 	{
 		if (it.shopOwner == this)
 		{
@@ -1214,7 +1225,7 @@ public class Shop : SpecialWalls
 		return true;
 	}
 
-	public override Inventory GetInventory()
+	public virtual Inventory GetInventory()
 	{
 		Inventory inventory = Inventory.FilteredInRange(Center(), Width() + 5, OwnsItemNotChest);
 		if ((bool)(UnityEngine.Object)chest)
@@ -1243,7 +1254,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override void SellTaken(Item[] items)
+	public virtual void SellTaken(Item[] items)
 	{
 		int total = SellFlagged(items, null);
 		Item[] array = items;
@@ -1257,14 +1268,14 @@ public class Shop : SpecialWalls
 		ChargePlayer(total);
 	}
 
-	public override void SellFlagged(Inventory inv)
+	public virtual void SellFlagged(Inventory inv)
 	{
 		int total = SellFlagged(inv.items, inv.flags);
 		inv.MoveFlaggedTo(Player.creature, Unown);
 		ChargePlayer(total);
 	}
 
-	public override void ChargePlayer(int total)
+	public virtual void ChargePlayer(int total)
 	{
 		if (total != 0)
 		{
@@ -1351,18 +1362,18 @@ public class Shop : SpecialWalls
 		return num;
 	}
 
-	public override void Buy(Item[] items)
+	public virtual void Buy(Item[] items)
 	{
 		BuyFlagged(items, null);
 	}
 
-	public override void BuyFlagged()
+	public virtual void BuyFlagged()
 	{
 		Inventory inventory = Player.creature.inventory;
 		BuyFlagged(inventory.items, inventory.flags);
 	}
 
-	public override void BuyFlagged(Item[] items, int[] flags)
+	public virtual void BuyFlagged(Item[] items, int[] flags)
 	{
 		int num = 0;
 		Item[] array = new Item[0];
@@ -1451,7 +1462,7 @@ public class Shop : SpecialWalls
 		}
 	}
 
-	public override void OnDrawGizmosSelected()
+	public virtual void OnDrawGizmosSelected()
 	{
 		Gizmos.color = Color.green;
 		if (!string.IsNullOrEmpty(shopKeeperCreature))

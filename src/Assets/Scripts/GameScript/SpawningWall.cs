@@ -107,7 +107,7 @@ public class SpawningWall : SpecialWalls
 			FirstSpawnDone();
 	}
 
-	public override void Update()
+	public virtual void Update()
 	{
 		if(spawning && Player.creature.time >= spawnTime)
 		{
@@ -142,7 +142,7 @@ public class SpawningWall : SpecialWalls
 		}
 	}
 
-	public override void FirstSpawnDone()
+	public virtual void FirstSpawnDone()
 	{
 		//Actions in the spawning wall:
 		if(destroyWhenSpawned)
@@ -161,7 +161,7 @@ public class SpawningWall : SpecialWalls
 			StartSpawning();
 	}
 
-	public override bool StartSpawning()
+	public virtual bool StartSpawning()
 	{
 		if(!spawning && (spawnedTotal < spawn.max))
 		{
@@ -178,7 +178,7 @@ public class SpawningWall : SpecialWalls
 		return Player.DoSpawningWall(this);
 	}
 
-	public override void DoInteractResult()
+	public virtual void DoInteractResult()
 	{
 		//So you don't teleport away to get more loot with no penalty.
 		if(StartSpawning())

@@ -121,7 +121,7 @@ public class Throne : SpecialWalls
 		}
 	}
 
-	public override void DestroyOnClaim()
+	public virtual void DestroyOnClaim()
 	{
 		foreach(GameObject obj in destroyOnClaim)
 		{

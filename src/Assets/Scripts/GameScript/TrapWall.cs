@@ -56,7 +56,7 @@ public class TrapWall : SpecialWalls
 		return type.mapIcon;
 	}
 
-	public override void Update()
+	public virtual void Update()
 	{
 		if(builtTrap && builtTrap.isRevealed && !seenByPlayer && UI.OnScreen(Center()))
 		{

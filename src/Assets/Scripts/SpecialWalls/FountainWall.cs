@@ -99,7 +99,7 @@ public class FountainWall : SpecialWalls
 		else
 			UI.DoQuickMessage("You wonder if wishes ever come true.");
 	}
-	public override void Activate(Item item, int count)
+	public virtual void Activate(Item item, int count)
 	{
 		Creature owner = item.owner;
 		if (!owner)

@@ -15,7 +15,7 @@ public class GraffitiFixed : Interactive
 		return false;
 	}
 	
-	public override bool IsLit()
+	public virtual bool IsLit()
 	{
 		return !this.specificLight || this.specificLight.intensity > 0.1f;
 	}

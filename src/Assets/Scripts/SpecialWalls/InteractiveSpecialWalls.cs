@@ -6,11 +6,11 @@ public class InteractiveSpecialWalls : SpecialWalls
 {
 	public string interactAnswer = "Yes";
 	
-	public override string InteractLabel()
+	public virtual string InteractLabel()
 	{
 		return string.Empty;
 	}
-	public override string InteractQuestion()
+	public virtual string InteractQuestion()
 	{
 		return string.Empty;
 	}
@@ -18,7 +18,7 @@ public class InteractiveSpecialWalls : SpecialWalls
 	{
 		return Player.DoInteractiveSpecialWalls(this);
 	}
-	public override void DoInteractResult()
+	public virtual void DoInteractResult()
 	{
 	}
 }

@@ -61,10 +61,10 @@ public class MineShaft : SpecialWalls
 		yield break;
 	}
 	
-	public override void OnEnable ()
+	public virtual void OnEnable ()
 	{
 	}
-	public override void OnDisable ()
+	public virtual void OnDisable ()
 	{
 	}
 	

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using Boo.Lang;
 
@@ -105,6 +106,20 @@ public partial class PrisonCell : InteractiveSpecialWalls
 			else
 				UI.DoMessage("Locked", "You don't have the key.");
 		StartCoroutine(this.AnimateDoor());
+	}
+	// Swings the door to where SetDoor puts it: open once the prisoner is gone
+	private IEnumerator AnimateDoor()
+	{
+		Quaternion startRot = this.door.rotation;
+		Quaternion targetRot = !this.prisoner ? Quaternion.Euler(this.doorOpenRotation) : Quaternion.identity;
+		float totalTime = Quaternion.Angle(targetRot, startRot) / 90 * Door.openTime;
+		float startTime = Time.time;
+		while (Time.time - startTime < totalTime)
+		{
+			this.door.rotation = Quaternion.Slerp(startRot, targetRot, Easing.InOutQuad(0f, 1f, (Time.time - startTime) / totalTime));
+			yield return null;
+		}
+		this.door.rotation = targetRot;
 	}
 	private void SetDoor()
 	{

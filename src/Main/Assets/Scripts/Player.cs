@@ -7,7 +7,6 @@ using Boo.Lang;
 using Boo.Lang.Runtime;
 using System.Linq;
 
-using Pathfinding;
 using System.Diagnostics;
 
 
@@ -711,6 +710,15 @@ public static void GainSkill(Skill s, int amount)
     /* what to do when some key is pressed */
 
     public static bool IsResting() { return instance.resting; }
+
+    // Debug (wizard) mode: an admin's "Waz the Cheater" game, or switched on by the debug popup.
+    public static bool InDebugMode() { return wizardMode || (instance && instance.forceWizardMode); }
+
+    // A dungeon is being generated or loaded.
+    public static bool dungeonChanging { get { return UI.mode == UIMode.Generating || UI.mode == UIMode.Loading; } }
+
+    // The player escaped with the Amulet of Zaw (WinDialog).
+    public static bool Won() { return instance && instance.escapedWithAmulet; }
 
     public static void Interrupt() { Interrupt(""); }
 

@@ -137,6 +137,45 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 	#region Serialization
 
 	public void SerializeTo (TextTree r) { SerializeTo(r, count, equipped);	}
+	// Writes what Deserialize reads, as n of this item (equipped or not); the subclasses add their own state.
+	public virtual void SerializeTo (TextTree t, int n, bool equip)
+	{
+		t.Add("type", type);
+		t.Add("transform", transform);
+		t.Add("buc", (int)buc);
+		t.Add("bucKnown", bucKnown);
+		t.Add("count", n, 1);
+		t.Add("enchantment", enchantment);
+		t.Add("enchantmentKnown", enchantmentKnown);
+		t.Add("recharges", recharges);
+		t.Add("decay", decay);
+		t.Add("erosion", erosion);
+		t.Add("decayProof", decayProof);
+		t.Add("erosionProof", erosionProof);
+		t.Add("greased", greased);
+		t.Add("compoundedItem", compoundedItem);
+		t.Add("compoundedWith", compoundedWith);
+		t.AddCommaList("tags", tags);
+		t.Add("owned", (bool)owner);
+		t.Add("contained", (bool)container);
+		t.Add("shopFormOn", shopFormOn);
+		t.Add("shopOwner", shopOwner);
+		t.Add("lastPickupCounter", lastPickupCounter);
+		int slot = -1000;
+		if (equip && owner)
+		{
+			slot = owner.FindEquipmentIndex(this);
+			if (slot == -1000) // the equipped projectiles
+				slot = -1;
+		}
+		t.Add("equippedToSlot", slot, -1000);
+		if (randomizedColors.Length > 0)
+		{
+			TextTree treeColor = t.Add("randomizedColors");
+			for (int i = 0; i < randomizedColors.Length; i++)
+				treeColor.Add(i.ToString(), randomizedColors[i].result);
+		}
+	}
 	public virtual void SerializeTradeableTo (TextTree r, int n)
 	{
 		Item def = compoundedItem;

@@ -64,7 +64,7 @@ public partial class Player : MonoBehaviour
     }
     
     public virtual  void StartFillLamp( Lamp lamp) {
-        StartCoroutine_Auto(FillLamp(lamp));
+        StartCoroutine_Auto(DoFillLampChoice(lamp, this));
     }
     
     public static  bool DoDetectMonsters(float range, bool telepathic) {

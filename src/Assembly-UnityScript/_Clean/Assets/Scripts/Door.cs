@@ -41,6 +41,11 @@ public class Door : MonoBehaviour {
 	    built = false;
 	}
 	
+	// A built door goes with the room on its right, unless the room on its left is still built
+	public virtual bool Unbuildable() {
+	    return built && !RoomLeft().IsBuilt();
+	}
+	
 	public virtual void CopyFrom(Door d) {
 	    var door2 = this;
 	    isOpen = d.isOpen;

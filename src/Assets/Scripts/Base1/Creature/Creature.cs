@@ -244,7 +244,7 @@ public partial class Creature : MonoBehaviour {
 
 	public virtual void CatchUpTime() {
 		if (Player.creature && Player.creature.time > time)
-			UseTime(Player.creature.time - time);
+			UseTime((float)(Player.creature.time - time));
 	}
 
 	// Yes, you can die from eating.  Yes, so can the player
@@ -417,6 +417,98 @@ public partial class Creature : MonoBehaviour {
 		
 		body.velocity += pushDir * pushPower / Mathf.Max (1, body.mass) * moveSpeed * Mathf.Max (0, Vector3.Dot (pushDir.normalized, controller.velocity.normalized));
 	}
+	// Movement, after Unity's platformer controller: control gives the way (x walks, y climbs, or flies), gravity pulls
+	// down, a jump gives the speed that reaches jumpHeight. The player moves by its CharacterController, the others on
+	// the dungeon's map (Proceed).
+
+	public virtual void UpdateSmoothedMovementDirection (float deltaT) {
+		if (propel > 0) { // knocked about: the push carries on for a moment
+			propel -= deltaT;
+			if (propel <= 0) {
+				propel = 0;
+				moveSpeed = 0;
+			}
+			return;
+		}
+		Vector2 c = control;
+		if (c != Vector2.zero && stun.On()) { // stunned: staggers about
+			if (rnd.PerSecond(1, deltaT)) stunDirection = new Vector2(rnd.Next(3) - 1, rnd.Next(3) - 1);
+			c = stunDirection;
+		}
+		bool grounded = IsGroundedWithTimeout();
+
+		// on a ladder
+		if (_characterState != CharacterState.Climbing && climbZone && climbSpeed > 0 && gravity >= 1 && levitation.Off()
+		    && (c.y > 0 && climbZoneRoomAbove || c.y < 0 && !climbZoneBottom) && !jumpInProgress)
+			_characterState = CharacterState.Climbing;
+		if (_characterState == CharacterState.Climbing) {
+			bool atEnd = climbZoneTop || climbZoneBottom;
+			if (!climbZone || c.y < 0 && climbZoneBottom || c.x != 0 && atEnd)
+				_characterState = CharacterState.Idle; // off the ladder
+			else {
+				if (c.y > 0 && climbZoneTop && !climbZoneRoomAbove) c.y = 0; // at the top
+				climbDir = c.y;
+				faceDirection = new Vector3(0, 0, 1);
+				moveDirection = new Vector3(Mathf.Clamp((climbZoneX - transform.position.x) * 4, -1, 1), c.y, 0);
+				moveSpeed = c.y != 0 ? climbSpeed : 0;
+				return;
+			}
+		}
+
+		Vector3 targetDirection = gravity < 1 ? new Vector3(c.x, c.y, 0) : new Vector3(c.x, 0, 0);
+		bool isMoving = targetDirection != Vector3.zero;
+		if (isMoving && rotateSpeed > 0 && c.x != 0) {
+			faceDirection = Vector3.RotateTowards(faceDirection, new Vector3(c.x, 0, 0), rotateSpeed * Mathf.Deg2Rad * deltaT, 1000);
+			faceDirectionTarget = Vector3.zero;
+		}
+		if (grounded || gravity < 1 || levitation.On()) {
+			if (isMoving) moveDirection = targetDirection.normalized;
+			float targetSpeed = isMoving ? walkSpeed * Mathf.Min(targetDirection.magnitude, 1) : 0;
+			moveSpeed = Mathf.Lerp(moveSpeed, targetSpeed, Mathf.Min(1, speedSmoothing * deltaT));
+			if (!jumpInProgress) _characterState = isMoving ? CharacterState.Walking : CharacterState.Idle;
+		}
+		else {
+			// in the air: a little steering
+			if (isMoving) inAirVelocity += targetDirection.normalized * deltaT * inAirControlAcceleration;
+			_characterState = CharacterState.Jumping;
+		}
+	}
+
+	public virtual void ApplyGravity (float deltaT) {
+		if (_characterState == CharacterState.Climbing || gravity < 1 || levitation.On()) {
+			verticalSpeed = 0;
+			return;
+		}
+		if (jumpInProgress && !jumpReachedApex && verticalSpeed <= 0) jumpReachedApex = true;
+		if (IsGrounded() && verticalSpeed <= 0) verticalSpeed = 0;
+		else verticalSpeed -= gravity * deltaT;
+	}
+
+	// The player's jump: when the jump control was given a moment ago, on the ground or a ladder
+	public virtual void ApplyJumping () {
+		if (lastJumpTime + jumpRepeatTime > Time.time) return;
+		if ((IsGrounded() || _characterState == CharacterState.Climbing) && canJump && Time.time < lastJumpButtonTime + jumpTimeout)
+			Jump();
+	}
+
+	public virtual void Jump () {
+		if (jumpInProgress) return;
+		verticalSpeed = Mathf.Sqrt(2 * jumpHeight * gravity);
+		jumpInProgress = true;
+		jumpReachedApex = false;
+		lastJumpTime = Time.time;
+		lastJumpStartHeight = transform.position.y;
+		lastJumpButtonTime = -10;
+		_characterState = CharacterState.Jumping;
+	}
+
+	// The player stands on what its CharacterController last met below; the others where the map has no room to fall
+	public virtual bool IsGrounded () {
+		if (this == Player.creature) return ((int)collisionFlags & (int)CollisionFlags.Below) != 0;
+		Room room = CurrentRoom();
+		return !room || room.CreatureFits(this, transform.position + new Vector3(0, -0.05f, 0)).hit;
+	}
+
 	public virtual float GetSpeed () {
 		return this.moveSpeed;
 	}

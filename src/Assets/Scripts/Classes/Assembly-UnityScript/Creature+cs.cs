@@ -637,6 +637,72 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		UpdateESP();
 	}
 
+	// While the player hallucinates, the other creatures show as a random thing (Dungeon's hallucinatedFormPrefab).
+	public virtual void CheckPlayerHallucination()
+	{
+		bool hallucinated = !IsPlayer() && (bool)Player.creature && Player.creature.hallucination.On();
+		if (hallucinated == (bool)hallucinatedForm || hallucinated && !Dungeon.instance.hallucinatedFormPrefab)
+		{
+			return;
+		}
+		if (hallucinated)
+		{
+			hallucinatedForm = Instantiate(Dungeon.instance.hallucinatedFormPrefab, HotSpot(), transform.rotation) as GameObject;
+			hallucinatedForm.transform.parent = transform;
+		}
+		else
+		{
+			Destroy(hallucinatedForm);
+			hallucinatedForm = null;
+		}
+		UpdateRenderersShown();
+	}
+
+	// An invisible creature is not drawn, unless the player sees invisible (or is the one).
+	public virtual void CheckInvisibility()
+	{
+		SpecialVisualization v = SpecialVisualization.None;
+		if (invisibility.On())
+		{
+			v = IsPlayer() || ((bool)Player.creature && Player.creature.seeInvisible.On()) ? SpecialVisualization.InvisibleSeen : SpecialVisualization.Invisible;
+		}
+		if (v != specialVisualization)
+		{
+			specialVisualization = v;
+			UpdateRenderersShown();
+		}
+	}
+
+	// Hides the creature's own renderers (remembering those that were on) while it is invisible or hallucinated.
+	private void UpdateRenderersShown()
+	{
+		bool hide = specialVisualization == SpecialVisualization.Invisible || (bool)hallucinatedForm;
+		if (hide == (otherRenderers != null))
+		{
+			return;
+		}
+		if (hide)
+		{
+			Renderer[] form = hallucinatedForm ? hallucinatedForm.GetComponentsInChildren<Renderer>() : new Renderer[0];
+			otherRenderers = Array.FindAll(GetComponentsInChildren<Renderer>(), r => r.enabled && Array.IndexOf(form, r) < 0);
+			foreach (Renderer r in otherRenderers)
+			{
+				r.enabled = false;
+			}
+		}
+		else
+		{
+			foreach (Renderer r in otherRenderers)
+			{
+				if ((bool)r)
+				{
+					r.enabled = true;
+				}
+			}
+			otherRenderers = null;
+		}
+	}
+
 	public virtual bool EmitsInfrared()
 	{
 		bool emitsInfrared = monsterType.emitsInfrared;

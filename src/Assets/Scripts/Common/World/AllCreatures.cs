@@ -159,7 +159,7 @@ public class AllCreatures : MonoBehaviour
 
             if (dead && Application.isPlaying)
             {
-                StartCoroutine(c.Ragdollize(Vector3.zero));
+                StartCoroutine(c.DeathEffects(Vector3.zero));
             }
                 
             foreach (var comp in c.GetComponentsInChildren<Item>())

@@ -329,13 +329,21 @@ public partial class Player : MonoBehaviour
 
 	}
 
+	// The beggar hands the player the reward, as BegForLife's mercy does; false if the beggar died meanwhile.
+	public virtual bool Donate(Creature beggar, Item reward, string yesMessage) {
+		if (beggar.IsDead()) return false;
+		if (reward) reward.DropNear(creature);
+		if (!string.IsNullOrEmpty(yesMessage)) UI.DoQuickMessage(yesMessage);
+		return true;
+	}
+
 	IEnumerator DoGemPrompterChoice(Creature beggar, Item reward, string prompt, string yesMessage, Player self_) {
 		/* http://nethackwiki.com/wiki/Gem_altar#Gem_altar_alignment_sacrifice says:
 		 * The altar will give the deity's preferred type of gem.
 		 * (In 3.4.3, the reward for Neutral-Neutral is a lump of royal jelly instead).
 		 * <- so surely a nice chance for alternative content. Let's see how that will work in Venture.
 		 */
-		yield return UI.DoModalDialog("Gem Altar", prompt, "Sure then", "Nevermind");
+		yield return UI.DoModalDialog("Gem Altar", prompt, new string[] {"Sure then", "Nevermind"});
 		if (UI.messageAnswer == 0) {
 			if (self_.Donate(beggar, reward, yesMessage)) {
 				yield return new WaitForSeconds(1);
