@@ -463,6 +463,7 @@ public partial class Dungeon : MonoBehaviour {
 		if (!o.hit) {
 			RemoveCreatureAt(from, c);
 			room.AddCreature(c, to);
+			c.transform.position = to;
 		}
 		return o;
 	}
@@ -502,7 +503,11 @@ public partial class Dungeon : MonoBehaviour {
 		}
 		Creature c = mt.Generate(pos, new RandomStream(rnd.Next()), withInventory);
 		if (isPlayer) TurnCreatureIntoPlayer(c);
-		else SetCreatureAt(pos, c);
+		else {
+			SetCreatureAt(pos, c);
+			MonsterAI ai = c.GetComponent<MonsterAI>();
+			if (ai) ai.InitNewCreature();
+		}
 		return c;
 	}
 

@@ -411,6 +411,8 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 
   public virtual void Awake() {}
 
+  public virtual void Start() { started = true; }
+
   public virtual void InitEarly() {
     if (faceEnemyForward != Vector3.zero) faceEnemyWith = Util.FindRecursively (transform, "Head");
     alternateMaterials = GetComponentsInChildren<AlternateMaterials>(true);

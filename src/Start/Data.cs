@@ -13,7 +13,7 @@ public static class Data {
 			Class("knight", Talent.ShieldParry, Talent.WeaponPrecision, Talent.FirstAid, Talent.Courage),
 			Class("valkyrie", Talent.DualWielding, Talent.WeaponPrecision, Talent.Fury, Talent.FirstAid)};
 		d.branchParts = new DungeonParts[(int)Branch.Ufo + 1];
-		d.branchParts[(int)Branch.Main] = MainParts();
+		d.branchParts[(int)Branch.Main] = MainParts(d.classes.Length);
 		d.mainBranch = new BranchInfo { theName = "the Dungeons", top = 0, height = d.mapHeight };
 		d.rumours = new TextAsset("They say that the deeper you go, the deadlier it gets.\n");
 	}
@@ -47,15 +47,15 @@ public static class Data {
 				race = Race.Canine, xSize = 0.8f, ySize = 0.6f, zSize = 0.4f, difficulty = 2, frequency = 0, level = 2, statBasis = StatBasis.Animal,
 				stats = Stats("2d4+4", "2d4+10", "2d4+6", "1d3", "2d4+6", "2d4+6"),
 				hitPointsBase = 4,
-				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d6", range = 1}},
-				meatSize = 0.5f, voreType = Vore.Carni, ai = new AIHints()},
+				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d6", range = 0.8f}},
+				meatSize = 0.5f, voreType = Vore.Carni, equipmentSlots = new EquipmentSlot[0], ai = new AIHints()},
 			new MonsterType {
 				name = "newt", description = "A small yellow amphibian, more of a nuisance than a danger.",
 				race = Race.Quadruped, xSize = 0.6f, ySize = 0.3f, zSize = 0.3f, difficulty = 1, frequency = 5, level = 0, statBasis = StatBasis.Animal,
 				stats = Stats("1d3", "1d6", "1d6", "1d2", "1d3", "1d3"),
 				hitPointsBase = 1,
-				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d3", range = 0.8f}},
-				meatSize = 0.3f, ai = new AIHints()},
+				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d3", range = 0.5f}},
+				meatSize = 0.3f, equipmentSlots = new EquipmentSlot[0], ai = new AIHints()},
 		};
 	}
 
@@ -72,21 +72,19 @@ public static class Data {
 	}
 
 	static Attack WeaponAttack() {
-		return new Attack {animationName = "swing", type = AttackType.Weapon, damageDice = "1d2", range = 1.5f};
+		return new Attack {animationName = "swing", type = AttackType.Weapon, damageDice = "1d2", range = 0.6f}; // bare hands; a weapon adds its own range
 	}
 
-	// The places where a human wears and holds things; transformPath names the prefab's child that carries the item.
+	// The places where a human wears and holds things; each is shown on the prefab's child named as its body part.
 	static EquipmentSlot[] HumanSlots() {
 		return new EquipmentSlot[] {
-			new EquipmentSlot {category = ItemCategory.Weapon, bodyPart = "hand", noneName = "bare hands", preposition = "in", transformPath = "Hand.R"},
-			new EquipmentSlot {category = ItemCategory.Shield, bodyPart = "other hand", preposition = "on", transformPath = "Hand.L"},
-			new EquipmentSlot {category = ItemCategory.Helm, bodyPart = "head", preposition = "on", transformPath = "Head"},
-			new EquipmentSlot {category = ItemCategory.Suit, bodyPart = "body", preposition = "on", transformPath = "Body"}};
+			new EquipmentSlot {category = ItemCategory.Weapon, bodyPart = "right hand", noneName = "bare hands", preposition = "in"},
+			new EquipmentSlot {category = ItemCategory.Shield, bodyPart = "left hand", preposition = "on"},
+			new EquipmentSlot {category = ItemCategory.Suit, bodyPart = "body", preposition = "on"}};
 	}
 
 	static ClassInfo Class(string monsterType, params Talent[] talents) {
-		return new ClassInfo {monsterType = monsterType, icon = Blank(monsterType), talentAvailable = talents,
-			prisonerInventory = new InventorySpec[0], prisonerSpells = new InventorySpec[0]};
+		return new ClassInfo {monsterType = monsterType, icon = Blank(monsterType), talentAvailable = talents};
 	}
 
 	// Item types
@@ -111,12 +109,12 @@ public static class Data {
 		return new ItemType {identifiedName = name, category = ItemCategory.Weapon, appearance = Look(name, SwordPrefab),
 			mainMaterial = ItemMaterialType.Iron, preIdentified = true, identified = true, frequency = 5, cost = cost, weight = weight,
 			enchantStyle = EnchantStyle.Bonus, skillRequired = Skill.Swords, skillLevelRequired = SkillLevel.Unskilled, aiUse = ItemUse.HarmOther,
-			weaponAttack = new Attack {animationName = "swing", type = AttackType.Weapon, damageDice = dice, damageDiceVsLarge = diceVsLarge},
+			weaponAttack = new Attack {name = "hit", animationName = "swing", type = AttackType.Weapon, damageDice = dice, damageDiceVsLarge = diceVsLarge, range = 1},
 			description = "A sword with a straight double-edged blade."};
 	}
 
 	static Appearance Look(string name, GameObject prefab) {
-		return new Appearance {name = name, prefab = prefab, prerenderedIcons = new Texture[0]};
+		return new Appearance {name = name, prefab = prefab};
 	}
 
 	// Prefabs (made once: assets outlive the levels)
@@ -141,10 +139,9 @@ public static class Data {
 	}
 
 	// The creature prefabs, named as MonsterType.GetPrefab loads them: Creature, a CharacterController standing on the
-	// pivot, MonsterAI, the body's hit collider, a model with the animations the code plays, and the equipment places.
+	// pivot, MonsterAI, the body's hit collider, a model with the animations the code plays and the equipment's places.
 	public static void AddPrefabs() {
 		foreach (MonsterType mt in MonsterTypes()) {
-			if (Host.prefabs.ContainsKey(mt.Label1())) continue;
 			GameObject go = Host.NewAsset(mt.Label1());
 			go.layer = Layers.Creature;
 			CharacterController cc = go.AddComponent<CharacterController>();
@@ -153,7 +150,7 @@ public static class Data {
 			cc.center = new Vector3(0, mt.ySize / 2, 0);
 			go.AddComponent<Creature>();
 			go.AddComponent<MonsterAI>();
-			GameObject body = Child(go, "Body", new Vector3(0, mt.ySize / 2, 0), Layers.CreatureVisualColliders);
+			GameObject body = Child(go, "HitBox", new Vector3(0, mt.ySize / 2, 0), Layers.CreatureVisualColliders);
 			BoxCollider hit = body.AddComponent<BoxCollider>();
 			hit.size = new Vector3(mt.xSize, mt.ySize, mt.zSize);
 			hit.isTrigger = true;
@@ -161,20 +158,19 @@ public static class Data {
 			model.AddComponent<SkinnedMeshRenderer>().sharedMaterial = Blank();
 			Animation anim = model.AddComponent<Animation>();
 			foreach (string clip in animations) {
-				bool loop = clip.StartsWith("idle") || clip.StartsWith("walk") || clip.StartsWith("climb") || clip == "sleep" || clip == "fly" || clip == "falling";
+				bool loop = clip.StartsWith("idle") || clip.StartsWith("walk") || clip.StartsWith("climb") || clip == "sleep" || clip == "falling";
 				anim.AddClip(new AnimationClip {name = clip, length = 1f, wrapMode = loop ? WrapMode.Loop : WrapMode.Once}, clip);
 			}
 			Child(go, "Head", new Vector3(0, mt.ySize * 0.9f, 0), Layers.Creature);
-			Child(go, "Hand.R", new Vector3(0.3f, mt.ySize * 0.5f, 0), Layers.Creature);
-			Child(go, "Hand.L", new Vector3(-0.3f, mt.ySize * 0.5f, 0), Layers.Creature);
+			foreach (EquipmentSlot slot in mt.equipmentSlots)
+				Child(model, slot.bodyPart, new Vector3(0, mt.ySize * 0.5f, 0), Layers.Creature);
 			Scenes.Fill(go);
 			Host.prefabs[mt.Label1()] = go;
 		}
 	}
 
 	static readonly string[] animations = {
-		"idle", "walk", "jump", "falling", "land", "climb", "climbup", "climbdown", "fly", "sleep", "die",
-		"swing", "thrust", "bite", "zapself", "zapcircle", "ready"};
+		"idle", "walk", "jump", "falling", "land", "climb", "sleep", "die", "swing1H1", "bite", "zapself", "zapcircle"};
 
 	static GameObject Child(GameObject parent, string name, Vector3 localPosition, int layer) {
 		GameObject go = new GameObject(name);
@@ -186,7 +182,7 @@ public static class Data {
 
 	// The main branch's part set. Rooms stand on their floor at y = 0 of the part (depth * spacing.y in the world), are
 	// Room.roomHeight high, and span the x of their parts; the walls are boxes on the Walls layer deep enough for any z.
-	static DungeonParts MainParts() {
+	static DungeonParts MainParts(int classes) {
 		if (parts != null) return parts;
 		parts = new DungeonParts {
 			ceiling = Part("Ceiling"), floor = Part("Floor"), floorHigh = Part("FloorHigh"), floorFlat = Part("FloorFlat"),
@@ -202,7 +198,7 @@ public static class Data {
 			colliderPassageWall = Wall("ColliderPassageWall", new Vector3(0, 1.5f, 0), new Vector3(1, 7, 6)),
 			colliderWallBottom = Part("ColliderWallBottom"),
 			doorUnbuilt = Part("DoorUnbuilt"), door = Part("Door"), other = new GameObject[0],
-			startRoom = StartRoomPrefab(), roomContainer = Part("Room"),
+			startRoom = StartRoomPrefab(classes), roomContainer = Part("Room"),
 			light = Torch("Torch"), lightPassage = Torch("TorchPassage")};
 		// The wall above a room's opening onto a lower passage
 		Wall("Collider", new Vector3(0, 5, 0), new Vector3(1, 6, 6)).transform.parent = parts.colliderWallBottom.transform;
@@ -256,7 +252,7 @@ public static class Data {
 
 	// The start room (20 wide, from 8 left of its origin): places "Classes/1".."Classes/N" where the classes stand in
 	// pairs with their pet between them, a floor with the hole of the ladder down at x 1.5..2.5, walls and ceiling.
-	static GameObject StartRoomPrefab() {
+	static GameObject StartRoomPrefab(int classes) {
 		GameObject go = Host.NewAsset("StartRoom");
 		go.AddComponent<Room>();
 		StartRoom sr = go.AddComponent<StartRoom>();
@@ -266,11 +262,11 @@ public static class Data {
 		sr.statsRectMobile = new Rect(-7, 5, 6, 3);
 		sr.advancedRect = sr.advancedRectMobile = new Rect(-300, 20, 280, -40);
 		sr.progressOrStartRect = new Rect(-160, -60, 140, 40);
-		GameObject classes = new GameObject("Classes");
-		classes.transform.parent = go.transform;
-		for (int i = 0; i < 2; i++) {
+		GameObject places = new GameObject("Classes");
+		places.transform.parent = go.transform;
+		for (int i = 0; i < classes; i++) {
 			GameObject place = new GameObject("" + (i + 1));
-			place.transform.parent = classes.transform;
+			place.transform.parent = places.transform;
 			place.transform.localPosition = new Vector3(-6 + 4 * i, 0, 1);
 			place.transform.localRotation = Quaternion.Euler(0, 180, 0); // facing the camera
 		}

@@ -1,11 +1,10 @@
-// For S1 (Main): call `Game.Register();` before Host.Run: it puts level 2 "Game" in the level table and the creature
-// prefabs in the prefab table. S2 added one line to Scenes.Fill: it also fills the [Serializable] entries of arrays (the
-// Dungeon's MonsterType/ItemType tables), as Unity's serializer does.
+// Level 2, "Game": the Dungeon with its data (Data.cs), the Player, the Minimap and the tombstone, with the objects every
+// level holds (Scenes.Shared in Menu.cs).
 using UnityEngine;
 
-// Level 2, "Game": the Dungeon with its data, the Player, the Minimap and the tombstone, with the objects every level holds.
 public static class Game {
 
+	// The level in the level table, and the creature prefabs in the prefab table
 	public static void Register() {
 		Host.levels[Levels.Game] = ("Game", Build);
 		Data.AddPrefabs();

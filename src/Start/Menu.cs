@@ -33,7 +33,8 @@ public static class Scenes {
 		"AvatarInDialog", "StartRoomName", "StartRoomStats", "StartRoomStatsMobile", "StartRoomStatsOverButton",
 		"ClassChoice", "ClassChoiceSelected", "AlignmentButton", "AlignmentButtonBasic", "TextInputHint", "Message",
 		"MessageMobileTargeting", "NetworkPlayerInfo", "OverButton", "ChatIcon", "Log", "Help", "UnspacedButton",
-		"HighScore", "TradeItem", "FontButton", "StatButton", "FocusOn", "FocusOff", "GooglePlayButton", "PayPalButton" };
+		"HighScore", "TradeItem", "FontButton", "StatButton", "FocusOn", "FocusOff", "GooglePlayButton", "PayPalButton", "Tutorial",
+		"TutorialMobile" };
 
 	// intrinsic icons by the labels UI.OnGUI draws; visuals by the intrinsics that use one (Creature.AddIntrinsicVisual)
 	static readonly string[] intrinsicIcons = { "Sickness", "Petrification", "Strangulation", "Speed-1", "Speed-2",
@@ -59,9 +60,9 @@ public static class Scenes {
 	}
 
 	static void BuildLoader() {
+		new GameObject("StartRoomDummy").AddComponent<StartRoomDummy>(); // first: its Start needs the camera before UI.Start disables it
 		Shared();
 		new GameObject("Loader").AddComponent<Loader>();
-		new GameObject("StartRoomDummy").AddComponent<StartRoomDummy>();
 	}
 
 	static void BuildLoaderExtras() {
@@ -110,11 +111,15 @@ public static class Scenes {
 		GameObject tutorCamera = new GameObject("Camera");
 		tutorCamera.transform.parent = tutor.transform;
 		tutorCamera.AddComponent<Camera>();
+		Animation tutorAnimation = tutor.AddComponent<Animation>();
+		foreach (string clip in new string[] { "pending", "idle" })
+			tutorAnimation.AddClip(new AnimationClip { name = clip, length = 1f, wrapMode = WrapMode.Loop }, clip);
 		GameObject line = new GameObject("FeedbackLine");
 		line.transform.parent = go.transform;
 		line.AddComponent<LineRenderer>();
 
 		ui.skin = Skin();
+		ui.fontsInit = new Font[] { ui.skin.font, Asset("Font2", () => new Font { name = "Font2" }) };
 		foreach (FieldInfo f in typeof(UI).GetFields(BindingFlags.Instance | BindingFlags.Public)) {
 			if (f.IsNotSerialized) continue;
 			if (f.FieldType == typeof(GUIStyle))
@@ -173,7 +178,7 @@ public static class Scenes {
 
 	static GUISkin Skin() {
 		if (skin != null) return skin;
-		skin = new GUISkin { name = "WazHack" };
+		skin = new GUISkin { name = "WazHack", font = Asset("Font1", () => new Font { name = "Font1" }) };
 		List<GUIStyle> list = new List<GUIStyle>();
 		foreach (string n in styles) list.Add(new GUIStyle(skin.label) { name = n });
 		foreach (FieldInfo f in typeof(UI).GetFields(BindingFlags.Instance | BindingFlags.Public))

@@ -60,10 +60,11 @@ namespace UnityEngine
             row = null;
         }
 
-        // adds the text a control shows (in the Repaint pass, unless GUI.color is transparent)
+        // adds the text a control shows (in the Repaint pass, unless GUI.color is transparent, or black: an outline's shadow)
         internal static void Show(string text)
         {
-            if (!repaint || GUI.color.a <= 0) return;
+            Color c = GUI.color;
+            if (!repaint || c.a <= 0 || (c.r == 0 && c.g == 0 && c.b == 0)) return;
             if (horizontal > 0) row = row == null ? text : row + "  " + text;
             else lines.Add(text);
         }

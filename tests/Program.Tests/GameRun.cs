@@ -1,31 +1,57 @@
-using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.Loader;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Program.Tests;
 
-// Runs the game from its start (the built WazHack.dll) in a process of its own, with a key script and a data folder,
-// and returns what the text screen printed. The stand-in host keeps static state, so each run is a new process.
-public static class GameRun
+// Runs the game from its start (Start.Main of the built WazHack.dll) with a key script and a data folder, and keeps
+// what the text screen printed and the game's state after the run. The stand-in host keeps static state, so each run
+// loads the game and the stand-ins afresh into a load context of its own.
+public sealed class GameRun
 {
+    sealed class Context : AssemblyLoadContext
+    {
+        public Context() : base(isCollectible: true) { }
+        protected override Assembly Load(AssemblyName name)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+            return name.Name is "WazHack" or "UnityEngine" or "UnityScript" or "Plugins" ? LoadFromAssemblyPath(path) : null;
+        }
+    }
+
+    public string Output { get; private set; }
+    public string DataDir { get; private set; }
+    Assembly game;
+
     public static string NewDataDir() => Directory.CreateTempSubdirectory("wazhack-").FullName;
 
-    public static string Run(string keys, string dataDir = null)
+    public static GameRun Run(string keys, string dataDir = null)
     {
-        dataDir ??= NewDataDir();
-        string script = Path.Combine(dataDir, "keys.txt");
+        var run = new GameRun { DataDir = dataDir ?? NewDataDir() };
+        string script = Path.Combine(run.DataDir, "keys.txt");
         File.WriteAllText(script, keys);
-        string dll = Path.Combine(AppContext.BaseDirectory, "WazHack.dll");
-        var psi = new ProcessStartInfo("dotnet", $"\"{dll}\" \"{script}\" \"{dataDir}\"")
-        {
-            RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-        };
-        using var p = Process.Start(psi)!;
-        var err = p.StandardError.ReadToEndAsync();
-        string output = p.StandardOutput.ReadToEnd();
-        if (!p.WaitForExit(120_000)) { p.Kill(true); throw new TimeoutException("the game did not end:\n" + output); }
-        Assert.True(p.ExitCode == 0, $"exit {p.ExitCode}\n{err.Result}");
-        return output;
+        run.game = new Context().LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "WazHack.dll"));
+        var output = new StringWriter();
+        TextWriter stdout = Console.Out;
+        Console.SetOut(output);
+        try { Assert.Equal(0, run.game.GetType("Start").GetMethod("Main").Invoke(null, new object[] { new[] { script, run.DataDir } })); }
+        finally { Console.SetOut(stdout); }
+        run.Output = output.ToString();
+        return run;
     }
 
     // The last screen printed (the lines after the last "--- frame N ---").
-    public static string LastScreen(string output) => output[(output.LastIndexOf("--- frame ") is var i && i >= 0 ? i : 0)..];
+    public string LastScreen => Output[Math.Max(0, Output.LastIndexOf("--- frame "))..];
+
+    // A static method of a game class, called after the run.
+    public dynamic Call(string type, string method, params object[] args) =>
+        game.GetType(type).GetMethod(method, args.Select(a => a.GetType()).ToArray()).Invoke(null, args);
+
+    // A static field or property of a game class, after the run.
+    public dynamic Static(string type, string member)
+    {
+        Type t = game.GetType(type);
+        return (object)t.GetField(member)?.GetValue(null) ?? t.GetProperty(member).GetValue(null);
+    }
 }

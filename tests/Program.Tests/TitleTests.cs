@@ -5,10 +5,9 @@ public class TitleTests
     [Fact]
     public void J01_StartShowsTheMainMenu()
     {
-        string screen = GameRun.LastScreen(GameRun.Run("wait 5\n"));
+        string screen = GameRun.Run("wait 5\n").LastScreen;
         Assert.Contains("[Play]", screen);
         Assert.Contains("[Multiplayer]", screen);
-        Assert.Contains("[Options]", screen);
-        Assert.Contains("[Help]", screen);
+        Assert.Contains("[Options]  [Help]", screen);
     }
 }
