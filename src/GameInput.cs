@@ -654,7 +654,7 @@ public partial class GameInput
 
     private string TextField(string text, int max, GUIStyle s, GUILayoutOption[] opts) {
 	if (String.IsNullOrEmpty(text)) text = String.Empty;
-	if (GUILayout.Button(text,s,opts)) {
+	if (GUILayout.Button(text,s,opts) || FocusSelected()) {
 	  mobileKeyboard = TouchScreenKeyboard.Open(text,
 		  TouchScreenKeyboardType.Default);
 	    mobileKeyboard.text = text;

@@ -1214,6 +1214,7 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			GUILayout.Space(6);
 			if ( BackButton() ){
 				PlayerPrefs.SetFloat("gameSpeed", gameSpeed );
+				PlayerPrefs.SetInt("postScoreThreshold", postScoreThreshold );
 				PlayerPrefs.SetString("defaultDogName", defaultDogName );
 				PlayerPrefs.SetString("defaultCatName", defaultCatName );
 				GoBackInMenu();

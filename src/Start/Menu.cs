@@ -29,12 +29,12 @@ public static class Scenes {
 		"ItemMenuNoSelect", "ToolButton", "ItemMenuButtonSecondLine", "InfoScrollView", "QuickMessage", "FloatingText",
 		"FloatingTextShadow", "MenuDualButton", "CursorInfo", "SolidFadeOut", "Solid", "PopupMenu", "PopupMenuItem",
 		"PopupMenuItemForceHover", "PopupMenuItemForceNoHover", "PopupTitleText", "ProgressBar", "HLine", "InfoTab",
-		"InfoCloseButton", "InfoPage", "MapButton", "TalentButton", "TalentLevel", "KeyLabel", "KeyButton", "LabelIcon",
+		"InfoCloseButton", "InfoPage", "MapButton", "TalentButton", "TalentLevel", "KeyLabel", "KeyButton", "KeyButtonLong", "KeyButtonIcon", "LabelIcon",
 		"AvatarInDialog", "StartRoomName", "StartRoomStats", "StartRoomStatsMobile", "StartRoomStatsOverButton",
 		"ClassChoice", "ClassChoiceSelected", "AlignmentButton", "AlignmentButtonBasic", "TextInputHint", "Message",
 		"MessageMobileTargeting", "NetworkPlayerInfo", "OverButton", "ChatIcon", "Log", "Help", "UnspacedButton",
 		"HighScore", "TradeItem", "FontButton", "StatButton", "FocusOn", "FocusOff", "GooglePlayButton", "PayPalButton", "Tutorial",
-		"TutorialMobile" };
+		"TutorialMobile", "GameButton", "GameButtonSecondLine" };
 
 	// intrinsic icons by the labels UI.OnGUI draws; visuals by the intrinsics that use one (Creature.AddIntrinsicVisual)
 	static readonly string[] intrinsicIcons = { "Sickness", "Petrification", "Strangulation", "Speed-1", "Speed-2",

@@ -25,11 +25,15 @@ namespace UnityEngine
         public static void BeginFrame()
         {
             lines.Clear();
-            if (keyboard != null && keyboard.active)
-            {
-                if (!string.IsNullOrEmpty(Input.inputString)) keyboard.text = Input.inputString;
-                if (Input.GetKeyDown(KeyCode.Return)) { keyboard.done = true; keyboard.active = false; }
-            }
+            if (keyboard != null && keyboard.active && !string.IsNullOrEmpty(Input.inputString)) keyboard.text = Input.inputString;
+        }
+
+        // Return while the touch keyboard is open is its Done key: it closes the keyboard and the game does not see it
+        internal static bool KeyboardDone(KeyCode k)
+        {
+            if (k != KeyCode.Return || keyboard == null || !keyboard.active) return false;
+            keyboard.done = true; keyboard.active = false;
+            return true;
         }
 
         public static void BeginPass()

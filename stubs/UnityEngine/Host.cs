@@ -66,8 +66,8 @@ namespace UnityEngine
             Each("LateUpdate");
             TextScreen.BeginFrame();
             var events = new List<Event>();
-            if (Input.up != KeyCode.None) events.Add(new Event { type = EventType.KeyUp, keyCode = Input.up });
-            if (Input.down != KeyCode.None) events.Add(new Event { type = EventType.KeyDown, keyCode = Input.down });
+            if (Input.up != KeyCode.None) events.Add(KeyEvent(Input.up, false));
+            if (Input.down != KeyCode.None) events.Add(KeyEvent(Input.down, true));
             foreach (char ch in Input.inputString) events.Add(new Event { type = EventType.KeyDown, character = ch });
             events.Add(new Event { type = EventType.Layout });
             events.Add(new Event { type = EventType.Repaint });
@@ -82,6 +82,11 @@ namespace UnityEngine
             behaviours.RemoveAll(o => o.destroyed);
             routines.RemoveAll(c => c.done);
         }
+
+        // a key of the script; a mouse button (Mouse0..Mouse6) is a click where the mouse is
+        static Event KeyEvent(KeyCode k, bool down) => k >= KeyCode.Mouse0 && k <= KeyCode.Mouse6
+            ? new Event { type = down ? EventType.MouseDown : EventType.MouseUp, button = k - KeyCode.Mouse0, clickCount = 1 }
+            : new Event { type = down ? EventType.KeyDown : EventType.KeyUp, keyCode = k };
 
         static void Each(string message)
         {

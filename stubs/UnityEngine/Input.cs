@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity 3.5/4.0): Input (keys from the key script; no mouse, touch or joystick), KeyCode, Touch; see README.md.
+// Stand-in for UnityEngine (Unity 3.5/4.0): Input (keys from the key script, its Mouse0..Mouse6 the mouse buttons; no touch or joystick), KeyCode, Touch; see README.md.
 using System;
 using System.IO;
 
@@ -20,9 +20,9 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => Vector3.zero;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => default;
@@ -44,7 +44,7 @@ namespace UnityEngine
                 if (t.Length == 0 || t[0] == '#') continue;
                 if (t.StartsWith("wait ") && int.TryParse(t.Substring(5).Trim(), out int n)) { if (n <= 0) continue; waiting = n - 1; return; }
                 if (t.StartsWith("type ")) { inputString = line.TrimStart().Substring(5); return; }
-                if (char.IsLetter(t[0]) && Enum.TryParse(t, out KeyCode k)) { down = k; return; }
+                if (char.IsLetter(t[0]) && Enum.TryParse(t, out KeyCode k)) { if (!TextScreen.KeyboardDone(k)) down = k; return; }
                 Console.Error.WriteLine("key script: unknown line skipped: " + line);
             }
             ended = true;

@@ -30,7 +30,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 
 		characterName = t.Get("characterName");
 		sex = (Sex)t.GetInt("sex", 0);
-		alignment = (Alignment)t.GetInt("alignment");
+		alignment = (Alignment)t.GetInt("alignment", (int)Alignment.Neutral);
 		tags = t.GetCommaList("tags");
 
 		levitationStoppable = t.GetBoolean("levitationStoppable");

@@ -14,7 +14,7 @@ public class LearnedSpell {
 	}
 
 	public virtual void SerializeTo(TextTree t) {
-		t.Add("type", type.index);
+		t.Add("type", type);
 		t.Add("forgetTime", forgetTime);
 	}
 

@@ -193,8 +193,8 @@ public sealed class TextTree {
         return new DateTime(GetInt64(k));
     }
 
-    public float GetDouble(string k) {
-        if (subtree != null && subtree.ContainsKey(k)) return (float) double.Parse(Get(k));
+    public double GetDouble(string k) {
+        if (subtree != null && subtree.ContainsKey(k)) return double.Parse(Get(k));
         return 0;
     }
 
