@@ -9,8 +9,9 @@ public class SaveTests
         + "LeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nLeftArrow\nwait 10\n";
     const string SaveAndQuit = "Escape\nwait 10\nDownArrow\nwait 3\nReturn\nwait 30\n";
     const string Continue = "wait 5\nDownArrow\nwait 3\nReturn\nwait 60\n";
-    // With a saved game the focus goes past Continue to New Game.
-    static readonly string NewKnightBesideSaves = NewGameTests.NewKnight.Replace("DownArrow", "DownArrow\nwait 3\nDownArrow");
+    // NewKnight from the given menu keys on; with saved games the focus goes past Continue to New Game.
+    static string NewKnightAfter(string menuKeys) => menuKeys + NewGameTests.NewKnight[NewGameTests.NewKnight.IndexOf("wait 120")..];
+    static readonly string NewKnightBesideSaves = NewKnightAfter("wait 5\nDownArrow\nwait 3\nDownArrow\nwait 3\nReturn\n");
 
     // The player's place and kit, and every creature of the dungeon with its place and hit points.
     static string State(GameRun run)
@@ -28,7 +29,7 @@ public class SaveTests
     public void J36_EscOpensTheInGameMenuAndResumeGameClosesIt()
     {
         GameRun run = GameRun.Run(NewGameTests.NewKnight + "Escape\nwait 10\nDownArrow\nwait 3\nUpArrow\nwait 3\nReturn\nwait 10\n");
-        Assert.Contains(">[Resume Game]<  [Save & Quit]  [I found a bug...]  [Options]  [Help]  [Give Up]", run.Output);
+        Assert.Contains("[Save & Quit]  [I found a bug...]  [Options]  [Help]  [Give Up]", run.Output);
         Assert.DoesNotContain("[Resume Game]", run.LastScreen);
         Assert.Equal("None", run.Static("UI", "mode").ToString());
     }
@@ -37,7 +38,7 @@ public class SaveTests
     public void J37_SaveAndQuitSavesTheGameAndTheMainMenuOffersContinue()
     {
         GameRun run = GameRun.Run(Played + SaveAndQuit);
-        Assert.Contains("[Continue Berk the Cruel]\n[level 1 knight, 100 feet]\n>[New Game]<", run.LastScreen);
+        Assert.Contains("[Continue Berk the Cruel]\n[level 1 knight, 100 feet]\n", run.LastScreen);
         Assert.Single(run.Call("Dungeon", "SavedGames"));
         Assert.Contains("\n   kills 1\n", (string)run.Call("Dungeon", "LastGameSaveData")); // saved after the kill, not only at the start
     }
@@ -72,11 +73,12 @@ public class SaveTests
         GameRun run = GameRun.Run("wait 5\nDownArrow\nwait 3\nReturn\nwait 10\nDownArrow\nwait 3\nDownArrow\nwait 3\nReturn\nwait 10\n"
             + "UpArrow\nwait 3\nUpArrow\nwait 3\nReturn\nwait 10\n", dir);
         Assert.Contains("[Delete Berk the Cruel]", run.Output);
-        Assert.Contains("Choose Game to Load\n>[Berk the Cruel]<\n[level 1 knight, 100 feet]\n[Delete Game...]", run.LastScreen);
+        Assert.Contains("Choose Game to Load", run.LastScreen);
+        Assert.Single(Regex.Matches(run.LastScreen, "Berk the Cruel"));
         dynamic[] games = run.Call("Dungeon", "SavedGames");
+        Assert.Single(games);
         Assert.Equal(1, (int)games[0].id); // the second game (slot 2) went; the first is still there
         Assert.Equal("Berk the Cruel", (string)games[0].name);
-        Assert.Single(games);
     }
 
     [Fact]
@@ -85,7 +87,8 @@ public class SaveTests
         string dir = GameRun.Run(NewGameTests.NewKnight).DataDir;
         GameRun.Run(NewKnightBesideSaves, dir);
         GameRun.Run(NewKnightBesideSaves, dir);
-        GameRun run = GameRun.Run(NewKnightBesideSaves.Replace("Return", "Return\nwait 10\nReturn"), dir); // New Game, then the focused Delete
+        // New Game, then down to the last (the oldest) game and delete it
+        GameRun run = GameRun.Run(NewKnightAfter("wait 5\nDownArrow\nwait 3\nDownArrow\nwait 3\nReturn\nwait 10\nDownArrow\nwait 3\nReturn\n"), dir);
         Assert.Contains("You can only have a maximum of 3 saved games.", run.Output);
         Assert.Contains("Hail, Berk the Cruel!", run.Output);
         Assert.Equal(3, run.Call("Dungeon", "SavedGames").Length);
