@@ -31,17 +31,26 @@ public static class GoogleIABManager
     internal const string NoService = "billing is not available: the billing service is not rebuilt here";
     internal static void NotSupported() { billingNotSupportedEvent?.Invoke(NoService); }
     internal static void QueryFailed() { queryInventoryFailedEvent?.Invoke(NoService); }
+    internal static void QuerySucceeded(List<GooglePurchase> purchases) { queryInventorySucceededEvent?.Invoke(purchases, new List<GoogleSkuInfo>()); }
     internal static void PurchaseFailed() { purchaseFailedEvent?.Invoke(NoService); }
 }
 
-// Every call answers at once: billing is not supported, nothing can be queried or bought.
+// Every call answers at once: billing is not supported, nothing can be queried or bought. Only a test may record a
+// purchase (testPurchases, before the game starts); the inventory query then reports it, as a restore would.
 public static class GoogleIAB
 {
+    public static readonly List<string> testPurchases = new List<string>();
     static bool logging;
     public static void enableLogging(bool shouldEnable) { logging = shouldEnable; }
     public static void setAutoVerifySignatures(bool shouldVerify) { }
     public static void init(string publicKey) { Log("init"); GoogleIABManager.NotSupported(); }
-    public static void queryInventory(string[] skus) { Log("queryInventory"); GoogleIABManager.QueryFailed(); }
+    public static void queryInventory(string[] skus)
+    {
+        Log("queryInventory");
+        if (testPurchases.Count == 0) { GoogleIABManager.QueryFailed(); return; }
+        var bought = testPurchases.ConvertAll(id => new GooglePurchase { productId = id, purchaseState = GooglePurchase.GooglePurchaseState.Purchased });
+        GoogleIABManager.QuerySucceeded(bought);
+    }
     public static void purchaseProduct(string sku) { purchaseProduct(sku, ""); }
     public static void purchaseProduct(string sku, string developerPayload) { Log("purchaseProduct " + sku); GoogleIABManager.PurchaseFailed(); }
     static void Log(string s) { if (logging) Debug.Log("GoogleIAB: " + s + ": " + GoogleIABManager.NoService); }

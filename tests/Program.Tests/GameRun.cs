@@ -26,12 +26,16 @@ public sealed class GameRun
 
     public static string NewDataDir() => Directory.CreateTempSubdirectory("wazhack-").FullName;
 
-    public static GameRun Run(string keys, string dataDir = null)
+    // paidFor: a product the billing stand-in reports as bought (only a test may record a purchase).
+    public static GameRun Run(string keys, string dataDir = null, string paidFor = null)
     {
         var run = new GameRun { DataDir = dataDir ?? NewDataDir() };
         string script = Path.Combine(run.DataDir, "keys.txt");
         File.WriteAllText(script, keys);
-        run.game = new Context().LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "WazHack.dll"));
+        var context = new Context();
+        run.game = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "WazHack.dll"));
+        if (paidFor != null)
+            ((List<string>)context.LoadFromAssemblyName(new AssemblyName("Plugins")).GetType("GoogleIAB").GetField("testPurchases").GetValue(null)).Add(paidFor);
         var output = new StringWriter();
         TextWriter stdout = Console.Out;
         Console.SetOut(output);

@@ -1,5 +1,3 @@
-using System.Reflection;
-
 namespace Program.Tests;
 
 public class OptionsTests
@@ -72,24 +70,20 @@ public class OptionsTests
         Assert.Contains(">[Quit]<", screen);
     }
 
-    // The local high score table the Guild Hall's "Your High Scores" lists (UI.highScores, loaded at the start).
-    static HighScoreRow[] HighScores(GameRun run)
-    {
-        object ui = run.Static("UI", "instance");
-        var rows = (Array)ui.GetType().GetField("highScores", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
-        return rows.Cast<dynamic>().Select(h => new HighScoreRow((string)h.character, (string)h.race, (string)h.end)).ToArray();
-    }
-
-    record HighScoreRow(string Character, string Class, string End);
+    // Guild Hall, then Your High Scores. On the mobile path the game takes, the Guild Hall is offered only once the full
+    // version is bought: the billing stand-in reports that purchase for the test.
+    const string YourHighScores = "wait 5\nDownArrow\nwait 2\nDownArrow\nwait 2\nDownArrow\nwait 2\nReturn\nwait 10\nDownArrow\nwait 2\nReturn\nwait 5\n";
 
     [Fact]
-    public void J12_LocalHighScoresHoldTheGameThatEnded()
+    public void J12_YourHighScoresListsTheGameThatEnded()
     {
-        GameRun first = GameRun.Run("wait 5\n");
-        Assert.Empty(HighScores(first));
-        // Esc, Give Up, Quit: the game ends, then the program starts again.
+        GameRun first = GameRun.Run(YourHighScores, paidFor: "fulldungeon");
+        Assert.Contains("No games played.", first.LastScreen);
+        // Esc, Give Up (after the Guild Hall and News, there once bought), Quit: the game ends, then the program starts again.
         GameRun.Run(NewGameTests.NewKnight + Keys("Escape", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow",
-            "Return", "RightArrow", "Return") + "wait 100\n", first.DataDir);
-        Assert.Equal(new[] { new HighScoreRow("Berk the Cruel", "knight", "gave up.") }, HighScores(GameRun.Run("wait 5\n", first.DataDir)));
+            "DownArrow", "DownArrow", "Return", "RightArrow", "RightArrow", "Return") + "wait 100\n", first.DataDir);
+        string screen = GameRun.Run(YourHighScores, first.DataDir, "fulldungeon").LastScreen;
+        Assert.Contains("Berk the Cruel", screen);
+        Assert.DoesNotContain("No games played.", screen);
     }
 }
