@@ -94,7 +94,7 @@ public partial class Dungeon : MonoBehaviour {
 		"held", "wielded", "worn", "", "held", "", "worn", "worn"};
 	[NonSerialized] public static string[] categoryArchtype = {
 		"coin", "worthless glass", "water", "blank paper", "blank paper", "wand of striking", "ring of protection", "amulet of life saving", "helmet", "cloak", "boots", "gloves", "ring mail",
-		"small shield", "long sword", "robe", "chest", "skeleton key", "food ration", "shirt", "lenses"};
+		"small shield", "longsword", "robe", "chest", "skeleton key", "food ration", "shirt", "lenses"};
 	[NonSerialized] public static string[] categoryKnowledge = {
 		"coins buy things in shops",
 		"gems are worth a lot to the right shopkeeper, if they are real",
