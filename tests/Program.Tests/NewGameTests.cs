@@ -22,13 +22,20 @@ public class NewGameTests
         Assert.True(pet, "the knight's little dog is near");
     }
 
+    static string Left(int n) => string.Concat(Enumerable.Repeat("LeftArrow\n", n));
+
     [Fact]
-    public void J41_ArrowKeysWalkThePlayerAlongTheFloor()
+    public void J41_ArrowKeysWalkThePlayerTheFloorHoldsItAndAWallStopsIt()
     {
-        GameRun start = GameRun.Run(NewKnight);
-        GameRun walked = GameRun.Run(NewKnight + string.Concat(Enumerable.Repeat("LeftArrow\n", 6)));
-        dynamic a = start.Static("Player", "creature").transform.position, b = walked.Static("Player", "creature").transform.position;
-        Assert.True((float)b.x < (float)a.x - 0.5f, $"moved left from {a} to {b}");
-        Assert.Equal((float)a.y, (float)b.y, 0.1f);
+        dynamic start = GameRun.Run(NewKnight).Static("Player", "creature").transform.position;
+        dynamic walked = GameRun.Run(NewKnight + Left(6)).Static("Player", "creature").transform.position;
+        Assert.True((float)walked.x < (float)start.x - 0.5f, $"moved left from {start} to {walked}");
+        Assert.Equal((float)start.y, (float)walked.y, 0.1f);
+        // Further left the floor has the ladder hole down to the room below (its tutorial closed with Return),
+        // whose left wall stops the walk.
+        dynamic player = GameRun.Run(NewKnight + Left(20) + "wait 20\nReturn\nwait 5\n" + Left(40)).Static("Player", "creature");
+        dynamic room = player.CurrentRoom();
+        Assert.Equal(1, (int)room.depth);
+        Assert.InRange((float)player.transform.position.x, (float)room.x, (float)room.x + 1);
     }
 }
