@@ -1,9 +1,28 @@
 // The data set: what the scene's Dungeon held (the monster and item type tables, the classes, the main branch's part set)
 // and the prefabs they name, in the plainest form that lets a new game run; the art is blank placeholders.
-// The order of the monster and item type tables is part of the save format: add at the end only.
+// The order of the monster and item type tables is part of the save format: add at the end only. The parts that later
+// jobs need stand in files of their own (Data.Play.cs, Data.Items.cs, Data.Tools.cs, Data.People.cs, Data.Places.cs),
+// each adding its types at the end of the tables in that order, and setting the Dungeon's other fields it needs.
+using System.Collections.Generic;
 using UnityEngine;
 
-public static class Data {
+public static partial class Data {
+
+	static partial void PlayMonsters(List<MonsterType> monsters);
+	static partial void PlayItems(List<ItemType> items);
+	static partial void PlaySetUp(Dungeon d);
+	static partial void ItemsMonsters(List<MonsterType> monsters);
+	static partial void ItemsItems(List<ItemType> items);
+	static partial void ItemsSetUp(Dungeon d);
+	static partial void ToolsMonsters(List<MonsterType> monsters);
+	static partial void ToolsItems(List<ItemType> items);
+	static partial void ToolsSetUp(Dungeon d);
+	static partial void PeopleMonsters(List<MonsterType> monsters);
+	static partial void PeopleItems(List<ItemType> items);
+	static partial void PeopleSetUp(Dungeon d);
+	static partial void PlacesMonsters(List<MonsterType> monsters);
+	static partial void PlacesItems(List<ItemType> items);
+	static partial void PlacesSetUp(Dungeon d);
 
 	// Sets the Dungeon's data fields, as the scene did.
 	public static void SetUp(Dungeon d) {
@@ -16,11 +35,35 @@ public static class Data {
 		d.branchParts[(int)Branch.Main] = MainParts(d.classes.Length);
 		d.mainBranch = new BranchInfo { theName = "the Dungeons", top = 0, height = d.mapHeight };
 		d.rumours = new TextAsset("They say that the deeper you go, the deadlier it gets.\n");
+		PlaySetUp(d);
+		ItemsSetUp(d);
+		ToolsSetUp(d);
+		PeopleSetUp(d);
+		PlacesSetUp(d);
+	}
+
+	// Adds special walls to a branch's settings, made on first use.
+	static void AddSpecialWalls(Dungeon d, Branch branch, params SpecialWallsInfo[] specials) {
+		if (d.branchSpecialWalls == null) d.branchSpecialWalls = new SpecialWallsSettings[(int)Branch.Ufo + 1];
+		SpecialWallsSettings s = d.branchSpecialWalls[(int)branch] ?? (d.branchSpecialWalls[(int)branch] = new SpecialWallsSettings {specials = new SpecialWallsInfo[0]});
+		var all = new List<SpecialWallsInfo>(s.specials);
+		all.AddRange(specials);
+		s.specials = all.ToArray();
 	}
 
 	// Monster types
 
 	static MonsterType[] MonsterTypes() {
+		var list = new List<MonsterType>(FirstMonsterTypes());
+		PlayMonsters(list);
+		ItemsMonsters(list);
+		ToolsMonsters(list);
+		PeopleMonsters(list);
+		PlacesMonsters(list);
+		return list.ToArray();
+	}
+
+	static MonsterType[] FirstMonsterTypes() {
 		return new MonsterType[] {
 			new MonsterType {
 				name = "knight", description = "A knight is a sworn warrior in heavy armour, strong and steady with the sword. The easiest class to begin with.",
@@ -90,6 +133,16 @@ public static class Data {
 	// Item types
 
 	static ItemType[] ItemTypes() {
+		var list = new List<ItemType>(FirstItemTypes());
+		PlayItems(list);
+		ItemsItems(list);
+		ToolsItems(list);
+		PeopleItems(list);
+		PlacesItems(list);
+		return list.ToArray();
+	}
+
+	static ItemType[] FirstItemTypes() {
 		return new ItemType[] {
 			WeaponType("longsword", 15, 40, "1d8", "1d12"),
 			WeaponType("shortsword", 10, 30, "1d6", "1d8"),

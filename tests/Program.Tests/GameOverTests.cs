@@ -4,7 +4,7 @@ public class GameOverTests
 {
     // Each key (or "type TEXT") followed by two frames. In the game's dialogs "type N" picks the N-th answer from the
     // last, whatever has the focus; Escape picks the first.
-    static string Keys(params string[] keys) => string.Concat(keys.Select(k => k + "\nwait 2\n"));
+    internal static string Keys(params string[] keys) => string.Concat(keys.Select(k => k + "\nwait 2\n"));
 
     // The Esc menu, down to Give Up (the sixth button; the menu opens with the focus where the last menu left it), then
     // Quit in "Are you sure you want to quit?", No in Game Over (Escape) and Menu in "What now?"
@@ -12,11 +12,13 @@ public class GameOverTests
         "Return\nwait 10\n" + Keys("type 1") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("type 2") + "wait 20\n";
 
     // Options > Game > Default name "Waz the Cheater;knight" (the game's wizard mode, straight into a knight's game),
-    // Play, the intro's OK, then Create Monster (PageDown): 20 valkyries, to the left of the knight.
-    static readonly string Wizard = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return",
+    // Play, the intro's OK.
+    internal static readonly string WizardKnight = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return",
         "DownArrow", "UpArrow", "Return", "type Waz the Cheater;knight", "Return", "Escape", "Escape") + "wait 10\n" +
-        Keys("DownArrow", "UpArrow", "Return") + "wait 60\n" + Keys("Return") + "wait 30\n" +
-        Keys("LeftArrow", "PageDown") + "wait 20\n" + Keys("Return", "type 20 valkyrie", "Return", "type 1") + "wait 20\n";
+        Keys("DownArrow", "UpArrow", "Return") + "wait 60\n" + Keys("Return") + "wait 30\n";
+
+    // Then Create Monster (PageDown): 20 valkyries, to the left of the knight.
+    static readonly string Wizard = WizardKnight + Keys("LeftArrow", "PageDown") + "wait 20\n" + Keys("Return", "type 20 valkyrie", "Return", "type 1") + "wait 20\n";
 
     [Fact]
     public void J38_GiveUpRecordsTheScoreDeletesTheSaveAndMenuReturnsToTheMainMenu()
