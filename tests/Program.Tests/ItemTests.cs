@@ -1,0 +1,43 @@
+namespace Program.Tests;
+
+// Using items (issue 12): each verb from the start, in wizard mode, on items wished for with Insert.
+public class ItemTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    // Insert (the wizard's wish): Space opens the touch keyboard on the text field, the text, Return closes the
+    // keyboard, Return is "Wish!".
+    static string Wish(string what) => Keys("Insert") + "wait 10\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+
+    // A verb key, then the n-th item of the list (the number keys pick the rows)
+    static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
+
+    static string Walk(int n) => string.Concat(Enumerable.Repeat("LeftArrow\nwait 8\n", n));
+
+    static dynamic Player(GameRun run) => run.Static("Player", "creature");
+
+    static dynamic Find(GameRun run, string name)
+    {
+        foreach (dynamic it in Player(run).inventory.items)
+            if ((string)it.type.identifiedName == name) return it;
+        return null;
+    }
+
+    static dynamic Type(GameRun run, string name, string category)
+    {
+        foreach (dynamic t in run.Static("Dungeon", "instance").itemTypes)
+            if ((string)t.identifiedName == name && t.category.ToString() == category) return t;
+        return null;
+    }
+
+    [Fact]
+    public void J50_QuaffingAPotionOfHealingHealsAndMakesItKnown()
+    {
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Wish("ruby") + Use("Q"));
+        Assert.Contains("You receive a ruby potion.", run.Output);
+        Assert.Contains("You feel better.", run.Output);
+        Assert.Contains("That was a potion of healing!", run.LastScreen);
+        Assert.Null(Find(run, "healing"));
+        Assert.True((bool)Type(run, "healing", "Potion").identified);
+    }
+}
