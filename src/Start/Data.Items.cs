@@ -27,7 +27,7 @@ public static partial class Data {
 			Magic("healing", ItemCategory.Potion, "ruby", PotionPrefab, 100, 20,
 				Effect<Healing>("Healing", h => { h.amountDice = "6d4"; h.overhealMaxHP = 1; h.messageYou = "You feel better."; })),
 			Magic("confusion", ItemCategory.Potion, "murky", PotionPrefab, 100, 20,
-				Effect<AddIntrinsicTime>("Confusion", a => { a.sickness = ""; a.confusion = "20+2d10"; })),
+				Effect<AddIntrinsicTime>("Confusion", a => { a.sickness = ""; a.confusion = "4+1d2"; })),
 			Magic("identify", ItemCategory.Scroll, "FOOBIE BLETCH", ScrollPrefab, 20, 5, PlayerFunction(SelectedPlayerFunctions.Identify)),
 			Magic("enchant armour", ItemCategory.Scroll, "ZELGO MER", ScrollPrefab, 80, 5,
 				Effect<Enchant>("EnchantArmour", e => { e.slots = new ItemCategory[] {ItemCategory.Suit, ItemCategory.Shield}; })),

@@ -40,4 +40,16 @@ public class ItemTests
         Assert.Null(Find(run, "healing"));
         Assert.True((bool)Type(run, "healing", "Potion").identified);
     }
+
+    [Fact]
+    public void J50_APotionOfConfusionConfusesForAWhile()
+    {
+        string quaff = GameOverTests.WizardKnight + Wish("murky") + Use("Q") + Keys("Escape");
+        GameRun run = GameRun.Run(quaff);
+        Assert.Contains("You feel strange.", run.Output);
+        Assert.True((bool)Player(run).confusion.On());
+        run = GameRun.Run(quaff + Walk(40));
+        Assert.False((bool)Player(run).confusion.On());
+        Assert.Contains("You feel better.", run.Output);
+    }
 }
