@@ -122,6 +122,23 @@ namespace UnityEngine
             x0 = v.x; x = v.y; y = v.z;
         }
 
+        // A scroll view shows all its content (the text screen has room): its rect is as high as what was laid out in it,
+        // which is laid out from its top at y 0, as Unity lays out a scroll view's content
+        internal static void BeginScrollView()
+        {
+            areas.Push(new Vector3(x0, x, y));
+            y = 0;
+        }
+
+        internal static void EndScrollView()
+        {
+            if (areas.Count == 0) return;
+            Vector3 v = areas.Pop();
+            float h = y;
+            x0 = v.x; x = v.y; y = v.z;
+            Place(Math.Max(last.width, 1), h, null);
+        }
+
         // the next rect of the layout: across in a horizontal group, else down the screen
         internal static Rect Place(float w, float h, GUILayoutOption[] options)
         {
@@ -294,9 +311,9 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect) { TextScreen.BeginArea(screenRect); }
         public static void EndArea() { TextScreen.EndArea(); }
 
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
-        public static void EndScrollView() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { TextScreen.BeginScrollView(); return scrollPosition; }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { TextScreen.BeginScrollView(); return scrollPosition; }
+        public static void EndScrollView() { TextScreen.EndScrollView(); }
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.Window(id, screenRect, func, text);
