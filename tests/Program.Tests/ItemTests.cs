@@ -7,7 +7,10 @@ public class ItemTests
 
     // Insert (the wizard's wish): Space opens the touch keyboard on the text field, the text, Return closes the
     // keyboard, Return is "Wish!".
-    static string Wish(string what) => Keys("Insert") + "wait 10\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+
+    // The wizard knight walks right into the newt next to it until it is dead, and closes the tutorial that follows
+    static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 10\n" + Keys("Return") + "wait 10\n";
 
     // A verb key, then the n-th item of the list (the number keys pick the rows)
     static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
@@ -51,5 +54,43 @@ public class ItemTests
         run = GameRun.Run(quaff + Walk(40));
         Assert.False((bool)Player(run).confusion.On());
         Assert.Contains("You feel better.", run.Output);
+    }
+
+    [Fact]
+    public void J51_AScrollOfIdentifyNamesTheItemChosen()
+    {
+        // The list: the ring mail, the food rations, the potion, the longsword
+        GameRun run = GameRun.Run(Start + Wish("murky") + Wish("FOOBIE BLETCH") + Use("R") + Keys("Escape") + "wait 10\n" + Keys("Alpha3") + "wait 10\n");
+        Assert.Contains("That was a scroll of identify!", run.Output);
+        Assert.Contains("The murky potion is an uncursed potion of confusion.", run.LastScreen);
+        Assert.True((bool)Type(run, "confusion", "Potion").identified);
+        Assert.False((bool)Type(run, "healing", "Potion").identified);
+    }
+
+    [Fact]
+    public void J51_AScrollOfEnchantArmourRaisesTheWornArmour()
+    {
+        GameRun run = GameRun.Run(Start + Wish("ZELGO MER") + Use("R"));
+        Assert.Contains("Your +3 ring mail is surrounded by a golden glow.", run.Output);
+        Assert.InRange((float)Find(run, "ring mail").enchantment, 4f, 5f);
+    }
+
+    [Fact]
+    public void J51_AScrollOfRemoveCurseUncursesTheCursedItems()
+    {
+        GameRun run = GameRun.Run(Start + Wish("cursed dagger") + Wish("blessed ELBIB YLOH") + Use("R"));
+        Assert.Contains("glows briefly.", run.Output);
+        Assert.Equal("Uncursed", Find(run, "dagger").buc.ToString());
+    }
+
+    [Fact]
+    public void J51_ASpellbookIsReadOverTimeAndTeachesItsSpell()
+    {
+        GameRun run = GameRun.Run(Start + Wish("blessed red") + Use("R") + "wait 60\n");
+        Assert.Contains("You begin reading the red spellbook.", run.Output);
+        Assert.Contains("Reading a red spellbook.", run.Output);
+        dynamic spells = Player(run).spells;
+        Assert.Equal(1, (int)spells.Length);
+        Assert.Equal("force bolt", (string)spells[0].type.identifiedName);
     }
 }
