@@ -93,4 +93,18 @@ public class ItemTests
         Assert.Equal(1, (int)spells.Length);
         Assert.Equal("force bolt", (string)spells[0].type.identifiedName);
     }
+
+    [Fact]
+    public void J51_ReadingIsCancelledAndResumedACursedBookConfusesAndConfusedReadingMispronounces()
+    {
+        // Escape stops the study; R again resumes it; the cursed book fails (its message after the spell schools'
+        // tutorial, each closed with Escape) and confuses; a scroll read confused.
+        GameRun run = GameRun.Run(Start + Wish("cursed red") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
+            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
+        Assert.Contains("You stop reading.", run.Output);
+        Assert.Contains("You resume your study of the red spellbook.", run.Output);
+        Assert.Contains("Ouch, that book was too difficult to comprehend!", run.Output);
+        Assert.Empty(Player(run).spells);
+        Assert.Contains("Being confused, you mispronounce the magic words...", run.Output);
+    }
 }
