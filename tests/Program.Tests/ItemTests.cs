@@ -7,7 +7,8 @@ public class ItemTests
 
     // Insert (the wizard's wish): Space opens the touch keyboard on the text field, the text, Return closes the
     // keyboard, Return is "Wish!".
-    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Answer(what);
+    static string Answer(string what) => Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
 
     // The wizard knight walks right into the newt next to it until it is dead, and closes the tutorial that follows
     static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 10\n" + Keys("Return") + "wait 10\n";
@@ -24,6 +25,14 @@ public class ItemTests
         foreach (dynamic it in Player(run).inventory.items)
             if ((string)it.type.identifiedName == name) return it;
         return null;
+    }
+
+    // The items lying within reach of the player
+    static IEnumerable<dynamic> Near(GameRun run)
+    {
+        object player = Player(run);
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        foreach (dynamic it in inv.items) yield return it;
     }
 
     static dynamic Type(GameRun run, string name, string category)
@@ -106,5 +115,18 @@ public class ItemTests
         Assert.Contains("Ouch, that book was too difficult to comprehend!", run.Output);
         Assert.Empty(Player(run).spells);
         Assert.Contains("Being confused, you mispronounce the magic words...", run.Output);
+    }
+
+    [Fact]
+    public void J67_AScrollOfWishingGrantsAWishButNotTooMuchNorWhatNobodyHeardOf()
+    {
+        GameRun run = GameRun.Run(Start + Wish("THARR") + Use("R") + Answer("blessed wishing") + Answer("wand of wonder") + Answer("ruby") + "wait 20\n");
+        Assert.Contains("What do you wish for?", run.Output);
+        Assert.Contains("That is too much to ask.", run.Output);
+        Assert.Contains("Never heard of a wand of wonder...", run.Output);
+        Assert.Contains("A ruby potion appears!", run.Output);
+        Assert.Null(Find(run, "wishing"));
+        Assert.Null(Find(run, "healing"));
+        Assert.Contains(Near(run), it => (string)it.type.identifiedName == "healing");
     }
 }
