@@ -145,6 +145,9 @@ namespace UnityEngine
 
         internal static void Space(float pixels) { if (horizontal > 0) Place(pixels, 0, null); else Place(0, pixels, null); }
 
+        // a scroll view shows all it holds: its rect (the last rect after it) is as high as any content
+        internal static void EndScrollView() { last = new Rect(x0, 0, 10000, 1000000); }
+
         internal static Rect Last => last;
     }
 
@@ -296,7 +299,7 @@ namespace UnityEngine
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
-        public static void EndScrollView() { }
+        public static void EndScrollView() { TextScreen.EndScrollView(); }
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.Window(id, screenRect, func, text);
