@@ -450,6 +450,11 @@ public partial class Dungeon {
 		}
 		if (mushrooms != null && room.rnd.NextDouble() < mushrooms.rate && ItemTypesNamed("mushroom") != null)
 			Mushroom.MakePatch(room);
+		// Waz keeps the way below the demo's last depth from those outside the Guild, in its first room
+		MonsterType waz = MonsterTypeNamed("Waz");
+		if (waz != null && !Player.waz && !UI.LoggedIn() && room.depth == Player.demoEndDepth - 1 && room.branch == Branch.Main
+			&& room == GetMapLayer(room.depth).rooms[0])
+			GenerateMonster(room, waz);
 		if (room.AllowInitialSpawns())
 			for (int i = room.crnd.Next(3); i > 0; i--)
 				GenerateCreature(room, true);

@@ -502,6 +502,7 @@ public partial class Dungeon : MonoBehaviour {
 			if (!near || !FreePlaceNear(mt, null, pos, out pos)) return null;
 		}
 		Creature c = mt.Generate(pos, new RandomStream(rnd.Next()), withInventory);
+		if (mt.name == "Waz") Player.waz = c; // the Guild's gatekeeper, whom the player meets (Player.DoWaz)
 		if (isPlayer) TurnCreatureIntoPlayer(c);
 		else {
 			SetCreatureAt(pos, c);

@@ -1,0 +1,82 @@
+// The dungeon's people (issue 14): the shop with its keeper and goods, the leprechaun that begs for its life, Waz the
+// Guild's gatekeeper, and the monsters whose AI calls on the player by name (AIHints.peacefulPlayerFunction and
+// playerInteractFunction).
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Data {
+
+	static partial void PeopleMonsters(List<MonsterType> monsters) {
+		monsters.AddRange(new MonsterType[] {
+			// Hides as a web, peaceful until touched (TouchSpiderWeb)
+			new MonsterType {
+				name = "giant spider", description = "A spider the size of a dog, that waits in its web for something to blunder in.",
+				race = Race.Arachnid, xSize = 0.8f, ySize = 0.5f, zSize = 0.8f, difficulty = 4, frequency = 2, level = 5, statBasis = StatBasis.Animal,
+				stats = Stats("2d4+8", "2d4+10", "2d4+6", "1d3", "2d4+4", "1d4"),
+				hitPointsBase = 8,
+				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "2d4", range = 0.8f}},
+				meatSize = 0.4f, equipmentSlots = new EquipmentSlot[0],
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, hideAs = "spider web", peacefulPlayerFunction = "TouchSpiderWeb"}},
+			// Peaceful, wanders about (WanderAroundPeacefully)
+			new MonsterType {
+				name = "gnome", description = "A small bearded miner, who goes about his business.",
+				race = Race.Gnome, xSize = 0.6f, ySize = 1f, zSize = 0.5f, difficulty = 2, frequency = 3, level = 2, statBasis = StatBasis.Human,
+				stats = Stats("2d4+4", "2d4+6", "2d4+6", "2d4+6", "2d4+6", "2d4+4"),
+				hitPointsBase = 4,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open, meatSize = 0.5f,
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, peacefulPlayerFunction = "WanderAroundPeacefully"}},
+			// Keeps the player away from Fort Ludios (DemandRetreat)
+			new MonsterType {
+				name = "soldier", description = "A soldier of Fort Ludios on guard, who does not like visitors.",
+				race = Race.Human, ySize = 1.8f, difficulty = 6, frequency = 1, level = 6, statBasis = StatBasis.Human,
+				stats = Stats("2d4+10", "2d4+8", "2d4+10", "2d4+4", "2d4+6", "2d4+4"),
+				hitPointsBase = 12, branch = Branch.FortLudios,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
+				initialInventory = Kit("longsword"), meatSize = 1,
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, peacefulPlayerFunction = "DemandRetreat"}},
+			// The king of the mines' gnomes, who talks to the player (DoGnomeKing)
+			new MonsterType {
+				name = "gnome king", description = "The king of the gnomes of the mines, old and shrewd.",
+				race = Race.Gnome, xSize = 0.7f, ySize = 1.1f, zSize = 0.6f, difficulty = 5, frequency = 0, maxGenerated = 1, level = 5,
+				statBasis = StatBasis.Human, stats = Stats("2d4+6", "2d4+6", "2d4+8", "2d4+8", "2d4+8", "2d4+8"),
+				hitPointsBase = 10, branch = Branch.GnomishMines,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open, meatSize = 0.5f,
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, playerInteractFunction = "DoGnomeKing"}},
+			// The leprechauns' king, who remembers who spared his people (DoLeprechaunKing, HelpLostLeprechaun)
+			new MonsterType {
+				name = "leprechaun king", description = "The king of the leprechauns, in a green hat with a golden buckle.",
+				race = Race.Leprechaun, xSize = 0.6f, ySize = 0.9f, zSize = 0.5f, difficulty = 5, frequency = 0, maxGenerated = 1, level = 5,
+				statBasis = StatBasis.Human, stats = Stats("2d4+4", "2d4+10", "2d4+6", "2d4+8", "2d4+6", "2d4+10"),
+				hitPointsBase = 8,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), meatSize = 0.4f,
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, peacefulPlayerFunction = "DoLeprechaunKing"}},
+			// Begs for its life when beaten (its attack carries BegForLife)
+			new MonsterType {
+				name = "leprechaun", description = "A little man in green, quick, greedy and a coward.",
+				race = Race.Leprechaun, xSize = 0.5f, ySize = 0.8f, zSize = 0.4f, difficulty = 3, frequency = 2, level = 3, statBasis = StatBasis.Human,
+				stats = Stats("2d4+2", "2d4+10", "2d4+8", "2d4+6", "2d4+6", "2d4+8"),
+				hitPointsBase = 30,
+				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f,
+					effect = EffectObject<BegForLife>("BegForLife")}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.4f, ai = new AIHints {startSleepingRate = 0}},
+			// The Hackers Guild's gatekeeper (Player.waz)
+			new MonsterType {
+				name = "Waz", description = "Waz, gatekeeper of the Hackers Guild, who lets only members pass.",
+				race = Race.Human, ySize = 1.8f, difficulty = 10, frequency = 0, maxGenerated = 1, level = 10, statBasis = StatBasis.Human,
+				stats = Stats("2d4+12", "2d4+12", "2d4+12", "2d4+12", "2d4+12", "2d4+12"),
+				hitPointsBase = 40, branch = Branch.None,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
+				initialInventory = Kit("longsword"), meatSize = 1,
+				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0}},
+		});
+	}
+
+	// An effect object: a GameObject holding the effect's component
+	static GameObject EffectObject<T>(string name) where T : Component {
+		GameObject go = Host.NewAsset(name);
+		go.AddComponent<T>();
+		Scenes.Fill(go);
+		return go;
+	}
+
+}
