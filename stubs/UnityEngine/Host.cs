@@ -71,7 +71,8 @@ namespace UnityEngine
             foreach (char ch in Input.inputString) events.Add(new Event { type = EventType.KeyDown, character = ch });
             events.Add(new Event { type = EventType.Layout });
             events.Add(new Event { type = EventType.Repaint });
-            foreach (var e in events) { Event.current = e; TextScreen.BeginPass(); Each("OnGUI"); }
+            var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y); // GUI points go down from the top
+            foreach (var e in events) { e.mousePosition = mouse; Event.current = e; TextScreen.BeginPass(); Each("OnGUI"); }
             TextScreen.EndFrame();
             Resume(true);
             for (int i = 0; i < destroyQueue.Count; i++)

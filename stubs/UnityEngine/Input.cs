@@ -1,18 +1,22 @@
-// Stand-in for UnityEngine (Unity 3.5/4.0): Input (keys from the key script, its Mouse0..Mouse6 the mouse buttons; no touch or joystick), KeyCode, Touch; see README.md.
+// Stand-in for UnityEngine (Unity 3.5/4.0): Input (keys from the key script, its Mouse0..Mouse6 the mouse buttons, "Mouse0 X Y" a tap at
+// a screen point; no touch or joystick), KeyCode, Touch; see README.md.
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
 {
     public static class Input
     {
-        internal static KeyCode down, up;      // the key pressed in this frame, the one pressed in the frame before
+        internal static KeyCode down, up;      // the key pressed in this frame, the one released in this frame
+        internal static KeyCode held;          // the key down in this frame (pressed now or held on)
         internal static bool ended;            // the key script has run out
         static TextReader script;
-        static int waiting;
+        static int waiting, holding;           // frames left to wait; frames the held key stays down
+        static Vector3 pointer;                // where the mouse is, in pixels from the bottom left, as mousePosition
 
         public static string inputString { get; private set; } = "";
-        public static bool GetKey(KeyCode key) => key != KeyCode.None && key == down;
+        public static bool GetKey(KeyCode key) => key != KeyCode.None && key == held;
         public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && key == down;
         public static bool GetKeyUp(KeyCode key) => key != KeyCode.None && key == up;
         public static bool GetButton(string buttonName) => false;
@@ -23,19 +27,22 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => pointer;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => default;
         public static string[] GetJoystickNames() => new string[0];
 
         internal static void Open(string path) { script = path == "-" ? Console.In : new StreamReader(path); }
 
-        // One instruction a frame: a KeyCode name, "wait N", "type TEXT"; blank lines and "#" comments are skipped.
+        // One instruction a frame: a KeyCode name (down for this frame), "hold KEY N" (down for N frames), "Mouse0 X Y" (the
+        // pointer moves to the screen point X Y and the button goes down for this frame), "wait N", "type TEXT"; blank
+        // lines and "#" comments are skipped. A key goes up in the frame after its last.
         internal static void NextFrame()
         {
-            up = down;
-            down = KeyCode.None;
+            up = down = KeyCode.None;
             inputString = "";
+            if (holding > 0 && --holding > 0) return;
+            if (held != KeyCode.None) { up = held; held = KeyCode.None; }
             if (waiting > 0) { waiting--; return; }
             string line;
             while (script != null && (line = script.ReadLine()) != null)
@@ -44,11 +51,17 @@ namespace UnityEngine
                 if (t.Length == 0 || t[0] == '#') continue;
                 if (t.StartsWith("wait ") && int.TryParse(t.Substring(5).Trim(), out int n)) { if (n <= 0) continue; waiting = n - 1; return; }
                 if (t.StartsWith("type ")) { inputString = line.TrimStart().Substring(5); return; }
-                if (char.IsLetter(t[0]) && Enum.TryParse(t, out KeyCode k)) { if (!TextScreen.KeyboardDone(k)) down = k; return; }
+                string[] w = t.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 3 && w[0] == "hold" && Enum.TryParse(w[1], out KeyCode hk) && int.TryParse(w[2], out int frames) && frames > 0) { Press(hk, frames); return; }
+                if (w.Length == 3 && w[0].StartsWith("Mouse") && Enum.TryParse(w[0], out KeyCode mk) && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float px) && float.TryParse(w[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float py))
+                { pointer = new Vector3(px, py, 0); Press(mk, 1); return; }
+                if (char.IsLetter(t[0]) && Enum.TryParse(t, out KeyCode k)) { if (!TextScreen.KeyboardDone(k)) Press(k, 1); return; }
                 Console.Error.WriteLine("key script: unknown line skipped: " + line);
             }
             ended = true;
         }
+
+        static void Press(KeyCode k, int frames) { down = held = k; holding = frames; }
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }

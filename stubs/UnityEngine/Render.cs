@@ -369,7 +369,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         public bool useWorldSpace = true;
-        public Vector3[] positions = new Vector3[0];
+        public Vector3[] positions = new Vector3[2];   // two vertices until SetVertexCount, as in Unity
         public void SetVertexCount(int count) { Array.Resize(ref positions, count); }
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
     }
