@@ -20,6 +20,8 @@ namespace UnityEngine
         static float x, y, x0, rowHeight;
         static Rect last;
         static readonly Stack<Vector3> areas = new Stack<Vector3>();
+        static readonly Stack<Vector3> scrolls = new Stack<Vector3>();
+        static readonly List<(int line, Rect rect)> blanks = new List<(int, Rect)>(); // buttons drawn without text or image in this pass: their line (-1: the open row) and rect
         internal static TouchScreenKeyboard keyboard;
 
         public static void BeginFrame()
@@ -44,7 +46,7 @@ namespace UnityEngine
             GUI.color = new Color(1, 1, 1, 1); GUI.enabled = true; GUI.matrix = Matrix4x4.identity;
             horizontal = 0; nextName = null; focusTaken = false;
             fieldsBefore = fields; fields = 0;
-            x = y = x0 = rowHeight = 0; last = new Rect(0, 0, 1, 1); areas.Clear();
+            x = y = x0 = rowHeight = 0; last = new Rect(0, 0, 1, 1); areas.Clear(); scrolls.Clear(); blanks.Clear();
         }
 
         public static void EndFrame()
@@ -65,12 +67,53 @@ namespace UnityEngine
         }
 
         // adds the text a control shows (in the Repaint pass, unless GUI.color is transparent, or black: an outline's shadow)
-        internal static void Show(string text)
+        internal static bool Show(string text)
         {
             Color c = GUI.color;
-            if (!repaint || c.a <= 0 || (c.r == 0 && c.g == 0 && c.b == 0)) return;
+            if (!repaint || c.a <= 0 || (c.r == 0 && c.g == 0 && c.b == 0)) return false;
             if (horizontal > 0) row = row == null ? text : row + "  " + text;
             else lines.Add(text);
+            return true;
+        }
+
+        // a button without text or image, and the image then drawn on it: the button is printed with the image's name
+        internal static void BlankButton(Rect r, bool shown) { if (shown) blanks.Add((horizontal > 0 ? -1 : lines.Count - 1, r)); }
+        internal static void DrawnOn(Rect r, Texture image)
+        {
+            if (image == null || string.IsNullOrEmpty(image.name)) return;
+            for (int i = blanks.Count - 1; i >= 0; i--)
+            {
+                var (line, rect) = blanks[i];
+                if (!rect.Contains(r.center)) continue;
+                if (line == -1) { if (row != null && row.EndsWith("[]")) row = row.Substring(0, row.Length - 2) + "[" + image.name + "]"; }
+                else if (line < lines.Count) lines[line] = lines[line].Replace("[]", "[" + image.name + "]");
+                blanks.RemoveAt(i);
+                return;
+            }
+        }
+
+        // a tap (the mouse button going up) inside the rect, in GUI points
+        internal static bool Tapped(Rect r) =>
+            Event.current != null && Event.current.type == EventType.MouseUp && Event.current.button == 0 &&
+            r.Contains(GUIUtility.ScreenToGUIPoint(Event.current.mousePosition));
+
+        // A scroll view lays out its content from its own origin, and takes the whole height of its content
+        internal static void BeginScrollView()
+        {
+            Flush();
+            scrolls.Push(new Vector3(x0, x, y));
+            areas.Push(new Vector3(x0, x, y));
+            x0 = x = y = 0;
+        }
+
+        internal static void EndScrollView()
+        {
+            if (scrolls.Count == 0) return;
+            Flush();
+            float h = y;
+            scrolls.Pop();
+            EndArea();
+            Place(Screen.width, h, null);
         }
 
         // a control that takes the name given by SetNextControlName: is it the focused one?
@@ -163,14 +206,17 @@ namespace UnityEngine
             set { _skin = value; }
         }
 
-        internal static string Text(GUIContent c) => c == null || c.text == null ? "" : c.text;
+        // what a control shows: its text, else the name of its image
+        internal static string Text(GUIContent c) => c == null ? "" : !string.IsNullOrEmpty(c.text) ? c.text : c.image != null ? c.image.name ?? "" : "";
 
         internal static void ShowLabel(GUIContent c) { string t = Text(c); if (t.Length > 0) TextScreen.Show(t); }
-        internal static bool ShowButton(GUIContent c)
+        internal static bool ShowButton(GUIContent c, Rect r)
         {
             bool f = TextScreen.Focused();
-            TextScreen.Show(f ? ">[" + Text(c) + "]<" : "[" + Text(c) + "]");
-            return false;
+            string t = Text(c);
+            bool shown = TextScreen.Show(f ? ">[" + t + "]<" : "[" + t + "]");
+            if (t.Length == 0) TextScreen.BlankButton(r, shown);
+            return GUI.enabled && TextScreen.Tapped(r);
         }
         internal static bool ShowToggle(bool value, GUIContent c)
         {
@@ -194,25 +240,25 @@ namespace UnityEngine
         }
 
         public static void Label(Rect r, string text) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image) { }
+        public static void Label(Rect r, Texture image) { ShowLabel(new GUIContent(image)); }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image, GUIStyle style) { }
+        public static void Label(Rect r, Texture image, GUIStyle style) { ShowLabel(new GUIContent(image)); }
         public static void Label(Rect r, GUIContent content, GUIStyle style) { ShowLabel(content); }
 
         public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
 
-        public static bool Button(Rect r, string text) => ShowButton(new GUIContent(text));
-        public static bool Button(Rect r, Texture image) => ShowButton(new GUIContent(image));
-        public static bool Button(Rect r, string text, GUIStyle style) => ShowButton(new GUIContent(text));
-        public static bool Button(Rect r, Texture image, GUIStyle style) => ShowButton(new GUIContent(image));
-        public static bool Button(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
+        public static bool Button(Rect r, string text) => ShowButton(new GUIContent(text), r);
+        public static bool Button(Rect r, Texture image) => ShowButton(new GUIContent(image), r);
+        public static bool Button(Rect r, string text, GUIStyle style) => ShowButton(new GUIContent(text), r);
+        public static bool Button(Rect r, Texture image, GUIStyle style) => ShowButton(new GUIContent(image), r);
+        public static bool Button(Rect r, GUIContent content, GUIStyle style) => ShowButton(content, r);
 
-        public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
+        public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content, r);
 
         public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text));
         public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content);
 
-        public static void DrawTexture(Rect r, Texture image) { }
+        public static void DrawTexture(Rect r, Texture image) { TextScreen.DrawnOn(r, image); }
         public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect texCoords) { }
 
         public static Rect Window(int id, Rect r, WindowFunction func, string title)
@@ -240,7 +286,7 @@ namespace UnityEngine
     public class GUILayout
     {
         static void DoLabel(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.label, o); GUI.ShowLabel(c); }
-        static bool DoButton(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.button, o); return GUI.ShowButton(c); }
+        static bool DoButton(GUIContent c, GUIStyle s, GUILayoutOption[] o) => GUI.ShowButton(c, TextScreen.Place(c, s ?? GUI.skin.button, o));
         static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.toggle, o); return GUI.ShowToggle(v, c); }
 
         public static void Label(string text, params GUILayoutOption[] options) { DoLabel(new GUIContent(text), null, options); }
@@ -294,9 +340,9 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect) { TextScreen.BeginArea(screenRect); }
         public static void EndArea() { TextScreen.EndArea(); }
 
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
-        public static void EndScrollView() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { TextScreen.BeginScrollView(); return scrollPosition; }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { TextScreen.BeginScrollView(); return scrollPosition; }
+        public static void EndScrollView() { TextScreen.EndScrollView(); }
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.Window(id, screenRect, func, text);

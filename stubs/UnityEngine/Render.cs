@@ -135,8 +135,9 @@ namespace UnityEngine
         }
         public void Apply() { }
         // Nothing is drawn, so there is nothing to read: the buffer stays as it is.
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+        // Nothing is read; the texture takes the name of the active render texture (what its camera saw).
+        public void ReadPixels(Rect source, int destX, int destY) { if (RenderTexture.active != null) name = RenderTexture.active.name; }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
 
         public byte[] EncodeToPNG()
         {
@@ -352,7 +353,24 @@ namespace UnityEngine
             return new Ray(near, dir.normalized);
         }
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-        public void Render() { }
+        // Nothing is drawn; the target texture takes the name of what the camera sees: the object of the nearest renderer in
+        // front of it and in view (its root's name, without "(Clone)"), leaving out objects already destroyed at the frame's end.
+        public void Render()
+        {
+            if (targetTexture == null) return;
+            Transform best = null; float bestD = float.MaxValue;
+            foreach (var o in FindObjectsOfType(typeof(Renderer)))
+            {
+                var r = (Renderer)o; Transform root = r.transform.root;
+                if (!r.enabled || !r.gameObject.activeInHierarchy || (cullingMask & (1 << r.gameObject.layer)) == 0) continue;
+                if (Host.destroyQueue.Exists(d => d.obj == root.gameObject || d.obj == r.gameObject)) continue;
+                Vector3 l = Quaternion.Inverse(transform.rotation) * (r.transform.position - transform.position);
+                float h = Math.Max(HalfHeight(l.z), 0.5f);
+                if (l.z < 0 || l.z > farClipPlane || Math.Abs(l.x) > h * aspect || Math.Abs(l.y) > h || l.magnitude >= bestD) continue;
+                best = root; bestD = l.magnitude;
+            }
+            if (best != null) targetTexture.name = best.name.Replace("(Clone)", "");
+        }
         public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; this.replacementTag = replacementTag; }
         public void ResetReplacementShader() { replacementShader = null; replacementTag = null; }
     }
