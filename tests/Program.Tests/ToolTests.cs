@@ -48,4 +48,48 @@ public class ToolTests
         GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("B") + "wait 10\n");
         Assert.Contains("You have no musical instrument.", run.Output);
     }
+
+    // The knight's inventory with one potion wished for: Armour, ring mail, Food, food rations, Potions, the potion, Weapons,
+    // longsword; its verbs: Knowledge, Drop, Throw, Quaff, Pour. Pour asks "Onto..." (type 1), then lists the other
+    // items (ring mail, food rations, longsword: Alpha3), and asks again until Cancel (Escape, which opens the game's
+    // menu too: Escape again resumes the game).
+    static string PourOnTheSword(string potion) => Start(potion) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha3") + "wait 10\n" +
+        Keys("Escape") + "wait 10\n" + Keys("Escape") + "wait 10\n";
+
+    static dynamic Item(GameRun run, string name)
+    {
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == name) return it;
+        return null;
+    }
+
+    [Fact]
+    public void J61_PouringHolyWaterOnASwordBlessesIt()
+    {
+        GameRun run = GameRun.Run(PourOnTheSword("blessed water"));
+        Assert.Contains("You pour the bottle of water.", run.Output);
+        Assert.Contains("The blessed +0 longsword is surrounded by a golden glow.", run.Output);
+        Assert.Equal("Blessed", Item(run, "longsword").buc.ToString());
+        Assert.Null(Item(run, "water"));
+    }
+
+    [Theory]
+    [InlineData("cursed water", "Cursed", 0)] // unholy water curses
+    [InlineData("oil", "Uncursed", 2)]        // oil greases
+    public void J61_PouringAPotionChangesTheItemByItsKind(string potion, string buc, int greased)
+    {
+        GameRun run = GameRun.Run(PourOnTheSword(potion));
+        dynamic sword = Item(run, "longsword");
+        Assert.Equal(buc, sword.buc.ToString());
+        Assert.Equal(greased, (int)sword.greased);
+        Assert.Null(Item(run, potion.Replace("cursed ", "")));
+    }
+
+    [Fact]
+    public void J61_PouringPlainWaterDoesNothing()
+    {
+        GameRun run = GameRun.Run(PourOnTheSword("uncursed water"));
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.Equal("Uncursed", Item(run, "longsword").buc.ToString());
+    }
 }
