@@ -49,7 +49,7 @@ public static partial class Data {
 	}
 
 	static ItemType ToolType(string name, string look, ItemCategory category, GameObject prefab, int cost, float weight, GameObject effects) {
-		bool plain = category == ItemCategory.Tool || name == "water" || name == "ink" || name == "blank paper";
+		bool plain = category == ItemCategory.Tool || name == "water" || name == "ink" || name == "blank paper" || name == "light";
 		return new ItemType {identifiedName = name, category = category, appearance = Look(look, prefab),
 			mainMaterial = category == ItemCategory.Gem ? ItemMaterialType.Stone : category == ItemCategory.Scroll ? ItemMaterialType.Paper : ItemMaterialType.Glass,
 			preIdentified = plain, identified = plain, frequency = 2, cost = cost, weight = weight,

@@ -10,7 +10,10 @@ public class ToolTests
     // keyboard's Done), Return (Wish!): "You receive ..."
     static string Wish(string item) => Keys("Insert") + "wait 10\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 10\n";
 
-    static string Start(params string[] items) => GameOverTests.WizardKnight + string.Concat(items.Select(Wish));
+    // A later wish finds the touch keyboard open still: the wish typed, Return (Done), Return (Wish!)
+    static string WishAgain(string item) => Keys("Insert") + "wait 10\n" + Keys("type " + item, "Return", "Return") + "wait 10\n";
+
+    static string Start(params string[] items) => GameOverTests.WizardKnight + Wish(items[0]) + string.Concat(items.Skip(1).Select(WishAgain));
 
     static dynamic Pet(GameRun run)
     {
@@ -91,5 +94,35 @@ public class ToolTests
         GameRun run = GameRun.Run(PourOnTheSword("uncursed water"));
         Assert.Contains("Nothing happens.", run.Output);
         Assert.Equal("Uncursed", Item(run, "longsword").buc.ToString());
+    }
+
+    static int Count(GameRun run, string name)
+    {
+        int n = 0;
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == name) n += (int)it.count;
+        return n;
+    }
+
+    [Fact]
+    public void J62_WritingOnBlankPaperCopiesAKnownScroll()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Potions, ink, Scrolls, blank paper (its verbs: Knowledge, Drop,
+        // Throw, Write); then "Copy from..." lists the scroll of light
+        GameRun run = GameRun.Run(Start("magic marker", "blank paper", "light", "ink") + Use(8, 3) + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Contains("You write a scroll of light.", run.Output);
+        Assert.Equal(0, Count(run, "blank paper"));
+        Assert.Equal(2, Count(run, "light"));
+    }
+
+    [Fact]
+    public void J62_WritingWithAMarkerWithoutInkFails()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Scrolls, blank paper, light, Tools, the marker (Write); then
+        // "Write on..." lists the blank paper, "Copy from..." the scroll of light
+        GameRun run = GameRun.Run(Start("magic marker", "blank paper", "light") + Use(9, 3) + Keys("Alpha1") + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Contains("You have no ink.", run.Output);
+        Assert.Equal(1, Count(run, "blank paper"));
+        Assert.Equal(1, Count(run, "light"));
     }
 }
