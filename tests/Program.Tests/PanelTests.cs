@@ -1,0 +1,36 @@
+namespace Program.Tests;
+
+// Issue 16: the panels and modes, each from the start.
+public class PanelTests
+{
+	static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+	static string Repeat(int n, string keys) => string.Concat(Enumerable.Repeat(keys, n));
+
+	// Wizard mode, two little dogs created to the right (Page Down), fought (V, Return to the hints) until the knight
+	// gains level 2: its dialog shows with "Level up..." in focus.
+	static readonly string LevelTwo = GameOverTests.WizardKnight + Keys("RightArrow", "RightArrow", "PageDown") + "wait 20\n" +
+		Keys("Return", "type 2 little dog", "Return", "Return") + "wait 20\n" + Repeat(8, "RightArrow\nRightArrow\nRightArrow\n" + Keys("V", "V", "V", "Return")) + "wait 5\n";
+
+	[Fact]
+	public void J72_LevelUpOpensTheTalentsAndUpgradeSpendsTheTalentAndSkillPoints()
+	{
+		// "Level up...", a talent picked and upgraded; Y closes the panel; the swords skill exercised (wizard mode's keypad 5)
+		// to its "Skills..." dialog, the swords picked and confirmed, which shows the character sheet.
+		GameRun run = GameRun.Run(LevelTwo + Keys("Return") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("Return") + "wait 10\n" +
+			Keys("Y") + Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
+			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
+		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
+		Assert.Contains("[Shield Parry]  [Weapon Precision]  [First Aid]  [Courage]  Shield Parry  Level 1: Parry some blows with your shield.", run.Output);
+		Assert.Contains("Next talent available at level 3", run.Output);
+		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
+		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
+		Assert.Contains("a level 2 knight", run.LastScreen);
+		Assert.Contains("XP :  20/40", run.LastScreen);
+		dynamic player = run.Static("Player", "creature");
+		Assert.Equal(2, (int)player.xpLevel);
+		Assert.Equal(1f, (float)run.Static("Player", "shieldParry").valueBase);
+		Assert.Equal(0, (int)run.Static("Player", "talentUpgradesAvailable"));
+		Assert.Equal(3f, (float)run.Static("Player", "skills")[6].valueBase); // swords: basic to skilled
+		Assert.Equal(0, (int)run.Static("Player", "skillUpgradesAvailable"));
+	}
+}
