@@ -33,4 +33,34 @@ public class PanelTests
 		Assert.Equal(3f, (float)run.Static("Player", "skills")[6].valueBase); // swords: basic to skilled
 		Assert.Equal(0, (int)run.Static("Player", "skillUpgradesAvailable"));
 	}
+
+	// Y, "More..." (the focus moved off it and back, as the sheet takes Return only once the focus is on)
+	static readonly string InformationPanel = NewGameTests.NewKnight + Keys("Y", "DownArrow", "UpArrow", "Return") + "wait 5\n";
+
+	[Fact]
+	public void J73_TheInformationPanelSearchesTheMessagesListsTheIdentifiedAndShowsTheMap()
+	{
+		// "More..." on the sheet opens Messages; a search; the tabs to Identified and Map; M closes the map
+		GameRun run = GameRun.Run(InformationPanel + Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" +
+			Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n");
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others.", run.Output);
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
+			"Deep below lies the Amulet of Zaw. Go down, find it, and bring it back to the light.\nMay she who dares win.\nSearch:  >{Amulet}", run.Output);
+		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  []\nSearch:  >{Amulet}", run.Output);
+		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  []\nThe Surface\n100 feet", run.Output);
+		Assert.DoesNotContain("Information", run.LastScreen);
+		// the map of the first level, drawn from the rooms seen
+		int[] keys = run.Call("Minimap", "MapKeys");
+		Assert.Single(keys);
+		int drawn = 0;
+		foreach (dynamic pixel in run.Call("Minimap", "MapTexture", keys[0]).GetPixels()) if ((float)pixel.a > 0) drawn++;
+		Assert.True(drawn > 100, $"{drawn} pixels drawn");
+	}
+
+	[Fact]
+	public void MessageSearchFindsPartsOfMessagesMatchingTheCase()
+	{
+		GameRun run = GameRun.Run(InformationPanel + Keys("type Knight") + "wait 5\n");
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others. Maybe start with the Knight if you have never played a game like this before.\nSearch:  >{Knight}", run.LastScreen);
+	}
 }
