@@ -63,4 +63,33 @@ public class PanelTests
 		GameRun run = GameRun.Run(InformationPanel + Keys("type Knight") + "wait 5\n");
 		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others. Maybe start with the Knight if you have never played a game like this before.\nSearch:  >{Knight}", run.LastScreen);
 	}
+
+	static string TutorialsDone(GameRun run) =>
+		File.ReadAllLines(Path.Combine(run.DataDir, "PlayerPrefs.txt")).Single(l => l.StartsWith("s\ttutorialsDone\t")).Split('\t')[2];
+
+	[Fact]
+	public void J74_HintsShowUntilConfirmedAndResetTutorialBringsThemBack()
+	{
+		// The start room's hint, confirmed (Return) while choosing the knight; in the game, Esc, Options, Game, Reset
+		// Tutorial: the tutor's two hints, each confirmed with Return
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("Escape") + "wait 10\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" +
+			Keys("UpArrow", "UpArrow", "UpArrow", "Return") + "wait 5\n" + Repeat(5, Keys("DownArrow")) + Repeat(3, Keys("Return") + "wait 5\n"));
+		Assert.Contains("Some classes are easier than others. Maybe start with the Knight if you have never played a game like this before.", run.Output);
+		Assert.Contains("[ ]\nI'm free! I am in your debt. I will grant one wish!\n--- frame", run.Output);
+		Assert.Contains("[ ]\nOops, sorry, I lost my wishbone.\n--- frame", run.Output);
+		Assert.Contains("Game Options", run.LastScreen);
+		Assert.DoesNotContain("wishbone", run.LastScreen);
+		Assert.Equal("hello,hello2", TutorialsDone(run));
+	}
+
+	[Fact]
+	public void ConfirmedHintsAreKeptAcrossStarts()
+	{
+		// A knight's game, then a new start and New Game (below Continue): the start room's hint does not come back
+		GameRun first = GameRun.Run(NewGameTests.NewKnight);
+		Assert.Equal("start,notknight,notknight2", TutorialsDone(first));
+		GameRun run = GameRun.Run("wait 2\nDownArrow\nwait 3\nwait 5\nDownArrow\nwait 3\nReturn\nwait 120\nRightArrow\nwait 10\n", first.DataDir);
+		Assert.Contains("Knight\n[Berk the Cruel]", run.Output);
+		Assert.DoesNotContain("Some classes are easier", run.Output);
+	}
 }
