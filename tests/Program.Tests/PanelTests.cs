@@ -1,0 +1,95 @@
+namespace Program.Tests;
+
+// Issue 16: the panels and modes, each from the start.
+public class PanelTests
+{
+	static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+	static string Repeat(int n, string keys) => string.Concat(Enumerable.Repeat(keys, n));
+
+	// Wizard mode, two little dogs created to the right (Page Down), fought (V, Return to the hints) until the knight
+	// gains level 2: its dialog shows with "Level up..." in focus.
+	static readonly string LevelTwo = GameOverTests.WizardKnight + Keys("RightArrow", "RightArrow", "PageDown") + "wait 20\n" +
+		Keys("Return", "type 2 little dog", "Return", "Return") + "wait 20\n" + Repeat(8, "RightArrow\nRightArrow\nRightArrow\n" + Keys("V", "V", "V", "Return")) + "wait 5\n";
+
+	[Fact]
+	public void J72_LevelUpOpensTheTalentsAndUpgradeSpendsTheTalentAndSkillPoints()
+	{
+		// "Level up...", a talent picked and upgraded; Y closes the panel; the swords skill exercised (wizard mode's keypad 5)
+		// to its "Skills..." dialog, the swords picked and confirmed, which shows the character sheet.
+		GameRun run = GameRun.Run(LevelTwo + Keys("Return") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("Return") + "wait 10\n" +
+			Keys("Y") + Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
+			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
+		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
+		Assert.Contains("[Shield Parry]  [Weapon Precision]  [First Aid]  [Courage]  Shield Parry  Level 1: Parry some blows with your shield.", run.Output);
+		Assert.Contains("Next talent available at level 3", run.Output);
+		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
+		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
+		Assert.Contains("a level 2 knight", run.LastScreen);
+		Assert.Contains("XP :  20/40", run.LastScreen);
+		dynamic player = run.Static("Player", "creature");
+		Assert.Equal(2, (int)player.xpLevel);
+		Assert.Equal(1f, (float)run.Static("Player", "shieldParry").valueBase);
+		Assert.Equal(0, (int)run.Static("Player", "talentUpgradesAvailable"));
+		Assert.Equal(3f, (float)run.Static("Player", "skills")[6].valueBase); // swords: basic to skilled
+		Assert.Equal(0, (int)run.Static("Player", "skillUpgradesAvailable"));
+	}
+
+	// Y, "More..." (the focus moved off it and back, as the sheet takes Return only once the focus is on)
+	static readonly string InformationPanel = NewGameTests.NewKnight + Keys("Y", "DownArrow", "UpArrow", "Return") + "wait 5\n";
+
+	[Fact]
+	public void J73_TheInformationPanelSearchesTheMessagesListsTheIdentifiedAndShowsTheMap()
+	{
+		// "More..." on the sheet opens Messages; a search; the tabs to Identified and Map; M closes the map
+		GameRun run = GameRun.Run(InformationPanel + Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" +
+			Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n");
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others.", run.Output);
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
+			"Deep below lies the Amulet of Zaw. Go down, find it, and bring it back to the light.\nMay she who dares win.\nSearch:  >{Amulet}", run.Output);
+		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  []\nSearch:  >{Amulet}", run.Output);
+		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  []\nThe Surface\n100 feet", run.Output);
+		Assert.DoesNotContain("Information", run.LastScreen);
+		// the map of the first level, drawn from the rooms seen
+		int[] keys = run.Call("Minimap", "MapKeys");
+		Assert.Single(keys);
+		int drawn = 0;
+		foreach (dynamic pixel in run.Call("Minimap", "MapTexture", keys[0]).GetPixels()) if ((float)pixel.a > 0) drawn++;
+		Assert.True(drawn > 100, $"{drawn} pixels drawn");
+	}
+
+	[Fact]
+	public void MessageSearchFindsPartsOfMessagesMatchingTheCase()
+	{
+		GameRun run = GameRun.Run(InformationPanel + Keys("type Knight") + "wait 5\n");
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others. Maybe start with the Knight if you have never played a game like this before.\nSearch:  >{Knight}", run.LastScreen);
+	}
+
+	static string TutorialsDone(GameRun run) =>
+		File.ReadAllLines(Path.Combine(run.DataDir, "PlayerPrefs.txt")).Single(l => l.StartsWith("s\ttutorialsDone\t")).Split('\t')[2];
+
+	[Fact]
+	public void J74_HintsShowUntilConfirmedAndResetTutorialBringsThemBack()
+	{
+		// The start room's hint, confirmed (Return) while choosing the knight; in the game, Esc, Options, Game, Reset
+		// Tutorial: the tutor's two hints, each confirmed with Return
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("Escape") + "wait 10\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" +
+			Keys("UpArrow", "UpArrow", "UpArrow", "Return") + "wait 5\n" + Repeat(5, Keys("DownArrow")) + Repeat(3, Keys("Return") + "wait 5\n"));
+		Assert.Contains("Some classes are easier than others. Maybe start with the Knight if you have never played a game like this before.", run.Output);
+		Assert.Contains("[ ]\nI'm free! I am in your debt. I will grant one wish!\n--- frame", run.Output);
+		Assert.Contains("[ ]\nOops, sorry, I lost my wishbone.\n--- frame", run.Output);
+		Assert.Contains("Game Options", run.LastScreen);
+		Assert.DoesNotContain("wishbone", run.LastScreen);
+		Assert.Equal("hello,hello2", TutorialsDone(run));
+	}
+
+	[Fact]
+	public void ConfirmedHintsAreKeptAcrossStarts()
+	{
+		// A knight's game, then a new start and New Game (below Continue): the start room's hint does not come back
+		GameRun first = GameRun.Run(NewGameTests.NewKnight);
+		Assert.Equal("start,notknight,notknight2", TutorialsDone(first));
+		GameRun run = GameRun.Run("wait 2\nDownArrow\nwait 3\nwait 5\nDownArrow\nwait 3\nReturn\nwait 120\nRightArrow\nwait 10\n", first.DataDir);
+		Assert.Contains("Knight\n[Berk the Cruel]", run.Output);
+		Assert.DoesNotContain("Some classes are easier", run.Output);
+	}
+}
