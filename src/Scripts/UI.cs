@@ -208,7 +208,7 @@ public partial class UI : MonoBehaviour {
 			}
 		}
 		
-		if (!string.IsNullOrEmpty(fh)) {
+		if (!string.IsNullOrEmpty(fh) || !string.IsNullOrEmpty(fn)) {
 			string[] fsp = fh.Split(";"[0]);
 			string[] fnp = fn.Split(";"[0]);
 			guildFriends = new GuildFriend[fsp.Length];

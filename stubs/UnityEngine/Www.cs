@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity 3.5/4.0): WWW and WWWForm; the game's servers are not rebuilt: every request completes a frame later with an error; see README.md.
+// Stand-in for UnityEngine (Unity 3.5/4.0): WWW and WWWForm; the game's servers are not rebuilt: every request is printed to standard error (its address and its form's fields) and completes a frame later with an error; see README.md.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,10 +13,10 @@ namespace UnityEngine
         public const string NoServer = "could not connect: the game's servers are not rebuilt here";
         readonly int frame = Time.frameCount;
         public string url { get; private set; }
-        public WWW(string url) { this.url = url; }
-        public WWW(string url, WWWForm form) { this.url = url; }
-        public WWW(string url, byte[] postData) { this.url = url; }
-        public WWW(string url, byte[] postData, Hashtable headers) { this.url = url; }
+        public WWW(string url) { this.url = url; Console.Error.WriteLine("WWW GET " + url); }
+        public WWW(string url, WWWForm form) { this.url = url; Console.Error.WriteLine("WWW POST " + url + form.Fields()); }
+        public WWW(string url, byte[] postData) { this.url = url; Console.Error.WriteLine("WWW POST " + url + " (" + postData.Length + " bytes)"); }
+        public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData) { }
 
         // Done once a frame has passed on the virtual clock; then it holds the error and no data.
         public bool isDone { get { return Time.frameCount > frame; } }
@@ -51,6 +51,15 @@ namespace UnityEngine
             Add(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream");
         }
         void Add(string n, byte[] v, string f, string t) { names.Add(n); values.Add(v); fileNames.Add(f); types.Add(t); }
+
+        // The fields as WWW prints them: a line each, "name=value", binary data by its size.
+        internal string Fields()
+        {
+            var s = new StringBuilder();
+            for (int i = 0; i < names.Count; i++)
+                s.Append("\n  " + names[i] + "=" + (types[i] == null ? Encoding.UTF8.GetString(values[i]) : "(" + values[i].Length + " bytes " + types[i] + ")"));
+            return s.ToString();
+        }
 
         public Hashtable headers
         {

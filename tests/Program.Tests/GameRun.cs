@@ -21,6 +21,8 @@ public sealed class GameRun
     }
 
     public string Output { get; private set; }
+    // What the run printed to standard error: Debug.Log, and the requests the WWW stand-in was given.
+    public string Errors { get; private set; }
     public string DataDir { get; private set; }
     Assembly game;
 
@@ -37,11 +39,14 @@ public sealed class GameRun
         if (paidFor != null)
             ((List<string>)context.LoadFromAssemblyName(new AssemblyName("Plugins")).GetType("GoogleIAB").GetField("testPurchases").GetValue(null)).Add(paidFor);
         var output = new StringWriter();
-        TextWriter stdout = Console.Out;
+        var errors = new StringWriter();
+        TextWriter stdout = Console.Out, stderr = Console.Error;
         Console.SetOut(output);
+        Console.SetError(errors);
         try { Assert.Equal(0, run.game.GetType("Start").GetMethod("Main").Invoke(null, new object[] { new[] { script, run.DataDir } })); }
-        finally { Console.SetOut(stdout); }
+        finally { Console.SetOut(stdout); Console.SetError(stderr); }
         run.Output = output.ToString();
+        run.Errors = errors.ToString();
         return run;
     }
 

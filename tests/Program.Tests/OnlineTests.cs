@@ -1,0 +1,89 @@
+namespace Program.Tests;
+
+// The online jobs on their stand-ins: the game's servers answer "no server" (the WWW stand-in prints each request to
+// standard error), the billing stand-in lists the product, owns none and refuses every purchase, and the network finds
+// no hosts. Each job runs from the start as far as that lets it and shows the game's own answer.
+public class OnlineTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    // The main menu: the first arrow shows the focus on Play, the next reach Multiplayer, then Options (with the full
+    // version bought, the Guild Hall and News come between them).
+    static readonly string Multiplayer = "wait 5\n" + Keys("DownArrow", "DownArrow", "Return");
+    static readonly string Options = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return");
+
+    [Fact]
+    public void J24_BuyingTheFullDungeonShowsTheBillingRefusalAndGoesBack()
+    {
+        GameRun run = GameRun.Run(Options + Keys("DownArrow", "DownArrow", "Return"));
+        Assert.Contains(">[Buy Full Dungeon (no price)]<", run.Output);
+        Assert.Contains("(PFE) the purchase was refused", run.LastScreen);
+        Assert.Contains("GoogleIAB: purchaseProduct fulldungeon", run.Errors);
+        // From Multiplayer, "Upgrade to full dungeon": the same refusal, then Back to the main menu.
+        run = GameRun.Run(Multiplayer + Keys("UpArrow", "Return", "UpArrow", "Return"));
+        Assert.Contains("You need the full version play multiplayer.", run.Output);
+        Assert.Contains("Thanks!\n(PFE) the purchase was refused", run.Output);
+        Assert.Contains(">[Play]<", run.LastScreen);
+        Assert.False((bool)run.Call("UI", "LoggedIn"));
+        Assert.False((bool)run.Call("InAppBilling", "Owned", "fulldungeon"));
+    }
+
+    // The Guild Hall, which the mobile path offers once the full version is bought (by the test): it opens with the
+    // focus on Guild Friends.
+    static readonly string GuildHall = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 10\n";
+    const string Paid = "fulldungeon";
+
+    // A PlayerPrefs value the run left in its data folder.
+    static string Pref(GameRun run, string key)
+    {
+        foreach (string line in File.ReadAllLines(Path.Combine(run.DataDir, "PlayerPrefs.txt")))
+            if (line.Split('\t') is [_, var k, var v] && k == key) return v;
+        return null;
+    }
+
+    [Fact]
+    public void J17_ATypedNicknameIsAskedForAndNotAvailableWhenTheServerFails()
+    {
+        GameRun run = GameRun.Run(GuildHall + Keys("UpArrow", "UpArrow", "Return", "type Bob by", "Return") + "wait 40\n", paidFor: Paid);
+        Assert.Contains("Nickname:  []  Pick a name!", run.Output);
+        Assert.Contains("WWW GET https://game-server.example/account?simple=1&nick=Bobby\n", run.Errors);
+        Assert.Contains("Nickname:  >[Bobby]<  Not Available", run.LastScreen);
+        Assert.Equal("Bobby", (string)run.Static("UI", "guildNickTry"));
+        Assert.Equal("", (string)run.Static("UI", "guildNick"));
+    }
+
+    [Fact]
+    public void J18_TheAvatarUrlIsFetchedAndKeptWhenLeavingTheGuildHall()
+    {
+        GameRun run = GameRun.Run(GuildHall + Keys("UpArrow", "Return", "type http://img.example/me.png", "Return") + "wait 60\n" +
+            Keys("DownArrow", "DownArrow", "DownArrow", "Return"), paidFor: Paid);
+        Assert.Contains("Avatar URL:  >[http://img.example/me.png]<", run.Output);
+        Assert.Contains("WWW GET http://img.example/me.png\n", run.Errors);
+        Assert.Contains(">[Options]<", run.LastScreen);
+        Assert.Equal("http://img.example/me.png", Pref(run, "playerImageUrl"));
+        // The next start shows it again.
+        Assert.Contains("Avatar URL:  [http://img.example/me.png]", GameRun.Run(GuildHall, run.DataDir).LastScreen);
+    }
+
+    // Guild Friends, then "Add Existing Member as a Friend...".
+    static readonly string GuildFriends = GuildHall + Keys("DownArrow", "UpArrow", "Return") + "wait 5\n";
+
+    [Fact]
+    public void J19_AFriendIsAddedRecheckedKeptForTheNextStartAndDeleted()
+    {
+        GameRun run = GameRun.Run(GuildFriends + Keys("DownArrow", "DownArrow", "Return") + "wait 5\n" +
+            Keys("DownArrow", "UpArrow", "Return", "type Alice", "Return", "DownArrow", "DownArrow", "Return") + "wait 5\n" +
+            // Alice, not a member as far as the game knows: Recheck.
+            Keys("UpArrow", "Return", "UpArrow", "Return") + "wait 5\n", paidFor: Paid);
+        Assert.Contains("No friends added.", run.Output);
+        Assert.Contains("Edit Friend\nAlice\nNot yet a Guild Member  >[Recheck]<", run.LastScreen);
+        Assert.Equal(2, run.Errors.Split("WWW GET https://game-server.example/friends?op=add&friendnick=Alice\n").Length - 1);
+        Assert.Equal("Alice", Pref(run, "guildFriendNicks"));
+        // The next start loads the list; the friend is deleted.
+        run = GameRun.Run(GuildFriends + Keys("UpArrow", "Return") + "wait 5\n" + Keys("DownArrow", "DownArrow", "Return"), run.DataDir);
+        Assert.Contains(">[Alice]<", run.Output);
+        Assert.Contains("WWW GET https://game-server.example/friends?op=remove&friendnick=Alice\n", run.Errors);
+        Assert.Contains("No friends added.", run.LastScreen);
+        Assert.Equal("", Pref(run, "guildFriendNicks"));
+    }
+}
