@@ -86,4 +86,48 @@ public class OnlineTests
         Assert.Contains("No friends added.", run.LastScreen);
         Assert.Equal("", Pref(run, "guildFriendNicks"));
     }
+
+    [Fact]
+    public void J25_RestoreFindsNothingOwnedAndATestsPurchaseFailsItsValidation()
+    {
+        // Options, "Restore Purchase": the billing stand-in owns nothing, so the game goes back to Options.
+        GameRun run = GameRun.Run(Options + Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n");
+        Assert.Contains(">[Restore Purchase]<", run.Output);
+        Assert.Equal(2, run.Errors.Split("GoogleIAB: queryInventory fulldungeon").Length - 1);
+        Assert.Contains("Options\n", run.LastScreen);
+        Assert.False((bool)run.Call("InAppBilling", "Owned", "fulldungeon"));
+        // With a purchase the test records, Multiplayer's "Upgrade" restores it and validates it with the server.
+        run = GameRun.Run(Multiplayer + Keys("UpArrow", "Return") + "wait 5\n", paidFor: Paid);
+        Assert.Contains("Your purchases need to be upgraded (for free) to work with multiplayer.\n>[Upgrade]<", run.Output);
+        Assert.Contains("Thanks!\nWaiting...", run.Output);
+        Assert.Contains("Thanks!\nError contacting game-server.example", run.LastScreen);
+        Assert.Contains("WWW POST https://game-server.example/account-android\n  op=checkpaid\n" +
+            "  signedData={\"productId\":\"fulldungeon\",\"purchaseState\":0}\n  signature=unsigned\n", run.Errors);
+        Assert.True((bool)run.Call("UI", "LoggedIn"));
+        Assert.Equal("", Pref(run, "guildKey"));
+    }
+
+    // A data folder holding PlayerPrefs a test gives (a line "key<TAB>value" each), as an earlier session left them.
+    static string Stored(params string[] prefs)
+    {
+        string dir = GameRun.NewDataDir();
+        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), string.Concat(prefs.Select(p => "s\t" + p + "\n")));
+        return dir;
+    }
+
+    [Fact]
+    public void J30_MultiplayerAsksForTheFullVersionThenANicknameThenFriends()
+    {
+        Assert.Contains("You need the full version play multiplayer.\n[Upgrade to full dungeon (no price)]", GameRun.Run(Multiplayer).LastScreen);
+        // Bought (by the test) and validated once (the guild key an earlier session kept): no nickname yet.
+        string dir = Stored("guildKey\tK123");
+        string screen = GameRun.Run(Multiplayer, dir, Paid).LastScreen;
+        Assert.Contains("You need to set a Nickname  and add friends in the Guild Hall before you can play multiplayer.\n[Guild Hall]", screen);
+        Assert.Contains("Multiplayer\n[New Game]\nAlice\n", GameRun.Run(Multiplayer, Stored("guildKey\tK123", "guildFriendNicks\tAlice"), Paid).LastScreen);
+        // With a nickname, the friends are missing.
+        File.AppendAllText(Path.Combine(dir, "PlayerPrefs.txt"), "s\tguildNick\tBob\n");
+        GameRun run = GameRun.Run(Multiplayer, dir);
+        Assert.Contains("and add friends in the Guild Hall before you can play multiplayer.\n[Guild Friends]", run.LastScreen);
+        Assert.Contains("WWW GET https://game-server.example/friends?op=list&passkey=K123\n", run.Errors);
+    }
 }
