@@ -130,4 +130,16 @@ public class OnlineTests
         Assert.Contains("and add friends in the Guild Hall before you can play multiplayer.\n[Guild Friends]", run.LastScreen);
         Assert.Contains("WWW GET https://game-server.example/friends?op=list&passkey=K123\n", run.Errors);
     }
+
+    [Fact]
+    public void J20_FriendsHighScoresShowTheFailedRequestAndRefreshAfterTheWait()
+    {
+        // A friend kept from an earlier session opens "High Scores"; Refresh comes back after ten seconds.
+        GameRun run = GameRun.Run(GuildFriends + Keys("UpArrow", "DownArrow", "Return") + "wait 210\n" + Keys("UpArrow", "UpArrow", "Return"),
+            Stored("guildFriendNicks\tAlice"), Paid);
+        Assert.Contains("Friends High Scores\n0  Error could not connect: the game's servers are not rebuilt here, level 0   30'\n[]\n[Wait]", run.Output);
+        Assert.Contains(">[Refresh]<", run.Output);
+        Assert.Equal(2, run.Errors.Split("WWW GET https://game-server.example/gamestats?guildfriends=on&fmt=simple\n").Length - 1);
+        Assert.Contains("[Wait]", run.LastScreen);
+    }
 }
