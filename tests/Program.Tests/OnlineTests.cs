@@ -142,4 +142,40 @@ public class OnlineTests
         Assert.Equal(2, run.Errors.Split("WWW GET https://game-server.example/gamestats?guildfriends=on&fmt=simple\n").Length - 1);
         Assert.Contains("[Wait]", run.LastScreen);
     }
+
+    // Options > Game > "Post high scores" (from its default, 10000 and above) pressed four times: Always.
+    static readonly string PostAlways = Options + Keys("UpArrow", "UpArrow", "Return", "DownArrow", "UpArrow", "DownArrow", "DownArrow", "DownArrow",
+        "Return", "Return", "Return", "Return", "Escape", "Escape");
+
+    // A new knight's game given up at once: Esc, Give Up, Quit, no identification, then the main menu.
+    static readonly string KnightGivesUp = NewGameTests.NewKnight + "Escape\nwait 10\n" + string.Concat(Enumerable.Repeat("DownArrow\nwait 3\n", 5)) +
+        "Return\nwait 10\n" + Keys("type 1") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("type 2") + "wait 20\n";
+
+    [Fact]
+    public void J21_AnEndedGamePostsItsResultWhenPostingIsAlways()
+    {
+        GameRun options = GameRun.Run(PostAlways);
+        Assert.Contains("Post high scores:  >[]<  Always", options.Output);
+        GameRun run = GameRun.Run(KnightGivesUp, options.DataDir);
+        Assert.Contains("[Play]", run.LastScreen);
+        int post = run.Errors.IndexOf("WWW POST https://scores.example/postresults\n");
+        Assert.True(post >= 0, "the result is posted");
+        string form = run.Errors[post..];
+        foreach (string field in new[] { "key=", "seed=", "type=0", "build=", "character=Berk the Cruel", "class=knight", "level=1", "score=0",
+            "scoreDetail=+ 16 for a blessed +0 longsword", "time=0", "end=gave up.", "depth=0" })
+            Assert.Contains("\n  " + field, form);
+        Assert.Contains("Error: Error from scores.example: could not connect", form);
+        dynamic scores = run.Call("Player", "HighScores");
+        Assert.Equal("gave up.", (string)scores[0].end);
+    }
+
+    [Fact]
+    public void ResultsBelowTheThresholdAreKeptHereAndNotPosted()
+    {
+        // The default threshold, 10000 and above: the knight's 0 points stay in the local table only.
+        GameRun run = GameRun.Run(KnightGivesUp);
+        Assert.Equal(10000, (int)run.Static("UI", "postScoreThreshold"));
+        Assert.DoesNotContain("scores.example", run.Errors);
+        Assert.Equal("Berk the Cruel", (string)run.Call("Player", "HighScores")[0].character);
+    }
 }
