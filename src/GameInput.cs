@@ -672,7 +672,7 @@ public partial class GameInput
     }
 
     private string TextArea(string text, int max, GUIStyle s, GUILayoutOption[] opts) {
-	if (GUILayout.Button(text,s,opts)) {
+	if (GUILayout.Button(text,s,opts) || FocusSelected()) {
 	  mobileKeyboard = TouchScreenKeyboard.Open(text,
 		  TouchScreenKeyboardType.Default,true);
 	    keyboardFocus = focusid;

@@ -178,4 +178,29 @@ public class OnlineTests
         Assert.DoesNotContain("scores.example", run.Errors);
         Assert.Equal("Berk the Cruel", (string)run.Call("Player", "HighScores")[0].character);
     }
+
+    // In a new knight's game, Esc and "I found a bug..." (the menu opens with the focus on Save & Quit).
+    static readonly string FoundABug = NewGameTests.NewKnight + "Escape\nwait 10\n" + Keys("DownArrow", "DownArrow", "Return") + "wait 5\n";
+
+    [Fact]
+    public void J34_ABugReportPostsTheSaveWithWhatHappenedAndTheFloorCatchesTheFaller()
+    {
+        // "Send game file...": the email and what happened, Send, "Sending...", then back to the bug menu; there
+        // "I fell into the floor!" puts the knight on the floor and closes the menu.
+        GameRun run = GameRun.Run(FoundABug + Keys("UpArrow", "Return") + "wait 10\n" + Keys("Return", "type me@mail.example", "Return",
+            "DownArrow", "Return", "type I fell through the floor", "Return", "DownArrow", "Return") + "wait 10\n" +
+            Keys("UpArrow", "UpArrow", "Return") + "wait 5\n");
+        Assert.Contains("Bug Report\nWhat happened?\nYour email:  >[]<", run.Output);
+        Assert.Contains("Send Game File  Sending...  [Cancel]", run.Output);
+        Assert.Contains("Bug!  There is a weird bug", run.Output[run.Output.LastIndexOf("Sending...")..]);
+        string post = run.Errors[run.Errors.IndexOf("WWW POST https://www.paste-relay.example/postcontent\n")..];
+        Assert.Contains("\n  api_option=paste\n", post);
+        Assert.Contains("\n  api_paste_name=me@mail.example\nI fell through the floor\n", post);
+        Assert.Contains("\n serverbuild 2.02\r\n", post);
+        Assert.Contains("\n devicemodel ", post);
+        Assert.Equal("me@mail.example", Pref(run, "bugReportEmail"));
+        Assert.Equal("None", run.Static("UI", "mode").ToString());
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal((float)player.CurrentRoom().FloorY() + 0.01f, (float)player.transform.position.y, 3);
+    }
 }
