@@ -203,4 +203,32 @@ public class OnlineTests
         dynamic player = run.Static("Player", "creature");
         Assert.Equal((float)player.CurrentRoom().FloorY() + 0.01f, (float)player.transform.position.y, 3);
     }
+
+    // A co-op game: bought (by the test), with the guild key, nickname and a friend an earlier session kept; Multiplayer,
+    // New Game, Start (co-op is ticked), then the knight as in a new game.
+    static string CoOpKnight(out string dir)
+    {
+        dir = Stored("guildKey\tK123", "guildNick\tBob", "guildFriendNicks\tAlice");
+        return Multiplayer + Keys("UpArrow", "Return") + "wait 5\n" + Keys("DownArrow", "DownArrow", "Return") +
+            "wait 120\nRightArrow\nwait 10\nReturn\nwait 30\nReturn\nwait 30\nReturn\nwait 10\n";
+    }
+
+    [Fact]
+    public void J32_ACoOpGameLooksForItsServerAndAdvancedHostAndJoinShowTheNetworksAnswers()
+    {
+        // Esc, "Networking...", Connect; Advanced: Host, then Join 10.0.0.2.
+        GameRun run = GameRun.Run(CoOpKnight(out string dir) + "Escape\nwait 10\n" + Keys("DownArrow", "Return") + "wait 5\n" +
+            Keys("UpArrow", "UpArrow", "UpArrow", "Return") + "wait 10\n" + Keys("DownArrow", "Return") + "wait 5\n" +
+            Keys("DownArrow", "UpArrow", "Return") + "wait 5\n" + Keys("DownArrow", "Return", "type 10.0.0.2", "Return", "DownArrow", "Return") + "wait 10\n",
+            dir, Paid);
+        Assert.Equal("CoOp", run.Static("Dungeon", "gameMode").ToString());
+        Assert.Contains(">[Networking...]<", run.Output);
+        Assert.Contains("Network  >[Connect]<  [Advanced]  [Resume Game]", run.Output);
+        // The friends list is asked for by Multiplayer, twice as the character enters the game, and again on Connect; no
+        // friend shares this game, so no server is looked for.
+        Assert.Equal(4, run.Errors.Split("WWW GET https://game-server.example/friends?op=list&passkey=K123\n").Length - 1);
+        Assert.Contains("Network: CreateSocketOrThreadFailure.\nNetwork: server connection error: ConnectionFailed.", run.LastScreen);
+        Assert.Equal("ConnectionFailed", (string)run.Static("UI", "instance").networkError);
+        Assert.Equal("10.0.0.2", Pref(run, "serverAddr"));
+    }
 }
