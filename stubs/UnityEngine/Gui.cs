@@ -165,23 +165,6 @@ namespace UnityEngine
             x0 = v.x; x = v.y; y = v.z;
         }
 
-        // A scroll view shows all its content (the text screen has room): its rect is as high as what was laid out in it,
-        // which is laid out from its top at y 0, as Unity lays out a scroll view's content
-        internal static void BeginScrollView()
-        {
-            areas.Push(new Vector3(x0, x, y));
-            y = 0;
-        }
-
-        internal static void EndScrollView()
-        {
-            if (areas.Count == 0) return;
-            Vector3 v = areas.Pop();
-            float h = y;
-            x0 = v.x; x = v.y; y = v.z;
-            Place(Math.Max(last.width, 1), h, null);
-        }
-
         // the next rect of the layout: across in a horizontal group, else down the screen
         internal static Rect Place(float w, float h, GUILayoutOption[] options)
         {
