@@ -16,6 +16,10 @@ public class ItemTests
     // A verb key, then the n-th item of the list (the number keys pick the rows)
     static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
 
+    // A tap on the button bar's Confirm (GUI 1107..1245 x 1010..1060 on a 1386 x 1040 GUI of the 1024 x 768 screen;
+    // taps are in screen pixels from the bottom left)
+    const string Confirm = "Mouse0 868 11\n";
+
     static string Walk(int n) => string.Concat(Enumerable.Repeat("LeftArrow\nwait 8\n", n));
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
@@ -128,5 +132,32 @@ public class ItemTests
         Assert.Null(Find(run, "wishing"));
         Assert.Null(Find(run, "healing"));
         Assert.Contains(Near(run), it => (string)it.type.identifiedName == "healing");
+    }
+
+    [Fact]
+    public void J68_MagicMappingRevealsTheMapAndAmnesiaForgetsIt()
+    {
+        GameRun run = GameRun.Run(Start + Wish("KERNOD WEL") + Use("R") + Keys("Escape") + Wish("DUAM XNAHT") + Use("R"));
+        Assert.Contains("A map coalesces in your mind!", run.Output);
+        Assert.Contains("The map fades from your mind!", run.Output);
+        Assert.True((bool)Type(run, "magic mapping", "Scroll").identified);
+    }
+
+    [Fact]
+    public void J68_ControlledTeleportGoesWhereTheCursorIsConfirmed()
+    {
+        GameRun run = GameRun.Run(Start + Wish("VENZAR BORGAVVE") + Use("R") + Keys("wait 20") + "hold RightArrow 30\nwait 5\n" + Confirm + "wait 40\n");
+        Assert.Contains("Choose your destination.", run.Output);
+        Assert.Contains("You feel a wrenching sensation.", run.Output);
+        Assert.True((float)Player(run).transform.position.x > 20, "the knight is far to the right");
+    }
+
+    [Fact]
+    public void J68_ChargingRaisesTheChargesOfTheWandChosen()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+1 oak") + Wish("HACKEM MUCHE") + Use("R") + Keys("Alpha1") + "wait 20\n");
+        Assert.Contains("Choose something to charge...", run.Output);
+        Assert.Contains("The oak wand shudders with magical energy.", run.Output); // its one recharge
+        Assert.True((float)Find(run, "striking").enchantment >= 3);
     }
 }
