@@ -1,6 +1,6 @@
 // The data set's part for using items (issue 12): potions, scrolls, spellbooks, wands, a dagger, a ring and an amulet,
 // each with its effect object (a GameObject holding the effect components the code has) and, where unidentified, the
-// look it has until known; the places for rings and amulets on the classes; the effects of eating a newt.
+// look it has until known; the places for wands, rings and amulets on the classes; the effects of eating a newt.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -59,6 +59,7 @@ public static partial class Data {
 		foreach (MonsterType mt in d.monsterTypes) {
 			if (mt.name == "knight" || mt.name == "valkyrie") {
 				var slots = new List<EquipmentSlot>(mt.equipmentSlots);
+				slots.Add(new EquipmentSlot {category = ItemCategory.Wand, bodyPart = "left hand", preposition = "in"});
 				slots.Add(new EquipmentSlot {category = ItemCategory.Ring, bodyPart = "left hand", preposition = "on"});
 				slots.Add(new EquipmentSlot {category = ItemCategory.Amulet, bodyPart = "neck", preposition = "around"});
 				mt.equipmentSlots = slots.ToArray();
@@ -101,9 +102,10 @@ public static partial class Data {
 		return Effect<DoPlayerFunction>(f.ToString(), p => p.playerFunction = f);
 	}
 
-	// An effect object: a GameObject holding one effect component, set as given
+	// An effect object: a GameObject holding one effect component, set as given. It is an active object of the level
+	// (the scene held them), as EffectInput.Activate wants, and effects that run over time (coroutines) need.
 	static GameObject Effect<T>(string name, System.Action<T> set) where T : Component {
-		GameObject go = Host.NewAsset(name);
+		GameObject go = new GameObject(name);
 		T c = go.AddComponent<T>();
 		if (set != null) set(c);
 		Scenes.Fill(go);
