@@ -20,6 +20,12 @@ public class ItemTests
     // taps are in screen pixels from the bottom left)
     const string Confirm = "Mouse0 868 11\n";
 
+    // The wizard's Create Monster (PageDown): a newt next to the knight
+    static readonly string Newt = Keys("PageDown") + "wait 20\n" + Answer("newt");
+
+    // A verb key, the first item of the list, then the direction: the arrow held for a few frames, and Confirm
+    static string Aim(string key, string arrow = "RightArrow") => Use(key) + "wait 20\nhold " + arrow + " 5\nwait 5\n" + Confirm + "wait 60\n";
+
     static string Walk(int n) => string.Concat(Enumerable.Repeat("LeftArrow\nwait 8\n", n));
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
@@ -159,5 +165,32 @@ public class ItemTests
         Assert.Contains("Choose something to charge...", run.Output);
         Assert.Contains("The oak wand shudders with magical energy.", run.Output); // its one recharge
         Assert.True((float)Find(run, "striking").enchantment >= 3);
+    }
+
+    [Fact]
+    public void J54_AWandOfStrikingZappedToTheRightHitsTheNewtThereAndUsesACharge()
+    {
+        GameRun run = GameRun.Run(Start + Newt + Wish("+3 oak") + Aim("Z"));
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You zap the newt.", run.Output);
+        Assert.Equal(2f, (float)Find(run, "striking").enchantment);
+    }
+
+    [Fact]
+    public void J54_AWandWithoutChargesDoesNothingThenIsKnownToBeOutOfCharges()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+0 oak") + Use("Z") + Keys("Escape") + "wait 10\n" + Use("Z"));
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.Contains("The uncursed oak wand is out of charges.", run.Output);
+        Assert.DoesNotContain("Choose a direction.", run.Output);
+    }
+
+    [Fact]
+    public void J54_AWandOfCreateMonsterSummonsANewt()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+2 balsa") + Aim("Z", "LeftArrow"));
+        Assert.Contains("You summon a newt", run.Output);
+        Assert.True((bool)Type(run, "create monster", "Wand").identified);
+        Assert.Equal(1f, (float)Find(run, "create monster").enchantment);
     }
 }
