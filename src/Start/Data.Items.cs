@@ -65,7 +65,7 @@ public static partial class Data {
 				mt.equipmentSlots = slots.ToArray();
 			}
 			if (mt.name == "newt") // a newt's meat gives a little mana
-				mt.eatEffects = new RatedEffect[] {new RatedEffect {rate = 1, effect = Effect<Mana>("NewtMana", m => { m.amountDice = "1d3"; m.alsoIncreaseMax = false; m.messageYou = "You feel a mild buzz."; })}};
+				mt.eatEffects = new RatedEffect[] {new RatedEffect {rate = 1, effect = Effect<Mana>("NewtMana", m => { m.amountDice = "1d3"; m.messageYou = "You feel a mild buzz."; })}};
 		}
 	}
 

@@ -193,4 +193,26 @@ public class ItemTests
         Assert.True((bool)Type(run, "create monster", "Wand").identified);
         Assert.Equal(1f, (float)Find(run, "create monster").enchantment);
     }
+
+    [Fact]
+    public void J52_EatingTheNewtOnTheFloorGivesItsCorpseEffect()
+    {
+        GameRun run = GameRun.Run(Start + Use("E"));
+        Assert.Contains("Eat nearby food", run.Output);
+        Assert.Contains("You eat a fresh newt meat.", run.Output);
+        Assert.Contains("You feel a mild buzz.", run.Output);
+        dynamic knight = Player(run);
+        Assert.True((float)knight.mana > (float)Player(GameRun.Run(Start)).mana, "a newt's meat gives mana");
+    }
+
+    [Fact]
+    public void J52_RottenFoodIsYuckAndEatingMovesTheHungerState()
+    {
+        // The newt on the floor first; then the list: the fresh food rations, the rotten one (made 6200 turns before)
+        GameRun run = GameRun.Run(Start + Use("E") + Wish("-6200 food ration") + Use("E", 2));
+        Assert.Contains("You eat a smelly food ration.", run.Output);
+        Assert.Contains("Yuck! Rotten food!", run.Output);
+        Assert.Contains("You are full.", run.LastScreen);
+        Assert.Equal("Satiated", Player(run).HungerStatus().ToString());
+    }
 }
