@@ -61,7 +61,7 @@ public class EquipmentOccupation : Occupation
                 // Equip first, then unequip, just in case it's possible to temporarily wield Mjollnir
                 if (item.DoAction("Equip"))
                 {
-                    equipping.RemoveAt(i);
+                    equipping.Remove(item); // equipping can Interrupt (a tutorial), which empties the lists
                     if (!(item as Projectile))
                         NeedTime(0.5f);
                     return true;
@@ -148,7 +148,7 @@ public class EquipmentOccupation : Occupation
                         }
                     }
 
-                    equipping.RemoveAt(i);
+                    equipping.Remove(item);
                     if (!(item as Projectile))
                         NeedTime(0.5f);
                     return true;
