@@ -26,6 +26,14 @@ public class ItemTests
     // A verb key, the first item of the list, then the direction: the arrow held for a few frames, and Confirm
     static string Aim(string key, string arrow = "RightArrow") => Use(key) + "wait 20\nhold " + arrow + " 5\nwait 5\n" + Confirm + "wait 60\n";
 
+    // A tap at a GUI point (the GUI is 1386.67 x 1040 points on the 1024 x 768 screen; taps are in screen pixels from
+    // the bottom left)
+    static string Tap(float x, float y) => $"Mouse0 {x * 1024 / 1386.667f:0} {768 - y * 768 / 1040f:0}\n";
+
+    // U (Equip), the rows ticked or unticked by their number keys, and the list's OK (below its n rows)
+    static string Equip(int rows, params int[] toggle) =>
+        Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) + Tap(128, 20 + 54 * rows + 16) + "wait 60\n";
+
     static string Walk(int n) => string.Concat(Enumerable.Repeat("LeftArrow\nwait 8\n", n));
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
@@ -214,5 +222,33 @@ public class ItemTests
         Assert.Contains("Yuck! Rotten food!", run.Output);
         Assert.Contains("You are full.", run.LastScreen);
         Assert.Equal("Satiated", Player(run).HungerStatus().ToString());
+    }
+
+    [Fact]
+    public void J57_ARingOfGainStrengthRaisesStrengthWhileWornAndAnotherWeaponIsWielded()
+    {
+        // The rows: the ring mail, the ring, the longsword, the dagger; the ring's tutorial, its identification and the
+        // weapon skill tutorial closed with Escape
+        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 4) + Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(wear);
+        Assert.Contains("You feel strong!", run.Output);
+        dynamic knight = Player(run);
+        int strength = (int)knight.STR.Value();
+        Assert.True((bool)Find(run, "gain strength").equipped);
+        Assert.True((bool)Find(run, "dagger").equipped);
+        Assert.False((bool)Find(run, "longsword").equipped);
+        run = GameRun.Run(wear + Equip(4, 2));
+        Assert.False((bool)Find(run, "gain strength").equipped);
+        Assert.Equal(strength - 3, (int)Player(run).STR.Value());
+    }
+
+    [Fact]
+    public void J57_ACursedAmuletCannotBeTakenOff()
+    {
+        // The rows: the amulet, the ring mail, the longsword
+        GameRun run = GameRun.Run(Start + Wish("cursed oval") + Equip(3, 1) + Equip(3, 1));
+        Assert.True((bool)Find(run, "versus poison").equipped);
+        Assert.True((bool)Player(run).poisonResistance.On());
+        Assert.Contains("cursed!", run.Output);
     }
 }
