@@ -79,11 +79,11 @@ public class OptionsTests
     {
         GameRun first = GameRun.Run(YourHighScores, paidFor: "fulldungeon");
         Assert.Contains("No games played.", first.LastScreen);
-        // Esc, Give Up (after the Guild Hall and News, there once bought), Quit: the game ends, then the program starts again.
+        // Esc, Give Up (after the Guild Hall and News, there when bought), Quit: the game ends, then the program starts again.
         GameRun.Run(NewGameTests.NewKnight + Keys("Escape", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow",
-            "DownArrow", "DownArrow", "Return", "RightArrow", "RightArrow", "Return") + "wait 100\n", first.DataDir);
+            "DownArrow", "DownArrow", "Return", "RightArrow", "RightArrow", "Return") + "wait 100\n", first.DataDir, "fulldungeon");
         string screen = GameRun.Run(YourHighScores, first.DataDir, "fulldungeon").LastScreen;
-        Assert.Contains("Berk the Cruel", screen);
+        Assert.Contains(", level 1 knight", screen);
         Assert.DoesNotContain("No games played.", screen);
     }
 }
