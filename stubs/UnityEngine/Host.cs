@@ -9,7 +9,8 @@
 //   Host.Run(keyScript, dataDir, level)  loads PlayerPrefs from dataDir, loads the level, runs frames until the key script
 //                                        ("-" = standard input) has ended and 40 more frames ran, or Application.Quit;
 //                                        then saves PlayerPrefs and returns 0.
-// A frame: the virtual clock advances; the key script's next instruction; Start of new behaviours; FixedUpdate; Update;
+// A frame: the virtual clock advances; the key script's next instruction; Start of new behaviours; FixedUpdate; the
+// rigidbodies' step; Update;
 // coroutines; LateUpdate; the OnGUI passes (key events, Layout, Repaint) on the text screen;
 // WaitForEndOfFrame coroutines; deferred Destroys; pending level loads.
 using System;
@@ -61,6 +62,7 @@ namespace UnityEngine
             }
             pendingStart.Clear();
             Each("FixedUpdate");
+            Physics.Simulate(Time.deltaTime);
             Each("Update");
             Resume(false);
             Each("LateUpdate");

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (Unity 3.5/4.0): plain box physics (colliders as world boxes, CharacterController, Physics queries) and the Rigidbody/joint holders; see README.md.
+// Stand-in for UnityEngine (Unity 3.5/4.0): plain box physics (colliders as world boxes, CharacterController, Physics queries,
+// rigidbodies that fall, fly and stop at those boxes with the collision and trigger messages) and the joint holders; see README.md.
 using System;
 using System.Collections.Generic;
 
@@ -184,6 +185,19 @@ namespace UnityEngine
             else { collider1.ignored.Remove(collider2); collider2.ignored.Remove(collider1); }
         }
 
+        // A physics step: every awake, non-kinematic body on an active object moves (after FixedUpdate, once a frame).
+        internal static void Simulate(float dt)
+        {
+            if (dt <= 0) return;
+            List<Collider> live = null;
+            foreach (var o in Object.FindObjectsOfType(typeof(Rigidbody)))
+            {
+                var rb = (Rigidbody)o;
+                if (rb.isKinematic || rb.destroyed || !rb.gameObject.activeInHierarchy || (rb.sleeping && rb.velocity == Vector3.zero)) continue;
+                rb.Step(dt, live ??= Live());
+            }
+        }
+
         // Enabled colliders on active objects.
         internal static List<Collider> Live()
         {
@@ -294,9 +308,130 @@ namespace UnityEngine
             if (explosionRadius > 0 && dist > explosionRadius) return;
             AddForce(d.normalized * explosionForce * (explosionRadius > 0 ? 1 - dist / explosionRadius : 1), mode);
         }
-        // Nothing moves bodies here, so a body sleeps when it has no speed left.
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public bool IsSleeping() => velocity.magnitude < sleepVelocity && angularVelocity.magnitude < sleepAngularVelocity;
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; sleeping = true; }
+        public bool IsSleeping() => sleeping || (velocity.magnitude < sleepVelocity && angularVelocity.magnitude < sleepAngularVelocity);
+        public void WakeUp() { sleeping = false; }
+
+        internal bool sleeping;
+        internal readonly HashSet<Collider> touching = new HashSet<Collider>(ReferenceEqualityComparer.Instance), inside = new HashSet<Collider>(ReferenceEqualityComparer.Instance);
+
+        // The body's own solid colliders (on it and its children, not under another body), and their joint box.
+        List<Collider> Own(bool triggers)
+        {
+            var list = new List<Collider>();
+            foreach (var c in GetComponentsInChildren<Collider>())
+                if (c.enabled && c.isTrigger == triggers && !(c is CharacterController) && c.attachedRigidbody == this) list.Add(c);
+            return list;
+        }
+
+        // One step of dt: gravity and drag change the velocity, then the body moves one axis at a time (y, x, z), stopping at
+        // the face of any solid collider it may collide with (walls, floors, creatures, other bodies); the speed into that
+        // face is lost, and on a floor the sliding slows. OnCollisionEnter/Exit go to both sides as touches start and end,
+        // OnTriggerEnter/Exit as the body's box enters and leaves triggers. A body at rest on something sleeps until its
+        // velocity is set again.
+        internal void Step(float dt, List<Collider> live)
+        {
+            if (sleeping && velocity == Vector3.zero) return;
+            sleeping = false;
+            if (useGravity) velocity += Physics.gravity * dt;
+            if (drag > 0) velocity *= Math.Max(0, 1 - drag * dt);
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0;
+            var own = Own(false);
+            Vector3 motion = velocity * dt, before = velocity;
+            var now = new HashSet<Collider>(ReferenceEqualityComparer.Instance);
+            bool grounded = false;
+            if (own.Count == 0) transform.position += motion;
+            else
+            {
+                const float eps = 1e-4f;
+                Bounds box = own[0].bounds;
+                foreach (var c in own) box.Encapsulate(c.bounds);
+                var obstacles = new List<Collider>(); var boxes = new List<Bounds>();
+                foreach (var c in live)
+                {
+                    if (c.isTrigger || c.attachedRigidbody == this) continue;
+                    bool may = false;
+                    foreach (var o in own) may |= Physics.Collides(o, c);
+                    if (!may) continue;
+                    Bounds b = c.bounds;
+                    if (Physics.Overlap(box, b, eps)) continue;    // already inside it: no face to stop at
+                    obstacles.Add(c); boxes.Add(b);
+                }
+                Vector3 move = Vector3.zero;
+                foreach (int i in new[] { 1, 0, 2 })
+                {
+                    float d = motion[i];
+                    int j1 = (i + 1) % 3, j2 = (i + 2) % 3;
+                    for (int k = 0; k < boxes.Count; k++)
+                    {
+                        Bounds b = boxes[k];
+                        if (!(box.min[j1] < b.max[j1] - eps && box.max[j1] > b.min[j1] + eps && box.min[j2] < b.max[j2] - eps && box.max[j2] > b.min[j2] + eps)) continue;
+                        // touching a face, or reaching it in this step
+                        if (d >= 0 && box.max[i] <= b.min[i] + eps && box.max[i] + d >= b.min[i] - eps && (d > 0 || i == 1)) { d = Math.Max(0, b.min[i] - box.max[i]); Touch(k, i, +1); }
+                        else if (d <= 0 && box.min[i] >= b.max[i] - eps && box.min[i] + d <= b.max[i] + eps) { d = Math.Min(0, b.max[i] - box.min[i]); Touch(k, i, -1); }
+                    }
+                    move[i] = d; var bc = box.center; bc[i] += d; box.center = bc;
+
+                    void Touch(int k, int axis, int side)
+                    {
+                        if ((side > 0 && motion[axis] < 0) || (side < 0 && motion[axis] > 0)) return;
+                        now.Add(obstacles[k]);
+                        if (axis == 1 && side < 0) grounded = true;
+                        if (motion[axis] != 0) velocity[axis] = 0;
+                    }
+                }
+                transform.position += move;
+                if (grounded)
+                {
+                    float slow = Math.Max(0, 1 - 8 * dt);
+                    velocity.x *= slow; velocity.z *= slow;
+                    if (new Vector3(velocity.x, 0, velocity.z).magnitude < sleepVelocity) { velocity = Vector3.zero; angularVelocity = Vector3.zero; sleeping = true; }
+                }
+            }
+            foreach (var c in new List<Collider>(touching))
+                if (!now.Contains(c)) { touching.Remove(c); if (c != null) Tell(c, "OnCollisionExit", before); }
+            foreach (var c in now)
+                if (touching.Add(c)) Tell(c, "OnCollisionEnter", before);
+            UpdateTriggers(live);
+        }
+
+        void Tell(Collider other, string message, Vector3 v)
+        {
+            var orb = other.attachedRigidbody;
+            Vector3 rel = v - (orb != null ? orb.velocity : Vector3.zero);
+            var own = Own(false);
+            Collider mine = own.Count > 0 ? own[0] : null;
+            gameObject.SendMessage(message, new Collision { collider = other, relativeVelocity = rel,
+                contacts = new[] { new ContactPoint { point = Vector3.Max(other.bounds.min, Vector3.Min(other.bounds.max, transform.position)), thisCollider = mine, otherCollider = other } } }, SendMessageOptions.DontRequireReceiver);
+            if (other != null && mine != null && !other.gameObject.destroyed)
+                other.gameObject.SendMessage(message, new Collision { collider = mine, relativeVelocity = -rel }, SendMessageOptions.DontRequireReceiver);
+        }
+
+        void UpdateTriggers(List<Collider> live)
+        {
+            var own = Own(false); own.AddRange(Own(true));
+            var now = new HashSet<Collider>(ReferenceEqualityComparer.Instance);
+            foreach (var o in own)
+                foreach (var c in live)
+                    if (c.isTrigger != o.isTrigger || c.isTrigger)
+                        if (c.attachedRigidbody != this && Physics.Collides(o, c) && Physics.Overlap(o.bounds, c.bounds, 0)) now.Add(c);
+            foreach (var c in new List<Collider>(inside))
+                if (!now.Contains(c))
+                {
+                    inside.Remove(c);
+                    if (c == null) continue;
+                    gameObject.SendMessage("OnTriggerExit", c, SendMessageOptions.DontRequireReceiver);
+                    if (own.Count > 0) c.gameObject.SendMessage("OnTriggerExit", own[0], SendMessageOptions.DontRequireReceiver);
+                }
+            foreach (var c in now)
+                if (inside.Add(c))
+                {
+                    gameObject.SendMessage("OnTriggerEnter", c, SendMessageOptions.DontRequireReceiver);
+                    if (own.Count > 0 && !c.gameObject.destroyed) c.gameObject.SendMessage("OnTriggerEnter", own[0], SendMessageOptions.DontRequireReceiver);
+                }
+        }
     }
 
     public struct JointSpring { public float spring, damper, targetPosition; }
