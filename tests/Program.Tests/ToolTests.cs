@@ -1,0 +1,128 @@
+namespace Program.Tests;
+
+// Tools and crafts (issue 13): each job from the start, in wizard mode (GameOverTests.WizardKnight), its items wished
+// for with Insert as the game's wizard mode has it.
+public class ToolTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    // Insert (the wizard's wish), Return on the text field (the touch keyboard opens), the wish typed, Return (the
+    // keyboard's Done), Return (Wish!): "You receive ..."
+    static string Wish(string item) => Keys("Insert") + "wait 10\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 10\n";
+
+    // A later wish finds the touch keyboard open still: the wish typed, Return (Done), Return (Wish!)
+    static string WishAgain(string item) => Keys("Insert") + "wait 10\n" + Keys("type " + item, "Return", "Return") + "wait 10\n";
+
+    static string Start(params string[] items) => GameOverTests.WizardKnight + Wish(items[0]) + string.Concat(items.Skip(1).Select(WishAgain));
+
+    static dynamic Pet(GameRun run)
+    {
+        dynamic player = run.Static("Player", "creature");
+        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 100f))
+            if ((string)c.monsterType.name == "little dog") return c;
+        return null;
+    }
+
+    [Fact]
+    public void J60_BlowingATinWhistleCallsThePet()
+    {
+        GameRun run = GameRun.Run(Start("tin whistle") + Keys("B") + "wait 10\n");
+        Assert.Contains("You play the tin whistle.", run.Output);
+        Assert.Contains("It makes a high pitched sound.", run.Output);
+        Assert.Same(run.Static("Player", "creature"), Pet(run).targetCreature);
+    }
+
+    // I, the item's row by its number (the rows count the category headings too), then its verb in the popup (Space takes it)
+    static string Use(int row, int verb) => Keys("I") + "wait 10\n" + Keys("Alpha" + row) + "wait 5\n" +
+        string.Concat(Enumerable.Repeat("DownArrow\nwait 2\n", verb)) + "wait 10\n" + Keys("Space") + "wait 10\n";
+
+    [Fact]
+    public void J60_PlayingAMagicHarpByItsVerbBringsThePetToThePlayersRoom()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Tools, the harp; verbs: Knowledge, Drop, Throw, Equip, Play
+        GameRun run = GameRun.Run(Start("magic harp") + Use(6, 4));
+        Assert.Contains("You play the magic harp.", run.Output);
+        Assert.Same(run.Static("Player", "creature").CurrentRoom(), Pet(run).CurrentRoom());
+    }
+
+    [Fact]
+    public void J60_WithoutAnInstrumentThereIsNothingToPlay()
+    {
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("B") + "wait 10\n");
+        Assert.Contains("You have no musical instrument.", run.Output);
+    }
+
+    // The knight's inventory with one potion wished for: Armour, ring mail, Food, food rations, Potions, the potion, Weapons,
+    // longsword; its verbs: Knowledge, Drop, Throw, Quaff, Pour. Pour asks "Onto..." (type 1), then lists the other
+    // items (ring mail, food rations, longsword: Alpha3), and asks again until Cancel (Escape, which opens the game's
+    // menu too: Escape again resumes the game).
+    static string PourOnTheSword(string potion) => Start(potion) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha3") + "wait 10\n" +
+        Keys("Escape") + "wait 10\n" + Keys("Escape") + "wait 10\n";
+
+    static dynamic Item(GameRun run, string name)
+    {
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == name) return it;
+        return null;
+    }
+
+    [Fact]
+    public void J61_PouringHolyWaterOnASwordBlessesIt()
+    {
+        GameRun run = GameRun.Run(PourOnTheSword("blessed water"));
+        Assert.Contains("You pour the bottle of water.", run.Output);
+        Assert.Contains("The blessed +0 longsword is surrounded by a golden glow.", run.Output);
+        Assert.Equal("Blessed", Item(run, "longsword").buc.ToString());
+        Assert.Null(Item(run, "water"));
+    }
+
+    [Theory]
+    [InlineData("cursed water", "Cursed", 0)] // unholy water curses
+    [InlineData("oil", "Uncursed", 2)]        // oil greases
+    public void J61_PouringAPotionChangesTheItemByItsKind(string potion, string buc, int greased)
+    {
+        GameRun run = GameRun.Run(PourOnTheSword(potion));
+        dynamic sword = Item(run, "longsword");
+        Assert.Equal(buc, sword.buc.ToString());
+        Assert.Equal(greased, (int)sword.greased);
+        Assert.Null(Item(run, potion.Replace("cursed ", "")));
+    }
+
+    [Fact]
+    public void J61_PouringPlainWaterDoesNothing()
+    {
+        GameRun run = GameRun.Run(PourOnTheSword("uncursed water"));
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.Equal("Uncursed", Item(run, "longsword").buc.ToString());
+    }
+
+    static int Count(GameRun run, string name)
+    {
+        int n = 0;
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == name) n += (int)it.count;
+        return n;
+    }
+
+    [Fact]
+    public void J62_WritingOnBlankPaperCopiesAKnownScroll()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Potions, ink, Scrolls, blank paper (its verbs: Knowledge, Drop,
+        // Throw, Write); then "Copy from..." lists the scroll of light
+        GameRun run = GameRun.Run(Start("magic marker", "blank paper", "light", "ink") + Use(8, 3) + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Contains("You write a scroll of light.", run.Output);
+        Assert.Equal(0, Count(run, "blank paper"));
+        Assert.Equal(2, Count(run, "light"));
+    }
+
+    [Fact]
+    public void J62_WritingWithAMarkerWithoutInkFails()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Scrolls, blank paper, light, Tools, the marker (Write); then
+        // "Write on..." lists the blank paper, "Copy from..." the scroll of light
+        GameRun run = GameRun.Run(Start("magic marker", "blank paper", "light") + Use(9, 3) + Keys("Alpha1") + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Contains("You have no ink.", run.Output);
+        Assert.Equal(1, Count(run, "blank paper"));
+        Assert.Equal(1, Count(run, "light"));
+    }
+}
