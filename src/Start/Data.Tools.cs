@@ -13,20 +13,20 @@ public static partial class Data {
 	static partial void ToolsItems(List<ItemType> items) {
 		items.AddRange(new ItemType[] {
 			ToolType("tin whistle", "whistle", ItemCategory.Tool, Instrument(ref whistle, "Whistle"), 10, 3,
-				ToolEffect<AttractTame>("AttractTame", null)),
+				Effect<AttractTame>("AttractTame", null)),
 			ToolType("magic harp", "harp", ItemCategory.Tool, Instrument(ref harp, "Harp"), 50, 30,
-				ToolEffect<TeleportTame>("TeleportTame", null)),
+				Effect<TeleportTame>("TeleportTame", null)),
 			ToolType("water", "clear", ItemCategory.Potion, ToolPotionPrefab, 100, 20, null),
 			ToolType("oil", "black", ItemCategory.Potion, ToolPotionPrefab, 250, 20, null),
 			ToolType("ink", "inky", ItemCategory.Potion, ToolPotionPrefab, 50, 20, null),
 			ToolType("sleeping", "pink", ItemCategory.Potion, ToolPotionPrefab, 100, 20,
-				ToolEffect<AddIntrinsicTime>("Sleeping", a => { a.sickness = ""; a.sleep = "10+1d10"; })),
+				Effect<AddIntrinsicTime>("Sleeping", a => { a.sickness = ""; a.sleep = "10+1d10"; })),
 			ToolType("blank paper", "unlabeled", ItemCategory.Scroll, BlankScrollPrefab, 60, 5, null),
-			ToolType("light", "VERR YED HORRE", ItemCategory.Scroll, LightScrollPrefab, 50, 5, ToolEffect<LightRoom>("LightRoom", null)),
+			ToolType("light", "VERR YED HORRE", ItemCategory.Scroll, LightScrollPrefab, 50, 5, Effect<LightRoom>("LightRoom", null)),
 			ToolType("magic marker", "marker", ItemCategory.Tool, MarkerPrefab, 50, 2, null),
 			Charged(ToolType("can of grease", "can", ItemCategory.Tool, GreaseCanPrefab, 20, 15,
-				ToolEffect<ApplyGrease>("ApplyGrease", null)), 8),
-			Charged(ToolType("lamp", "lamp", ItemCategory.Tool, LampPrefab, 10, 20, null), 1500),
+				Effect<ApplyGrease>("ApplyGrease", null)), 8),
+			Charged(ToolType("lamp", "lamp", ItemCategory.Tool, LampPrefab, 10, 20, null), 500),
 			Mushroom("red mushroom", "red"),
 			Mushroom("blue mushroom", "blue"),
 			Charged(ToolType("attack stone", "red stone", ItemCategory.Gem, AttackStonePrefab, 300, 10, null), 3),
@@ -69,7 +69,7 @@ public static partial class Data {
 		return new ItemType {identifiedName = name, category = ItemCategory.Food, appearance = Look(look + " mushroom", mushroom),
 			mainMaterial = ItemMaterialType.FoodPlant, preIdentified = true, identified = true, multiple = 1, cost = 5, weight = 1,
 			nutrition = 30, enchantStyle = EnchantStyle.Bonus, enchantmentExpect = 0, confusedEffects = new GameObject[0],
-			effects = ToolEffect<MushroomEffect>(look + "Mushroom", m => m.negativeAttack = new Attack {name = "poison", type = AttackType.Magic, damageDice = "1d4"}),
+			effects = Effect<MushroomEffect>(look + "Mushroom", m => m.negativeAttack = new Attack {name = "poison", type = AttackType.Magic, damageDice = "1d4"}),
 			description = "A " + look + " mushroom. Some are tasty, some are toxic."};
 	}
 
@@ -131,7 +131,7 @@ public static partial class Data {
 		AttackStone a = attackStone.GetComponent<AttackStone>();
 		a.fieldPrefab = Host.NewAsset("AttackField");
 		a.fieldPrefab.AddComponent<MeshRenderer>().sharedMaterial = Blank();
-		a.attack = new Attack {name = "blast", type = AttackType.Magic, damageDice = "20", effect = ToolEffect<EffectFunctions>("AttackStoneBlast", null)};
+		a.attack = new Attack {name = "blast", type = AttackType.Magic, damageDice = "20", effect = Effect<EffectFunctions>("AttackStoneBlast", null)};
 		return attackStone;
 	} }
 
@@ -143,15 +143,6 @@ public static partial class Data {
 		portal.AddComponent<MeshRenderer>().sharedMaterial = Blank();
 		portal.AddComponent<DestroyAfterDelayAuto>();
 		go.GetComponent<PortalStone>().portalPrefab = portal;
-		return go;
-	}
-
-	// An effect object: a GameObject holding one effect component, set as given
-	static GameObject ToolEffect<T>(string name, System.Action<T> set) where T : Component {
-		GameObject go = Host.NewAsset(name);
-		T c = go.AddComponent<T>();
-		if (set != null) set(c);
-		Scenes.Fill(go);
 		return go;
 	}
 }

@@ -125,4 +125,39 @@ public class ToolTests
         Assert.Equal(1, Count(run, "blank paper"));
         Assert.Equal(1, Count(run, "light"));
     }
+
+    // The lamp's verbs: Knowledge, Drop, Throw, Light, Rub, Fill
+    [Fact]
+    public void J64_FillingALampWithOilFillsIt()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Potions, the black potion, Tools, the lamp: Fill, "Fill with..." the
+        // black potion; the potion is then known ("That is a potion of oil!", OK)
+        GameRun run = GameRun.Run(Start("lamp", "oil") + Use(8, 5) + Keys("Alpha1") + "wait 10\n" + Keys("Return") + "wait 10\n");
+        Assert.Contains("Your lamp is fuller.", run.Output);
+        Assert.Contains("That is a potion of oil!", run.Output);
+        Assert.Null(Item(run, "oil"));
+        Assert.True((float)Item(run, "lamp").enchantment >= 800);
+    }
+
+    [Fact]
+    public void J64_RubbingAnOilLampSpillsItsOil()
+    {
+        GameRun run = GameRun.Run(Start("lamp") + Use(6, 4));
+        Assert.Contains("Oil pours out. What a mess.", run.Output);
+        Assert.True((bool)run.Static("Player", "creature").fumbling.On());
+    }
+
+    [Fact]
+    public void J64_ALitLampBurnsItsOilWhereTheRoomIsDark()
+    {
+        // A cursed scroll of light read (R, the scroll) darkens the room; then the lamp is lit (Light) or not, and the
+        // knight walks to and fro
+        string walk = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("LeftArrow\n", 10)) + string.Concat(Enumerable.Repeat("RightArrow\n", 10)), 5));
+        string dark = Start("lamp", "cursed light") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 10\n";
+        GameRun lit = GameRun.Run(dark + Use(6, 3) + walk);
+        GameRun unlit = GameRun.Run(dark + walk);
+        Assert.False((bool)lit.Static("Player", "creature").CurrentRoom().HasLight());
+        Assert.True((bool)Item(lit, "lamp").equipped);
+        Assert.True((float)Item(lit, "lamp").enchantment < (float)Item(unlit, "lamp").enchantment);
+    }
 }
