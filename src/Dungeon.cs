@@ -193,11 +193,8 @@ public partial class Dungeon : MonoBehaviour {
 	[NonSerialized] public static float[] courageDamageProportion = {0f, 0.25f, 0.4f, 0.5f};
 	[NonSerialized] public static float[] courageManaValue = {1f, 1f, 1.5f, 2f};
 	[NonSerialized] public static float[] nightmareModeXP = {1f, 1.5f, 2f, 3f};
-	[NonSerialized] public static PotionRecipe[][] mycologyPotionRecipes = {
-		new PotionRecipe[0],
-		new PotionRecipe[] {new PotionRecipe("healing", 2, 0), new PotionRecipe("sleeping", 0, 2)},
-		new PotionRecipe[] {new PotionRecipe("extra healing", 3, 1), new PotionRecipe("see invisible", 1, 3)},
-		new PotionRecipe[] {new PotionRecipe("full healing", 4, 2), new PotionRecipe("gain energy", 2, 4)}};
+	[NonSerialized] public static PotionRecipe[][] mycologyPotionRecipes = { // by Mycology level; the data set fills them
+		new PotionRecipe[0], new PotionRecipe[0], new PotionRecipe[0], new PotionRecipe[0]};
 
 	// Start up
 

@@ -40,12 +40,16 @@ public static partial class Data {
 		foreach (ItemType t in d.itemTypes)
 			if (t.category == ItemCategory.Gem && t.appearance.prefab && t.appearance.prefab.GetComponent<Item>() is AttackStone)
 				t.maxRecharges = 2; // a stone a staff may hold
+		// A knight may learn Mycology
+		foreach (ClassInfo c in d.classes)
+			if (c.monsterType == "knight")
+				c.talentAvailable = new List<Talent>(c.talentAvailable) {Talent.Mycology}.ToArray();
 		// What mushrooms brew into, by the level of the Mycology talent
 		Dungeon.mycologyPotionRecipes = new PotionRecipe[][] {
 			new PotionRecipe[0],
 			new PotionRecipe[] {new PotionRecipe("healing", 2, 0), new PotionRecipe("sleeping", 0, 2)},
-			new PotionRecipe[] {new PotionRecipe("water", 1, 1)},
-			new PotionRecipe[] {new PotionRecipe("oil", 3, 3)}};
+			new PotionRecipe[0],
+			new PotionRecipe[0]};
 	}
 
 	static ItemType ToolType(string name, string look, ItemCategory category, GameObject prefab, int cost, float weight, GameObject effects) {

@@ -160,4 +160,31 @@ public class ToolTests
         Assert.True((bool)Item(lit, "lamp").equipped);
         Assert.True((float)Item(lit, "lamp").enchantment < (float)Item(unlit, "lamp").enchantment);
     }
+
+    [Fact]
+    public void J66_EatingAToxicMushroomHurts()
+    {
+        // E lists the food: the food rations, then the mushroom
+        GameRun run = GameRun.Run(Start("-2 red mushroom") + Keys("E") + "wait 10\n" + Keys("Alpha2") + "wait 10\n");
+        Assert.Contains("You eat a toxic red mushroom.", run.Output);
+        Assert.Contains("You poison you.", run.Output);
+        Assert.Null(Item(run, "red mushroom"));
+    }
+
+    [Fact]
+    public void J66_WithMycologyMushroomsBrewIntoAPotion()
+    {
+        // A wish for levels: the two tutorials' OK, "Level up..." (type 1) to the talents, the fifth (Mycology) upgraded
+        // with Return; Escape closes the panel (and opens the game's menu: Escape again). Then the mushrooms (rows: Armour,
+        // ring mail, Food, the mushrooms; verbs: Knowledge, Drop, Throw, Eat, Make...) and the one recipe they make.
+        string mycology = "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" +
+            Keys("type 1") + "wait 40\n" + Keys("RightArrow", "RightArrow", "RightArrow", "RightArrow", "RightArrow") + "wait 10\n" +
+            Keys("Return") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(Start("2 blue mushrooms", "level up") + mycology + Use(4, 4) + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Equal(1f, (float)run.Static("Player", "mycology").Value());
+        Assert.Contains("You don't have enough mushrooms to make healing potions.", run.Output);
+        Assert.Contains("You make a potion of sleeping.", run.Output);
+        Assert.Equal(1, Count(run, "sleeping"));
+        Assert.Equal(0, Count(run, "blue mushroom"));
+    }
 }
