@@ -20,6 +20,7 @@ namespace UnityEngine
         static float x, y, x0, rowHeight;
         static Rect last;
         static readonly Stack<Vector3> areas = new Stack<Vector3>();
+        static readonly Stack<float> scrolls = new Stack<float>(); // the tops of the open scroll views
         internal static TouchScreenKeyboard keyboard;
 
         public static void BeginFrame()
@@ -44,7 +45,7 @@ namespace UnityEngine
             GUI.color = new Color(1, 1, 1, 1); GUI.enabled = true; GUI.matrix = Matrix4x4.identity;
             horizontal = 0; nextName = null; focusTaken = false;
             fieldsBefore = fields; fields = 0;
-            x = y = x0 = rowHeight = 0; last = new Rect(0, 0, 1, 1); areas.Clear();
+            x = y = x0 = rowHeight = 0; last = new Rect(0, 0, 1, 1); areas.Clear(); scrolls.Clear();
         }
 
         public static void EndFrame()
@@ -146,6 +147,14 @@ namespace UnityEngine
         internal static void Space(float pixels) { if (horizontal > 0) Place(pixels, 0, null); else Place(0, pixels, null); }
 
         internal static Rect Last => last;
+
+        // a scroll view shows all its content: its rect (the last rect once it ends) spans what was placed in it
+        internal static void BeginScroll() { scrolls.Push(y); }
+        internal static void EndScroll()
+        {
+            float top = scrolls.Count > 0 ? scrolls.Pop() : y;
+            last = new Rect(x0, top, Screen.width, Math.Max(y - top, 1));
+        }
     }
 
     public class GUI
@@ -294,9 +303,9 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect) { TextScreen.BeginArea(screenRect); }
         public static void EndArea() { TextScreen.EndArea(); }
 
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
-        public static void EndScrollView() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { TextScreen.BeginScroll(); return scrollPosition; }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { TextScreen.BeginScroll(); return scrollPosition; }
+        public static void EndScrollView() { TextScreen.EndScroll(); }
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.Window(id, screenRect, func, text);
