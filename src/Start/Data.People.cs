@@ -55,7 +55,7 @@ public static partial class Data {
 				name = "leprechaun", description = "A little man in green, quick, greedy and a coward.",
 				race = Race.Leprechaun, xSize = 0.5f, ySize = 0.8f, zSize = 0.4f, difficulty = 3, frequency = 2, level = 3, statBasis = StatBasis.Human,
 				stats = Stats("2d4+2", "2d4+10", "2d4+8", "2d4+6", "2d4+6", "2d4+8"),
-				hitPointsBase = 30,
+				hitPointsBase = 10,
 				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f,
 					effect = EffectObject<BegForLife>("BegForLife")}},
 				equipmentSlots = new EquipmentSlot[0], meatSize = 0.4f, ai = new AIHints {startSleepingRate = 0}},
@@ -70,6 +70,31 @@ public static partial class Data {
 				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0}},
 		});
 	}
+
+	static partial void PeopleItems(List<ItemType> items) {
+		items.AddRange(new ItemType[] {
+			new ItemType {identifiedName = "coin", category = ItemCategory.Coin, appearance = Look("gold coin", CoinsPrefab),
+				mainMaterial = ItemMaterialType.Gold, preIdentified = true, identified = true, multiple = 1, cost = 1, weight = 0.01f,
+				description = "Gold coins, the money of the dungeon."},
+		});
+	}
+
+	static GameObject coins;
+
+	// Coins: a heap shown by the child named for its size (Coins.UpdateVisual), and the particles of falling coins
+	static GameObject CoinsPrefab { get {
+		if (coins) return coins;
+		coins = Host.NewAsset("Coins");
+		coins.layer = Layers.Item;
+		coins.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.05f, 0.2f);
+		coins.AddComponent<Rigidbody>();
+		foreach (string heap in new string[] {"1", "3", "5", "10", "30", "100", "300", "1000", "3000"})
+			Child(coins, heap, Vector3.zero, Layers.Item).AddComponent<MeshRenderer>().sharedMaterial = Blank();
+		Child(coins, "Falling", Vector3.zero, Layers.Item).AddComponent<ParticleEmitter>();
+		coins.AddComponent<Coins>();
+		Scenes.Fill(coins);
+		return coins;
+	} }
 
 	// An effect object: a GameObject holding the effect's component
 	static GameObject EffectObject<T>(string name) where T : Component {

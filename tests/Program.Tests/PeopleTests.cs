@@ -7,12 +7,30 @@ public class PeopleTests
 
     // Wizard mode's Create Monster (PageDown) facing left: the name typed in the field, then the focus from the field
     // past Cancel to Create!. The monster stands 4 units to the left.
-    static string Create(string name) =>
-        Keys("LeftArrow", "PageDown") + "wait 20\n" + Keys("Return", "type " + name, "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
+    // (A Return first closes a tutorial the step may have brought.) The monster stands 4 units that way.
+    static string Create(string name, string facing = "LeftArrow") => Keys(facing) + "wait 10\nReturn\nwait 5\n" + Keys("PageDown") +
+        "wait 20\n" + Keys("Return", "type " + name, "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
+
+    static string Repeat(string key, int n) => string.Concat(Enumerable.Repeat(key + "\n", n));
+
+    // Wizard mode's knight, a few steps left to take up the coins lying there (and close the tutorial that brings)
+    static readonly string Start = GameOverTests.WizardKnight + Repeat("LeftArrow", 3) + "wait 10\nReturn\nwait 5\n";
+
+    // Walks right through the newts there (each fight's tutorial closed with Return) to the monster made on the right
+    static readonly string WalkRight = Repeat("RightArrow", 30) + "wait 10\nReturn\nwait 5\n" + Repeat("RightArrow", 40) +
+        "wait 10\nReturn\nwait 5\n";
+
+    static dynamic Nearest(GameRun run, string name)
+    {
+        dynamic player = run.Static("Player", "creature");
+        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 8f))
+            if ((string)c.monsterType.name == name) return c;
+        return null;
+    }
 
     // Waz, made next to a knight, then a step towards him: he speaks, and the answer is typed (counted from the last).
     static GameRun MeetWaz(string answer) =>
-        GameRun.Run(GameOverTests.WizardKnight + Create("Waz") + Keys("LeftArrow") + "wait 30\n" + Keys("type " + answer) + "wait 30\n");
+        GameRun.Run(Start + Create("Waz") + Keys("LeftArrow") + "wait 30\n" + Keys("type " + answer) + "wait 30\n");
 
     [Fact]
     public void J23_WazStopsTheTrespasserAndTurnsHostileOnNo()
@@ -35,5 +53,52 @@ public class PeopleTests
         Assert.Contains(shown, run.LastScreen);
         Assert.Equal(menu, run.Static("UI", "menu").ToString());
         Assert.True((bool)run.Static("Player", "waz").peace.On());
+    }
+
+    // The monster AI's calls on the player (AIHints.peacefulPlayerFunction and playerInteractFunction, sent by name)
+
+    [Fact]
+    public void AI_TouchSpiderWeb_TheHiddenSpiderAttacksWhoWalksIntoItsWeb()
+    {
+        GameRun run = GameRun.Run(Start + Create("giant spider", "RightArrow") + WalkRight + Repeat("RightArrow", 10) + "wait 40\n");
+        dynamic spider = Nearest(run, "giant spider");
+        Assert.True((bool)spider.peace.Off());
+        Assert.Equal("knight", (string)spider.targetCreature.monsterType.name);
+        Assert.Contains("The giant spider bites you.", run.Output);
+    }
+
+    [Fact]
+    public void AI_WanderAroundPeacefully_ThePeacefulGnomeSetsOffSomewhere()
+    {
+        // Resting (Tab held) lets the time pass; Return closes the tutorials the newts' bites bring
+        GameRun run = GameRun.Run(Start + Create("gnome") + string.Concat(Enumerable.Repeat(Repeat("Tab", 50) + "wait 5\nReturn\nwait 5\n", 3)) + "wait 30\n");
+        dynamic gnome = Nearest(run, "gnome");
+        Assert.True((bool)gnome.peace.On());
+        Assert.NotEqual(0f, (float)gnome.targetLocation.x);
+    }
+
+    [Fact]
+    public void AI_DemandRetreat_TheSoldierWarnsThePlayerAway()
+    {
+        GameRun run = GameRun.Run(Start + Create("soldier") + Repeat("LeftArrow", 3) + Repeat("Tab", 30) + "wait 30\n");
+        Assert.Contains("\"Back off weakling. None shall enter Fort Ludios during the emergency.\" says the soldier.", run.Output);
+        Assert.Equal(1, (int)Nearest(run, "soldier").TagInt("warn", 0));
+    }
+
+    [Fact]
+    public void AI_DoGnomeKing_TheKingBefriendsAPlayerWhoSparedHisPeople()
+    {
+        // Past him and a step back, P beside him, the second in "Interact with what?" (after the pet), then Yes
+        GameRun run = GameRun.Run(Start + Create("gnome king", "RightArrow") + WalkRight + "wait 20\n" + Repeat("LeftArrow", 15) + "wait 10\n" + Keys("P") + "wait 10\n" +
+            Keys("Alpha2") + "wait 10\n" + Keys("type 1") + "wait 20\n");
+        Assert.Contains("You are a friend to my people.", run.Output);
+        Assert.True((bool)run.Static("Dungeon", "instance").gnomishMines.ruledByPlayer);
+    }
+
+    [Fact]
+    public void AI_DoLeprechaunKing_TheKingAsksAStrangerToBeKind()
+    {
+        GameRun run = GameRun.Run(Start + Create("leprechaun king") + Repeat("LeftArrow", 6) + Repeat("Tab", 10) + "wait 30\n");
+        Assert.Contains("The leprechaun king\nI don't know you. Please be kind to my people.", run.LastScreen);
     }
 }
