@@ -204,11 +204,14 @@ namespace UnityEngine
 
         public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
 
-        public static bool Button(Rect r, string text) => ShowButton(new GUIContent(text));
-        public static bool Button(Rect r, Texture image) => ShowButton(new GUIContent(image));
-        public static bool Button(Rect r, string text, GUIStyle style) => ShowButton(new GUIContent(text));
-        public static bool Button(Rect r, Texture image, GUIStyle style) => ShowButton(new GUIContent(image));
-        public static bool Button(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
+        public static bool Button(Rect r, string text) => ShowButton(new GUIContent(text)) || Tapped(r);
+        public static bool Button(Rect r, Texture image) => ShowButton(new GUIContent(image)) || Tapped(r);
+        public static bool Button(Rect r, string text, GUIStyle style) => ShowButton(new GUIContent(text)) || Tapped(r);
+        public static bool Button(Rect r, Texture image, GUIStyle style) => ShowButton(new GUIContent(image)) || Tapped(r);
+        public static bool Button(Rect r, GUIContent content, GUIStyle style) => ShowButton(content) || Tapped(r);
+
+        // A button at a rect is pressed by a tap (Mouse0 X Y) inside it, on the release, as in Unity
+        static bool Tapped(Rect r) => Event.current != null && Event.current.type == EventType.MouseUp && r.Contains(GUIUtility.ScreenToGUIPoint(Event.current.mousePosition));
 
         public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content);
 
