@@ -18,6 +18,9 @@ public static partial class Data {
 		// The win: what rises from the amulet, and what the camera shows at the end
 		d.winAmuletParticles = WinAmuletParticles;
 		d.winObject = WinObject;
+		// What a teleport leaves and where it lands (the wizard's teleport takes the player deep)
+		d.teleportOutVisual = Blank("TeleportOut", ref teleportOut);
+		d.teleportInVisual = Blank("TeleportIn", ref teleportIn);
 		// The Amulet of Zaw lies in a room of its own at the bottom of the main branch
 		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ZawRoom, branch = Branch.Main, depth = d.mapHeight - 1});
 	}
@@ -51,7 +54,14 @@ public static partial class Data {
 		return winAmuletParticles;
 	} }
 
-	static GameObject WinObject { get { return winObject ? winObject : winObject = Host.NewAsset("WinObject"); } }
+	static GameObject WinObject { get { return Blank("WinObject", ref winObject); } }
+
+	static GameObject teleportOut, teleportIn;
+
+	// A blank visual, made once
+	static GameObject Blank(string name, ref GameObject made) {
+		return made ? made : made = Host.NewAsset(name);
+	}
 
 	// The amulet's room: 16 wide, entered only from its right (a passage), with its own floor, ceiling and walls
 	static Room ZawRoom { get { return zawRoom ? zawRoom : zawRoom = SpecialRoom("AmuletRoom", 16, RoomConnectionConstraint.RightOnly, r => r.AddItemsExtra(new string[] {"Amulet of Zaw"})); } }
