@@ -92,4 +92,20 @@ public class PanelTests
 		Assert.Contains("Knight\n[Berk the Cruel]", run.Output);
 		Assert.DoesNotContain("Some classes are easier", run.Output);
 	}
+
+	// The engine stand-in's Screen (in the UnityEngine assembly the run loaded)
+	static bool FullScreen(GameRun run) =>
+		(bool)((object)run.Static("UI", "instance")).GetType().BaseType.Assembly.GetType("UnityEngine.Screen").GetProperty("fullScreen").GetValue(null);
+
+	[Fact]
+	public void J35_F11FlipsFullScreenAndF12WritesNothingOffTheWebPlayer()
+	{
+		// The start puts the device's screen in full screen; F11 flips it; F12; then Esc, Options, Graphics
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("F11", "F12") + "wait 10\n" + Keys("Escape") + "wait 10\n" +
+			Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("UpArrow", "Return") + "wait 10\n");
+		Assert.False(FullScreen(run));
+		Assert.Contains("Graphics Options", run.LastScreen);
+		Assert.Contains("Resolution:  <2>  1024 x 768 60Hz (native)", run.LastScreen);
+		Assert.Equal(new[] { "PlayerPrefs.txt", "keys.txt" }, Directory.GetFiles(run.DataDir).Select(Path.GetFileName).Order(StringComparer.Ordinal));
+	}
 }
