@@ -108,4 +108,44 @@ public class PanelTests
 		Assert.Contains("Resolution:  <2>  1024 x 768 60Hz (native)", run.LastScreen);
 		Assert.Equal(new[] { "PlayerPrefs.txt", "keys.txt" }, Directory.GetFiles(run.DataDir).Select(Path.GetFileName).Order(StringComparer.Ordinal));
 	}
+
+	// In wizard mode's input dialogs the first Return confirms what the field holds (and opens the touch keyboard), the
+	// typed text goes to the keyboard, Return closes it and Return confirms.
+	static string Answer(string text) => Keys("Return", "type " + text, "Return", "Return");
+
+	[Fact]
+	public void J75_WizardModeKeysWishIdentifyForgetPolymorphAndF5OpensTheDebugWindows()
+	{
+		// Insert: debug wish (2 shortswords); Delete: the wish again (as typed before); Home: identify the first item;
+		// End: forget the first; Page Up: become a newt; F5: the debug windows' chooser. Return closes the hints between.
+		GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Insert") + "wait 10\n" + Answer("2 shortsword") + "wait 20\n" +
+			Keys("Return") + "wait 5\n" + Keys("Delete") + "wait 10\n" + Keys("Return", "Return") + "wait 20\n" + Keys("Return") + "wait 5\n" +
+			Keys("Home") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Repeat(3, Keys("Return") + "wait 20\n") +
+			Keys("End") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Keys("Return") + "wait 20\n" +
+			Keys("PageUp") + "wait 10\n" + Answer("newt") + "wait 30\n" + Keys("Return") + "wait 5\n" + Keys("F5") + "wait 10\n");
+		Assert.Contains("Wish\nWhat awesome things do you wish for?", run.Output);
+		Assert.Contains("Wish\nWhat do you wish for?\n>[2 shortsword]<", run.Output);
+		Assert.Contains("2 items appear!", run.Output);
+		Assert.Contains("Identify an item...", run.Output);
+		Assert.Contains("Identified\nThe +3 ring mail is an uncursed +3 ring mail.", run.Output);
+		Assert.Contains("Forget an item...\nArmour\nan uncursed +3 ring mail", run.Output);
+		Assert.Contains("Polymorph Control\nWhat do you wish to become?\n>[newt]<", run.Output);
+		Assert.Contains("[Logs]\n[Attack Log]", run.LastScreen);
+		dynamic player = run.Static("Player", "creature");
+		Assert.Equal("newt", (string)player.monsterType.name);
+		int shortswords = 0;
+		foreach (dynamic item in player.inventory.items) if ((string)item.type.identifiedName == "shortsword") shortswords++;
+		Assert.Equal(2, shortswords);
+		Assert.False((bool)run.Call("Dungeon", "ItemTypeNamed", "ring mail", Enum.Parse(((object)player.inventory.items[0].type.category).GetType(), "Suit")).identified);
+	}
+
+	[Fact]
+	public void F5AndTheWizardKeysDoNothingForAPlayerOffTheAdminDevices()
+	{
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("F5") + "wait 5\n" + Keys("Insert", "PageDown") + "wait 10\n");
+		Assert.False((bool)run.Call("Player", "InDebugMode"));
+		Assert.DoesNotContain("[Logs]", run.Output);
+		Assert.DoesNotContain("wish", run.Output);
+		Assert.DoesNotContain("Create Monster", run.Output);
+	}
 }
