@@ -149,4 +149,15 @@ public class PanelTests
 		Assert.DoesNotContain("wish", run.Output);
 		Assert.DoesNotContain("Create Monster", run.Output);
 	}
+
+	[Fact]
+	public void J09_HelpOpensTheHelpPagesAddress()
+	{
+		// The title's Help; then Multiplayer's Help (the focus moved off it and back)
+		GameRun run = GameRun.Run("wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" +
+			Keys("DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("UpArrow", "DownArrow", "Return") + "wait 5\n");
+		Assert.Contains("Application.OpenURL: http://www.game-site.example/games/WazHack/help/index.html\n" +
+			"Application.OpenURL: http://www.game-site.example/games/WazHack/help/multiplayer.html\n", run.Errors);
+		Assert.Contains("Multiplayer\nYou need the full version play multiplayer.", run.LastScreen);
+	}
 }
