@@ -160,4 +160,18 @@ public class PanelTests
 			"Application.OpenURL: http://www.game-site.example/games/WazHack/help/multiplayer.html\n", run.Errors);
 		Assert.Contains("Multiplayer\nYou need the full version play multiplayer.", run.LastScreen);
 	}
+
+	[Fact]
+	public void J28_RateOpensTheStoreForAPlayerWhoOwnsTheFullDungeon()
+	{
+		// The title's Options (below Guild Hall and News, which a purchase shows), Rate, Review, Update.
+		GameRun run = GameRun.Run("wait 5\n" + Repeat(5, Keys("DownArrow")) + Keys("Return") + "wait 5\n" + Keys("UpArrow", "DownArrow", "Return") + "wait 5\n",
+			paidFor: "fulldungeon");
+		Assert.Contains(">[Rate, Review, Update.]<", run.Output);
+		Assert.Contains("Application.OpenURL: https://play.google.com/store/apps/details?id=YOUR_APP_ID\n", run.Errors);
+		// unpaid, Options has no such button
+		GameRun unpaid = GameRun.Run("wait 5\n" + Repeat(3, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
+		Assert.Contains("Options\n[Game]", unpaid.LastScreen);
+		Assert.DoesNotContain("Rate, Review", unpaid.Output);
+	}
 }
