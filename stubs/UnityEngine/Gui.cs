@@ -218,12 +218,12 @@ namespace UnityEngine
             if (t.Length == 0) TextScreen.BlankButton(r, shown);
             return GUI.enabled && TextScreen.Tapped(r);
         }
-        internal static bool ShowToggle(bool value, GUIContent c)
+        internal static bool ShowToggle(bool value, GUIContent c, Rect r)
         {
             bool f = TextScreen.Focused();
             string t = Text(c);
             TextScreen.Show((f ? ">" : "") + (value ? "[x]" : "[ ]") + (t.Length > 0 ? " " + t : ""));
-            return value;
+            return GUI.enabled && TextScreen.Tapped(r) ? !value : value;
         }
         internal static string ShowField(string text, int max, char mask)
         {
@@ -255,8 +255,8 @@ namespace UnityEngine
 
         public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content, r);
 
-        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text));
-        public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content);
+        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text), r);
+        public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content, r);
 
         public static void DrawTexture(Rect r, Texture image) { TextScreen.DrawnOn(r, image); }
         public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect texCoords) { }
@@ -287,7 +287,7 @@ namespace UnityEngine
     {
         static void DoLabel(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.label, o); GUI.ShowLabel(c); }
         static bool DoButton(GUIContent c, GUIStyle s, GUILayoutOption[] o) => GUI.ShowButton(c, TextScreen.Place(c, s ?? GUI.skin.button, o));
-        static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.toggle, o); return GUI.ShowToggle(v, c); }
+        static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) => GUI.ShowToggle(v, c, TextScreen.Place(c, s ?? GUI.skin.toggle, o));
 
         public static void Label(string text, params GUILayoutOption[] options) { DoLabel(new GUIContent(text), null, options); }
         public static void Label(Texture image, params GUILayoutOption[] options) { DoLabel(new GUIContent(image), null, options); }
