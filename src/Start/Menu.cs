@@ -133,6 +133,8 @@ public static class Scenes {
 		for (int i = 0; i < ui.alignmentIcon.Length; i++) ui.alignmentIcon[i] = Blank("Alignment-" + (Alignment)i);
 		ui.busyIconLoop = new Texture2D[] { Blank("Busy") };
 		ui.talentActiveColor = new Color(1, 1, 0, 1);
+		ui.leftAreaMobile = new Rect(0, 0, 88, 88); // the portrait: a tap opens the character sheet
+		ui.mapButtonSizeMobile = new Vector2(64, 64); // the map button at the top right
 		ui.intrinsicIconPrefabs = Array.ConvertAll(intrinsicIcons, n => Prefab("Intrinsic-" + n, n));
 		ui.intrinsicVisualPrefabs = Array.ConvertAll(intrinsicVisuals, n => Prefab("Visual-" + n, n));
 		ui.talentIconPrefabs = new GameObject[(int)Talent.Literacy];

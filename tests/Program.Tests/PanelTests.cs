@@ -38,18 +38,23 @@ public class PanelTests
 	// Y, "More..." (the focus moved off it and back, as the sheet takes Return only once the focus is on)
 	static readonly string InformationPanel = NewGameTests.NewKnight + Keys("Y", "DownArrow", "UpArrow", "Return") + "wait 5\n";
 
+	// Taps at screen points (from the bottom left): the portrait at the top left, the map button at the top right
+	const string TapPortrait = "Mouse0 30 738\nwait 5\n", TapMapButton = "Mouse0 1000 744\nwait 10\n";
+
 	[Fact]
 	public void J73_TheInformationPanelSearchesTheMessagesListsTheIdentifiedAndShowsTheMap()
 	{
-		// "More..." on the sheet opens Messages; a search; the tabs to Identified and Map; M closes the map
-		GameRun run = GameRun.Run(InformationPanel + Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" +
-			Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n");
+		// A tap on the portrait opens the sheet, whose "More..." opens Messages; a search; the tabs to Identified and Map;
+		// M closes the map, the map button opens it
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + TapPortrait + Keys("DownArrow", "UpArrow", "Return") + "wait 5\n" +
+			Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n" + TapMapButton);
 		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nSome classes are easier than others.", run.Output);
 		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
 			"Deep below lies the Amulet of Zaw. Go down, find it, and bring it back to the light.\nMay she who dares win.\nSearch:  >{Amulet}", run.Output);
 		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\nSearch:  >{Amulet}", run.Output);
-		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  [crossOutIcon]\nThe Surface\n100 feet", run.Output);
-		Assert.DoesNotContain("Information", run.LastScreen);
+		Assert.Contains("Character Sheet\nBerk the Cruel\na level 1 knight", run.Output);
+		Assert.Contains("[Inventory]", run.Output[run.Output.IndexOf("[x] Map")..]); // M closed it: the bar again
+		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  [crossOutIcon]\nThe Surface\n100 feet", run.LastScreen);
 		// the map of the first level, drawn from the rooms seen
 		int[] keys = run.Call("Minimap", "MapKeys");
 		Assert.Single(keys);
