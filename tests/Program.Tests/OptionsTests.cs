@@ -83,7 +83,8 @@ public class OptionsTests
         GameRun.Run(NewGameTests.NewKnight + Keys("Escape", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow",
             "DownArrow", "DownArrow", "Return", "RightArrow", "RightArrow", "Return") + "wait 100\n", first.DataDir);
         string screen = GameRun.Run(YourHighScores, first.DataDir, "fulldungeon").LastScreen;
-        Assert.Contains("Berk the Cruel", screen);
+        // The name is drawn at random, and the start with the purchase draws more (its validation fails): the class tells it.
+        Assert.Contains(", level 1 knight", screen);
         Assert.DoesNotContain("No games played.", screen);
     }
 }
