@@ -131,7 +131,8 @@ namespace UnityEngine
         {
             fields++;
             if (text == null) text = "";
-            if (repaint && (focused || fieldsBefore == 1))
+            // What is typed while the touch keyboard is open goes to the keyboard only.
+            if (repaint && (focused || fieldsBefore == 1) && (keyboard == null || !keyboard.active))
             {
                 text += Input.inputString;
                 if (Input.GetKeyDown(KeyCode.Backspace) && text.Length > 0) text = text.Substring(0, text.Length - 1);
