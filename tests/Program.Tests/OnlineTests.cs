@@ -231,4 +231,42 @@ public class OnlineTests
         Assert.Equal("ConnectionFailed", (string)run.Static("UI", "instance").networkError);
         Assert.Equal("10.0.0.2", Pref(run, "serverAddr"));
     }
+
+    // On this path the Guild Hall and PayToProceed offer no login or join (AllowWebLogin is off); Waz, the Guild's
+    // gatekeeper, does: made next to a wizard-mode knight (Create Monster), a step towards him, and his answer typed
+    // (counted from the last: 2 "I'm a member...", 1 "Join...").
+    static string MeetWaz(string answer) => GameOverTests.WizardKnight + Keys("LeftArrow", "PageDown") + "wait 20\n" +
+        Keys("Return", "type Waz", "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n" + Keys("LeftArrow") + "wait 30\n" +
+        Keys("type " + answer) + "wait 30\n";
+
+    [Fact]
+    public void J15_GuildLoginStoresTheSaltedPasswordResetAsksTheServerAndTheWebLoginStaysOff()
+    {
+        // The email (its field's keyboard), the password, Reset Password, then Login.
+        GameRun run = GameRun.Run(MeetWaz("2") + Keys("DownArrow", "UpArrow", "Return", "type me@mail.example", "Return", "DownArrow", "type secret",
+            "DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("DownArrow", "Return") + "wait 10\n");
+        Assert.Contains("Guild Email:  [me@mail.example]  Guild Password:  >{••••••}", run.Output);
+        Assert.Contains("WWW GET https://game-server.example/account?username=me%40mail.example&resetpw=simple\nRESET ERROR: could not connect", run.Errors);
+        Assert.Contains("Guild Password:  {}  Connecting...  [Back]  [Reset Password]  [Login]", run.LastScreen);
+        Assert.Equal("me@mail.example", Pref(run, "guildEmail"));
+        string salted = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("me@mail.examplePASSWORD_SALT_PLACEHOLDERsecret"u8.ToArray()));
+        Assert.Equal(salted, Pref(run, "guildPassword"));
+        // No web login is tried, nor are the stored email and password sent with the Guild's requests.
+        Assert.False((bool)run.Call("UI", "AllowWebLogin"));
+        Assert.DoesNotContain("validateLogin", run.Errors);
+        Assert.Empty(run.Call("UI", "LoginParams"));
+        Assert.False((bool)run.Call("UI", "LoggedIn"));
+    }
+
+    [Fact]
+    public void J16_JoiningTheGuildAsksForAPurchaseKeyAndShowsTheServerProblem()
+    {
+        GameRun run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return") + "wait 10\n");
+        Assert.Contains("Membership is only $5  >[opens in popup to preserve your game", run.Output);
+        Assert.Contains("Waiting for PayPal...  (in other window)  >[Cancel]<", run.Output);
+        Assert.Contains("WWW GET https://game-server.example/generatePurchaseKey?email=\n", run.Errors);
+        Assert.Contains("Server Problem. Try again later.  >[Back]<", run.LastScreen);
+        Assert.Equal("WaitingForPaypal", run.Static("UI", "menu").ToString());
+        Assert.Equal("", Pref(run, "guildKey") ?? "");
+    }
 }
