@@ -269,4 +269,31 @@ public class OnlineTests
         Assert.Equal("WaitingForPaypal", run.Static("UI", "menu").ToString());
         Assert.Equal("", Pref(run, "guildKey") ?? "");
     }
+
+    [Fact]
+    public void TheOwnershipFlagIsKeptForTheNextStartAndAnAlteredOneOwnsNothing()
+    {
+        GameRun run = GameRun.Run(Multiplayer, paidFor: Paid);
+        string prefs = Path.Combine(run.DataDir, "PlayerPrefs.txt");
+        string flag = File.ReadAllLines(prefs).Single(l => l.StartsWith("s\tWHO"));
+        // Without the billing stand-in reporting it, the kept flag still owns the full version.
+        run = GameRun.Run(Multiplayer, run.DataDir);
+        Assert.True((bool)run.Call("UI", "LoggedIn"));
+        Assert.Contains("Your purchases need to be upgraded", run.LastScreen);
+        File.WriteAllText(prefs, File.ReadAllText(prefs).Replace(flag, flag[..^1] + (flag[^1] == '0' ? '1' : '0')));
+        run = GameRun.Run(Multiplayer, run.DataDir);
+        Assert.False((bool)run.Call("UI", "LoggedIn"));
+        Assert.Contains("You need the full version play multiplayer.", run.LastScreen);
+    }
+
+    [Fact]
+    public void AStoredGuildKeyIsNotValidatedAgainAndGoesWithTheGuildsRequests()
+    {
+        // Without a guild key the start validates the purchase (the inventory's report and InAppBilling.Start).
+        Assert.Equal(2, GameRun.Run("wait 5\n", paidFor: Paid).Errors.Split("WWW POST https://game-server.example/account-android").Length - 1);
+        GameRun run = GameRun.Run(GuildHall + Keys("UpArrow", "UpArrow", "Return", "type Bobby", "Return") + "wait 40\n", Stored("guildKey\tK123"), Paid);
+        Assert.DoesNotContain("account-android", run.Errors);
+        Assert.Contains("WWW GET https://game-server.example/account?simple=1&nick=Bobby&passkey=K123\n", run.Errors);
+        Assert.Equal("K-K123", (string)run.Call("UI", "WazHackDatabaseKey"));
+    }
 }
