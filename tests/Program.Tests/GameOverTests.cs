@@ -12,13 +12,13 @@ public class GameOverTests
         "Return\nwait 10\n" + Keys("type 1") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("type 2") + "wait 20\n";
 
     // Options > Game > Default name "Waz the Cheater;knight" (the game's wizard mode, straight into a knight's game),
-    // Play, the intro's OK.
+    // Play, the intro's OK, and OK to the tutorial on the items in sight (Return with none shown does nothing).
     internal static readonly string WizardKnight = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return",
         "DownArrow", "UpArrow", "Return", "type Waz the Cheater;knight", "Return", "Escape", "Escape") + "wait 10\n" +
-        Keys("DownArrow", "UpArrow", "Return") + "wait 60\n" + Keys("Return") + "wait 30\n";
+        Keys("DownArrow", "UpArrow", "Return") + "wait 60\n" + Keys("Return") + "wait 30\n" + Keys("Return");
 
     // Then Create Monster (PageDown): 20 valkyries, to the left of the knight.
-    static readonly string Wizard = WizardKnight + Keys("LeftArrow", "PageDown") + "wait 20\n" + Keys("Return", "type 20 valkyrie", "Return", "type 1") + "wait 20\n";
+    static readonly string Wizard = WizardKnight + Keys("LeftArrow", "Return", "PageDown") + "wait 20\n" + Keys("Return", "type 20 valkyrie", "Return", "type 1") + "wait 20\n";
 
     [Fact]
     public void J38_GiveUpRecordsTheScoreDeletesTheSaveAndMenuReturnsToTheMainMenu()
