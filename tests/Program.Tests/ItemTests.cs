@@ -10,8 +10,8 @@ public class ItemTests
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Answer(what);
     static string Answer(string what) => Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
 
-    // The wizard knight walks right into the newt next to it until it is dead, and closes the tutorial that follows
-    static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 10\n" + Keys("Return") + "wait 10\n";
+    // The wizard knight walks right into the newt next to it until it is dead
+    static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n";
 
     // A verb key, then the n-th item of the list (the number keys pick the rows)
     static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
@@ -74,7 +74,7 @@ public class ItemTests
     [Fact]
     public void J50_APotionOfConfusionConfusesForAWhile()
     {
-        string quaff = GameOverTests.WizardKnight + Wish("murky") + Use("Q") + Keys("Escape");
+        string quaff = Start + Wish("murky") + Use("Q") + Keys("Escape");
         GameRun run = GameRun.Run(quaff);
         Assert.Contains("You feel strange.", run.Output);
         Assert.True((bool)Player(run).confusion.On());
@@ -124,10 +124,10 @@ public class ItemTests
     [Fact]
     public void J51_ReadingIsCancelledAndResumedACursedBookConfusesAndConfusedReadingMispronounces()
     {
-        // Escape stops the study; R again resumes it; the cursed book fails (its message after the spell schools'
-        // tutorial, each closed with Escape) and confuses; a scroll read confused.
+        // Escape stops the study; R again resumes it; the cursed book fails (its message after the tutorials on spell
+        // schools and past messages, each closed with Escape) and confuses; a scroll read confused.
         GameRun run = GameRun.Run(Start + Wish("cursed red") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
-            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
+            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
         Assert.Contains("You stop reading.", run.Output);
         Assert.Contains("You resume your study of the red spellbook.", run.Output);
         Assert.Contains("Ouch, that book was too difficult to comprehend!", run.Output);
@@ -180,7 +180,7 @@ public class ItemTests
     {
         GameRun run = GameRun.Run(Start + Newt + Wish("+3 oak") + Aim("Z"));
         Assert.Contains("Choose a direction.", run.Output);
-        Assert.Contains("You zap the newt.", run.Output);
+        Assert.Contains("The newt wakes up!\nYou zap her.", run.Output);
         Assert.Equal(2f, (float)Find(run, "striking").enchantment);
     }
 
