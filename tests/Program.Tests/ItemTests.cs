@@ -251,4 +251,15 @@ public class ItemTests
         Assert.True((bool)Player(run).poisonResistance.On());
         Assert.Contains("cursed!", run.Output);
     }
+
+    [Fact]
+    public void J58_TheInventoryOffersAPotionsVerbsAndKnowledgeOpensItsNote()
+    {
+        // I, then I again on the bar's Inventory; the rows count the category headings: the potion is the sixth; its
+        // first verb, Knowledge, taken with Return
+        GameRun run = GameRun.Run(Start + Wish("murky") + Keys("I") + "wait 10\n" + Keys("I") + "wait 20\n" + Keys("Alpha6") + "wait 20\n" +
+            Keys("Return") + "wait 40\n" + Keys("Space") + "wait 10\n");
+        Assert.Contains(">[Knowledge]<\n[Drop]\n[Throw]\n[Quaff]\n[Pour]\n[Cancel]", run.Output);
+        Assert.Contains("A murky potion\nPotions can be quaffed, or thrown at a foe.\nKnowledge of murky potion:", run.Output);
+    }
 }
