@@ -13,7 +13,7 @@ namespace UnityEngine
         internal static bool ended;            // the key script has run out
         static TextReader script;
         static int waiting, holding;           // frames left to wait; frames the held key stays down
-        static Vector3 pointer;                // where the mouse is, in pixels from the bottom left, as mousePosition
+        static Vector3 pointer = new Vector3(-1000, -1000, 0); // where the mouse is, in pixels from the bottom left, as mousePosition: off the screen until a tap
 
         public static string inputString { get; private set; } = "";
         public static bool GetKey(KeyCode key) => key != KeyCode.None && key == held;
