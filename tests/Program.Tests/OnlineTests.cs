@@ -155,7 +155,7 @@ public class OnlineTests
     public void J21_AnEndedGamePostsItsResultWhenPostingIsAlways()
     {
         GameRun options = GameRun.Run(PostAlways);
-        Assert.Contains("Post high scores:  >[]<  Always", options.Output);
+        Assert.Contains("Post high scores:  >[cycleIcon]<  Always", options.Output);
         GameRun run = GameRun.Run(KnightGivesUp, options.DataDir);
         Assert.Contains("[Play]", run.LastScreen);
         int post = run.Errors.IndexOf("WWW POST https://scores.example/postresults\n");

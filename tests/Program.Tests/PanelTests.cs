@@ -43,11 +43,11 @@ public class PanelTests
 		// "More..." on the sheet opens Messages; a search; the tabs to Identified and Map; M closes the map
 		GameRun run = GameRun.Run(InformationPanel + Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" +
 			Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n");
-		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others.", run.Output);
-		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nSome classes are easier than others.", run.Output);
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
 			"Deep below lies the Amulet of Zaw. Go down, find it, and bring it back to the light.\nMay she who dares win.\nSearch:  >{Amulet}", run.Output);
-		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  []\nSearch:  >{Amulet}", run.Output);
-		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  []\nThe Surface\n100 feet", run.Output);
+		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\nSearch:  >{Amulet}", run.Output);
+		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  [crossOutIcon]\nThe Surface\n100 feet", run.Output);
 		Assert.DoesNotContain("Information", run.LastScreen);
 		// the map of the first level, drawn from the rooms seen
 		int[] keys = run.Call("Minimap", "MapKeys");
@@ -61,7 +61,7 @@ public class PanelTests
 	public void MessageSearchFindsPartsOfMessagesMatchingTheCase()
 	{
 		GameRun run = GameRun.Run(InformationPanel + Keys("type Knight") + "wait 5\n");
-		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  []\nSome classes are easier than others. Maybe start with the Knight if you have never played a game like this before.\nSearch:  >{Knight}", run.LastScreen);
+		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nSome classes are easier than others. Maybe start with the Knight if you have never played a game like this before.\nSearch:  >{Knight}", run.LastScreen);
 	}
 
 	static string TutorialsDone(GameRun run) =>
