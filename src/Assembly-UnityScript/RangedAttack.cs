@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 [Serializable]
@@ -70,6 +71,42 @@ public class RangedAttack : DirectionalAttack
             result = (bool)component ? component.ShouldCast(input) : base.ShouldCast(input);
         }
         return result;
+    }
+
+    // The item (an arrow fired from its launcher, or a thrown weapon or potion) flies from the activator towards the target
+    // location, as far as its range: the first creature on the way takes its attack (with the launcher's), or it stops at
+    // the end of the way; from there it falls and lies where it lands.
+    public virtual IEnumerator ActivateEffect(EffectInput input)
+    {
+        Item item = input.item;
+        Creature activator = input.activator;
+        float range = Range(item);
+        Vector3 from = activator.HotSpot(input.activatorHotSpot);
+        Vector3 dir = (input.targetLocation - from).normalized;
+        Weapon launcher = activator.FirstEquipped(ItemCategory.Weapon) as Weapon;
+        if ((bool)launcher && !launcher.IsLauncherFor(item))
+        {
+            launcher = null;
+        }
+        Equipment.Hit[] hits = Equipment.GetHitsTowards(activator, from, input.targetLocation, true, range, false);
+        Vector3 end = hits.Length > 0 ? hits[hits.Length - 1].point : from + dir * range;
+        foreach (Equipment.Hit hit in hits)
+        {
+            if (affectCreatures && (bool)hit.creature && hit.creature.IsAlive())
+            {
+                hit.creature.BeAttacked(input.itemType.weaponAttack, activator, item, launcher);
+                end = hit.point;
+                break;
+            }
+        }
+        if ((bool)item.owner)
+        {
+            item.RemoveFromInventories();
+        }
+        end.z = Mathf.Clamp(end.z, 0.1f, 1.7f);
+        item.DropInPosition(end - dir * 0.3f, Quaternion.identity, dir);
+        activator.UseTime(input.itemType.weaponAttack.duration);
+        yield return null;
     }
 
     public virtual float Range(Item item)

@@ -215,6 +215,7 @@ public static partial class Data {
 				anim.AddClip(new AnimationClip {name = clip, length = 1f, wrapMode = loop ? WrapMode.Loop : WrapMode.Once}, clip);
 			}
 			Child(go, "Head", new Vector3(0, mt.ySize * 0.9f, 0), Layers.Creature);
+			Child(go, "Neck", new Vector3(0, mt.ySize * 0.8f, 0), Layers.Creature); // where throws and shots start
 			foreach (EquipmentSlot slot in mt.equipmentSlots)
 				Child(model, slot.bodyPart, new Vector3(0, mt.ySize * 0.5f, 0), Layers.Creature);
 			Scenes.Fill(go);
