@@ -20,7 +20,8 @@ public class PanelTests
 			Keys("Y") + Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
 			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
 		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
-		Assert.Contains("[Shield Parry]  [Weapon Precision]  [First Aid]  [Courage]  Shield Parry  Level 1: Parry some blows with your shield.", run.Output);
+		Assert.Contains("[Shield Parry]  talentButtonSelected  [Weapon Precision]  [First Aid]  [Courage]  Shield Parry  Level 1: Parry some blows with your shield.", run.Output);
+		Assert.Contains("[Shield Parry]  talentButtonSelected  TalentLevel1  [Weapon Precision]", run.Output);
 		Assert.Contains("Next talent available at level 3", run.Output);
 		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
 		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
@@ -37,18 +38,23 @@ public class PanelTests
 	// Y, "More..." (the focus moved off it and back, as the sheet takes Return only once the focus is on)
 	static readonly string InformationPanel = NewGameTests.NewKnight + Keys("Y", "DownArrow", "UpArrow", "Return") + "wait 5\n";
 
+	// Taps at screen points (from the bottom left): the portrait at the top left, the map button at the top right
+	const string TapPortrait = "Mouse0 30 738\nwait 5\n", TapMapButton = "Mouse0 1000 744\nwait 10\n";
+
 	[Fact]
 	public void J73_TheInformationPanelSearchesTheMessagesListsTheIdentifiedAndShowsTheMap()
 	{
-		// "More..." on the sheet opens Messages; a search; the tabs to Identified and Map; M closes the map
-		GameRun run = GameRun.Run(InformationPanel + Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" +
-			Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n");
+		// A tap on the portrait opens the sheet, whose "More..." opens Messages; a search; the tabs to Identified and Map;
+		// M closes the map, the map button opens it
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + TapPortrait + Keys("DownArrow", "UpArrow", "Return") + "wait 5\n" +
+			Keys("type Amulet") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n" + TapMapButton);
 		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nSome classes are easier than others.", run.Output);
 		Assert.Contains("[x] Messages  [ ] Identified  [ ] Map  [crossOutIcon]\nYou are Berk the Cruel, a knight of the realm, sworn to protect the weak. You serve the law, and it serves you.\n" +
 			"Deep below lies the Amulet of Zaw. Go down, find it, and bring it back to the light.\nMay she who dares win.\nSearch:  >{Amulet}", run.Output);
 		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\nSearch:  >{Amulet}", run.Output);
-		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  [crossOutIcon]\nThe Surface\n100 feet", run.Output);
-		Assert.DoesNotContain("Information", run.LastScreen);
+		Assert.Contains("Character Sheet\nBerk the Cruel\na level 1 knight", run.Output);
+		Assert.Contains("[Inventory]", run.Output[run.Output.IndexOf("[x] Map")..]); // M closed it: the bar again
+		Assert.Contains("[ ] Messages  [ ] Identified  [x] Map  [crossOutIcon]\nThe Surface\n100 feet", run.LastScreen);
 		// the map of the first level, drawn from the rooms seen
 		int[] keys = run.Call("Minimap", "MapKeys");
 		Assert.Single(keys);
@@ -91,5 +97,86 @@ public class PanelTests
 		GameRun run = GameRun.Run("wait 2\nDownArrow\nwait 3\nwait 5\nDownArrow\nwait 3\nReturn\nwait 120\nRightArrow\nwait 10\n", first.DataDir);
 		Assert.Contains("Knight\n[Berk the Cruel]", run.Output);
 		Assert.DoesNotContain("Some classes are easier", run.Output);
+	}
+
+	// The engine stand-in's Screen (in the UnityEngine assembly the run loaded)
+	static bool FullScreen(GameRun run) =>
+		(bool)((object)run.Static("UI", "instance")).GetType().BaseType.Assembly.GetType("UnityEngine.Screen").GetProperty("fullScreen").GetValue(null);
+
+	[Fact]
+	public void J35_F11FlipsFullScreenAndF12WritesNothingOffTheWebPlayer()
+	{
+		// The start puts the device's screen in full screen; F11 flips it; F12; then Esc, Options, Graphics
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("F11", "F12") + "wait 10\n" + Keys("Escape") + "wait 10\n" +
+			Keys("DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("UpArrow", "Return") + "wait 10\n");
+		Assert.False(FullScreen(run));
+		Assert.Contains("Graphics Options", run.LastScreen);
+		Assert.Contains("Resolution:  <2>  1024 x 768 60Hz (native)", run.LastScreen);
+		Assert.Equal(new[] { "PlayerPrefs.txt", "keys.txt" }, Directory.GetFiles(run.DataDir).Select(Path.GetFileName).Order(StringComparer.Ordinal));
+	}
+
+	// In wizard mode's input dialogs the first Return confirms what the field holds (and opens the touch keyboard), the
+	// typed text goes to the keyboard, Return closes it and Return confirms.
+	static string Answer(string text) => Keys("Return", "type " + text, "Return", "Return");
+
+	[Fact]
+	public void J75_WizardModeKeysWishIdentifyForgetPolymorphAndF5OpensTheDebugWindows()
+	{
+		// Insert: debug wish (2 shortswords); Delete: the wish again (as typed before); Home: identify the first item;
+		// End: forget the first; Page Up: become a newt; F5: the debug windows' chooser. Return closes the hints between.
+		GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Insert") + "wait 10\n" + Answer("2 shortsword") + "wait 20\n" +
+			Keys("Return") + "wait 5\n" + Keys("Delete") + "wait 10\n" + Keys("Return", "Return") + "wait 20\n" + Keys("Return") + "wait 5\n" +
+			Keys("Home") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Repeat(3, Keys("Return") + "wait 20\n") +
+			Keys("End") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Keys("Return") + "wait 20\n" +
+			Keys("PageUp") + "wait 10\n" + Answer("newt") + "wait 30\n" + Keys("Return") + "wait 5\n" + Keys("F5") + "wait 10\n");
+		Assert.Contains("Wish\nWhat awesome things do you wish for?", run.Output);
+		Assert.Contains("Wish\nWhat do you wish for?\n>[2 shortsword]<", run.Output);
+		Assert.Contains("2 items appear!", run.Output);
+		Assert.Contains("Identify an item...", run.Output);
+		Assert.Contains("Identified\nThe +3 ring mail is an uncursed +3 ring mail.", run.Output);
+		Assert.Contains("Forget an item...\nArmour\nan uncursed +3 ring mail", run.Output);
+		Assert.Contains("Polymorph Control\nWhat do you wish to become?\n>[newt]<", run.Output);
+		Assert.Contains("[Logs]\n[Attack Log]", run.LastScreen);
+		dynamic player = run.Static("Player", "creature");
+		Assert.Equal("newt", (string)player.monsterType.name);
+		int shortswords = 0;
+		foreach (dynamic item in player.inventory.items) if ((string)item.type.identifiedName == "shortsword") shortswords++;
+		Assert.Equal(2, shortswords);
+		Assert.False((bool)run.Call("Dungeon", "ItemTypeNamed", "ring mail", Enum.Parse(((object)player.inventory.items[0].type.category).GetType(), "Suit")).identified);
+	}
+
+	[Fact]
+	public void F5AndTheWizardKeysDoNothingForAPlayerOffTheAdminDevices()
+	{
+		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("F5") + "wait 5\n" + Keys("Insert", "PageDown") + "wait 10\n");
+		Assert.False((bool)run.Call("Player", "InDebugMode"));
+		Assert.DoesNotContain("[Logs]", run.Output);
+		Assert.DoesNotContain("wish", run.Output);
+		Assert.DoesNotContain("Create Monster", run.Output);
+	}
+
+	[Fact]
+	public void J09_HelpOpensTheHelpPagesAddress()
+	{
+		// The title's Help; then Multiplayer's Help (the focus moved off it and back)
+		GameRun run = GameRun.Run("wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + "wait 5\n" +
+			Keys("DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("UpArrow", "DownArrow", "Return") + "wait 5\n");
+		Assert.Contains("Application.OpenURL: http://www.game-site.example/games/WazHack/help/index.html\n" +
+			"Application.OpenURL: http://www.game-site.example/games/WazHack/help/multiplayer.html\n", run.Errors);
+		Assert.Contains("Multiplayer\nYou need the full version play multiplayer.", run.LastScreen);
+	}
+
+	[Fact]
+	public void J28_RateOpensTheStoreForAPlayerWhoOwnsTheFullDungeon()
+	{
+		// The title's Options (below Guild Hall and News, which a purchase shows), Rate, Review, Update.
+		GameRun run = GameRun.Run("wait 5\n" + Repeat(5, Keys("DownArrow")) + Keys("Return") + "wait 5\n" + Keys("UpArrow", "DownArrow", "Return") + "wait 5\n",
+			paidFor: "fulldungeon");
+		Assert.Contains(">[Rate, Review, Update.]<", run.Output);
+		Assert.Contains("Application.OpenURL: https://play.google.com/store/apps/details?id=YOUR_APP_ID\n", run.Errors);
+		// unpaid, Options has no such button
+		GameRun unpaid = GameRun.Run("wait 5\n" + Repeat(3, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
+		Assert.Contains("Options\n[Game]", unpaid.LastScreen);
+		Assert.DoesNotContain("Rate, Review", unpaid.Output);
 	}
 }
