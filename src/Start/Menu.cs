@@ -46,7 +46,7 @@ public static class Scenes {
 		("Inventory", "UseInventory", BarButtonUsage.Always), ("Equip", "ChangeEquipment", BarButtonUsage.InInventory),
 		("Spellbook", "CastSomething", BarButtonUsage.InInventory), ("Chat", "ChatSomething", BarButtonUsage.InInventory),
 		("Music", "PlayMusicalInstrument", BarButtonUsage.InInventory), ("Fight", "AttackSomething", BarButtonUsage.OutsideInventory),
-		("Rest", "RestTime", BarButtonUsage.OutsideInventory), ("Menu", "MainMenu", BarButtonUsage.Always),
+		("Rest", "DoRestTime", BarButtonUsage.OutsideInventory), ("Menu", "MainMenu", BarButtonUsage.Always),
 		("Confirm", "Confirm", BarButtonUsage.ConfirmCancel), ("Cancel", "Cancel", BarButtonUsage.ConfirmCancel) };
 
 	static GUISkin skin;

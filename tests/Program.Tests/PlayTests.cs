@@ -1,0 +1,103 @@
+namespace Program.Tests;
+
+// Issue 11: playing by keys and taps, each job from the start. Taps are "Mouse0 X Y" in screen pixels from the bottom
+// left of the 1024 x 768 screen: a new knight stands at (94, 272), the first newt right beside it at about (230, 300);
+// the button bar's buttons are 102 pixels wide along the bottom (y 5): Inventory at x 53, Equip 155, Spellbook 257,
+// Chat 359, Music 461, Fight 563, Rest 665, Menu 767; Confirm and Cancel, when shown, at 869 and 971.
+public class PlayTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    static dynamic Player(GameRun run) => run.Static("Player", "creature");
+
+    static int Count(GameRun run, string name)
+    {
+        int n = 0;
+        foreach (dynamic it in Player(run).inventory.items)
+            if ((string)it.type.identifiedName == name) n += (int)it.count;
+        return n;
+    }
+
+    // The items lying within reach of the player
+    static IEnumerable<dynamic> Near(GameRun run)
+    {
+        object player = Player(run);
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        foreach (dynamic it in inv.items) yield return it;
+    }
+
+    [Fact]
+    public void J41_ATapOnTheFloorWalksThereAndATapOnAnItemPicksItUp()
+    {
+        // The newt beside the knight killed by a tap on it, the tutorial that follows closed, a tap on the floor beyond
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "Mouse0 230 300\nwait 60\n" + Keys("Return") + "Mouse0 594 300\nwait 100\n");
+        Assert.Contains("You hit the newt.", run.Output);
+        Assert.True((float)Player(run).transform.position.x > 3.5f, "walked right, past the dead newt");
+        // The wizard knight's first room has coins lying just left of it: a tap on them, its tutorial closed first
+        GameRun coins = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\nMouse0 50 285\nwait 80\n");
+        Assert.Contains("You pick up 30 coins.", coins.Output);
+        Assert.Equal(30, Count(coins, "coin"));
+    }
+
+    [Fact]
+    public void J42_SpaceJumps()
+    {
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "Space\nwait 5\n");
+        Assert.True((float)Player(run).GetType().GetField("lastJumpTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .GetValue((object)Player(run)) > 0, "the knight jumped");
+        Assert.Equal(0f, (float)Player(run).transform.position.y, 0.05f); // and landed
+    }
+
+    [Fact]
+    public void J44_RestingByTheBarOrByHoldingTabStopsWhenTheNewtComesNear()
+    {
+        // The bar's Rest: with the newt beside the knight there is no question; it rests, and the threat stops it
+        GameRun bar = GameRun.Run(NewGameTests.NewKnight + "Mouse0 665 5\nwait 20\n");
+        Assert.Contains("Resting still uses up your food.", bar.Output);
+        GameRun held = GameRun.Run(NewGameTests.NewKnight + "hold Tab 40\nwait 5\n");
+        Assert.Contains("Resting still uses up your food.", held.Output);
+        GameRun stopped = GameRun.Run(NewGameTests.NewKnight + "hold Tab 40\nwait 5\n" + Keys("Return") + "wait 20\n");
+        Assert.True((bool)stopped.Call("Player", "ActionAllowedExceptOccupation"), "no longer resting");
+        // A tap on Tab alone does not rest
+        Assert.DoesNotContain("Resting still", GameRun.Run(NewGameTests.NewKnight + "Tab\nwait 40\n").Output);
+    }
+
+    // X, the drop tutorial closed, the food (the second row) ticked, the focus down to it and one less (Left), Drop tapped
+    const string DropOneFood = "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nDownArrow\nwait 3\nDownArrow\nwait 3\nLeftArrow\nwait 5\nMouse0 100 622\nwait 30\n";
+
+    [Fact]
+    public void J49_XDropsAPartOfAStack()
+    {
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + DropOneFood);
+        Assert.Contains("[1] 2 fresh food rations", run.Output);
+        Assert.Equal(1, Count(run, "food ration"));
+        dynamic food = Assert.Single(Near(run), it => (string)it.type.identifiedName == "food ration");
+        Assert.Equal(1, (int)food.count);
+        Assert.InRange((float)food.transform.position.y, 0f, 0.2f); // it fell to the floor
+    }
+
+    [Fact]
+    public void J45_GPicksUpWhatLiesNearOrSaysThereIsNothing()
+    {
+        Assert.Contains("There are no items nearby.", GameRun.Run(NewGameTests.NewKnight + "G\nwait 20\n").Output);
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + DropOneFood + Keys("Return") + "wait 10\nG\nwait 20\n");
+        Assert.Contains("You pick up a fresh food ration.", run.Output);
+        Assert.Equal(2, Count(run, "food ration"));
+    }
+
+    [Fact]
+    public void J48_PBesideThePetOffersWhatToDoWithIt()
+    {
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "P\nwait 20\n" + Keys("Return") + "wait 20\n");
+        Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?\n>[Name]<  [Take]  [Give]  [Feed]  [Nothing]", run.Output);
+    }
+
+    [Fact]
+    public void TheButtonBarShowsItsButtonsByNameAndATapRunsTheirCommand()
+    {
+        GameRun inventory = GameRun.Run(NewGameTests.NewKnight + "Mouse0 53 5\nwait 20\n");
+        Assert.Contains("[Inventory]\n[Equip]\n[Spellbook]\n[Chat]\n[Music]\n[Fight]\n[Rest]\n[Menu]", inventory.Output);
+        Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded)\n[Cancel]", inventory.LastScreen);
+        Assert.Contains(">[Resume Game]<", GameRun.Run(NewGameTests.NewKnight + "Mouse0 767 5\nwait 20\n").LastScreen);
+    }
+}
