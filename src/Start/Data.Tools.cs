@@ -29,9 +29,9 @@ public static partial class Data {
 			Charged(ToolType("lamp", "lamp", ItemCategory.Tool, LampPrefab, 10, 20, null), 500),
 			Mushroom("red mushroom", "red"),
 			Mushroom("blue mushroom", "blue"),
-			Charged(ToolType("attack stone", "red stone", ItemCategory.Gem, AttackStonePrefab, 300, 10, null), 3),
-			Charged(ToolType("blue portal stone", "blue stone", ItemCategory.Gem, PortalStonePrefab(0, "Blue"), 300, 10, null), 3),
-			Charged(ToolType("orange portal stone", "orange stone", ItemCategory.Gem, PortalStonePrefab(1, "Orange"), 300, 10, null), 3),
+			Charged(ToolType("attack stone", "red", ItemCategory.Gem, AttackStonePrefab, 300, 10, null), 3),
+			Charged(ToolType("blue portal stone", "blue", ItemCategory.Gem, PortalStonePrefab(0, "Blue"), 300, 10, null), 3),
+			Charged(ToolType("orange portal stone", "orange", ItemCategory.Gem, PortalStonePrefab(1, "Orange"), 300, 10, null), 3),
 			StaffType("quarterstaff"),
 		});
 	}

@@ -187,4 +187,46 @@ public class ToolTests
         Assert.Equal(1, Count(run, "sleeping"));
         Assert.Equal(0, Count(run, "blue mushroom"));
     }
+
+    // The items lying on the floor, by the game's own Item.All
+    static List<dynamic> Floor(GameRun run)
+    {
+        Type item = ((object)run.Static("Player", "creature")).GetType().Assembly.GetType("Item");
+        var all = System.Linq.Expressions.Expression.Lambda(typeof(Func<,>).MakeGenericType(item, typeof(bool)),
+            System.Linq.Expressions.Expression.Constant(true), System.Linq.Expressions.Expression.Parameter(item)).Compile();
+        var floor = new List<dynamic>();
+        foreach (dynamic it in run.Call("Item", "All", all))
+            if (it.owner == null) floor.Add(it);
+        return floor;
+    }
+
+    [Fact]
+    public void J49_DroppingAnAttackStoneMakesItsField()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Gems, the stone; verbs: Knowledge, Drop
+        GameRun run = GameRun.Run(Start("attack stone") + Use(6, 1) + "wait 20\n");
+        Assert.Contains("The red gem pulses and generates a red bubble.", run.Output);
+        dynamic stone = Floor(run).Single(it => (string)it.type.identifiedName == "attack stone");
+        object field = ((object)stone).GetType().GetField("field", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(stone);
+        Assert.NotNull(field);
+    }
+
+    [Fact]
+    public void J49_TwoPortalStonesDroppedApartMoveWhoStepsIntoOneToTheOther()
+    {
+        // The blue stone dropped (rows: ..., Gems, blue, orange; Drop); its "Gem Identified" OK (type 1) and the floor's
+        // tutorial (Return, Return); a walk right; the orange stone dropped at the knight's feet (its popup opens on
+        // Drop now) and its OK: the knight steps through to the blue one.
+        GameRun run = GameRun.Run(Start("blue portal stone", "orange portal stone") + Use(6, 1) + "wait 30\n" + Keys("type 1") + "wait 60\n" +
+            "Return\nwait 20\nReturn\nwait 20\n" + string.Concat(Enumerable.Repeat("RightArrow\n", 60)) + "wait 10\n" +
+            Use(6, 0) + "wait 30\n" + Keys("type 1") + "wait 60\n");
+        Assert.Contains("The blue gem pulses and generates a strange oval shape.", run.Output);
+        Assert.Contains("The orange gem pulses and generates a portal.\nThrough the portal you can faintly see yourself!", run.Output);
+        List<dynamic> floor = Floor(run);
+        float blue = (float)floor.Single(it => (string)it.type.identifiedName == "blue portal stone").transform.position.x;
+        float orange = (float)floor.Single(it => (string)it.type.identifiedName == "orange portal stone").transform.position.x;
+        float knight = (float)run.Static("Player", "creature").transform.position.x;
+        Assert.True(orange - blue > 4, $"the stones lie apart: {blue}, {orange}");
+        Assert.InRange(knight, blue - 2, blue + 2);
+    }
 }
