@@ -59,6 +59,15 @@ public static partial class Data {
 				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f,
 					effect = EffectObject<BegForLife>("BegForLife")}},
 				equipmentSlots = new EquipmentSlot[0], meatSize = 0.4f, ai = new AIHints {startSleepingRate = 0}},
+			// Keeps a shop (Shop.shopKeeperCreature), and defends it
+			new MonsterType {
+				name = "shopkeeper", description = "A shopkeeper, shrewd in trade and deadly to thieves.",
+				race = Race.Human, ySize = 1.8f, difficulty = 12, frequency = 0, level = 12, statBasis = StatBasis.Human,
+				stats = Stats("2d4+12", "2d4+10", "2d4+12", "2d4+10", "2d4+10", "2d4+10"),
+				hitPointsBase = 40, branch = Branch.None,
+				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
+				initialInventory = Kit("longsword"), meatSize = 1,
+				ai = new AIHints {startSleepingRate = 0, stayInRoom = true}},
 			// The Hackers Guild's gatekeeper (Player.waz)
 			new MonsterType {
 				name = "Waz", description = "Waz, gatekeeper of the Hackers Guild, who lets only members pass.",
@@ -76,10 +85,33 @@ public static partial class Data {
 			new ItemType {identifiedName = "coin", category = ItemCategory.Coin, appearance = Look("gold coin", CoinsPrefab),
 				mainMaterial = ItemMaterialType.Gold, preIdentified = true, identified = true, multiple = 1, cost = 1, weight = 0.01f,
 				description = "Gold coins, the money of the dungeon."},
+			new ItemType {identifiedName = "large chest", category = ItemCategory.Container, appearance = Look("large chest", ChestPrefab),
+				mainMaterial = ItemMaterialType.Wood, preIdentified = true, identified = true, cost = 16, weight = 350,
+				description = "A big wooden box with a lid."},
 		});
 	}
 
-	static GameObject coins;
+	static GameObject coins, chest, shop;
+
+	static GameObject ChestPrefab { get { return chest ? chest : chest = ItemPrefab<Container>("Chest", new Vector3(1f, 0.6f, 0.6f)); } }
+
+	// The shop's walls (Shop, placed as special walls by the generation): 3 wall segments (12 units) wide, with the shelves' places
+	// at the back (ShopItemPlace), the keeper's place near the door on the right and the chest beside it.
+	static GameObject ShopPrefab { get {
+		if (shop) return shop;
+		shop = Host.NewAsset("GeneralStore");
+		Shop s = shop.AddComponent<Shop>();
+		s.sell = new ItemCategory[] {ItemCategory.Weapon, ItemCategory.Suit, ItemCategory.Food};
+		s.sellCountDice = "1d2+3";
+		s.services = new Shop.ShopService[] {Shop.ShopService.Identify, Shop.ShopService.Blessing, Shop.ShopService.WeaponAppraisal};
+		s.shopKeeperStartPosition = new Vector3(9.5f, 0, 1);
+		s.chestLocation = new Vector3(10.5f, 0, 2.6f);
+		s.shopKeeperNames = new TextAsset("Asidonhopo\nManlobbi\nIzchak\nNjezjin\n");
+		for (int i = 0; i < 4; i++)
+			Child(shop, "Shelf" + (i + 1), new Vector3(1.5f + 2 * i, 0.2f, 2.6f), 0).AddComponent<ShopItemPlace>();
+		Scenes.Fill(shop);
+		return shop;
+	} }
 
 	// Coins: a heap shown by the child named for its size (Coins.UpdateVisual), and the particles of falling coins
 	static GameObject CoinsPrefab { get {
@@ -95,6 +127,11 @@ public static partial class Data {
 		Scenes.Fill(coins);
 		return coins;
 	} }
+
+	static partial void PeopleSetUp(Dungeon d) {
+		AddSpecialWalls(d, Branch.Main, new SpecialWallsInfo {prefab = ShopPrefab, widthInWalls = 3, wantCreatures = false, wantItems = false,
+			mapLabel = "Shop", music = "shop"});
+	}
 
 	// An effect object: a GameObject holding the effect's component
 	static GameObject EffectObject<T>(string name) where T : Component {

@@ -101,4 +101,47 @@ public class PeopleTests
         GameRun run = GameRun.Run(Start + Create("leprechaun king") + Repeat("LeftArrow", 6) + Repeat("Tab", 10) + "wait 30\n");
         Assert.Contains("The leprechaun king\nI don't know you. Please be kind to my people.", run.LastScreen);
     }
+
+    // J69 shops. The generation puts a general store in the second room of the first depth, past a hole in its floor:
+    // the knight walks right (held), jumps the hole and walks on to the keeper, then F.
+    static readonly string Shop = Start + "hold RightArrow 218\nSpace\nhold RightArrow 40\nwait 10\nhold RightArrow 50\nwait 20\n" + Keys("F") + "wait 20\n";
+
+    // "Sell" (the second answer from the last), the first row (the food rations), a tap on the list's Sell button
+    static readonly string Sell = Shop + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\n" + "Mouse0 100 687\nwait 20\n";
+
+    // Then F again, "Buy", the fifth row (the dagger, after the goods and the food rations just sold), a tap on Buy
+    static readonly string Buy = Sell + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha5") + "wait 10\n" + "Mouse0 97 527\nwait 20\n";
+
+    static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper");
+
+    static List<string> Inventory(dynamic c)
+    {
+        var names = new List<string>();
+        foreach (dynamic it in c.inventory.items) names.Add((string)it.type.identifiedName);
+        return names;
+    }
+
+    [Fact]
+    public void J69_TheShopkeeperBuysWhatThePlayerSells()
+    {
+        GameRun run = GameRun.Run(Sell);
+        Assert.Contains("\"Welcome to Izchak's General Store\"", run.Output);
+        Assert.Contains("\"Are you here for services, to sell, or to buy?\"", run.Output);
+        Assert.Contains("\"Thank-you. Here are 56 coins.\"", run.LastScreen);
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal(56, (int)player.inventory.TotalCoins());
+        Assert.DoesNotContain("food ration", Inventory(player));
+        Assert.Equal(500 - 56, (int)Shopkeeper(run).inventory.TotalCoins());
+    }
+
+    [Fact]
+    public void J69_BuyingTakesTheGoodsAndTheCoins()
+    {
+        GameRun run = GameRun.Run(Buy);
+        Assert.Contains("That cost you 6 coins.", run.LastScreen);
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal(50, (int)player.inventory.TotalCoins());
+        Assert.Contains("dagger", Inventory(player));
+        foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
+    }
 }
