@@ -6,6 +6,32 @@ using UnityEngine;
 public static partial class Data {
 
 	static partial void PlacesMonsters(List<MonsterType> monsters) {
+		monsters.AddRange(new MonsterType[] {
+			// Comes out of a fountain after what is dipped into it
+			new MonsterType {
+				name = "water nymph", description = "A nymph of the springs, fair and light-fingered.",
+				race = Race.Human, sex = Sex.Female, ySize = 1.6f, difficulty = 3, frequency = 0, level = 3, statBasis = StatBasis.Human,
+				stats = Stats("2d4+4", "2d4+10", "2d4+6", "2d4+8", "2d4+6", "2d4+12"),
+				hitPointsBase = 6,
+				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.8f, ai = new AIHints {startSleepingRate = 0}},
+			// Sits upon the main branch's throne
+			new MonsterType {
+				name = "goblin king", description = "A goblin who has made himself king of the upper dungeon. He sleeps a lot.",
+				race = Race.Human, ySize = 1.2f, difficulty = 2, frequency = 0, level = 1, statBasis = StatBasis.Human,
+				stats = Stats("2d4+6", "2d4+6", "2d4+4", "2d4+4", "2d4+4", "2d4+6"),
+				hitPointsBase = 1,
+				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.6f, ai = new AIHints {startSleepingRate = 1}},
+			// Crawls out of the cracks of a spawning wall
+			new MonsterType {
+				name = "cave spider", description = "A small grey spider that lives in the cracks of the walls.",
+				race = Race.Quadruped, xSize = 0.4f, ySize = 0.2f, zSize = 0.4f, difficulty = 1, frequency = 0, level = 0, statBasis = StatBasis.Animal,
+				stats = Stats("1d3", "1d6+6", "1d6", "1d2", "1d3", "1d3"),
+				hitPointsBase = 1,
+				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d2", range = 0.4f}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.1f, ai = new AIHints {startSleepingRate = 0}},
+		});
 	}
 
 	static partial void PlacesItems(List<ItemType> items) {
@@ -21,6 +47,11 @@ public static partial class Data {
 		// What a teleport leaves and where it lands (the wizard's teleport takes the player deep)
 		d.teleportOutVisual = Blank("TeleportOut", ref teleportOut);
 		d.teleportInVisual = Blank("TeleportIn", ref teleportIn);
+		// Rumours, true (t), false (f) and unhelpful (u), for the writing on the walls
+		d.rumours = new TextAsset("t They say that the deeper you go, the deadlier it gets.\nf They say that the fountains are safe to drink from.\n" +
+			"u They say that this dungeon was dug by a gnome with a teaspoon.\n");
+		// The special walls of the main branch
+		AddSpecialWalls(d, Branch.Main, FountainInfo, ThroneInfo, GraffitiInfo, PrisonCellInfo, SpawningWallInfo);
 		// The Amulet of Zaw lies in a room of its own at the bottom of the main branch
 		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ZawRoom, branch = Branch.Main, depth = d.mapHeight - 1});
 	}
@@ -84,4 +115,103 @@ public static partial class Data {
 		Scenes.Fill(go);
 		return r;
 	}
+
+	// Special walls (made once)
+
+	static SpecialWallsInfo fountain, throne, graffiti, prisonCell, spawningWall;
+
+	// A special wall: its component on a prefab with a blank wall, its icons and its settings
+	static SpecialWallsInfo SpecialWall<T>(string name, int widthInWalls, int frequency, System.Action<T, GameObject> build) where T : SpecialWalls {
+		GameObject go = Host.NewAsset(name);
+		T sw = go.AddComponent<T>();
+		GameObject wall = new GameObject("Wall" + name);
+		wall.transform.parent = go.transform;
+		wall.AddComponent<MeshRenderer>().sharedMaterial = Blank();
+		build(sw, go);
+		Scenes.Fill(go);
+		return new SpecialWallsInfo {prefab = go, widthInWalls = widthInWalls, frequency = frequency, interactIcon = Blank(name), mapIcon = Blank(name), mapLabel = name};
+	}
+
+	// A place in the special wall, at x from its left, on the floor, facing the camera
+	static Transform Point(GameObject parent, string name, float x) {
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		go.transform.localPosition = new Vector3(x, 0, 1);
+		go.transform.localRotation = Quaternion.Euler(0, 180, 0);
+		return go.transform;
+	}
+
+	// A fountain: its spray, a fixed effect (sweet water that heals) and the random ones (a water nymph, nothing)
+	static SpecialWallsInfo FountainInfo { get {
+		return fountain ?? (fountain = SpecialWall<FountainWall>("Fountain", 1, 3, (f, go) => {
+			GameObject spray = new GameObject("Spray");
+			spray.transform.parent = go.transform;
+			ParticleEmitter emitter = spray.AddComponent<ParticleEmitter>();
+			emitter.maxEnergy = 1;
+			emitter.localVelocity = new Vector3(0, 2, 0);
+			spray.AddComponent<ParticleAnimator>().colorAnimation = new Color[] {Color.white, Color.white, Color.white, Color.white, Color.white};
+			spray.AddComponent<ParticleRenderer>().sharedMaterial = Blank();
+			go.transform.Find("WallFountain").gameObject.AddComponent<MeshFilter>();
+			f.fixedEffects = new FountainFixedEffect[] {new FountainFixedEffect {effect = EffectObject<Healing>("FountainHealing"),
+				waterTint = new Color(1, 0.6f, 0.8f), message = "The water tastes sweet.", label = "sweet", makePotionType = "water"}};
+			GameObject nymph = EffectObject<CreateMonster>("FountainNymph");
+			CreateMonster cm = nymph.GetComponent<CreateMonster>();
+			cm.choice1 = "water nymph";
+			cm.countDice = "1";
+			f.randomEffects = new GameObject[] {nymph, EffectObject<NothingHappens>("FountainNothing")};
+			f.nymphEffect = 0;
+			f.knownParticle = Blank();
+		}));
+	} }
+
+	// The main branch's throne, with the goblin king asleep on it; claiming it rules the branch
+	static SpecialWallsInfo ThroneInfo { get {
+		if (throne != null) return throne;
+		throne = SpecialWall<Throne>("Throne", 2, 1, (t, go) => {
+			t.monsterType = "goblin king";
+			t.monsterName = "Grok";
+			t.spawnPoint = Point(go, "Seat", 4);
+			t.claimBranch = Branch.Main;
+			t.claimedMessage = "The upper dungeon is under your rule.";
+			t.mapLabel = "Throne";
+		});
+		throne.maxCount = 1;
+		return throne;
+	} }
+
+	// Writing on the wall: a rumour, now and then a truth written in blood
+	static SpecialWallsInfo GraffitiInfo { get {
+		return graffiti ?? (graffiti = SpecialWall<Graffiti>("Graffiti", 1, 3, (g, go) => {
+			g.unknownTruthChild = go.transform.Find("WallGraffiti").gameObject;
+			g.knownTruthChild = new GameObject("Blood");
+			g.knownTruthChild.transform.parent = go.transform;
+		}));
+	} }
+
+	// A prison cell holding one of the classes, behind a locked door
+	static SpecialWallsInfo PrisonCellInfo { get {
+		if (prisonCell != null) return prisonCell;
+		prisonCell = SpecialWall<PrisonCell>("PrisonCell", 2, 2, (p, go) => {
+			p.spawnPoint = Point(go, "Cell", 4);
+			p.door = new GameObject("Door").transform;
+			p.door.parent = go.transform;
+			p.door.localPosition = new Vector3(2, 0, 2);
+			p.doorOpenRotation = new Vector3(0, 90, 0);
+			p.interactAnswer = "Unlock";
+		});
+		prisonCell.wantCreatures = false;
+		return prisonCell;
+	} }
+
+	// Cracks in the wall that cave spiders come out of
+	static SpecialWallsInfo SpawningWallInfo { get {
+		return spawningWall ?? (spawningWall = SpecialWall<SpawningWall>("SpawningWall", 1, 2, (w, go) => {
+			w.label = "Cracked wall";
+			w.interactQuestion = "There are cracks all over this wall. Investigate?";
+			w.spawns = new CreatureSpawn[] {new CreatureSpawn {creature = "cave spider", depth = 0, count = 3, max = 6}};
+			w.spawnPoint = Point(go, "Cracks", 2);
+			w.firstSpawnMessage = "%c crawl[s] out of the cracks!";
+			w.interactMessage = "There is nothing in the cracks.";
+		}));
+	} }
 }

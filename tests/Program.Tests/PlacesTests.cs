@@ -7,7 +7,7 @@ public class PlacesTests
     static string Hold(string key, int frames) => string.Concat(Enumerable.Repeat(key + "\n", frames));
 
     // Wizard mode's wish (Insert): an empty first try asks again ("You want nothing?"), then the item's name and Wish!
-    static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
+    internal static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
 
     // Up the ladder from the first room into the start room (closing the dark rooms' tutorial on the way): the way out
     static string ClimbOut => Hold("UpArrow", 100) + "wait 5\nReturn\nwait 10\n";
@@ -17,33 +17,47 @@ public class PlacesTests
     const string Confirm = "Mouse0 868 15\n"; // the Confirm button of the mobile button bar
     static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Keys("Return", "Return", "Return");
 
-    // From the first room (at x 2) down to depth 8 by three teleports (the farthest each goes is 30 feet down, and no
-    // teleport goes past the free dungeon), onto the top of the ladder down nearest the start (found in a first run of
-    // the same dungeon), and down the ladder towards depth 9.
-    static readonly Lazy<int> ladderDown = new(() =>
-    {
-        dynamic layer = GameRun.Run(GameOverTests.WizardKnight).Call("Dungeon", "GetMapLayer", 8);
-        int hole = int.MaxValue;
-        foreach (dynamic r in layer.rooms)
-            foreach (dynamic h in r.down)
-                if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
-        return hole;
-    });
+    // The wizard's dungeon (the same at each start), looked at in a first run
+    static readonly Lazy<GameRun> layout = new(() => GameRun.Run(GameOverTests.WizardKnight));
 
+    // The special wall of the type nearest the start in the first depth that has one: its middle and depth
+    internal static (float x, int depth) Find(string type)
+    {
+        object dungeon = layout.Value.Static("Dungeon", "instance");
+        (float x, int depth) found = (0, int.MaxValue);
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+                Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
+                found = ((float)sw.Center().x, (int)sw.room.depth);
+        return found;
+    }
+
+    // From the first room (at x 2) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
+    // then down to the depth and across to x, at the cursor's speed (and a little more on its first move)
+    internal static string GoTo(float x, int depth)
+    {
+        string keys = "";
+        for (; depth >= 3; depth -= 3) keys += Teleport("hold DownArrow 60\n");
+        int down = depth > 0 ? (int)Math.Round((depth * 10 - 0.6 - 0.65) / 1.25) : 0;
+        int across = (int)Math.Round((Math.Abs(x - 2) - (down > 0 ? 1.3 : 0.65)) / 1.25);
+        string moves = (down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > 2 ? "RightArrow" : "LeftArrow")} {across}\n" : "");
+        return keys + (moves != "" ? Teleport(moves) : "");
+    }
+
+    // To the top of the ladder down nearest the start on depth 8, the free dungeon's last, and down the ladder towards
+    // depth 9 (after a step to take hold of the ladder)
     internal static string DownToTheFourthTier(bool paid = false)
     {
-        int hole = ladderDown.Value;
-        int middle = hole + 2; // Room.holePosOffset
-        int steps = (int)Math.Round((Math.Abs(middle - 2) - 1.3) / 1.25); // at the cursor's speed
-        string across = steps > 0 ? $"hold {(middle > 2 ? "RightArrow" : "LeftArrow")} {steps}\n" : "";
+        int hole = int.MaxValue;
+        foreach (dynamic r in layout.Value.Call("Dungeon", "GetMapLayer", 8).rooms)
+            foreach (dynamic h in r.down)
+                if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
         // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
         // after Game: the same start, up to Options > Game
         string toGame = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return");
         string start = paid ? "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return")
             + GameOverTests.WizardKnight[toGame.Length..] : GameOverTests.WizardKnight;
-        return start + Teleport("hold DownArrow 60\n") + Teleport("hold DownArrow 60\n") +
-            Teleport("hold DownArrow 15\n" + across) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // a step to take hold of the ladder
-
+        return start + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
     }
 
     [Fact]
