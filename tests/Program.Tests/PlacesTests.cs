@@ -4,21 +4,33 @@ namespace Program.Tests;
 public class PlacesTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);
-    static string Hold(string key, int frames) => string.Concat(Enumerable.Repeat(key + "\n", frames));
+
+    // The tutorials' hints that come up on the way, closed with Return (which does nothing when there is none)
+    static readonly string Hints = Keys("Return", "Return");
+
+    // The wizard's start, with the hints on arrival closed
+    static readonly string Start = GameOverTests.WizardKnight + Hints;
 
     // Wizard mode's wish (Insert): an empty first try asks again ("You want nothing?"), then the item's name and Wish!
     internal static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
 
-    // Up the ladder from the first room into the start room (closing the dark rooms' tutorial on the way): the way out
-    static string ClimbOut => Hold("UpArrow", 100) + "wait 5\nReturn\nwait 10\n";
+    // Up the ladder from the first room to the start room: the way out
+    static readonly string ClimbOut = string.Concat(Enumerable.Repeat("hold UpArrow 30\n" + Hints, 6));
 
     // Wizard mode's teleport (J): the cursor goes down (and across) with the held arrows, a tap on the bar's Confirm
     // button; the tutorials that follow closed with Return
     const string Confirm = "Mouse0 868 15\n"; // the Confirm button of the mobile button bar
-    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Keys("Return", "Return", "Return");
+    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Hints + Hints;
 
-    // The wizard's dungeon (the same at each start), looked at in a first run
+    // The wizard's dungeon (the same at each start), looked at in a first run; with the full dungeon bought, another
     static readonly Lazy<GameRun> layout = new(() => GameRun.Run(GameOverTests.WizardKnight));
+    static readonly Lazy<GameRun> layoutPaid = new(() => GameRun.Run(PaidWizardKnight, paidFor: "fulldungeon"));
+
+    // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
+    // after Game: the wizard's start, up to Options > Game
+    static string PaidWizardKnight => "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",
+        "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return") + GameOverTests.WizardKnight[("wait 5\n" +
+        Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
 
     // The special wall of the type nearest the start in the first depth that has one: its middle and depth
     internal static (float x, int depth) Find(string type)
@@ -49,15 +61,10 @@ public class PlacesTests
     internal static string DownToTheFourthTier(bool paid = false)
     {
         int hole = int.MaxValue;
-        foreach (dynamic r in layout.Value.Call("Dungeon", "GetMapLayer", 8).rooms)
+        foreach (dynamic r in (paid ? layoutPaid : layout).Value.Call("Dungeon", "GetMapLayer", 8).rooms)
             foreach (dynamic h in r.down)
                 if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
-        // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
-        // after Game: the same start, up to Options > Game
-        string toGame = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return");
-        string start = paid ? "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return")
-            + GameOverTests.WizardKnight[toGame.Length..] : GameOverTests.WizardKnight;
-        return start + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
+        return (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
     }
 
     [Fact]
@@ -96,13 +103,14 @@ public class PlacesTests
     [Fact]
     public void J40_ClimbingOutWithTheAmuletOfZawWins()
     {
-        // The knight climbs to the start room, wishes for the amulet, climbs out; the win text is clicked away; Score
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + ClimbOut + Wish("Amulet of Zaw") + Hold("UpArrow", 60) +
+        // The knight wishes for the amulet and climbs out; the win text is clicked away; Score
+        GameRun run = GameRun.Run(Start + Wish("Amulet of Zaw") + Hints + ClimbOut +
             "wait 250\nMouse0\nwait 100\n" + Keys("type 3") + "wait 20\n");
         Assert.Contains("Waz the Cheater has escaped the dungeon with the Amulet of Zaw!", run.Output);
         Assert.Contains("Do you want your possessions identified?", run.Output);
         Assert.Contains("You scored", run.LastScreen);
         Assert.Contains("+ 10000 for escaping", (string)run.Static("Player", "scoreText"));
+        Assert.Contains("+ 30000 for ", (string)run.Static("Player", "scoreText")); // the amulet, carried out
         Assert.True((bool)run.Call("Player", "Won"));
         Assert.Empty(run.Call("Dungeon", "SavedGames"));
         dynamic scores = run.Call("Player", "HighScores");
