@@ -120,4 +120,29 @@ public class PlacesTests
         dynamic bottom = run.Call("Dungeon", "GetMapLayer", (int)run.Static("Dungeon", "instance").mainBranch.height - 1);
         Assert.Contains(((IEnumerable<dynamic>)bottom.rooms).Where(r => r.extras.Length > 0), r => (string)r.extras[0].initialItems.items[0].items == "Amulet of Zaw");
     }
+
+    // A special wall of the run's dungeon by its type and depth
+    static dynamic SpecialWall(GameRun run, string type, int depth)
+    {
+        object dungeon = run.Static("Dungeon", "instance");
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && (int)sw.room.depth == depth) return sw;
+        return null;
+    }
+
+    [Fact]
+    public void J70_FountainDrinkAndDipACoinForAWish()
+    {
+        // With a coin wished for, at the fountain: Q, Drink; then F, Dip, the coin (the first of the list)
+        var (x, depth) = Find("FountainWall");
+        GameRun run = GameRun.Run(Start + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
+            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n");
+        Assert.Contains("Fountain\nDrink from the fountain?\n>[Drink]<  [No]", run.Output);
+        Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?\n>[Drink]<  [Dip]  [No]", run.Output);
+        Assert.Contains("You dip the coin into the fountain.", run.Output);
+        Assert.Contains("Fountain\nMake a wish!", run.LastScreen);
+        dynamic fountain = SpecialWall(run, "FountainWall", depth);
+        Assert.True((bool)fountain.ftypeKnown);
+        Assert.Null(run.Static("Player", "creature").FirstInventoryItem("coin"));
+    }
 }
