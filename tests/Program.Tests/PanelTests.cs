@@ -6,30 +6,37 @@ public class PanelTests
 	static string Keys(params string[] keys) => GameOverTests.Keys(keys);
 	static string Repeat(int n, string keys) => string.Concat(Enumerable.Repeat(keys, n));
 
+	// Wizard mode (a knight named "Waz the Cheater"), the hint about the kit's items closed
+	static readonly string Wizard = GameOverTests.WizardKnight + Keys("Return") + "wait 5\n";
+
 	// Wizard mode, two little dogs created to the right (Page Down), fought (V, Return to the hints) until the knight
 	// gains level 2: its dialog shows with "Level up..." in focus.
-	static readonly string LevelTwo = GameOverTests.WizardKnight + Keys("RightArrow", "RightArrow", "PageDown") + "wait 20\n" +
+	static readonly string LevelTwo = Wizard + Keys("RightArrow", "RightArrow", "PageDown") + "wait 20\n" +
 		Keys("Return", "type 2 little dog", "Return", "Return") + "wait 20\n" + Repeat(8, "RightArrow\nRightArrow\nRightArrow\n" + Keys("V", "V", "V", "Return")) + "wait 5\n";
 
 	[Fact]
 	public void J72_LevelUpOpensTheTalentsAndUpgradeSpendsTheTalentAndSkillPoints()
 	{
-		// "Level up...", a talent picked and upgraded; Y closes the panel; the swords skill exercised (wizard mode's keypad 5)
-		// to its "Skills..." dialog, the swords picked and confirmed, which shows the character sheet.
-		GameRun run = GameRun.Run(LevelTwo + Keys("Return") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("Return") + "wait 10\n" +
-			Keys("Y") + Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
+		// "Level up...", Mycology picked (the fifth talent) and upgraded, which makes the potions it brews known: Y closes
+		// the panel, the information panel's Identified tab lists them (M, the tab to the left; back to Map and M closes
+		// it); the swords skill exercised (wizard mode's keypad 5) to its "Skills..." dialog, the swords picked and
+		// confirmed, which shows the character sheet.
+		GameRun run = GameRun.Run(LevelTwo + Keys("Return") + "wait 5\n" + Repeat(5, Keys("RightArrow")) + "wait 5\n" + Keys("Return") + "wait 10\n" +
+			Keys("Y", "M") + "wait 5\n" + Keys("LeftArrow") + "wait 5\n" + Keys("RightArrow", "M") + "wait 5\n" +
+			Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
 			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
 		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
-		Assert.Contains("[Shield Parry]  talentButtonSelected  [Weapon Precision]  [First Aid]  [Courage]  Shield Parry  Level 1: Parry some blows with your shield.", run.Output);
-		Assert.Contains("[Shield Parry]  talentButtonSelected  TalentLevel1  [Weapon Precision]", run.Output);
+		Assert.Contains("[Mycology]  talentButtonSelected  Mycology  Level 1: Brew healing potions from mushrooms.", run.Output);
+		Assert.Contains("[Mycology]  talentButtonSelected  TalentLevel1  Mycology", run.Output);
 		Assert.Contains("Next talent available at level 3", run.Output);
+		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\npotion of healing  ruby potion\npotion of sleeping  pink potion\n", run.Output);
 		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
 		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
 		Assert.Contains("a level 2 knight", run.LastScreen);
 		Assert.Contains("XP :  20/40", run.LastScreen);
 		dynamic player = run.Static("Player", "creature");
 		Assert.Equal(2, (int)player.xpLevel);
-		Assert.Equal(1f, (float)run.Static("Player", "shieldParry").valueBase);
+		Assert.Equal(1f, (float)run.Static("Player", "mycology").valueBase);
 		Assert.Equal(0, (int)run.Static("Player", "talentUpgradesAvailable"));
 		Assert.Equal(3f, (float)run.Static("Player", "skills")[6].valueBase); // swords: basic to skilled
 		Assert.Equal(0, (int)run.Static("Player", "skillUpgradesAvailable"));
@@ -120,28 +127,37 @@ public class PanelTests
 	static string Answer(string text) => Keys("Return", "type " + text, "Return", "Return");
 
 	[Fact]
-	public void J75_WizardModeKeysWishIdentifyForgetPolymorphAndF5OpensTheDebugWindows()
+	public void J75_WizardModeKeysWishIdentifyForgetPolymorphTeleportAndF5OpensTheDebugWindows()
 	{
-		// Insert: debug wish (2 shortswords); Delete: the wish again (as typed before); Home: identify the first item;
-		// End: forget the first; Page Up: become a newt; F5: the debug windows' chooser. Return closes the hints between.
-		GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Insert") + "wait 10\n" + Answer("2 shortsword") + "wait 20\n" +
+		// Insert: debug wish (a potion of healing); Delete: the wish again (as typed before); Home: identify the potion (the
+		// third item), which the information panel's Identified tab then lists; End: forget the first item; J: teleport
+		// 5 steps of the cursor left, confirmed by a tap on the bar's Confirm; Page Up: become a newt; F5: the debug
+		// windows' chooser. Return closes the hints between.
+		GameRun run = GameRun.Run(Wizard + Keys("Insert") + "wait 10\n" + Answer("healing") + "wait 20\n" +
 			Keys("Return") + "wait 5\n" + Keys("Delete") + "wait 10\n" + Keys("Return", "Return") + "wait 20\n" + Keys("Return") + "wait 5\n" +
-			Keys("Home") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Repeat(3, Keys("Return") + "wait 20\n") +
+			Keys("Home") + "wait 20\n" + Keys("DownArrow", "DownArrow", "DownArrow") + "wait 5\n" + Repeat(3, Keys("Return") + "wait 20\n") +
+			Keys("M") + "wait 5\n" + Keys("LeftArrow") + "wait 5\n" + Keys("RightArrow") + "wait 5\n" + Keys("M") + "wait 5\n" +
 			Keys("End") + "wait 20\n" + Keys("DownArrow") + "wait 5\n" + Keys("Return") + "wait 20\n" +
+			Keys("J") + "wait 20\n" + Repeat(5, Keys("LeftArrow")) + "wait 5\nMouse0 868 14\nwait 30\n" +
 			Keys("PageUp") + "wait 10\n" + Answer("newt") + "wait 30\n" + Keys("Return") + "wait 5\n" + Keys("F5") + "wait 10\n");
 		Assert.Contains("Wish\nWhat awesome things do you wish for?", run.Output);
-		Assert.Contains("Wish\nWhat do you wish for?\n>[2 shortsword]<", run.Output);
-		Assert.Contains("2 items appear!", run.Output);
+		Assert.Contains("You receive a ruby potion.", run.Output);
+		Assert.Contains("Wish\nWhat do you wish for?\n>[healing]<", run.Output);
+		Assert.Contains("A white spellbook appears!", run.Output);
 		Assert.Contains("Identify an item...", run.Output);
-		Assert.Contains("Identified\nThe +3 ring mail is an uncursed +3 ring mail.", run.Output);
-		Assert.Contains("Forget an item...\nArmour\nan uncursed +3 ring mail", run.Output);
+		Assert.Contains("Identified\nThe ruby potion is an uncursed potion of healing.", run.Output);
+		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\npotion of healing  ruby potion\n", run.Output);
+		Assert.Contains("Forget an item...\nArmour\nkeyFocusMarker\na +3 ring mail", run.Output);
+		Assert.Contains("Choose your destination.\n[Confirm]\n[Cancel]", run.Output);
+		Assert.Contains("You feel a wrenching sensation.", run.Output);
 		Assert.Contains("Polymorph Control\nWhat do you wish to become?\n>[newt]<", run.Output);
 		Assert.Contains("[Logs]\n[Attack Log]", run.LastScreen);
 		dynamic player = run.Static("Player", "creature");
 		Assert.Equal("newt", (string)player.monsterType.name);
-		int shortswords = 0;
-		foreach (dynamic item in player.inventory.items) if ((string)item.type.identifiedName == "shortsword") shortswords++;
-		Assert.Equal(2, shortswords);
+		Assert.True((float)player.transform.position.x < -5, $"teleported to {player.transform.position}"); // from x 1.9
+		bool potion = false;
+		foreach (dynamic item in player.inventory.items) potion |= (string)item.type.identifiedName == "healing" && (bool)item.type.identified;
+		Assert.True(potion, "the identified potion of healing is carried");
 		Assert.False((bool)run.Call("Dungeon", "ItemTypeNamed", "ring mail", Enum.Parse(((object)player.inventory.items[0].type.category).GetType(), "Suit")).identified);
 	}
 
