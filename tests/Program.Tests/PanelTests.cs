@@ -195,4 +195,26 @@ public class PanelTests
 		Assert.Contains("Options\n[Game]", unpaid.LastScreen);
 		Assert.DoesNotContain("Rate, Review", unpaid.Output);
 	}
+
+	[Fact]
+	public void ExperienceGivesLevelsAtItsThresholdsWithAPointOfEachUpgradeALevel()
+	{
+		// A kill's experience: 2, and more by the creature's level and difficulty (a little dog, level 2, difficulty 2: 16)
+		GameRun run = GameRun.Run(NewGameTests.NewKnight);
+		Assert.Equal(16, (int)run.Call("Dungeon", "MonsterTypeNamed", "little dog").XPValue(2));
+		Assert.Equal(2, (int)run.Call("Dungeon", "MonsterTypeNamed", "newt").XPValue(0));
+		// levels at 20, 40, 80, 160 experience; several at once
+		dynamic player = run.Static("Player", "creature");
+		float hpMax = (float)player.hpMax;
+		player.GainXP(19);
+		Assert.Equal(1, (int)player.xpLevel);
+		player.GainXP(1);
+		Assert.Equal(2, (int)player.xpLevel);
+		Assert.True((float)player.hpMax > hpMax);
+		Assert.Equal(1, (int)run.Static("Player", "skillUpgradesAvailable"));
+		player.GainXP(100);
+		Assert.Equal(4, (int)player.xpLevel);
+		Assert.Equal(3, (int)run.Static("Player", "talentUpgradesAvailable"));
+		Assert.Equal(3, (int)run.Static("Player", "skillUpgradesAvailable"));
+	}
 }
