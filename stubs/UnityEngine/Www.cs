@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity 3.5/4.0): WWW and WWWForm; the game's servers are not rebuilt: every request is printed to standard error (its address and its form's fields) and completes a frame later with an error; see README.md.
+// Stand-in for UnityEngine (Unity 3.5/4.0): WWW and WWWForm; the game's servers are not rebuilt: every request is printed to standard error (its address and its form's fields) and completes half a second (ten frames) later with an error; see README.md.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,8 +18,9 @@ namespace UnityEngine
         public WWW(string url, byte[] postData) { this.url = url; Console.Error.WriteLine("WWW POST " + url + " (" + postData.Length + " bytes)"); }
         public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData) { }
 
-        // Done once a frame has passed on the virtual clock; then it holds the error and no data.
-        public bool isDone { get { return Time.frameCount > frame; } }
+        // Done once ten frames (half a second) have passed on the virtual clock, as a connection that fails takes a while:
+        // meanwhile the game shows its waiting and a key can take its Cancel. Then it holds the error and no data.
+        public bool isDone { get { return Time.frameCount >= frame + 10; } }
         public float progress { get { return isDone ? 1f : 0f; } }
         public string error { get { return isDone ? NoServer : null; } }
         public string text { get { return ""; } }

@@ -97,7 +97,7 @@ public class OnlineTests
         Assert.Contains("Options\n", run.LastScreen);
         Assert.False((bool)run.Call("InAppBilling", "Owned", "fulldungeon"));
         // With a purchase the test records, Multiplayer's "Upgrade" restores it and validates it with the server.
-        run = GameRun.Run(Multiplayer + Keys("UpArrow", "Return") + "wait 5\n", paidFor: Paid);
+        run = GameRun.Run(Multiplayer + "wait 10\n" + Keys("UpArrow", "Return") + "wait 15\n", paidFor: Paid);
         Assert.Contains("Your purchases need to be upgraded (for free) to work with multiplayer.\n>[Upgrade]<", run.Output);
         Assert.Contains("Thanks!\nWaiting...", run.Output);
         Assert.Contains("Thanks!\nError contacting game-server.example", run.LastScreen);
@@ -244,7 +244,7 @@ public class OnlineTests
     {
         // The email (its field's keyboard), the password, Reset Password, then Login.
         GameRun run = GameRun.Run(MeetWaz("2") + Keys("DownArrow", "UpArrow", "Return", "type me@mail.example", "Return", "DownArrow", "type secret",
-            "DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("DownArrow", "Return") + "wait 10\n");
+            "DownArrow", "DownArrow", "Return") + "wait 15\n" + Keys("DownArrow", "Return") + "wait 10\n");
         Assert.Contains("Guild Email:  [me@mail.example]  Guild Password:  >{••••••}", run.Output);
         Assert.Contains("WWW GET https://game-server.example/account?username=me%40mail.example&resetpw=simple\nRESET ERROR: could not connect", run.Errors);
         Assert.Contains("Guild Password:  {}  Connecting...  [Back]  [Reset Password]  [Login]", run.LastScreen);
@@ -261,13 +261,17 @@ public class OnlineTests
     [Fact]
     public void J16_JoiningTheGuildAsksForAPurchaseKeyAndShowsTheServerProblem()
     {
-        GameRun run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return") + "wait 10\n");
+        GameRun run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return") + "wait 15\n");
         Assert.Contains("Membership is only $5  >[opens in popup to preserve your game", run.Output);
         Assert.Contains("Waiting for PayPal...  (in other window)  >[Cancel]<", run.Output);
         Assert.Contains("WWW GET https://game-server.example/generatePurchaseKey?email=\n", run.Errors);
         Assert.Contains("Server Problem. Try again later.  >[Back]<", run.LastScreen);
         Assert.Equal("WaitingForPaypal", run.Static("UI", "menu").ToString());
         Assert.Equal("", Pref(run, "guildKey") ?? "");
+        // Cancel while the key is asked for stops the waiting.
+        run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return", "DownArrow", "Return") + "wait 15\n");
+        Assert.Contains("PayPal did not notify of a sale. If you did confirm the purchase, you may need to wait a while.", run.LastScreen);
+        Assert.DoesNotContain("Server Problem", run.Output);
     }
 
     [Fact]
