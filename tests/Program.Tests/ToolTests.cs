@@ -125,4 +125,66 @@ public class ToolTests
         Assert.Equal(1, Count(run, "blank paper"));
         Assert.Equal(1, Count(run, "light"));
     }
+
+    // The lamp's verbs: Knowledge, Drop, Throw, Light, Rub, Fill
+    [Fact]
+    public void J64_FillingALampWithOilFillsIt()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Potions, the black potion, Tools, the lamp: Fill, "Fill with..." the
+        // black potion; the potion is then known ("That is a potion of oil!", OK)
+        GameRun run = GameRun.Run(Start("lamp", "oil") + Use(8, 5) + Keys("Alpha1") + "wait 10\n" + Keys("Return") + "wait 10\n");
+        Assert.Contains("Your lamp is fuller.", run.Output);
+        Assert.Contains("That is a potion of oil!", run.Output);
+        Assert.Null(Item(run, "oil"));
+        Assert.True((float)Item(run, "lamp").enchantment >= 800);
+    }
+
+    [Fact]
+    public void J64_RubbingAnOilLampSpillsItsOil()
+    {
+        GameRun run = GameRun.Run(Start("lamp") + Use(6, 4));
+        Assert.Contains("Oil pours out. What a mess.", run.Output);
+        Assert.True((bool)run.Static("Player", "creature").fumbling.On());
+    }
+
+    [Fact]
+    public void J64_ALitLampBurnsItsOilWhereTheRoomIsDark()
+    {
+        // A cursed scroll of light read (R, the scroll) darkens the room; then the lamp is lit (Light) or not, and the
+        // knight walks to and fro
+        string walk = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("LeftArrow\n", 10)) + string.Concat(Enumerable.Repeat("RightArrow\n", 10)), 5));
+        string dark = Start("lamp", "cursed light") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 10\n";
+        GameRun lit = GameRun.Run(dark + Use(6, 3) + walk);
+        GameRun unlit = GameRun.Run(dark + walk);
+        Assert.False((bool)lit.Static("Player", "creature").CurrentRoom().HasLight());
+        Assert.True((bool)Item(lit, "lamp").equipped);
+        Assert.True((float)Item(lit, "lamp").enchantment < (float)Item(unlit, "lamp").enchantment);
+    }
+
+    [Fact]
+    public void J66_EatingAToxicMushroomHurts()
+    {
+        // E lists the food: the food rations, then the mushroom
+        GameRun run = GameRun.Run(Start("-2 red mushroom") + Keys("E") + "wait 10\n" + Keys("Alpha2") + "wait 10\n");
+        Assert.Contains("You eat a toxic red mushroom.", run.Output);
+        Assert.Contains("You poison you.", run.Output);
+        Assert.Null(Item(run, "red mushroom"));
+    }
+
+    [Fact]
+    public void J66_WithMycologyMushroomsBrewIntoAPotion()
+    {
+        // A wish for levels: the two tutorials' OK, "Level up..." (type 1) to the talents, the fifth (Mycology) upgraded
+        // with Return; Escape closes the panel (and opens the game's menu: Escape again). Then the mushrooms (rows: Armour,
+        // ring mail, Food, the mushrooms; verbs: Knowledge, Drop, Throw, Eat, Make...) and the one recipe they make.
+        string mycology = "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" +
+            Keys("type 1") + "wait 40\n" + Keys("RightArrow", "RightArrow", "RightArrow", "RightArrow", "RightArrow") + "wait 10\n" +
+            Keys("Return") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(Start("2 blue mushrooms", "level up") + mycology + Use(4, 4) + "wait 10\n" + Keys("Alpha1") + "wait 10\n");
+        Assert.Equal(1f, (float)run.Static("Player", "mycology").Value());
+        Assert.Contains("You don't have enough mushrooms to make healing potions.", run.Output);
+        Assert.Contains("You make a potion of sleeping.", run.Output);
+        Assert.Equal(1, Count(run, "sleeping"));
+        Assert.Equal(0, Count(run, "blue mushroom"));
+    }
 }
