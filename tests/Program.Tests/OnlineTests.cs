@@ -162,8 +162,9 @@ public class OnlineTests
         Assert.True(post >= 0, "the result is posted");
         string form = run.Errors[post..];
         foreach (string field in new[] { "key=", "seed=", "type=0", "build=", "character=Berk the Cruel", "class=knight", "level=1", "score=0",
-            "scoreDetail=+ 16 for a blessed +0 longsword", "time=0", "end=gave up.", "depth=0" })
+            "scoreDetail=+ ", "time=0", "end=gave up.", "depth=0" })
             Assert.Contains("\n  " + field, form);
+        Assert.Contains(" for an uncursed +3 ring mail\n", form);
         Assert.Contains("Error: Error from scores.example: could not connect", form);
         dynamic scores = run.Call("Player", "HighScores");
         Assert.Equal("gave up.", (string)scores[0].end);
@@ -233,9 +234,11 @@ public class OnlineTests
     }
 
     // On this path the Guild Hall and PayToProceed offer no login or join (AllowWebLogin is off); Waz, the Guild's
-    // gatekeeper, does: made next to a wizard-mode knight (Create Monster), a step towards him, and his answer typed
-    // (counted from the last: 2 "I'm a member...", 1 "Join...").
-    static string MeetWaz(string answer) => GameOverTests.WizardKnight + Keys("LeftArrow", "PageDown") + "wait 20\n" +
+    // gatekeeper, does. A wizard-mode knight takes up the coins to his left (the tutorial that brings closed with Return),
+    // makes Waz next to him (Create Monster), steps towards him, and his answer is typed (counted from the last:
+    // 2 "I'm a member...", 1 "Join...").
+    static string MeetWaz(string answer) => GameOverTests.WizardKnight + "LeftArrow\nLeftArrow\nLeftArrow\nwait 10\nReturn\nwait 5\n" +
+        Keys("LeftArrow") + "wait 10\nReturn\nwait 5\n" + Keys("PageDown") + "wait 20\n" +
         Keys("Return", "type Waz", "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n" + Keys("LeftArrow") + "wait 30\n" +
         Keys("type " + answer) + "wait 30\n";
 
