@@ -303,4 +303,14 @@ public class OnlineTests
         Assert.Contains("WWW GET https://game-server.example/account?simple=1&nick=Bobby&passkey=K123\n", run.Errors);
         Assert.Equal("K-K123", (string)run.Call("UI", "WazHackDatabaseKey"));
     }
+
+    [Fact]
+    public void AnInvalidNicknameIsNotSentAndTheLabelSaysWhy()
+    {
+        GameRun run = GameRun.Run(GuildHall + Keys("UpArrow", "UpArrow", "Return", "type ab", "Return") + "wait 30\n" +
+            Keys("Return", "type x!y", "Return") + "wait 30\n", paidFor: Paid);
+        Assert.Contains("Nickname:  >[ab]<  Too short", run.Output);
+        Assert.Contains("Nickname:  >[x!y]<  Bad Characters", run.LastScreen);
+        Assert.DoesNotContain("nick=", run.Errors);
+    }
 }
