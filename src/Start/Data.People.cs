@@ -91,9 +91,7 @@ public static partial class Data {
 		});
 	}
 
-	static GameObject coins, chest, shop;
-
-	static GameObject ChestPrefab { get { return chest ? chest : chest = ItemPrefab<Container>("Chest", new Vector3(1f, 0.6f, 0.6f)); } }
+	static GameObject coins, shop;
 
 	// The shop's walls (Shop, placed as special walls by the generation): 3 wall segments (12 units) wide, with the shelves' places
 	// at the back (ShopItemPlace), the keeper's place near the door on the right and the chest beside it.
