@@ -4,46 +4,67 @@ namespace Program.Tests;
 public class PlacesTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);
-    static string Hold(string key, int frames) => string.Concat(Enumerable.Repeat(key + "\n", frames));
+
+    // The tutorials' hints that come up on the way, closed with Return (which does nothing when there is none)
+    static readonly string Hints = Keys("Return", "Return");
+
+    // The wizard's start, with the hints on arrival closed
+    static readonly string Start = GameOverTests.WizardKnight + Hints;
 
     // Wizard mode's wish (Insert): an empty first try asks again ("You want nothing?"), then the item's name and Wish!
-    static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
+    internal static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
 
-    // Up the ladder from the first room into the start room (closing the dark rooms' tutorial on the way): the way out
-    static string ClimbOut => Hold("UpArrow", 100) + "wait 5\nReturn\nwait 10\n";
+    // Up the ladder from the first room to the start room: the way out
+    static readonly string ClimbOut = string.Concat(Enumerable.Repeat("hold UpArrow 30\n" + Hints, 6));
 
     // Wizard mode's teleport (J): the cursor goes down (and across) with the held arrows, a tap on the bar's Confirm
     // button; the tutorials that follow closed with Return
     const string Confirm = "Mouse0 868 15\n"; // the Confirm button of the mobile button bar
-    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Keys("Return", "Return", "Return");
+    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Hints + Hints;
 
-    // From the first room (at x 2) down to depth 8 by three teleports (the farthest each goes is 30 feet down, and no
-    // teleport goes past the free dungeon), onto the top of the ladder down nearest the start (found in a first run of
-    // the same dungeon), and down the ladder towards depth 9.
-    static readonly Lazy<int> ladderDown = new(() =>
+    // The wizard's dungeon (the same at each start), looked at in a first run; with the full dungeon bought, another
+    static readonly Lazy<GameRun> layout = new(() => GameRun.Run(GameOverTests.WizardKnight));
+    static readonly Lazy<GameRun> layoutPaid = new(() => GameRun.Run(PaidWizardKnight, paidFor: "fulldungeon"));
+
+    // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
+    // after Game: the wizard's start, up to Options > Game
+    static string PaidWizardKnight => "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",
+        "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return") + GameOverTests.WizardKnight[("wait 5\n" +
+        Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
+
+    // The special wall of the type nearest the start in the first depth that has one: its middle and depth
+    internal static (float x, int depth) Find(string type)
     {
-        dynamic layer = GameRun.Run(GameOverTests.WizardKnight).Call("Dungeon", "GetMapLayer", 8);
-        int hole = int.MaxValue;
-        foreach (dynamic r in layer.rooms)
-            foreach (dynamic h in r.down)
-                if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
-        return hole;
-    });
+        object dungeon = layout.Value.Static("Dungeon", "instance");
+        (float x, int depth) found = (0, int.MaxValue);
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+                Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
+                found = ((float)sw.Center().x, (int)sw.room.depth);
+        return found;
+    }
 
+    // From the first room (at x 2) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
+    // then down to the depth and across to x, at the cursor's speed (and a little more on its first move)
+    internal static string GoTo(float x, int depth)
+    {
+        string keys = "";
+        for (; depth >= 3; depth -= 3) keys += Teleport("hold DownArrow 60\n");
+        int down = depth > 0 ? (int)Math.Round((depth * 10 - 0.6 - 0.65) / 1.25) : 0;
+        int across = (int)Math.Round((Math.Abs(x - 2) - (down > 0 ? 1.3 : 0.65)) / 1.25);
+        string moves = (down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > 2 ? "RightArrow" : "LeftArrow")} {across}\n" : "");
+        return keys + (moves != "" ? Teleport(moves) : "");
+    }
+
+    // To the top of the ladder down nearest the start on depth 8, the free dungeon's last, and down the ladder towards
+    // depth 9 (after a step to take hold of the ladder)
     internal static string DownToTheFourthTier(bool paid = false)
     {
-        int hole = ladderDown.Value;
-        int middle = hole + 2; // Room.holePosOffset
-        int steps = (int)Math.Round((Math.Abs(middle - 2) - 1.3) / 1.25); // at the cursor's speed
-        string across = steps > 0 ? $"hold {(middle > 2 ? "RightArrow" : "LeftArrow")} {steps}\n" : "";
-        // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
-        // after Game: the same start, up to Options > Game
-        string toGame = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return");
-        string start = paid ? "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return")
-            + GameOverTests.WizardKnight[toGame.Length..] : GameOverTests.WizardKnight;
-        return start + Teleport("hold DownArrow 60\n") + Teleport("hold DownArrow 60\n") +
-            Teleport("hold DownArrow 15\n" + across) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // a step to take hold of the ladder
-
+        int hole = int.MaxValue;
+        foreach (dynamic r in (paid ? layoutPaid : layout).Value.Call("Dungeon", "GetMapLayer", 8).rooms)
+            foreach (dynamic h in r.down)
+                if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
+        return (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
     }
 
     [Fact]
@@ -82,13 +103,14 @@ public class PlacesTests
     [Fact]
     public void J40_ClimbingOutWithTheAmuletOfZawWins()
     {
-        // The knight climbs to the start room, wishes for the amulet, climbs out; the win text is clicked away; Score
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + ClimbOut + Wish("Amulet of Zaw") + Hold("UpArrow", 60) +
+        // The knight wishes for the amulet and climbs out; the win text is clicked away; Score
+        GameRun run = GameRun.Run(Start + Wish("Amulet of Zaw") + Hints + ClimbOut +
             "wait 250\nMouse0\nwait 100\n" + Keys("type 3") + "wait 20\n");
         Assert.Contains("Waz the Cheater has escaped the dungeon with the Amulet of Zaw!", run.Output);
         Assert.Contains("Do you want your possessions identified?", run.Output);
         Assert.Contains("You scored", run.LastScreen);
         Assert.Contains("+ 10000 for escaping", (string)run.Static("Player", "scoreText"));
+        Assert.Contains("+ 30000 for ", (string)run.Static("Player", "scoreText")); // the amulet, carried out
         Assert.True((bool)run.Call("Player", "Won"));
         Assert.Empty(run.Call("Dungeon", "SavedGames"));
         dynamic scores = run.Call("Player", "HighScores");
@@ -97,5 +119,30 @@ public class PlacesTests
         // The amulet's own place: a room at the bottom of the main branch
         dynamic bottom = run.Call("Dungeon", "GetMapLayer", (int)run.Static("Dungeon", "instance").mainBranch.height - 1);
         Assert.Contains(((IEnumerable<dynamic>)bottom.rooms).Where(r => r.extras.Length > 0), r => (string)r.extras[0].initialItems.items[0].items == "Amulet of Zaw");
+    }
+
+    // A special wall of the run's dungeon by its type and depth
+    static dynamic SpecialWall(GameRun run, string type, int depth)
+    {
+        object dungeon = run.Static("Dungeon", "instance");
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && (int)sw.room.depth == depth) return sw;
+        return null;
+    }
+
+    [Fact]
+    public void J70_FountainDrinkAndDipACoinForAWish()
+    {
+        // With a coin wished for, at the fountain: Q, Drink; then F, Dip, the coin (the first of the list)
+        var (x, depth) = Find("FountainWall");
+        GameRun run = GameRun.Run(Start + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
+            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n");
+        Assert.Contains("Fountain\nDrink from the fountain?\n>[Drink]<  [No]", run.Output);
+        Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?\n>[Drink]<  [Dip]  [No]", run.Output);
+        Assert.Contains("You dip the coin into the fountain.", run.Output);
+        Assert.Contains("Fountain\nMake a wish!", run.LastScreen);
+        dynamic fountain = SpecialWall(run, "FountainWall", depth);
+        Assert.True((bool)fountain.ftypeKnown);
+        Assert.Null(run.Static("Player", "creature").FirstInventoryItem("coin"));
     }
 }
