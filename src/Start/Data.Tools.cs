@@ -56,7 +56,7 @@ public static partial class Data {
 		bool plain = category == ItemCategory.Tool || name == "water" || name == "ink" || name == "blank paper" || name == "light";
 		return new ItemType {identifiedName = name, category = category, appearance = Look(look, prefab),
 			mainMaterial = category == ItemCategory.Gem ? ItemMaterialType.Stone : category == ItemCategory.Scroll ? ItemMaterialType.Paper : ItemMaterialType.Glass,
-			preIdentified = plain, identified = plain, frequency = 2, cost = cost, weight = weight,
+			preIdentified = plain, identified = plain, frequency = 0, cost = cost, weight = weight,
 			effects = effects, confusedEffects = new GameObject[0]};
 	}
 
@@ -79,7 +79,7 @@ public static partial class Data {
 
 	static ItemType StaffType(string name) {
 		return new ItemType {identifiedName = name, category = ItemCategory.Weapon, appearance = Look("staff", StaffPrefab),
-			mainMaterial = ItemMaterialType.Wood, preIdentified = true, identified = true, frequency = 2, cost = 50, weight = 40,
+			mainMaterial = ItemMaterialType.Wood, preIdentified = true, identified = true, frequency = 0, cost = 50, weight = 40,
 			enchantStyle = EnchantStyle.Bonus, skillRequired = Skill.Clubs, skillLevelRequired = SkillLevel.Unskilled, aiUse = ItemUse.HarmOther,
 			weaponAttack = new Attack {name = "hit", animationName = "swing", type = AttackType.Weapon, damageDice = "1d6", damageDiceVsLarge = "1d6", range = 1.2f},
 			confusedEffects = new GameObject[0], description = "A long wooden staff, with a setting for a gem at its head."};

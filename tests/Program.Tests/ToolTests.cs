@@ -6,14 +6,12 @@ public class ToolTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);
 
-    // Insert (the wizard's wish), Return on the text field (the touch keyboard opens), the wish typed, Return (the
+    // Insert (the wizard's wish): Space opens the touch keyboard on the text field, the wish typed, Return (the
     // keyboard's Done), Return (Wish!): "You receive ..."
-    static string Wish(string item) => Keys("Insert") + "wait 10\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 10\n";
+    static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + item, "Return", "Return") + "wait 20\n";
 
-    // A later wish finds the touch keyboard open still: the wish typed, Return (Done), Return (Wish!)
-    static string WishAgain(string item) => Keys("Insert") + "wait 10\n" + Keys("type " + item, "Return", "Return") + "wait 10\n";
-
-    static string Start(params string[] items) => GameOverTests.WizardKnight + Wish(items[0]) + string.Concat(items.Skip(1).Select(WishAgain));
+    // Wizard mode; the tutorial on the items lying near the start closed (Return); the items wished for
+    static string Start(params string[] items) => GameOverTests.WizardKnight + "wait 20\n" + Keys("Return") + "wait 20\n" + string.Concat(items.Select(Wish));
 
     static dynamic Pet(GameRun run)
     {
@@ -48,7 +46,7 @@ public class ToolTests
     [Fact]
     public void J60_WithoutAnInstrumentThereIsNothingToPlay()
     {
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("B") + "wait 10\n");
+        GameRun run = GameRun.Run(Start() + Keys("B") + "wait 10\n");
         Assert.Contains("You have no musical instrument.", run.Output);
     }
 
@@ -214,12 +212,12 @@ public class ToolTests
     [Fact]
     public void J49_TwoPortalStonesDroppedApartMoveWhoStepsIntoOneToTheOther()
     {
-        // The blue stone dropped (rows: ..., Gems, blue, orange; Drop); its "Gem Identified" OK (type 1) and the floor's
-        // tutorial (Return, Return); a walk right; the orange stone dropped at the knight's feet (its popup opens on
-        // Drop now) and its OK: the knight steps through to the blue one.
+        // The blue stone dropped (rows: ..., Gems, blue, orange; Drop) and its "Gem Identified" OK (type 1); a walk right;
+        // the orange stone dropped (its popup opens on Drop now) and its OK; then the knight walks right into the orange
+        // portal, and out of the blue one.
         GameRun run = GameRun.Run(Start("blue portal stone", "orange portal stone") + Use(6, 1) + "wait 30\n" + Keys("type 1") + "wait 60\n" +
-            "Return\nwait 20\nReturn\nwait 20\n" + string.Concat(Enumerable.Repeat("RightArrow\n", 60)) + "wait 10\n" +
-            Use(6, 0) + "wait 30\n" + Keys("type 1") + "wait 60\n");
+            string.Concat(Enumerable.Repeat("RightArrow\n", 60)) + "wait 10\n" + Use(6, 0) + "wait 30\n" + Keys("type 1") + "wait 60\n" +
+            string.Concat(Enumerable.Repeat("RightArrow\n", 15)) + "wait 20\n");
         Assert.Contains("The blue gem pulses and generates a strange oval shape.", run.Output);
         Assert.Contains("The orange gem pulses and generates a portal.\nThrough the portal you can faintly see yourself!", run.Output);
         List<dynamic> floor = Floor(run);
@@ -227,6 +225,6 @@ public class ToolTests
         float orange = (float)floor.Single(it => (string)it.type.identifiedName == "orange portal stone").transform.position.x;
         float knight = (float)run.Static("Player", "creature").transform.position.x;
         Assert.True(orange - blue > 4, $"the stones lie apart: {blue}, {orange}");
-        Assert.InRange(knight, blue - 2, blue + 2);
+        Assert.InRange(knight, blue, orange - 1.5f);
     }
 }
