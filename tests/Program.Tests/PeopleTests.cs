@@ -20,10 +20,10 @@ public class PeopleTests
     static readonly string WalkRight = Repeat("RightArrow", 30) + "wait 10\nReturn\nwait 5\n" + Repeat("RightArrow", 40) +
         "wait 10\nReturn\nwait 5\n";
 
-    static dynamic Nearest(GameRun run, string name)
+    static dynamic Nearest(GameRun run, string name, float range = 8)
     {
         dynamic player = run.Static("Player", "creature");
-        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 8f))
+        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, range))
             if ((string)c.monsterType.name == name) return c;
         return null;
     }
@@ -102,9 +102,23 @@ public class PeopleTests
         Assert.Contains("The leprechaun king\nI don't know you. Please be kind to my people.", run.LastScreen);
     }
 
+    // Wizard mode's wish (Insert): the wish typed in the field, then the focus to Wish!
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
+
     // J69 shops. The generation puts a general store in the second room of the first depth, past a hole in its floor:
     // the knight walks right (held), jumps the hole and walks on to the keeper, then F.
-    static readonly string Shop = Start + "hold RightArrow 218\nSpace\nhold RightArrow 40\nwait 10\nhold RightArrow 50\nwait 20\n" + Keys("F") + "wait 20\n";
+    static readonly string ToTheShopkeeper = "hold RightArrow 218\nSpace\nhold RightArrow 40\nwait 10\nhold RightArrow 50\nwait 20\n" + Keys("F") + "wait 20\n";
+    static readonly string Shop = Start + ToTheShopkeeper;
+
+    // With 1000 coins wished for first
+    static readonly string RichShop = Start + Wish("1000 coins") + ToTheShopkeeper;
+
+    // "Nothing" (Escape), then "Leave that chest alone!" (Escape: OK), G by the chest, the dagger (the second row), a tap on
+    // Pick up, Return to the tutorial that brings, and out of the shop to the left: "You owe me 6."
+    static readonly string Unpaid = Shop + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
+        "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\nhold LeftArrow 120\nwait 30\n";
+
+    static dynamic TheShop(GameRun run) => Shopkeeper(run).Shop();
 
     // "Sell" (the second answer from the last), the first row (the food rations), a tap on the list's Sell button
     static readonly string Sell = Shop + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\n" + "Mouse0 100 687\nwait 20\n";
@@ -112,7 +126,7 @@ public class PeopleTests
     // Then F again, "Buy", the fifth row (the dagger, after the goods and the food rations just sold), a tap on Buy
     static readonly string Buy = Sell + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha5") + "wait 10\n" + "Mouse0 97 527\nwait 20\n";
 
-    static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper");
+    static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper", 15);
 
     static List<string> Inventory(dynamic c)
     {
@@ -143,5 +157,60 @@ public class PeopleTests
         Assert.Equal(50, (int)player.inventory.TotalCoins());
         Assert.Contains("dagger", Inventory(player));
         foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
+    }
+
+    [Fact]
+    public void J69_TheShopIdentifiesAnItemForItsFee()
+    {
+        // Buy the dagger (the fourth row), then Services, "Identify an item" (the first row), the dagger
+        GameRun run = GameRun.Run(RichShop + Keys("type 1") + "wait 20\n" + Keys("Alpha4") + "wait 10\nMouse0 97 567\nwait 20\n" +
+            Keys("F") + "wait 20\n" + Keys("type 3") + "wait 20\n" + Keys("Alpha1") + "wait 20\n" + Keys("Alpha1") + "wait 20\n");
+        Assert.Contains("\"How can I be of service?\"", run.Output);
+        Assert.Contains("Identify an item", run.Output);
+        Assert.Contains("That cost you 200 coins.", run.LastScreen);
+        Assert.Contains("That is a +0 dagger!", run.LastScreen);
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal(1000 - 6 - 200, (int)player.inventory.TotalCoins());
+        foreach (dynamic it in player.inventory.items)
+            if ((string)it.type.identifiedName == "dagger") Assert.True((bool)it.enchantmentKnown);
+    }
+
+    [Fact]
+    public void J69_TheShopBlessesTheChosenItems()
+    {
+        // Services, Blessing (the second row), the ring mail (the first row), a tap on Bless
+        GameRun run = GameRun.Run(RichShop + Keys("type 3") + "wait 20\n" + Keys("Alpha2") + "wait 20\n" + Keys("Alpha1") + "wait 20\nMouse0 103 582\nwait 20\n");
+        Assert.Contains("The blessed +3 ring mail is surrounded by a golden glow.", run.LastScreen);
+        Assert.Contains("That cost you 100 coins.", run.LastScreen);
+        Assert.Equal(900, (int)run.Static("Player", "creature").inventory.TotalCoins());
+    }
+
+    [Fact]
+    public void J69_RunningOffWithUnpaidGoodsIsTheftAndTheKeeperDemandsPayment()
+    {
+        // "Run!", then resting (Tab) while the keeper comes
+        GameRun run = GameRun.Run(Unpaid + Keys("type 2") + "wait 20\n" + Repeat("Tab", 40) + "wait 30\n");
+        Assert.Contains("\"You owe me 6.\"", run.Output);
+        Assert.Contains("[Return Items]", run.Output);
+        Assert.Contains("\"Pay me 200 gold, or die!", run.LastScreen);
+        dynamic shop = TheShop(run);
+        Assert.Equal(-6, (int)shop.storeCredit);
+        Assert.True((bool)shop.shopKeeper.peace.Off());
+        dynamic player = run.Static("Player", "creature");
+        Assert.Contains("dagger", Inventory(player));
+        foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
+    }
+
+    // What counts as theft: paying for what is taken is not, running off with it is
+    [Theory]
+    [InlineData("1", 0, true)]
+    [InlineData("2", -6, false)]
+    public void J69_PayingForTakenGoodsIsNotTheft(string answer, int credit, bool peaceful)
+    {
+        GameRun run = GameRun.Run(Start + Wish("10 coins") + Unpaid[Start.Length..] + Keys("type " + answer) + "wait 20\n");
+        dynamic shop = TheShop(run);
+        Assert.Equal(credit, (int)shop.storeCredit);
+        Assert.Equal(peaceful, (bool)shop.shopKeeper.peace.On());
+        Assert.Equal(peaceful ? 4 : 10, (int)run.Static("Player", "creature").inventory.TotalCoins());
     }
 }
