@@ -131,7 +131,8 @@ namespace UnityEngine
         {
             fields++;
             if (text == null) text = "";
-            if (repaint && (focused || fieldsBefore == 1))
+            // What is typed while the touch keyboard is open goes to the keyboard only.
+            if (repaint && (focused || fieldsBefore == 1) && (keyboard == null || !keyboard.active))
             {
                 text += Input.inputString;
                 if (Input.GetKeyDown(KeyCode.Backspace) && text.Length > 0) text = text.Substring(0, text.Length - 1);
@@ -206,24 +207,25 @@ namespace UnityEngine
             set { _skin = value; }
         }
 
-        // what a control shows: its text, else the name of its image
-        internal static string Text(GUIContent c) => c == null ? "" : !string.IsNullOrEmpty(c.text) ? c.text : c.image != null ? c.image.name ?? "" : "";
+        internal static string Text(GUIContent c) => c == null || c.text == null ? "" : c.text;
+        // what a button shows on the text screen: its text, else the name of its image
+        internal static string Shown(GUIContent c) => c == null ? "" : !string.IsNullOrEmpty(c.text) ? c.text : c.image != null ? c.image.name ?? "" : "";
 
         internal static void ShowLabel(GUIContent c) { string t = Text(c); if (t.Length > 0) TextScreen.Show(t); }
         internal static bool ShowButton(GUIContent c, Rect r)
         {
             bool f = TextScreen.Focused();
-            string t = Text(c);
+            string t = Shown(c);
             bool shown = TextScreen.Show(f ? ">[" + t + "]<" : "[" + t + "]");
             if (t.Length == 0) TextScreen.BlankButton(r, shown);
             return GUI.enabled && TextScreen.Tapped(r);
         }
-        internal static bool ShowToggle(bool value, GUIContent c)
+        internal static bool ShowToggle(bool value, GUIContent c, Rect r)
         {
             bool f = TextScreen.Focused();
             string t = Text(c);
             TextScreen.Show((f ? ">" : "") + (value ? "[x]" : "[ ]") + (t.Length > 0 ? " " + t : ""));
-            return value;
+            return GUI.enabled && TextScreen.Tapped(r) ? !value : value;
         }
         internal static string ShowField(string text, int max, char mask)
         {
@@ -240,9 +242,9 @@ namespace UnityEngine
         }
 
         public static void Label(Rect r, string text) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image) { ShowLabel(new GUIContent(image)); }
+        public static void Label(Rect r, Texture image) { }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image, GUIStyle style) { ShowLabel(new GUIContent(image)); }
+        public static void Label(Rect r, Texture image, GUIStyle style) { }
         public static void Label(Rect r, GUIContent content, GUIStyle style) { ShowLabel(content); }
 
         public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
@@ -255,8 +257,8 @@ namespace UnityEngine
 
         public static bool RepeatButton(Rect r, GUIContent content, GUIStyle style) => ShowButton(content, r);
 
-        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text));
-        public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content);
+        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => ShowToggle(value, new GUIContent(text), r);
+        public static bool Toggle(Rect r, bool value, GUIContent content, GUIStyle style) => ShowToggle(value, content, r);
 
         public static void DrawTexture(Rect r, Texture image) { TextScreen.DrawnOn(r, image); }
         public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect texCoords) { }
@@ -287,7 +289,7 @@ namespace UnityEngine
     {
         static void DoLabel(GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.label, o); GUI.ShowLabel(c); }
         static bool DoButton(GUIContent c, GUIStyle s, GUILayoutOption[] o) => GUI.ShowButton(c, TextScreen.Place(c, s ?? GUI.skin.button, o));
-        static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) { TextScreen.Place(c, s ?? GUI.skin.toggle, o); return GUI.ShowToggle(v, c); }
+        static bool DoToggle(bool v, GUIContent c, GUIStyle s, GUILayoutOption[] o) => GUI.ShowToggle(v, c, TextScreen.Place(c, s ?? GUI.skin.toggle, o));
 
         public static void Label(string text, params GUILayoutOption[] options) { DoLabel(new GUIContent(text), null, options); }
         public static void Label(Texture image, params GUILayoutOption[] options) { DoLabel(new GUIContent(image), null, options); }

@@ -7,13 +7,32 @@ public class ItemTests
 
     // Insert (the wizard's wish): Space opens the touch keyboard on the text field, the text, Return closes the
     // keyboard, Return is "Wish!".
-    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Answer(what);
+    static string Answer(string what) => Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
 
     // The wizard knight walks right into the newt next to it until it is dead, and closes the tutorial that follows
     static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 10\n" + Keys("Return") + "wait 10\n";
 
     // A verb key, then the n-th item of the list (the number keys pick the rows)
     static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
+
+    // A tap on the button bar's Confirm (GUI 1107..1245 x 1010..1060 on a 1386 x 1040 GUI of the 1024 x 768 screen;
+    // taps are in screen pixels from the bottom left)
+    const string Confirm = "Mouse0 868 11\n";
+
+    // The wizard's Create Monster (PageDown): a newt next to the knight
+    static readonly string Newt = Keys("PageDown") + "wait 20\n" + Answer("newt");
+
+    // A verb key, the first item of the list, then the direction: the arrow held for a few frames, and Confirm
+    static string Aim(string key, string arrow = "RightArrow") => Use(key) + "wait 20\nhold " + arrow + " 5\nwait 5\n" + Confirm + "wait 60\n";
+
+    // A tap at a GUI point (the GUI is 1386.67 x 1040 points on the 1024 x 768 screen; taps are in screen pixels from
+    // the bottom left)
+    static string Tap(float x, float y) => $"Mouse0 {x * 1024 / 1386.667f:0} {768 - y * 768 / 1040f:0}\n";
+
+    // U (Equip), the rows ticked or unticked by their number keys, and the list's OK (below its n rows)
+    static string Equip(int rows, params int[] toggle) =>
+        Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) + Tap(128, 20 + 54 * rows + 16) + "wait 60\n";
 
     static string Walk(int n) => string.Concat(Enumerable.Repeat("LeftArrow\nwait 8\n", n));
 
@@ -24,6 +43,14 @@ public class ItemTests
         foreach (dynamic it in Player(run).inventory.items)
             if ((string)it.type.identifiedName == name) return it;
         return null;
+    }
+
+    // The items lying within reach of the player
+    static IEnumerable<dynamic> Near(GameRun run)
+    {
+        object player = Player(run);
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        foreach (dynamic it in inv.items) yield return it;
     }
 
     static dynamic Type(GameRun run, string name, string category)
@@ -92,5 +119,136 @@ public class ItemTests
         dynamic spells = Player(run).spells;
         Assert.Equal(1, (int)spells.Length);
         Assert.Equal("force bolt", (string)spells[0].type.identifiedName);
+    }
+
+    [Fact]
+    public void J51_ReadingIsCancelledAndResumedACursedBookConfusesAndConfusedReadingMispronounces()
+    {
+        // Escape stops the study; R again resumes it; the cursed book fails (its message after the spell schools'
+        // tutorial, each closed with Escape) and confuses; a scroll read confused.
+        GameRun run = GameRun.Run(Start + Wish("cursed red") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
+            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
+        Assert.Contains("You stop reading.", run.Output);
+        Assert.Contains("You resume your study of the red spellbook.", run.Output);
+        Assert.Contains("Ouch, that book was too difficult to comprehend!", run.Output);
+        Assert.Empty(Player(run).spells);
+        Assert.Contains("Being confused, you mispronounce the magic words...", run.Output);
+    }
+
+    [Fact]
+    public void J67_AScrollOfWishingGrantsAWishButNotTooMuchNorWhatNobodyHeardOf()
+    {
+        GameRun run = GameRun.Run(Start + Wish("THARR") + Use("R") + Answer("blessed wishing") + Answer("wand of wonder") + Answer("ruby") + "wait 20\n");
+        Assert.Contains("What do you wish for?", run.Output);
+        Assert.Contains("That is too much to ask.", run.Output);
+        Assert.Contains("Never heard of a wand of wonder...", run.Output);
+        Assert.Contains("A ruby potion appears!", run.Output);
+        Assert.Null(Find(run, "wishing"));
+        Assert.Null(Find(run, "healing"));
+        Assert.Contains(Near(run), it => (string)it.type.identifiedName == "healing");
+    }
+
+    [Fact]
+    public void J68_MagicMappingRevealsTheMapAndAmnesiaForgetsIt()
+    {
+        GameRun run = GameRun.Run(Start + Wish("KERNOD WEL") + Use("R") + Keys("Escape") + Wish("DUAM XNAHT") + Use("R"));
+        Assert.Contains("A map coalesces in your mind!", run.Output);
+        Assert.Contains("The map fades from your mind!", run.Output);
+        Assert.True((bool)Type(run, "magic mapping", "Scroll").identified);
+    }
+
+    [Fact]
+    public void J68_ControlledTeleportGoesWhereTheCursorIsConfirmed()
+    {
+        GameRun run = GameRun.Run(Start + Wish("VENZAR BORGAVVE") + Use("R") + Keys("wait 20") + "hold RightArrow 30\nwait 5\n" + Confirm + "wait 40\n");
+        Assert.Contains("Choose your destination.", run.Output);
+        Assert.Contains("You feel a wrenching sensation.", run.Output);
+        Assert.True((float)Player(run).transform.position.x > 20, "the knight is far to the right");
+    }
+
+    [Fact]
+    public void J68_ChargingRaisesTheChargesOfTheWandChosen()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+1 oak") + Wish("HACKEM MUCHE") + Use("R") + Keys("Alpha1") + "wait 20\n");
+        Assert.Contains("Choose something to charge...", run.Output);
+        Assert.Contains("The oak wand shudders with magical energy.", run.Output); // its one recharge
+        Assert.True((float)Find(run, "striking").enchantment >= 3);
+    }
+
+    [Fact]
+    public void J54_AWandOfStrikingZappedToTheRightHitsTheNewtThereAndUsesACharge()
+    {
+        GameRun run = GameRun.Run(Start + Newt + Wish("+3 oak") + Aim("Z"));
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You zap the newt.", run.Output);
+        Assert.Equal(2f, (float)Find(run, "striking").enchantment);
+    }
+
+    [Fact]
+    public void J54_AWandWithoutChargesDoesNothingThenIsKnownToBeOutOfCharges()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+0 oak") + Use("Z") + Keys("Escape") + "wait 10\n" + Use("Z"));
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.Contains("The uncursed oak wand is out of charges.", run.Output);
+        Assert.DoesNotContain("Choose a direction.", run.Output);
+    }
+
+    [Fact]
+    public void J54_AWandOfCreateMonsterSummonsANewt()
+    {
+        GameRun run = GameRun.Run(Start + Wish("+2 balsa") + Aim("Z", "LeftArrow"));
+        Assert.Contains("You summon a newt", run.Output);
+        Assert.True((bool)Type(run, "create monster", "Wand").identified);
+        Assert.Equal(1f, (float)Find(run, "create monster").enchantment);
+    }
+
+    [Fact]
+    public void J52_EatingTheNewtOnTheFloorGivesItsCorpseEffect()
+    {
+        GameRun run = GameRun.Run(Start + Use("E"));
+        Assert.Contains("Eat nearby food", run.Output);
+        Assert.Contains("You eat a fresh newt meat.", run.Output);
+        Assert.Contains("You feel a mild buzz.", run.Output);
+        dynamic knight = Player(run);
+        Assert.True((float)knight.mana > (float)Player(GameRun.Run(Start)).mana, "a newt's meat gives mana");
+    }
+
+    [Fact]
+    public void J52_RottenFoodIsYuckAndEatingMovesTheHungerState()
+    {
+        // The newt on the floor first; then the list: the fresh food rations, the rotten one (made 6200 turns before)
+        GameRun run = GameRun.Run(Start + Use("E") + Wish("-6200 food ration") + Use("E", 2));
+        Assert.Contains("You eat a smelly food ration.", run.Output);
+        Assert.Contains("Yuck! Rotten food!", run.Output);
+        Assert.Contains("You are full.", run.LastScreen);
+        Assert.Equal("Satiated", Player(run).HungerStatus().ToString());
+    }
+
+    [Fact]
+    public void J57_ARingOfGainStrengthRaisesStrengthWhileWornAndAnotherWeaponIsWielded()
+    {
+        // The rows: the ring mail, the ring, the longsword, the dagger; the ring's tutorial, its identification and the
+        // weapon skill tutorial closed with Escape
+        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 4) + Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(wear);
+        Assert.Contains("You feel strong!", run.Output);
+        dynamic knight = Player(run);
+        int strength = (int)knight.STR.Value();
+        Assert.True((bool)Find(run, "gain strength").equipped);
+        Assert.True((bool)Find(run, "dagger").equipped);
+        Assert.False((bool)Find(run, "longsword").equipped);
+        run = GameRun.Run(wear + Equip(4, 2));
+        Assert.False((bool)Find(run, "gain strength").equipped);
+        Assert.Equal(strength - 3, (int)Player(run).STR.Value());
+    }
+
+    [Fact]
+    public void J57_ACursedAmuletCannotBeTakenOff()
+    {
+        // The rows: the amulet, the ring mail, the longsword
+        GameRun run = GameRun.Run(Start + Wish("cursed oval") + Equip(3, 1) + Equip(3, 1));
+        Assert.True((bool)Find(run, "versus poison").equipped);
+        Assert.True((bool)Player(run).poisonResistance.On());
+        Assert.Contains("cursed!", run.Output);
     }
 }

@@ -4,24 +4,113 @@ namespace Program.Tests;
 public class PlacesTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);
-    static string Hold(string key, int frames) => string.Concat(Enumerable.Repeat(key + "\n", frames));
+
+    // The tutorials' hints that come up on the way, closed with Return (which does nothing when there is none)
+    static readonly string Hints = Keys("Return", "Return");
+
+    // The wizard's start, with the hints on arrival closed
+    static readonly string Start = GameOverTests.WizardKnight + Hints;
 
     // Wizard mode's wish (Insert): an empty first try asks again ("You want nothing?"), then the item's name and Wish!
-    static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
+    internal static string Wish(string item) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + item, "Return", "Return") + "wait 20\n";
 
-    // Up the ladder from the first room into the start room (closing the dark rooms' tutorial on the way): the way out
-    static string ClimbOut => Hold("UpArrow", 100) + "wait 5\nReturn\nwait 10\n";
+    // Up the ladder from the first room to the start room: the way out
+    static readonly string ClimbOut = string.Concat(Enumerable.Repeat("hold UpArrow 30\n" + Hints, 6));
+
+    // Wizard mode's teleport (J): the cursor goes down (and across) with the held arrows, a tap on the bar's Confirm
+    // button; the tutorials that follow closed with Return
+    const string Confirm = "Mouse0 868 15\n"; // the Confirm button of the mobile button bar
+    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\n" + Confirm + "wait 40\n" + Hints + Hints;
+
+    // The wizard's dungeon (the same at each start), looked at in a first run; with the full dungeon bought, another
+    static readonly Lazy<GameRun> layout = new(() => GameRun.Run(GameOverTests.WizardKnight));
+    static readonly Lazy<GameRun> layoutPaid = new(() => GameRun.Run(PaidWizardKnight, paidFor: "fulldungeon"));
+
+    // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
+    // after Game: the wizard's start, up to Options > Game
+    static string PaidWizardKnight => "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",
+        "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return") + GameOverTests.WizardKnight[("wait 5\n" +
+        Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
+
+    // The special wall of the type nearest the start in the first depth that has one: its middle and depth
+    internal static (float x, int depth) Find(string type)
+    {
+        object dungeon = layout.Value.Static("Dungeon", "instance");
+        (float x, int depth) found = (0, int.MaxValue);
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+                Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
+                found = ((float)sw.Center().x, (int)sw.room.depth);
+        return found;
+    }
+
+    // From the first room (at x 2) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
+    // then down to the depth and across to x, at the cursor's speed (and a little more on its first move)
+    internal static string GoTo(float x, int depth)
+    {
+        string keys = "";
+        for (; depth >= 3; depth -= 3) keys += Teleport("hold DownArrow 60\n");
+        int down = depth > 0 ? (int)Math.Round((depth * 10 - 0.6 - 0.65) / 1.25) : 0;
+        int across = (int)Math.Round((Math.Abs(x - 2) - (down > 0 ? 1.3 : 0.65)) / 1.25);
+        string moves = (down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > 2 ? "RightArrow" : "LeftArrow")} {across}\n" : "");
+        return keys + (moves != "" ? Teleport(moves) : "");
+    }
+
+    // To the top of the ladder down nearest the start on depth 8, the free dungeon's last, and down the ladder towards
+    // depth 9 (after a step to take hold of the ladder)
+    internal static string DownToTheFourthTier(bool paid = false)
+    {
+        int hole = int.MaxValue;
+        foreach (dynamic r in (paid ? layoutPaid : layout).Value.Call("Dungeon", "GetMapLayer", 8).rooms)
+            foreach (dynamic h in r.down)
+                if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
+        return (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
+    }
+
+    [Fact]
+    public void J27_GoingPastTheFreeDungeonPutsThePlayerBackUpAndAsksToUpgrade()
+    {
+        // Down the ladder from depth 8 (the third tier, free) towards depth 9; the tutorial closed, then Back
+        GameRun run = GameRun.Run(DownToTheFourthTier() + Keys("Return") + "wait 20\n" + Keys("DownArrow", "Return") + "wait 20\n");
+        Assert.Contains("End of Free Dungeon  \"Hi, I'm Miteren.\nI hope you've enjoyed getting this far!", run.Output);
+        Assert.DoesNotContain("End of Free Dungeon", run.LastScreen);
+        Assert.Equal("None", run.Static("UI", "mode").ToString());
+        // back up at the top of the ladder, on depth 8
+        dynamic position = run.Static("Player", "creature").transform.position;
+        Assert.Equal(-80.08f, (float)position.y, 0.01f);
+        Assert.Equal(8, (int)run.Static("Dungeon", "instance").RoomAt(position).depth);
+    }
+
+    [Fact]
+    public void J27_WithTheFullDungeonBoughtTheWayDownStaysOpenAndItsSaveNeedsItToo()
+    {
+        GameRun run = GameRun.Run(DownToTheFourthTier(true) + Keys("Return") + "wait 20\n" + SaveAndQuit, paidFor: "fulldungeon");
+        Assert.DoesNotContain("End of Free Dungeon", run.Output);
+        dynamic games = run.Call("Dungeon", "SavedGames");
+        Assert.Equal(9, (int)games[0].depth);
+        // The same save where the purchase is gone (its "WHO..." flag taken out of the player's settings): Continue opens
+        // "End of Free Dungeon" instead of the game
+        string prefs = Path.Combine(run.DataDir, "PlayerPrefs.txt");
+        File.WriteAllLines(prefs, File.ReadAllLines(prefs).Where(line => !line.Split('\t')[1].StartsWith("WHO")));
+        GameRun loaded = GameRun.Run("wait 5\nDownArrow\nwait 3\nReturn\nwait 60\n", run.DataDir);
+        Assert.Contains("End of Free Dungeon", loaded.LastScreen);
+        Assert.Equal("PayToProceed", loaded.Static("UI", "menu").ToString());
+        Assert.Equal(9, (int)loaded.Call("Dungeon", "SavedGames")[0].depth); // kept, for when it is bought again
+    }
+
+    const string SaveAndQuit = "Escape\nwait 10\nDownArrow\nwait 3\nReturn\nwait 30\n";
 
     [Fact]
     public void J40_ClimbingOutWithTheAmuletOfZawWins()
     {
-        // The knight climbs to the start room, wishes for the amulet, climbs out; the win text is clicked away; Score
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + ClimbOut + Wish("Amulet of Zaw") + Hold("UpArrow", 60) +
+        // The knight wishes for the amulet and climbs out; the win text is clicked away; Score
+        GameRun run = GameRun.Run(Start + Wish("Amulet of Zaw") + Hints + ClimbOut +
             "wait 250\nMouse0\nwait 100\n" + Keys("type 3") + "wait 20\n");
         Assert.Contains("Waz the Cheater has escaped the dungeon with the Amulet of Zaw!", run.Output);
         Assert.Contains("Do you want your possessions identified?", run.Output);
         Assert.Contains("You scored", run.LastScreen);
         Assert.Contains("+ 10000 for escaping", (string)run.Static("Player", "scoreText"));
+        Assert.Contains("+ 30000 for ", (string)run.Static("Player", "scoreText")); // the amulet, carried out
         Assert.True((bool)run.Call("Player", "Won"));
         Assert.Empty(run.Call("Dungeon", "SavedGames"));
         dynamic scores = run.Call("Player", "HighScores");
@@ -30,5 +119,30 @@ public class PlacesTests
         // The amulet's own place: a room at the bottom of the main branch
         dynamic bottom = run.Call("Dungeon", "GetMapLayer", (int)run.Static("Dungeon", "instance").mainBranch.height - 1);
         Assert.Contains(((IEnumerable<dynamic>)bottom.rooms).Where(r => r.extras.Length > 0), r => (string)r.extras[0].initialItems.items[0].items == "Amulet of Zaw");
+    }
+
+    // A special wall of the run's dungeon by its type and depth
+    static dynamic SpecialWall(GameRun run, string type, int depth)
+    {
+        object dungeon = run.Static("Dungeon", "instance");
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && (int)sw.room.depth == depth) return sw;
+        return null;
+    }
+
+    [Fact]
+    public void J70_FountainDrinkAndDipACoinForAWish()
+    {
+        // With a coin wished for, at the fountain: Q, Drink; then F, Dip, the coin (the first of the list)
+        var (x, depth) = Find("FountainWall");
+        GameRun run = GameRun.Run(Start + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
+            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n");
+        Assert.Contains("Fountain\nDrink from the fountain?\n>[Drink]<  [No]", run.Output);
+        Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?\n>[Drink]<  [Dip]  [No]", run.Output);
+        Assert.Contains("You dip the coin into the fountain.", run.Output);
+        Assert.Contains("Fountain\nMake a wish!", run.LastScreen);
+        dynamic fountain = SpecialWall(run, "FountainWall", depth);
+        Assert.True((bool)fountain.ftypeKnown);
+        Assert.Null(run.Static("Player", "creature").FirstInventoryItem("coin"));
     }
 }
