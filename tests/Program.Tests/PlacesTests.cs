@@ -145,4 +145,23 @@ public class PlacesTests
         Assert.True((bool)fountain.ftypeKnown);
         Assert.Null(run.Static("Player", "creature").FirstInventoryItem("coin"));
     }
+
+    [Fact]
+    public void J70_ThroneClaimedOnceItsKingIsDeadAndItsBranchCountsInTheScore()
+    {
+        // At the throne: F shows the king asleep on it: Wake; facing him (to the right), he is fought (V) until dead; F,
+        // Claim the Throne
+        var (x, depth) = Find("Throne");
+        string fight = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat(Keys("V") + "wait 8\n", 3)) + Hints, 8));
+        GameRun run = GameRun.Run(Start + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 10\nhold RightArrow 3\n" + fight +
+            Keys("F") + "wait 10\n" + Keys("type 1") + "wait 20\n");
+        Assert.Contains("Throne\nGrok sleeps upon his throne.\n>[Wake]<  [Leave]", run.Output);
+        Assert.Contains("Grok wakes up!", run.Output);
+        Assert.Contains("Throne of Grok\nWhat do you want to do?\n>[Claim the Throne]<  [Nothing]", run.Output);
+        Assert.Contains("Throne Claimed\nThe upper dungeon is under your rule.", run.LastScreen);
+        Assert.True((bool)run.Static("Dungeon", "instance").mainBranch.ruledByPlayer);
+        // The score counts 3000 for each branch ruled
+        run.Call("Player", "CalculateScore");
+        Assert.Contains("+ 3000 for throne of Main\n", (string)run.Static("Player", "scoreText"));
+    }
 }
