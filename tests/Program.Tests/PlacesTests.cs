@@ -33,26 +33,26 @@ public class PlacesTests
         Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
 
     // The special wall of the type nearest the start in the first depth that has one: its middle and depth
-    internal static (float x, int depth) Find(string type)
+    internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null)
     {
         object dungeon = layout.Value.Static("Dungeon", "instance");
         (float x, int depth) found = (0, int.MaxValue);
         foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
-            if (((object)sw).GetType().Name == type && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+            if (((object)sw).GetType().Name == type && (which == null || which(sw)) && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
                 Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
                 found = ((float)sw.Center().x, (int)sw.room.depth);
         return found;
     }
 
-    // From the first room (at x 2) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
+    // From the first room (at x 2, or from) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
     // then down to the depth and across to x, at the cursor's speed (and a little more on its first move)
-    internal static string GoTo(float x, int depth)
+    internal static string GoTo(float x, int depth, float from = 2)
     {
         string keys = "";
         for (; depth >= 3; depth -= 3) keys += Teleport("hold DownArrow 60\n");
         int down = depth > 0 ? (int)Math.Round((depth * 10 - 0.6 - 0.65) / 1.25) : 0;
-        int across = (int)Math.Round((Math.Abs(x - 2) - (down > 0 ? 1.3 : 0.65)) / 1.25);
-        string moves = (down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > 2 ? "RightArrow" : "LeftArrow")} {across}\n" : "");
+        int across = (int)Math.Round((Math.Abs(x - from) - (down > 0 ? 1.3 : 0.65)) / 1.25);
+        string moves = (down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > from ? "RightArrow" : "LeftArrow")} {across}\n" : "");
         return keys + (moves != "" ? Teleport(moves) : "");
     }
 
@@ -163,5 +163,18 @@ public class PlacesTests
         // The score counts 3000 for each branch ruled
         run.Call("Player", "CalculateScore");
         Assert.Contains("+ 3000 for throne of Main\n", (string)run.Static("Player", "scoreText"));
+    }
+
+    [Fact]
+    public void J70_GraffitiShowsARumourAndIsTooDarkToReadInTheDark()
+    {
+        // R at the writing in the first, lit room; then at writing in a room without light, F
+        var (x, depth) = Find("Graffiti", g => (bool)g.room.HasLight());
+        var dark = Find("Graffiti", g => !(bool)g.room.HasLight());
+        Assert.Equal(0, depth);
+        GameRun run = GameRun.Run(Start + GoTo(x, 0) + "wait 30\n" + Keys("R") + "wait 20\n" + Hints + GoTo(dark.x, dark.depth, x) + "wait 30\n" +
+            Keys("F") + "wait 20\n");
+        Assert.Contains("Writing on the wall\n\"They say ", run.Output); // a rumour of the data set's
+        Assert.Contains("Writing on the wall\nIt's too dark to read, but there is a message here.", run.LastScreen);
     }
 }
