@@ -177,4 +177,19 @@ public class PlacesTests
         Assert.Contains("Writing on the wall\n\"They say ", run.Output); // a rumour of the data set's
         Assert.Contains("Writing on the wall\nIt's too dark to read, but there is a message here.", run.LastScreen);
     }
+
+    [Fact]
+    public void J70_PrisonCellOpensWithAKeyOnly()
+    {
+        // At the cell: F, Unlock without a key (OK); a skeleton key wished for; F, Unlock
+        var (x, depth) = Find("PrisonCell");
+        string unlock = "wait 30\n" + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n";
+        GameRun run = GameRun.Run(Start + GoTo(x, depth) + unlock + Keys("Return") + Hints + Wish("skeleton key") + Hints + unlock);
+        Assert.Contains("the Prisoner\n\"Please, sir, release me!\"\n>[Unlock]<  [No]", run.Output);
+        Assert.Contains("Locked\nYou don't have the key.", run.Output);
+        dynamic player = run.Static("Player", "creature");
+        var freed = ((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f))
+            .Where(c => (string)c.monsterType.name is "knight" or "valkyrie" && c != player && (bool)c.tame.On());
+        Assert.Single(freed);
+    }
 }
