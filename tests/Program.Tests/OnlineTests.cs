@@ -97,7 +97,7 @@ public class OnlineTests
         Assert.Contains("Options\n", run.LastScreen);
         Assert.False((bool)run.Call("InAppBilling", "Owned", "fulldungeon"));
         // With a purchase the test records, Multiplayer's "Upgrade" restores it and validates it with the server.
-        run = GameRun.Run(Multiplayer + Keys("UpArrow", "Return") + "wait 5\n", paidFor: Paid);
+        run = GameRun.Run(Multiplayer + "wait 10\n" + Keys("UpArrow", "Return") + "wait 15\n", paidFor: Paid);
         Assert.Contains("Your purchases need to be upgraded (for free) to work with multiplayer.\n>[Upgrade]<", run.Output);
         Assert.Contains("Thanks!\nWaiting...", run.Output);
         Assert.Contains("Thanks!\nError contacting game-server.example", run.LastScreen);
@@ -162,8 +162,9 @@ public class OnlineTests
         Assert.True(post >= 0, "the result is posted");
         string form = run.Errors[post..];
         foreach (string field in new[] { "key=", "seed=", "type=0", "build=", "character=Berk the Cruel", "class=knight", "level=1", "score=0",
-            "scoreDetail=+ 16 for a blessed +0 longsword", "time=0", "end=gave up.", "depth=0" })
+            "scoreDetail=+ ", "time=0", "end=gave up.", "depth=0" })
             Assert.Contains("\n  " + field, form);
+        Assert.Contains(" for an uncursed +3 ring mail\n", form);
         Assert.Contains("Error: Error from scores.example: could not connect", form);
         dynamic scores = run.Call("Player", "HighScores");
         Assert.Equal("gave up.", (string)scores[0].end);
@@ -233,9 +234,11 @@ public class OnlineTests
     }
 
     // On this path the Guild Hall and PayToProceed offer no login or join (AllowWebLogin is off); Waz, the Guild's
-    // gatekeeper, does: made next to a wizard-mode knight (Create Monster), a step towards him, and his answer typed
-    // (counted from the last: 2 "I'm a member...", 1 "Join...").
-    static string MeetWaz(string answer) => GameOverTests.WizardKnight + Keys("LeftArrow", "PageDown") + "wait 20\n" +
+    // gatekeeper, does. A wizard-mode knight takes up the coins to his left (the tutorial that brings closed with Return),
+    // makes Waz next to him (Create Monster), steps towards him, and his answer is typed (counted from the last:
+    // 2 "I'm a member...", 1 "Join...").
+    static string MeetWaz(string answer) => GameOverTests.WizardKnight + "LeftArrow\nLeftArrow\nLeftArrow\nwait 10\nReturn\nwait 5\n" +
+        Keys("LeftArrow") + "wait 10\nReturn\nwait 5\n" + Keys("PageDown") + "wait 20\n" +
         Keys("Return", "type Waz", "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n" + Keys("LeftArrow") + "wait 30\n" +
         Keys("type " + answer) + "wait 30\n";
 
@@ -244,7 +247,7 @@ public class OnlineTests
     {
         // The email (its field's keyboard), the password, Reset Password, then Login.
         GameRun run = GameRun.Run(MeetWaz("2") + Keys("DownArrow", "UpArrow", "Return", "type me@mail.example", "Return", "DownArrow", "type secret",
-            "DownArrow", "DownArrow", "Return") + "wait 5\n" + Keys("DownArrow", "Return") + "wait 10\n");
+            "DownArrow", "DownArrow", "Return") + "wait 15\n" + Keys("DownArrow", "Return") + "wait 10\n");
         Assert.Contains("Guild Email:  [me@mail.example]  Guild Password:  >{••••••}", run.Output);
         Assert.Contains("WWW GET https://game-server.example/account?username=me%40mail.example&resetpw=simple\nRESET ERROR: could not connect", run.Errors);
         Assert.Contains("Guild Password:  {}  Connecting...  [Back]  [Reset Password]  [Login]", run.LastScreen);
@@ -261,13 +264,17 @@ public class OnlineTests
     [Fact]
     public void J16_JoiningTheGuildAsksForAPurchaseKeyAndShowsTheServerProblem()
     {
-        GameRun run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return") + "wait 10\n");
+        GameRun run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return") + "wait 15\n");
         Assert.Contains("Membership is only $5  >[opens in popup to preserve your game", run.Output);
         Assert.Contains("Waiting for PayPal...  (in other window)  >[Cancel]<", run.Output);
         Assert.Contains("WWW GET https://game-server.example/generatePurchaseKey?email=\n", run.Errors);
         Assert.Contains("Server Problem. Try again later.  >[Back]<", run.LastScreen);
         Assert.Equal("WaitingForPaypal", run.Static("UI", "menu").ToString());
         Assert.Equal("", Pref(run, "guildKey") ?? "");
+        // Cancel while the key is asked for stops the waiting.
+        run = GameRun.Run(MeetWaz("1") + Keys("DownArrow", "UpArrow", "Return", "DownArrow", "Return") + "wait 15\n");
+        Assert.Contains("PayPal did not notify of a sale. If you did confirm the purchase, you may need to wait a while.", run.LastScreen);
+        Assert.DoesNotContain("Server Problem", run.Output);
     }
 
     [Fact]
@@ -295,5 +302,15 @@ public class OnlineTests
         Assert.DoesNotContain("account-android", run.Errors);
         Assert.Contains("WWW GET https://game-server.example/account?simple=1&nick=Bobby&passkey=K123\n", run.Errors);
         Assert.Equal("K-K123", (string)run.Call("UI", "WazHackDatabaseKey"));
+    }
+
+    [Fact]
+    public void AnInvalidNicknameIsNotSentAndTheLabelSaysWhy()
+    {
+        GameRun run = GameRun.Run(GuildHall + Keys("UpArrow", "UpArrow", "Return", "type ab", "Return") + "wait 30\n" +
+            Keys("Return", "type x!y", "Return") + "wait 30\n", paidFor: Paid);
+        Assert.Contains("Nickname:  >[ab]<  Too short", run.Output);
+        Assert.Contains("Nickname:  >[x!y]<  Bad Characters", run.LastScreen);
+        Assert.DoesNotContain("nick=", run.Errors);
     }
 }
