@@ -162,6 +162,18 @@ public class PanelTests
 	}
 
 	[Fact]
+	public void J75_F5sLogsWindowListsWhatTheGameLogged()
+	{
+		// In wizard mode: Esc, Help (the tenth button; its address is logged), Esc; F5, a tap on "Logs" (the tap also
+		// reaches the portrait below: the text screen's windows do not keep a tap to themselves)
+		GameRun run = GameRun.Run(Wizard + Keys("Escape") + "wait 10\n" + Repeat(9, Keys("DownArrow")) + Keys("Return") + "wait 5\n" +
+			Keys("Escape") + "wait 10\n" + Keys("F5") + "wait 10\nMouse0 7 731\nwait 10\n");
+		Assert.Matches(@"Log  \[crossOutIcon\]\n[^\n]*: Application.OpenURL: http://www.game-site.example/games/WazHack/help/index.html\n", run.LastScreen);
+		Assert.Contains("[Logs]\n[Attack Log]", run.LastScreen);
+		Assert.True((bool)run.Static("UI", "logWindow").open);
+	}
+
+	[Fact]
 	public void F5AndTheWizardKeysDoNothingForAPlayerOffTheAdminDevices()
 	{
 		GameRun run = GameRun.Run(NewGameTests.NewKnight + Keys("F5") + "wait 5\n" + Keys("Insert", "PageDown") + "wait 10\n");
