@@ -6,8 +6,8 @@ public class PanelTests
 	static string Keys(params string[] keys) => GameOverTests.Keys(keys);
 	static string Repeat(int n, string keys) => string.Concat(Enumerable.Repeat(keys, n));
 
-	// Wizard mode (a knight named "Waz the Cheater"), the hint about the kit's items closed
-	static readonly string Wizard = GameOverTests.WizardKnight + Keys("Return") + "wait 5\n";
+	// Wizard mode (a knight named "Waz the Cheater")
+	static readonly string Wizard = GameOverTests.WizardKnight + "wait 5\n";
 
 	// Wizard mode, two little dogs created to the right (Page Down), fought (V, Return to the hints) until the knight
 	// gains level 2: its dialog shows with "Level up..." in focus.
@@ -26,9 +26,8 @@ public class PanelTests
 			Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
 			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
 		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
-		Assert.Contains("[Mycology]  talentButtonSelected  Mycology  Level 1: Brew healing potions from mushrooms.", run.Output);
-		Assert.Contains("[Mycology]  talentButtonSelected  TalentLevel1  Mycology", run.Output);
-		Assert.Contains("Next talent available at level 3", run.Output);
+		Assert.Contains("[Mycology]  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  [Upgrade]", run.Output);
+		Assert.Contains("[Mycology]  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  Next talent available at level 3", run.Output);
 		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\npotion of healing  ruby potion\npotion of sleeping  pink potion\n", run.Output);
 		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
 		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
@@ -147,7 +146,7 @@ public class PanelTests
 		Assert.Contains("Identify an item...", run.Output);
 		Assert.Contains("Identified\nThe ruby potion is an uncursed potion of healing.", run.Output);
 		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\npotion of healing  ruby potion\n", run.Output);
-		Assert.Contains("Forget an item...\nArmour\nkeyFocusMarker\na +3 ring mail", run.Output);
+		Assert.Contains("Forget an item...\nArmour\na +3 ring mail", run.Output);
 		Assert.Contains("Choose your destination.\n[Confirm]\n[Cancel]", run.Output);
 		Assert.Contains("You feel a wrenching sensation.", run.Output);
 		Assert.Contains("Polymorph Control\nWhat do you wish to become?\n>[newt]<", run.Output);
