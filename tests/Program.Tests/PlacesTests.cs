@@ -20,27 +20,28 @@ public class PlacesTests
     // From the first room (at x 2) down to depth 8 by three teleports (the farthest each goes is 30 feet down, and no
     // teleport goes past the free dungeon), onto the top of the ladder down nearest the start (found in a first run of
     // the same dungeon), and down the ladder towards depth 9.
-    static readonly Lazy<int> ladderDown = new(() =>
+    static int LadderDown(string start, string paidFor)
     {
-        dynamic layer = GameRun.Run(GameOverTests.WizardKnight).Call("Dungeon", "GetMapLayer", 8);
+        dynamic layer = GameRun.Run(start, paidFor: paidFor).Call("Dungeon", "GetMapLayer", 8);
         int hole = int.MaxValue;
         foreach (dynamic r in layer.rooms)
             foreach (dynamic h in r.down)
                 if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
         return hole;
-    });
+    }
 
     internal static string DownToTheFourthTier(bool paid = false)
     {
-        int hole = ladderDown.Value;
-        int middle = hole + 2; // Room.holePosOffset
-        int steps = (int)Math.Round((Math.Abs(middle - 2) - 1.3) / 1.25); // at the cursor's speed
-        string across = steps > 0 ? $"hold {(middle > 2 ? "RightArrow" : "LeftArrow")} {steps}\n" : "";
         // With the full dungeon the main menu has two buttons more (Guild Hall, News) before Options, and Options one more
         // after Game: the same start, up to Options > Game
         string toGame = "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return");
         string start = paid ? "wait 5\n" + Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return")
             + GameOverTests.WizardKnight[toGame.Length..] : GameOverTests.WizardKnight;
+        // (the dungeon of that same start: with a purchase, its failed validation draws random numbers before it is made)
+        int hole = LadderDown(start, paid ? "fulldungeon" : null);
+        int middle = hole + 2; // Room.holePosOffset
+        int steps = (int)Math.Round((Math.Abs(middle - 2) - 1.3) / 1.25); // at the cursor's speed
+        string across = steps > 0 ? $"hold {(middle > 2 ? "RightArrow" : "LeftArrow")} {steps}\n" : "";
         return start + Teleport("hold DownArrow 60\n") + Teleport("hold DownArrow 60\n") +
             Teleport("hold DownArrow 15\n" + across) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // a step to take hold of the ladder
 
