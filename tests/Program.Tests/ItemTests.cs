@@ -113,7 +113,7 @@ public class ItemTests
     [Fact]
     public void J51_ASpellbookIsReadOverTimeAndTeachesItsSpell()
     {
-        GameRun run = GameRun.Run(Start + Wish("blessed red") + Use("R") + "wait 60\n");
+        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n");
         Assert.Contains("You begin reading the red spellbook.", run.Output);
         Assert.Contains("Reading a red spellbook.", run.Output);
         dynamic spells = Player(run).spells;
@@ -126,7 +126,7 @@ public class ItemTests
     {
         // Escape stops the study; R again resumes it; the cursed book fails (its message after the tutorials on spell
         // schools and past messages, each closed with Escape) and confuses; a scroll read confused.
-        GameRun run = GameRun.Run(Start + Wish("cursed red") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
+        GameRun run = GameRun.Run(Start + Wish("cursed force bolt") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
             Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
         Assert.Contains("You stop reading.", run.Output);
         Assert.Contains("You resume your study of the red spellbook.", run.Output);
