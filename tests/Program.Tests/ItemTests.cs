@@ -46,10 +46,10 @@ public class ItemTests
     }
 
     // The items lying within reach of the player
-    static IEnumerable<dynamic> Near(GameRun run)
+    static IEnumerable<dynamic> Near(GameRun run, float range = 3f)
     {
         object player = Player(run);
-        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, range, false, null });
         foreach (dynamic it in inv.items) yield return it;
     }
 
@@ -261,5 +261,22 @@ public class ItemTests
             Keys("Return") + "wait 40\n" + Keys("Space") + "wait 10\n");
         Assert.Contains(">[Knowledge]<\n[Drop]\n[Throw]\n[Quaff]\n[Pour]\n[Cancel]", run.Output);
         Assert.Contains("A murky potion\nPotions can be quaffed, or thrown at a foe.\nKnowledge of murky potion:", run.Output);
+    }
+
+    [Fact]
+    public void J53_ADaggerThrownAtTheNewtFliesToItAndLiesWhereItLands()
+    {
+        // T, the dagger (the second row; throwing wields it, and its weapon skill tutorial is closed with Escape), then
+        // the direction: right and a little down, at the newt made with Create Monster, and Confirm
+        GameRun run = GameRun.Run(Start + Newt + Wish("dagger") + Use("T", 2) + "wait 20\n" + Keys("Escape") + "wait 20\n" +
+            "hold RightArrow 5\nhold DownArrow 1\nwait 5\n" + Confirm + "wait 80\n");
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("The newt wakes up!\nYou miss her.", run.Output); // the thrown dagger's attack
+        Assert.Null(Find(run, "dagger"));
+        dynamic dagger = null;
+        foreach (dynamic it in Near(run, 10f)) if ((string)it.type.identifiedName == "dagger") dagger = it;
+        Assert.NotNull(dagger);
+        Assert.InRange((float)dagger.transform.position.x, 5f, 8f);
+        Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
     }
 }
