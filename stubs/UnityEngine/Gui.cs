@@ -207,15 +207,14 @@ namespace UnityEngine
             set { _skin = value; }
         }
 
-        internal static string Text(GUIContent c) => c == null || c.text == null ? "" : c.text;
-        // what a button shows on the text screen: its text, else the name of its image
-        internal static string Shown(GUIContent c) => c == null ? "" : !string.IsNullOrEmpty(c.text) ? c.text : c.image != null ? c.image.name ?? "" : "";
+        // what a control shows: its text, else the name of its image
+        internal static string Text(GUIContent c) => c == null ? "" : !string.IsNullOrEmpty(c.text) ? c.text : c.image != null ? c.image.name ?? "" : "";
 
         internal static void ShowLabel(GUIContent c) { string t = Text(c); if (t.Length > 0) TextScreen.Show(t); }
         internal static bool ShowButton(GUIContent c, Rect r)
         {
             bool f = TextScreen.Focused();
-            string t = Shown(c);
+            string t = Text(c);
             bool shown = TextScreen.Show(f ? ">[" + t + "]<" : "[" + t + "]");
             if (t.Length == 0) TextScreen.BlankButton(r, shown);
             return GUI.enabled && TextScreen.Tapped(r);
@@ -242,9 +241,9 @@ namespace UnityEngine
         }
 
         public static void Label(Rect r, string text) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image) { }
+        public static void Label(Rect r, Texture image) { ShowLabel(new GUIContent(image)); }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
-        public static void Label(Rect r, Texture image, GUIStyle style) { }
+        public static void Label(Rect r, Texture image, GUIStyle style) { ShowLabel(new GUIContent(image)); }
         public static void Label(Rect r, GUIContent content, GUIStyle style) { ShowLabel(content); }
 
         public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(new GUIContent(text)); }
