@@ -227,4 +227,30 @@ public class ToolTests
         Assert.True(orange - blue > 4, $"the stones lie apart: {blue}, {orange}");
         Assert.InRange(knight, blue, orange - 1.5f);
     }
+
+    // The staff's row: Armour, ring mail, Food, food rations, Gems, the stone(s), Weapons, longsword, the staff (9th);
+    // its verbs: Knowledge, Drop, Throw, Wield, Dual Wield, Store Spell, then Bind Gem, or Change Gem once one is bound
+    static string BindGem = Use(9, 6) + Keys("Alpha1") + "wait 20\n";
+
+    [Fact]
+    public void J65_BindingAGemSetsItInTheStaff()
+    {
+        GameRun run = GameRun.Run(Start("quarterstaff", "attack stone") + BindGem + Keys("I") + "wait 10\n");
+        Assert.Contains("(with a bound red gem)", run.LastScreen);
+        dynamic staff = Item(run, "quarterstaff");
+        Assert.Equal("attack stone", (string)staff.compoundedItem.type.identifiedName);
+        Assert.Null(Item(run, "attack stone"));
+    }
+
+    [Fact]
+    public void J65_ChangingTheGemSmashesTheBoundOneAndBindsAnother()
+    {
+        // One stone bound, another wished for; Change Gem; "Smash" (type 1); the other stone bound
+        GameRun run = GameRun.Run(Start("quarterstaff", "attack stone") + BindGem + Wish("attack stone") +
+            Use(9, 6) + "wait 10\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha1") + "wait 20\n");
+        Assert.Contains("Do you want smash the red gem?", run.Output);
+        dynamic staff = Item(run, "quarterstaff");
+        Assert.NotNull(staff.compoundedItem);
+        Assert.Equal(0, Count(run, "attack stone"));
+    }
 }
