@@ -253,4 +253,16 @@ public class ToolTests
         Assert.NotNull(staff.compoundedItem);
         Assert.Equal(0, Count(run, "attack stone"));
     }
+
+    [Fact]
+    public void J63_ApplyingACanOfGreaseGreasesTheChosenItem()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Tools, the can; verbs: Knowledge, Drop, Throw, Apply. "Apply the can
+        // of grease to..." ticks the longsword (Alpha3) and is confirmed by a tap on its Apply button (GUI 120..160 x
+        // 182..214 of the 1386 x 1040 GUI on the 1024 x 768 screen; taps are in screen pixels from the bottom left)
+        GameRun run = GameRun.Run(Start("can of grease") + Use(6, 3) + "wait 10\n" + Keys("Alpha3") + "wait 20\n" + "Mouse0 103 622\nwait 20\n");
+        Assert.Contains("Apply the can of grease to...", run.Output);
+        Assert.Contains("You cover the +0 longsword in a layer of grease.", run.Output);
+        Assert.True((int)Item(run, "longsword").greased > 0);
+    }
 }
