@@ -227,4 +227,42 @@ public class ToolTests
         Assert.True(orange - blue > 4, $"the stones lie apart: {blue}, {orange}");
         Assert.InRange(knight, blue, orange - 1.5f);
     }
+
+    // The staff's row: Armour, ring mail, Food, food rations, Gems, the stone(s), Weapons, longsword, the staff (9th);
+    // its verbs: Knowledge, Drop, Throw, Wield, Dual Wield, Store Spell, then Bind Gem, or Change Gem once one is bound
+    static string BindGem = Use(9, 6) + Keys("Alpha1") + "wait 20\n";
+
+    [Fact]
+    public void J65_BindingAGemSetsItInTheStaff()
+    {
+        GameRun run = GameRun.Run(Start("quarterstaff", "attack stone") + BindGem + Keys("I") + "wait 10\n");
+        Assert.Contains("(with a bound red gem)", run.LastScreen);
+        dynamic staff = Item(run, "quarterstaff");
+        Assert.Equal("attack stone", (string)staff.compoundedItem.type.identifiedName);
+        Assert.Null(Item(run, "attack stone"));
+    }
+
+    [Fact]
+    public void J65_ChangingTheGemSmashesTheBoundOneAndBindsAnother()
+    {
+        // One stone bound, another wished for; Change Gem; "Smash" (type 1); the other stone bound
+        GameRun run = GameRun.Run(Start("quarterstaff", "attack stone") + BindGem + Wish("attack stone") +
+            Use(9, 6) + "wait 10\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha1") + "wait 20\n");
+        Assert.Contains("Do you want smash the red gem?", run.Output);
+        dynamic staff = Item(run, "quarterstaff");
+        Assert.NotNull(staff.compoundedItem);
+        Assert.Equal(0, Count(run, "attack stone"));
+    }
+
+    [Fact]
+    public void J63_ApplyingACanOfGreaseGreasesTheChosenItem()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Tools, the can; verbs: Knowledge, Drop, Throw, Apply. "Apply the can
+        // of grease to..." ticks the longsword (Alpha3) and is confirmed by a tap on its Apply button (GUI 120..160 x
+        // 182..214 of the 1386 x 1040 GUI on the 1024 x 768 screen; taps are in screen pixels from the bottom left)
+        GameRun run = GameRun.Run(Start("can of grease") + Use(6, 3) + "wait 10\n" + Keys("Alpha3") + "wait 20\n" + "Mouse0 103 622\nwait 20\n");
+        Assert.Contains("Apply the can of grease to...", run.Output);
+        Assert.Contains("You cover the +0 longsword in a layer of grease.", run.Output);
+        Assert.True((int)Item(run, "longsword").greased > 0);
+    }
 }
