@@ -265,4 +265,13 @@ public class ToolTests
         Assert.Contains("You cover the +0 longsword in a layer of grease.", run.Output);
         Assert.True((int)Item(run, "longsword").greased > 0);
     }
+
+    [Fact]
+    public void J65_StoringASpellNeedsAKnownSpell()
+    {
+        // Rows: Armour, ring mail, Food, food rations, Weapons, longsword, the staff; Store Spell lists the known spells
+        GameRun run = GameRun.Run(Start("quarterstaff") + Use(7, 5) + "wait 10\n");
+        Assert.Contains("Spells\nYou know no spells.", run.Output);
+        Assert.Null(Item(run, "quarterstaff").imbuedSpell);
+    }
 }
