@@ -10,6 +10,10 @@ public class PlayTests
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
 
+    // A field the game keeps private
+    static dynamic Field(object o, string name) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance |
+        System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy)!.GetValue(o)!;
+
     static int Count(GameRun run, string name)
     {
         int n = 0;
@@ -90,6 +94,28 @@ public class PlayTests
     {
         GameRun run = GameRun.Run(NewGameTests.NewKnight + "P\nwait 20\n" + Keys("Return") + "wait 20\n");
         Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?\n>[Name]<  [Take]  [Give]  [Feed]  [Nothing]", run.Output);
+    }
+
+    [Fact]
+    public void J43_VAttacksTheMonsterFacedOrSwingsAtNothing()
+    {
+        // The knight starts facing left: a step right turns it to the newt beside it, V strikes
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "RightArrow\nwait 3\nV\nwait 40\n");
+        Assert.Contains("You hit the newt.\nYou kill her.", run.Output);
+        // Facing the empty room, V swings the sword at the air: no creature, no message, no room feature
+        GameRun air = GameRun.Run(NewGameTests.NewKnight + "V\nwait 40\n");
+        Assert.Equal("longsword", (string)Field(Player(air), "attackItem").type.identifiedName);
+        Assert.DoesNotContain("newt", air.Output);
+    }
+
+    [Fact]
+    public void J49_XWithNothingLeftSaysSo()
+    {
+        // Everything ticked and dropped (the drop tutorial and then the pick up one closed), then X again
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\n" + Keys("Alpha1", "Alpha2", "Alpha3") +
+            "Mouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\nX\nwait 20\n");
+        Assert.Contains("Drop\nYou have nothing to drop.\n>[OK]<", run.LastScreen);
+        Assert.Empty(Player(run).inventory.items);
     }
 
     [Fact]
