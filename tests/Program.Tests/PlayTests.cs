@@ -126,4 +126,20 @@ public class PlayTests
         Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded)\n[Cancel]", inventory.LastScreen);
         Assert.Contains(">[Resume Game]<", GameRun.Run(NewGameTests.NewKnight + "Mouse0 767 5\nwait 20\n").LastScreen);
     }
+
+    [Fact]
+    public void TheBarsOtherButtonsRunTheirPlayerCommands()
+    {
+        static GameRun Tap(int x, string after = "") => GameRun.Run(NewGameTests.NewKnight + $"Mouse0 {x} 5\nwait 20\n" + after);
+        // Equip: ChangeEquipment's list, what is worn and wielded ticked
+        Assert.Contains("Equipment\nArmour\n[x] a +3 ring mail", Tap(155).LastScreen);
+        // Spellbook: CastSomething, its tutorial closed first
+        Assert.Contains("Spells\nYou know no spells.", Tap(257, Keys("Return") + "wait 20\n").LastScreen);
+        // Chat: ChatSomething, the pet beside the knight, its tutorial closed first
+        Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?", Tap(359, Keys("Return") + "wait 20\n").LastScreen);
+        // Music: PlayMusicalInstrument
+        Assert.Contains("You have no musical instrument.", Tap(461).Output);
+        // Fight: AttackSomething, turned to the newt first
+        Assert.Contains("You hit the newt.", GameRun.Run(NewGameTests.NewKnight + "RightArrow\nwait 3\nMouse0 563 5\nwait 40\n").Output);
+    }
 }
