@@ -10,10 +10,6 @@ public class PlayTests
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
 
-    // A field the game keeps private
-    static dynamic Field(object o, string name) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance |
-        System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy)!.GetValue(o)!;
-
     static int Count(GameRun run, string name)
     {
         int n = 0;
@@ -97,15 +93,15 @@ public class PlayTests
     }
 
     [Fact]
-    public void J43_VAttacksTheMonsterFacedOrSwingsAtNothing()
+    public void J43_VAttacksTheMonsterBesideThePlayerAndThenSwingsAtNothing()
     {
-        // The knight starts facing left: a step right turns it to the newt beside it, V strikes
-        GameRun run = GameRun.Run(NewGameTests.NewKnight + "RightArrow\nwait 3\nV\nwait 40\n");
+        // The new knight faces the screen, so V takes the nearest foe within reach on either side: the newt. A second
+        // V, with nothing near and no room features, swings at the air: no message
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "V\nwait 40\n" + Keys("Return") + "wait 10\nV\nwait 40\n");
         Assert.Contains("You hit the newt.\nYou kill her.", run.Output);
-        // Facing the empty room, V swings the sword at the air: no creature, no message, no room feature
-        GameRun air = GameRun.Run(NewGameTests.NewKnight + "V\nwait 40\n");
-        Assert.Equal("longsword", (string)Field(Player(air), "attackItem").type.identifiedName);
-        Assert.DoesNotContain("newt", air.Output);
+        Assert.Equal(2, run.LastScreen.Split("You hit").Length);
+        Assert.DoesNotContain("You miss", run.LastScreen);
+        Assert.DoesNotContain("You hit", GameRun.Run(NewGameTests.NewKnight + "wait 43\n").Output); // not without V
     }
 
     [Fact]
@@ -116,6 +112,27 @@ public class PlayTests
             "Mouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\nX\nwait 20\n");
         Assert.Contains("Drop\nYou have nothing to drop.\n>[OK]<", run.LastScreen);
         Assert.Empty(Player(run).inventory.items);
+    }
+
+    // P beside the pet and its choice (type N counts from the last: 1 Name, 2 Take, 3 Give, 4 Feed)
+    static string Pet(int n) => "P\nwait 20\n" + Keys("type " + n) + "wait 20\n";
+
+    [Fact]
+    public void J48_ThePetIsGivenFoodAndGivesItBackIsNamedAndFed()
+    {
+        // Give the food rations (the first row, then Give below the one row), Take them back, name it Rex, P again
+        string oneRow = Keys("Alpha1") + "Mouse0 95 702\nwait 30\n";
+        GameRun run = GameRun.Run(NewGameTests.NewKnight + "P\nwait 20\n" + Keys("Return") + "wait 20\n" + Keys("type 3") + "wait 20\n" + oneRow +
+            Pet(2) + oneRow + Pet(1) + Keys("Space", "type Rex", "Return", "Return") + "wait 20\nP\nwait 20\n");
+        Assert.Contains("Give to your pet little dog\nFood\n[x] 2 fresh food rations", run.Output);
+        Assert.Contains("your pet little dog\nFood\n[x] 2 fresh food rations\n[Food]\n[Cancel]  [All]  [Weight]  [Take]", run.Output);
+        Assert.Equal(2, Count(run, "food ration"));
+        Assert.Contains("Rex is happy.\nWhat do you want to do?\n>[Rename]<", run.LastScreen);
+        // The wizard knight wishes for meat and feeds it to the dog (its two tutorials closed first)
+        GameRun fed = GameRun.Run(GameOverTests.WizardKnight + Keys("Insert") + "wait 20\n" + Keys("Space", "type meat", "Return", "Return") +
+            "wait 20\nP\nwait 40\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("type 4") + "wait 20\n" + Keys("Alpha1") + "wait 40\n");
+        Assert.Contains("Your pet little dog eats a newt meat.", fed.Output);
+        Assert.Equal(0, Count(fed, "meat"));
     }
 
     [Fact]
@@ -139,7 +156,7 @@ public class PlayTests
         Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?", Tap(359, Keys("Return") + "wait 20\n").LastScreen);
         // Music: PlayMusicalInstrument
         Assert.Contains("You have no musical instrument.", Tap(461).Output);
-        // Fight: AttackSomething, turned to the newt first
-        Assert.Contains("You hit the newt.", GameRun.Run(NewGameTests.NewKnight + "RightArrow\nwait 3\nMouse0 563 5\nwait 40\n").Output);
+        // Fight: AttackSomething, at the newt beside the knight
+        Assert.Contains("You hit the newt.", Tap(563, "wait 20\n").Output);
     }
 }
