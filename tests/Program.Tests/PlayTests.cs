@@ -66,6 +66,19 @@ public class PlayTests
     const string DropOneFood = "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nDownArrow\nwait 3\nDownArrow\nwait 3\nLeftArrow\nwait 5\nMouse0 100 622\nwait 30\n";
 
     [Fact]
+    public void J44_HurtWithNothingNearTheBarsRestAsksToRestUntilHealedAndHitPointsComeBack()
+    {
+        // The ring mail dropped, so the newt bites; V at it, the tutorials closed, a walk left away from it, the bar's Rest
+        string hurt = NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\nAlpha1\nwait 3\nMouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\n" +
+            string.Concat(Enumerable.Repeat("V\nwait 20\n", 4)) + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\nhold LeftArrow 20\nwait 10\nMouse0 665 5\nwait 20\n";
+        GameRun asked = GameRun.Run(hurt);
+        Assert.Contains("Rest\nRest until healed?\n>[Rest]<  [No]", asked.LastScreen);
+        GameRun rested = GameRun.Run(hurt + Keys("Return") + "wait 40\n");
+        Assert.Contains("Resting still uses up your food.", rested.Output);
+        Assert.True((float)Player(rested).hp > (float)Player(asked).hp + 1, "hit points came back");
+    }
+
+    [Fact]
     public void J49_XDropsAPartOfAStack()
     {
         GameRun run = GameRun.Run(NewGameTests.NewKnight + DropOneFood);
