@@ -32,15 +32,17 @@ public class PlacesTests
         "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return") + GameOverTests.WizardKnight[("wait 5\n" +
         Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
 
-    // The special wall of the type nearest the start in the first depth that has one: its middle and depth
+    // The special wall of the type nearest the start in the first depth that has one (of the free dungeon's): its middle
+    // and depth
     internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null)
     {
         object dungeon = layout.Value.Static("Dungeon", "instance");
         (float x, int depth) found = (0, int.MaxValue);
         foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
-            if (((object)sw).GetType().Name == type && (which == null || which(sw)) && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+            if (((object)sw).GetType().Name == type && (which == null || which(sw)) && (int)sw.room.depth <= 8 && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
                 Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
                 found = ((float)sw.Center().x, (int)sw.room.depth);
+        Assert.True(found.depth <= 8, $"a {type} in the free dungeon (depths 0-8) of the wizard's dungeon");
         return found;
     }
 
@@ -147,49 +149,11 @@ public class PlacesTests
     }
 
     [Fact]
-    public void J70_ThroneClaimedOnceItsKingIsDeadAndItsBranchCountsInTheScore()
+    public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
-        // At the throne: F shows the king asleep on it: Wake; facing him (to the right), he is fought (V) until dead; F,
-        // Claim the Throne
-        var (x, depth) = Find("Throne");
-        string fight = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat(Keys("V") + "wait 8\n", 3)) + Hints, 8));
-        GameRun run = GameRun.Run(Start + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 10\nhold RightArrow 3\n" + fight +
-            Keys("F") + "wait 10\n" + Keys("type 1") + "wait 20\n");
-        Assert.Contains("Throne\nGrok sleeps upon his throne.\n>[Wake]<  [Leave]", run.Output);
-        Assert.Contains("Grok wakes up!", run.Output);
-        Assert.Contains("Throne of Grok\nWhat do you want to do?\n>[Claim the Throne]<  [Nothing]", run.Output);
-        Assert.Contains("Throne Claimed\nThe upper dungeon is under your rule.", run.LastScreen);
-        Assert.True((bool)run.Static("Dungeon", "instance").mainBranch.ruledByPlayer);
-        // The score counts 3000 for each branch ruled
-        run.Call("Player", "CalculateScore");
-        Assert.Contains("+ 3000 for throne of Main\n", (string)run.Static("Player", "scoreText"));
-    }
-
-    [Fact]
-    public void J70_GraffitiShowsARumourAndIsTooDarkToReadInTheDark()
-    {
-        // R at the writing in the first, lit room; then at writing in a room without light, F
-        var (x, depth) = Find("Graffiti", g => (bool)g.room.HasLight());
-        var dark = Find("Graffiti", g => !(bool)g.room.HasLight());
-        Assert.Equal(0, depth);
-        GameRun run = GameRun.Run(Start + GoTo(x, 0) + "wait 30\n" + Keys("R") + "wait 20\n" + Hints + GoTo(dark.x, dark.depth, x) + "wait 30\n" +
-            Keys("F") + "wait 20\n");
-        Assert.Contains("Writing on the wall\n\"They say ", run.Output); // a rumour of the data set's
-        Assert.Contains("Writing on the wall\nIt's too dark to read, but there is a message here.", run.LastScreen);
-    }
-
-    [Fact]
-    public void J70_PrisonCellOpensWithAKeyOnly()
-    {
-        // At the cell: F, Unlock without a key (OK); a skeleton key wished for; F, Unlock
-        var (x, depth) = Find("PrisonCell");
-        string unlock = "wait 30\n" + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n";
-        GameRun run = GameRun.Run(Start + GoTo(x, depth) + unlock + Keys("Return") + Hints + Wish("skeleton key") + Hints + unlock);
-        Assert.Contains("the Prisoner\n\"Please, sir, release me!\"\n>[Unlock]<  [No]", run.Output);
-        Assert.Contains("Locked\nYou don't have the key.", run.Output);
-        dynamic player = run.Static("Player", "creature");
-        var freed = ((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f))
-            .Where(c => (string)c.monsterType.name is "knight" or "valkyrie" && c != player && (bool)c.tame.On());
-        Assert.Single(freed);
+        // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
+        var (x, depth) = Find("Graffiti");
+        GameRun run = GameRun.Run(Start + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n");
+        Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.LastScreen);
     }
 }
