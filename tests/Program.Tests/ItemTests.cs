@@ -279,4 +279,18 @@ public class ItemTests
         Assert.InRange((float)dagger.transform.position.x, 5f, 8f);
         Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
     }
+
+    [Fact]
+    public void J55_AKnightWithoutTheSchoolsSkillCannotCastForceBolt()
+    {
+        // The book read (its tutorials and the spell learned closed with Escape), C (the casting chance tutorial closed
+        // with Escape), the spell of the list
+        string esc = Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n" + esc + esc + esc + Keys("C") + "wait 20\n" + esc +
+            "wait 20\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("With surprising ease, you learn force bolt.", run.Output);
+        Assert.Contains("Cast a spell\n0% force bolt", run.Output);
+        Assert.Contains("You do not have sufficient skill with death spells to cast that.", run.Output);
+        Assert.Equal((float)Player(run).manaMax, (float)Player(run).mana);
+    }
 }
