@@ -127,7 +127,7 @@ public static partial class Data {
 	} }
 
 	static partial void PeopleSetUp(Dungeon d) {
-		AddSpecialWalls(d, Branch.Main, new SpecialWallsInfo {prefab = ShopPrefab, widthInWalls = 3, wantCreatures = false, wantItems = false,
+		AddSpecialWalls(d, Branch.Main, new SpecialWallsInfo {prefab = ShopPrefab, widthInWalls = 3, frequency = 12, wantCreatures = false, wantItems = false,
 			mapLabel = "Shop", music = "shop"});
 	}
 

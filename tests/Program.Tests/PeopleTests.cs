@@ -106,17 +106,19 @@ public class PeopleTests
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
 
     // J69 shops. The generation puts a general store in the second room of the first depth, past a hole in its floor:
-    // the knight walks right (held), jumps the hole and walks on to the keeper, then F.
-    static readonly string ToTheShopkeeper = "hold RightArrow 218\nSpace\nhold RightArrow 40\nwait 10\nhold RightArrow 50\nwait 20\n" + Keys("F") + "wait 20\n";
-    static readonly string Shop = Start + ToTheShopkeeper;
+    // the knight walks right (held; Return closes the tutorials the newts' fights bring), jumps the hole, walks on to the
+    // keeper, then F.
+    static readonly string ToTheShopkeeper = string.Concat(Enumerable.Repeat("hold RightArrow 60\nwait 5\nReturn\nwait 5\n", 4)) +
+        "hold RightArrow 63\nSpace\nhold RightArrow 40\nwait 10\nReturn\nwait 5\nhold RightArrow 70\nwait 20\n";
+    static readonly string Shop = Start + ToTheShopkeeper + Keys("F") + "wait 20\n";
 
-    // With 1000 coins wished for first
-    static readonly string RichShop = Start + Wish("1000 coins") + ToTheShopkeeper;
+    // With 1000 coins wished for by the keeper
+    static readonly string RichShop = Start + ToTheShopkeeper + Wish("1000 coins") + Keys("F") + "wait 20\n";
 
-    // "Nothing" (Escape), then "Leave that chest alone!" (Escape: OK), G by the chest, the dagger (the second row), a tap on
-    // Pick up, Return to the tutorial that brings, and out of the shop to the left: "You owe me 6."
-    static readonly string Unpaid = Shop + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
-        "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\nhold LeftArrow 120\nwait 30\n";
+    // "Nothing" (Escape), and F goes on to pick up what lies near: the dagger (the first row), a tap on Pick up, Return to
+    // the tutorial that brings, and out of the shop to the left: "You owe me 6."
+    static readonly string Unpaid = Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha1") +
+        "wait 10\nMouse0 109 702\nwait 20\nReturn\nwait 10\nhold LeftArrow 120\nwait 30\n";
 
     static dynamic TheShop(GameRun run) => Shopkeeper(run).Shop();
 
@@ -143,7 +145,7 @@ public class PeopleTests
         Assert.Contains("\"Are you here for services, to sell, or to buy?\"", run.Output);
         Assert.Contains("\"Thank-you. Here are 56 coins.\"", run.LastScreen);
         dynamic player = run.Static("Player", "creature");
-        Assert.Equal(56, (int)player.inventory.TotalCoins());
+        Assert.Equal(30 + 56, (int)player.inventory.TotalCoins()); // and the 30 found on the way
         Assert.DoesNotContain("food ration", Inventory(player));
         Assert.Equal(500 - 56, (int)Shopkeeper(run).inventory.TotalCoins());
     }
@@ -154,7 +156,7 @@ public class PeopleTests
         GameRun run = GameRun.Run(Buy);
         Assert.Contains("That cost you 6 coins.", run.LastScreen);
         dynamic player = run.Static("Player", "creature");
-        Assert.Equal(50, (int)player.inventory.TotalCoins());
+        Assert.Equal(30 + 56 - 6, (int)player.inventory.TotalCoins());
         Assert.Contains("dagger", Inventory(player));
         foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
     }
@@ -170,7 +172,7 @@ public class PeopleTests
         Assert.Contains("That cost you 200 coins.", run.LastScreen);
         Assert.Contains("That is a +0 dagger!", run.LastScreen);
         dynamic player = run.Static("Player", "creature");
-        Assert.Equal(1000 - 6 - 200, (int)player.inventory.TotalCoins());
+        Assert.Equal(1030 - 6 - 200, (int)player.inventory.TotalCoins());
         foreach (dynamic it in player.inventory.items)
             if ((string)it.type.identifiedName == "dagger") Assert.True((bool)it.enchantmentKnown);
     }
@@ -182,7 +184,7 @@ public class PeopleTests
         GameRun run = GameRun.Run(RichShop + Keys("type 3") + "wait 20\n" + Keys("Alpha2") + "wait 20\n" + Keys("Alpha1") + "wait 20\nMouse0 103 582\nwait 20\n");
         Assert.Contains("The blessed +3 ring mail is surrounded by a golden glow.", run.LastScreen);
         Assert.Contains("That cost you 100 coins.", run.LastScreen);
-        Assert.Equal(900, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(1030 - 100, (int)run.Static("Player", "creature").inventory.TotalCoins());
     }
 
     [Fact]
@@ -207,10 +209,10 @@ public class PeopleTests
     [InlineData("2", -6, false)]
     public void J69_PayingForTakenGoodsIsNotTheft(string answer, int credit, bool peaceful)
     {
-        GameRun run = GameRun.Run(Start + Wish("10 coins") + Unpaid[Start.Length..] + Keys("type " + answer) + "wait 20\n");
+        GameRun run = GameRun.Run(Unpaid + Keys("type " + answer) + "wait 20\n");
         dynamic shop = TheShop(run);
         Assert.Equal(credit, (int)shop.storeCredit);
         Assert.Equal(peaceful, (bool)shop.shopKeeper.peace.On());
-        Assert.Equal(peaceful ? 4 : 10, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(peaceful ? 30 - 6 : 30, (int)run.Static("Player", "creature").inventory.TotalCoins()); // the 30 found on the way
     }
 }
