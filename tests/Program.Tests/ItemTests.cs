@@ -10,8 +10,8 @@ public class ItemTests
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Answer(what);
     static string Answer(string what) => Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
 
-    // The wizard knight walks right into the newt next to it until it is dead, and closes the tutorial that follows
-    static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 10\n" + Keys("Return") + "wait 10\n";
+    // The wizard knight walks right into the newt next to it until it is dead
+    static readonly string Start = GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n";
 
     // A verb key, then the n-th item of the list (the number keys pick the rows)
     static string Use(string key, int n = 1) => Keys(key) + "wait 10\n" + Keys("Alpha" + n) + "wait 20\n";
@@ -46,10 +46,10 @@ public class ItemTests
     }
 
     // The items lying within reach of the player
-    static IEnumerable<dynamic> Near(GameRun run)
+    static IEnumerable<dynamic> Near(GameRun run, float range = 3f)
     {
         object player = Player(run);
-        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, range, false, null });
         foreach (dynamic it in inv.items) yield return it;
     }
 
@@ -74,7 +74,7 @@ public class ItemTests
     [Fact]
     public void J50_APotionOfConfusionConfusesForAWhile()
     {
-        string quaff = GameOverTests.WizardKnight + Wish("murky") + Use("Q") + Keys("Escape");
+        string quaff = Start + Wish("murky") + Use("Q") + Keys("Escape");
         GameRun run = GameRun.Run(quaff);
         Assert.Contains("You feel strange.", run.Output);
         Assert.True((bool)Player(run).confusion.On());
@@ -113,7 +113,7 @@ public class ItemTests
     [Fact]
     public void J51_ASpellbookIsReadOverTimeAndTeachesItsSpell()
     {
-        GameRun run = GameRun.Run(Start + Wish("blessed red") + Use("R") + "wait 60\n");
+        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n");
         Assert.Contains("You begin reading the red spellbook.", run.Output);
         Assert.Contains("Reading a red spellbook.", run.Output);
         dynamic spells = Player(run).spells;
@@ -124,10 +124,10 @@ public class ItemTests
     [Fact]
     public void J51_ReadingIsCancelledAndResumedACursedBookConfusesAndConfusedReadingMispronounces()
     {
-        // Escape stops the study; R again resumes it; the cursed book fails (its message after the spell schools'
-        // tutorial, each closed with Escape) and confuses; a scroll read confused.
-        GameRun run = GameRun.Run(Start + Wish("cursed red") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
-            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
+        // Escape stops the study; R again resumes it; the cursed book fails (its message after the tutorials on spell
+        // schools and past messages, each closed with Escape) and confuses; a scroll read confused.
+        GameRun run = GameRun.Run(Start + Wish("cursed force bolt") + Wish("ZELGO MER") + Keys("R") + "wait 10\n" + Keys("Alpha2", "Escape") + "wait 20\n" +
+            Use("R", 2) + "wait 40\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Use("R"));
         Assert.Contains("You stop reading.", run.Output);
         Assert.Contains("You resume your study of the red spellbook.", run.Output);
         Assert.Contains("Ouch, that book was too difficult to comprehend!", run.Output);
@@ -180,7 +180,7 @@ public class ItemTests
     {
         GameRun run = GameRun.Run(Start + Newt + Wish("+3 oak") + Aim("Z"));
         Assert.Contains("Choose a direction.", run.Output);
-        Assert.Contains("You zap the newt.", run.Output);
+        Assert.Contains("The newt wakes up!\nYou zap her.", run.Output);
         Assert.Equal(2f, (float)Find(run, "striking").enchantment);
     }
 
@@ -250,5 +250,47 @@ public class ItemTests
         Assert.True((bool)Find(run, "versus poison").equipped);
         Assert.True((bool)Player(run).poisonResistance.On());
         Assert.Contains("cursed!", run.Output);
+    }
+
+    [Fact]
+    public void J58_TheInventoryOffersAPotionsVerbsAndKnowledgeOpensItsNote()
+    {
+        // I, then I again on the bar's Inventory; the rows count the category headings: the potion is the sixth; its
+        // first verb, Knowledge, taken with Return
+        GameRun run = GameRun.Run(Start + Wish("murky") + Keys("I") + "wait 10\n" + Keys("I") + "wait 20\n" + Keys("Alpha6") + "wait 20\n" +
+            Keys("Return") + "wait 40\n" + Keys("Space") + "wait 10\n");
+        Assert.Contains(">[Knowledge]<\n[Drop]\n[Throw]\n[Quaff]\n[Pour]\n[Cancel]", run.Output);
+        Assert.Contains("A murky potion\nPotions can be quaffed, or thrown at a foe.\nKnowledge of murky potion:", run.Output);
+    }
+
+    [Fact]
+    public void J53_ADaggerThrownAtTheNewtFliesToItAndLiesWhereItLands()
+    {
+        // T, the dagger (the second row; throwing wields it, and its weapon skill tutorial is closed with Escape), then
+        // the direction: right and a little down, at the newt made with Create Monster, and Confirm
+        GameRun run = GameRun.Run(Start + Newt + Wish("dagger") + Use("T", 2) + "wait 20\n" + Keys("Escape") + "wait 20\n" +
+            "hold RightArrow 5\nhold DownArrow 1\nwait 5\n" + Confirm + "wait 80\n");
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("The newt wakes up!\nYou miss her.", run.Output); // the thrown dagger's attack
+        Assert.Null(Find(run, "dagger"));
+        dynamic dagger = null;
+        foreach (dynamic it in Near(run, 10f)) if ((string)it.type.identifiedName == "dagger") dagger = it;
+        Assert.NotNull(dagger);
+        Assert.InRange((float)dagger.transform.position.x, 5f, 8f);
+        Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
+    }
+
+    [Fact]
+    public void J55_AKnightWithoutTheSchoolsSkillCannotCastForceBolt()
+    {
+        // The book read (its tutorials and the spell learned closed with Escape), C (the casting chance tutorial closed
+        // with Escape), the spell of the list
+        string esc = Keys("Escape") + "wait 20\n";
+        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n" + esc + esc + esc + Keys("C") + "wait 20\n" + esc +
+            "wait 20\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("With surprising ease, you learn force bolt.", run.Output);
+        Assert.Contains("Cast a spell\n0% force bolt", run.Output);
+        Assert.Contains("You do not have sufficient skill with death spells to cast that.", run.Output);
+        Assert.Equal((float)Player(run).manaMax, (float)Player(run).mana);
     }
 }
