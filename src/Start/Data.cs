@@ -263,6 +263,11 @@ public static partial class Data {
 		door.door = Wall("Door", new Vector3(0, 1.5f, 0), new Vector3(0.2f, 3, 6));
 		door.door.tag = "Door";
 		door.door.transform.parent = parts.door.transform;
+		// The doorway: a creature within it has the door near (Creature.OnTriggerEnter)
+		BoxCollider doorway = parts.door.AddComponent<BoxCollider>();
+		doorway.isTrigger = true;
+		doorway.center = new Vector3(0, 1.5f, 0);
+		doorway.size = new Vector3(3, 3, 6);
 		GameObject doorLock = new GameObject("Lock");
 		doorLock.transform.parent = parts.door.transform;
 		door.lockRenderer = doorLock.AddComponent<MeshRenderer>();

@@ -507,8 +507,11 @@ public partial class Player : MonoBehaviour {
 					),
 					"?"
 				), actions);
-			if (UI.messageAnswer == 2)
-				c.locked = true;
+			if (UI.messageAnswer == 2) {
+				c.SetLocked (true);
+				didInteract = true;
+				yield break;
+			}
 			if (UI.messageAnswer > 2)
 				UI.messageAnswer--;
 		} else {

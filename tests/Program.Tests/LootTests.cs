@@ -1,0 +1,63 @@
+namespace Program.Tests;
+
+// Issue 11: looting and locking (J46) and interacting (J47), each from the start by keys, in wizard mode with a chest and
+// the skeleton key (Dungeon.keyItemType) wished for. Taps are "Mouse0 X Y" in screen pixels from the bottom left; the
+// GUI is 1386.67 x 1040 points on the 1024 x 768 screen.
+public class LootTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+
+    static string L => Keys("L") + "wait 20\n";
+
+    // A tap at a GUI point
+    static string Tap(float x, float y) => $"Mouse0 {x * 1024 / 1386.667f:0} {768 - y * 768 / 1040f:0}\n";
+
+    // The wizard knight with a chest and a key wished for, the chest dropped: X, its tutorial closed, the chest (the
+    // second of five rows) ticked, Drop (below the rows) tapped
+    static readonly string Chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest") + Wish("skeleton key") +
+        "wait 30\n" + Keys("X") + "wait 30\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\n" + Keys("Alpha2") + "wait 5\n" + Tap(136, 306) + "wait 30\n";
+
+    // The wizard knight kills the newt beside it, wishes for a key and walks right, down a hole, into the door of the
+    // room below; the door's tutorial closed, a step back out of the doorway
+    static readonly string Door = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
+        "wait 20\n" + Wish("skeleton key") + "wait 20\nhold RightArrow 250\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\nhold LeftArrow 8\nwait 10\n";
+
+    static dynamic Player(GameRun run) => run.Static("Player", "creature");
+
+    // The items lying within reach of the player
+    static IEnumerable<dynamic> Near(GameRun run)
+    {
+        object player = Player(run);
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        foreach (dynamic it in inv.items) yield return it;
+    }
+
+    static dynamic NearbyDoor(GameRun run) => Player(run).NearbyDoor();
+
+    [Fact]
+    public void J46_LUnlocksAChestPutsStuffInAndLocksItAndLocksUnlocksAndKicksADoor()
+    {
+        // L: the locked chest unlocked with the key; In: the food rations (the first row) moved in; L: Lock
+        GameRun run = GameRun.Run(Chest + L + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("Alpha1") + "wait 5\n" +
+            Tap(170, 144) + "wait 20\n" + L + Keys("type 3") + "wait 20\n");
+        Assert.Contains("Chest\nThe chest is locked, do you want to unlock it?\n>[Unlock]<  [No]", run.Output);
+        Assert.Contains("Empty chest\nDo you want to put stuff in?\n>[In]<  [Pick Up]  [No]", run.Output);
+        Assert.Contains("Chest\nDo you want to put stuff in, take stuff out, or lock the chest?\n>[Out]<  [In]  [Lock]  [Pick Up]  [No]", run.Output);
+        dynamic chest = Assert.Single(Near(run), it => (string)it.type.identifiedName == "chest");
+        Assert.True((bool)chest.locked);
+        Assert.Equal("food ration", (string)Assert.Single((IEnumerable<dynamic>)chest.inventory.items).type.identifiedName);
+        Assert.DoesNotContain("Move to chest", run.LastScreen);
+
+        // L at the open door closes it; L: Lock; L: Unlock (it opens); L closes it, L: Lock, L: Kick until it breaks
+        GameRun door = GameRun.Run(Door + L + L + Keys("type 1") + "wait 20\n" + L + Keys("type 1") + "wait 40\n");
+        Assert.Contains("Door\nDo you want to open or lock the door?\n>[Lock]<  [Open]  [No]", door.Output);
+        Assert.Contains("Door\nDo you want to kick or unlock the door?\n>[Unlock]<  [Kick]  [No]", door.Output);
+        Assert.True((bool)NearbyDoor(door).isOpen && !(bool)NearbyDoor(door).locked, "unlocked and opened");
+        GameRun kick = GameRun.Run(Door + L + L + Keys("type 1") + "wait 20\n" + L + string.Concat(Enumerable.Repeat(Keys("type 2") + "wait 40\n", 3)) + L);
+        Assert.Contains("Your kick breaks the locked door.", kick.Output);
+        Assert.Contains("The door is broken. You cannot close it.", kick.LastScreen);
+        Assert.True((bool)NearbyDoor(kick).broken);
+    }
+}
