@@ -60,4 +60,24 @@ public class LootTests
         Assert.Contains("The door is broken. You cannot close it.", kick.LastScreen);
         Assert.True((bool)NearbyDoor(kick).broken);
     }
+
+    static string F => Keys("F") + "wait 30\n";
+
+    [Fact]
+    public void J47_FLootsAChestBeforeItemsBeforeADoorBeforeACreature()
+    {
+        // The chest on the floor: its dialog, not a pick up
+        Assert.Contains("The chest is locked, do you want to unlock it?", GameRun.Run(Chest + F).LastScreen);
+        // The knight's food rations dropped (X, the second row, Drop): F picks them up before turning to the pet beside it
+        GameRun items = GameRun.Run(NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nMouse0 100 622\nwait 30\n" + Keys("Return") + "wait 10\n" + F);
+        Assert.Contains("You pick up 2 fresh food rations.", items.Output);
+        Assert.DoesNotContain("Your pet little dog is happy.", items.Output);
+        // The open door: F closes it; F again: the key's question
+        GameRun door = GameRun.Run(Door + F + F);
+        Assert.Contains("Door\nDo you want to open or lock the door?", door.LastScreen);
+        // Nothing else near the new knight: its pet's state
+        GameRun pet = GameRun.Run(NewGameTests.NewKnight + F);
+        Assert.Contains("Your pet little dog is happy.", pet.LastScreen);
+        Assert.Contains("Interact with your pet by tapping the Chat icon.", pet.LastScreen);
+    }
 }
