@@ -26,8 +26,8 @@ public class PanelTests
 			Repeat(24, "Keypad5\n") + "wait 10\n" + Repeat(3, Keys("Return") + "wait 10\n") +
 			Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return") + Repeat(8, Keys("DownArrow")) + Keys("Return") + "wait 5\n");
 		Assert.Contains("You gained a level!\n>[Level up...]<", run.Output);
-		Assert.Contains("[Mycology]  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  [Upgrade]", run.Output);
-		Assert.Contains("[Mycology]  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  Next talent available at level 3", run.Output);
+		Assert.Contains("[Mycology]  talentButtonSelected  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  [Upgrade]", run.Output);
+		Assert.Contains("[Mycology]  talentButtonSelected  TalentLevel1  Mycology  Level 1: Brew healing potions from mushrooms.  Level 2: Brew more potions from mushrooms.  Level 3: Brew the rarest potions from mushrooms.  Next talent available at level 3", run.Output);
 		Assert.Contains("[ ] Messages  [x] Identified  [ ] Map  [crossOutIcon]\npotion of healing  ruby potion\npotion of sleeping  pink potion\n", run.Output);
 		Assert.Contains("You can upgrade your swords.\n>[Skills...]<", run.Output);
 		Assert.Contains("[Cancel]  >[Confirm]<", run.Output);
