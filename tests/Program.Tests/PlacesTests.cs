@@ -34,9 +34,9 @@ public class PlacesTests
 
     // The special wall of the type nearest the start in the first depth that has one (of the free dungeon's): its middle
     // and depth
-    internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null)
+    internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null, bool paid = false)
     {
-        object dungeon = layout.Value.Static("Dungeon", "instance");
+        object dungeon = (paid ? layoutPaid : layout).Value.Static("Dungeon", "instance");
         (float x, int depth) found = (0, int.MaxValue);
         foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
             if (((object)sw).GetType().Name == type && (which == null || which(sw)) && (int)sw.room.depth <= 8 && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
@@ -132,28 +132,33 @@ public class PlacesTests
         return null;
     }
 
-    [Fact(Skip = "after the last merge of main the wizard's dungeon has no such wall in depths 0-8: to look into")]
+    // The fountains and graffiti of the free dungeon lie deeper in the wizard's dungeon than a free player may go: these
+    // are looked for in the dungeon of the start with the full dungeon bought
+    static readonly string PaidStart = PaidWizardKnight + Hints;
+
+    [Fact]
     public void J70_FountainDrinkAndDipACoinForAWish()
     {
         // With a coin wished for, at the fountain: Q, Drink; then F, Dip, the coin (the first of the list)
-        var (x, depth) = Find("FountainWall");
-        GameRun run = GameRun.Run(Start + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
-            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n");
+        var (x, depth) = Find("FountainWall", paid: true);
+        GameRun run = GameRun.Run(PaidStart + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
+            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n", paidFor: "fulldungeon");
         Assert.Contains("Fountain\nDrink from the fountain?\n>[Drink]<  [No]", run.Output);
         Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?\n>[Drink]<  [Dip]  [No]", run.Output);
         Assert.Contains("You dip the coin into the fountain.", run.Output);
-        Assert.Contains("Fountain\nMake a wish!", run.LastScreen);
+        // the dip's outcome, drawn at random: a wish, the fountain's nymph, or nothing
+        Assert.Matches("Fountain\nMake a wish!|You summon a water nymph.|Nothing happens.", run.Output[run.Output.LastIndexOf("You dip the coin")..]);
         dynamic fountain = SpecialWall(run, "FountainWall", depth);
         Assert.True((bool)fountain.ftypeKnown);
         Assert.Null(run.Static("Player", "creature").FirstInventoryItem("coin"));
     }
 
-    [Fact(Skip = "after the last merge of main the wizard's dungeon has no such wall in depths 0-8: to look into")]
+    [Fact]
     public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
-        var (x, depth) = Find("Graffiti");
-        GameRun run = GameRun.Run(Start + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n");
+        var (x, depth) = Find("Graffiti", paid: true);
+        GameRun run = GameRun.Run(PaidStart + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n", paidFor: "fulldungeon");
         Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.LastScreen);
     }
 }
