@@ -80,4 +80,32 @@ public class LootTests
         Assert.Contains("Your pet little dog is happy.", pet.LastScreen);
         Assert.Contains("Interact with your pet by tapping the Chat icon.", pet.LastScreen);
     }
+
+    // A locked chest with no key: L asks to force or kick. Force: the longsword (the only row); Kick: twice (the first
+    // fails). A locked door with no key, walked into: Force with the longsword.
+    [Fact]
+    public void WithoutAKeyALockIsForcedWithAWeaponOrKicked()
+    {
+        string chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest") + "wait 30\n" + Keys("X") + "wait 30\n" +
+            Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\n" + Keys("Alpha2") + "wait 5\n" + Tap(136, 252) + "wait 30\n" + L;
+        GameRun force = GameRun.Run(chest + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("Chest\nThe chest is locked, do you want to force the lock with a weapon, or try to kick it open?\n>[Kick]<  [Force]  [No]", force.Output);
+        Assert.Contains("Force with what?", force.Output);
+        Assert.Contains("You break the lock.", force.LastScreen);
+        Assert.Contains("Empty chest\nDo you want to put stuff in?", force.LastScreen);
+        dynamic forced = Assert.Single(Near(force), it => (string)it.type.identifiedName == "chest");
+        Assert.True(!(bool)forced.locked && (bool)forced.lockBroken && !(bool)forced.lockable);
+
+        GameRun kick = GameRun.Run(chest + Keys("type 1") + "wait 20\n" + Keys("type 1") + "wait 20\n");
+        Assert.Contains("Your kick fails to break the lock.", kick.Output);
+        Assert.Contains("Your kick breaks the lock.", kick.LastScreen);
+        Assert.False((bool)Assert.Single(Near(kick), it => (string)it.type.identifiedName == "chest").locked);
+
+        GameRun door = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
+            "wait 20\nhold RightArrow 250\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\nhold RightArrow 120\nwait 30\n" +
+            Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("Door\nThe door is locked, do you want to force the lock with a weapon, or kick it down?", door.Output);
+        Assert.Contains("You break the lock.", door.LastScreen);
+        Assert.True((bool)NearbyDoor(door).isOpen && (bool)NearbyDoor(door).lockBroken);
+    }
 }
