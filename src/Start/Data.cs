@@ -1,7 +1,8 @@
 // The data set: what the scene's Dungeon held (the monster and item type tables, the classes, the main branch's part set)
 // and the prefabs they name, in the plainest form that lets a new game run; the art is blank placeholders.
 // The order of the monster and item type tables is part of the save format: add at the end only. The parts that later
-// jobs need stand in files of their own (Data.Play.cs, Data.Items.cs, Data.Tools.cs, Data.People.cs, Data.Places.cs),
+// jobs need stand in files of their own (Data.Play.cs, Data.Items.cs, Data.Tools.cs, Data.People.cs, Data.Places.cs,
+// Data.Mines.cs),
 // each adding its types at the end of the tables in that order, and setting the Dungeon's other fields it needs.
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,6 +24,9 @@ public static partial class Data {
 	static partial void PlacesMonsters(List<MonsterType> monsters);
 	static partial void PlacesItems(List<ItemType> items);
 	static partial void PlacesSetUp(Dungeon d);
+	static partial void MinesMonsters(List<MonsterType> monsters);
+	static partial void MinesItems(List<ItemType> items);
+	static partial void MinesSetUp(Dungeon d);
 
 	// Sets the Dungeon's data fields, as the scene did.
 	public static void SetUp(Dungeon d) {
@@ -40,6 +44,7 @@ public static partial class Data {
 		ToolsSetUp(d);
 		PeopleSetUp(d);
 		PlacesSetUp(d);
+		MinesSetUp(d);
 	}
 
 	// Adds special walls to a branch's settings, made on first use.
@@ -60,6 +65,7 @@ public static partial class Data {
 		ToolsMonsters(list);
 		PeopleMonsters(list);
 		PlacesMonsters(list);
+		MinesMonsters(list);
 		return list.ToArray();
 	}
 
@@ -139,6 +145,7 @@ public static partial class Data {
 		ToolsItems(list);
 		PeopleItems(list);
 		PlacesItems(list);
+		MinesItems(list);
 		return list.ToArray();
 	}
 
