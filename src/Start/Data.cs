@@ -79,7 +79,7 @@ public static partial class Data {
 				hitPointsBase = 14, manaBase = 1,
 				alignments = new Alignment[] {Alignment.LawfulGood, Alignment.LawfulEvil},
 				alignmentNameSuffixes = new string[] {"gallant", "cruel"},
-				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
+				attacks = new Attack[] {WeaponAttack(), WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
 				initialInventory = Kit("longsword", "ring mail", "2 food rations"), meatSize = 1, ai = new AIHints()},
 			new MonsterType {
 				name = "valkyrie", description = "A valkyrie is a hardy warrior from the cold north, quick and tough.",
@@ -89,7 +89,7 @@ public static partial class Data {
 				hitPointsBase = 14, manaBase = 1,
 				alignments = new Alignment[] {Alignment.Neutral, Alignment.ChaoticGood},
 				alignmentNameSuffixes = new string[] {"stalwart", "wild"},
-				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
+				attacks = new Attack[] {WeaponAttack(), WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open,
 				initialInventory = Kit("shortsword", "ring mail", "food ration"), meatSize = 1, ai = new AIHints()},
 			new MonsterType {
 				name = "little dog", description = "A little dog, loyal and quick to bite.",
@@ -124,11 +124,14 @@ public static partial class Data {
 		return new Attack {animationName = "swing", type = AttackType.Weapon, damageDice = "1d2", range = 0.6f}; // bare hands; a weapon adds its own range
 	}
 
-	// The places where a human wears and holds things; each is shown on the prefab's child named as its body part.
+	// The places where a human wears and holds things; each is shown on the prefab's child named as its body part. The
+	// weapon slots come first, each with its attack of the same index (Creature.NextAttack); a launcher goes in the
+	// second, left, hand with the right one free (Creature.TryEquip), where a shield can't be held too.
 	static EquipmentSlot[] HumanSlots() {
 		return new EquipmentSlot[] {
 			new EquipmentSlot {category = ItemCategory.Weapon, bodyPart = "right hand", noneName = "bare hands", preposition = "in"},
-			new EquipmentSlot {category = ItemCategory.Shield, bodyPart = "left hand", preposition = "on"},
+			new EquipmentSlot {category = ItemCategory.Weapon, bodyPart = "left hand", preposition = "in", incompatibilities = new int[] {2}},
+			new EquipmentSlot {category = ItemCategory.Shield, bodyPart = "left hand", preposition = "on", incompatibilities = new int[] {1}},
 			new EquipmentSlot {category = ItemCategory.Suit, bodyPart = "body", preposition = "on"}};
 	}
 

@@ -228,8 +228,8 @@ public class ItemTests
     public void J57_ARingOfGainStrengthRaisesStrengthWhileWornAndAnotherWeaponIsWielded()
     {
         // The rows: the ring mail, the ring, the longsword, the dagger; the ring's tutorial, its identification and the
-        // weapon skill tutorial closed with Escape
-        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 4) + Keys("Escape") + "wait 20\n";
+        // weapon skill tutorial closed with Escape; the longsword unticked as the dagger is ticked (else it goes in the free hand)
+        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 3, 4) + Keys("Escape") + "wait 20\n";
         GameRun run = GameRun.Run(wear);
         Assert.Contains("You feel strong!", run.Output);
         dynamic knight = Player(run);

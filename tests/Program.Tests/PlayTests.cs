@@ -19,10 +19,10 @@ public class PlayTests
     }
 
     // The items lying within reach of the player
-    static IEnumerable<dynamic> Near(GameRun run)
+    static IEnumerable<dynamic> Near(GameRun run, float range = 3f)
     {
         object player = Player(run);
-        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, range, false, null });
         foreach (dynamic it in inv.items) yield return it;
     }
 
@@ -117,6 +117,29 @@ public class PlayTests
         Assert.DoesNotContain("You hit", GameRun.Run(NewGameTests.NewKnight + "wait 43\n").Output); // not without V
     }
 
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+
+    // U (Equip), the rows ticked or unticked by their number keys, and the list's OK tapped below its rows
+    static string Equip(int rows, params int[] toggle) =>
+        Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) + $"Mouse0 94 {768 - (36 + 54 * rows) * 768 / 1040}\nwait 60\n";
+
+    [Fact]
+    public void J43_WithABowWieldedAndArrowsVFiresAtTheMonster()
+    {
+        // The wizard knight walks right past the newt, wishes for a bow and arrows; U: the longsword off, the arrows on
+        // (their tutorial stops the change, closed with Escape), U again: the bow on (its tutorial closed); PageDown
+        // creates a valkyrie ahead; V fires (the direction, straight ahead, confirmed on the bar) three times
+        string fire = Keys("V") + "wait 20\nMouse0 868 11\nwait 40\n";
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n" +
+            Wish("bow") + Wish("20 arrows") + Equip(4, 2, 3) + Keys("Escape") + "wait 20\n" + Equip(4, 3) + Keys("Escape") + "wait 20\n" +
+            Keys("PageDown") + "wait 20\n" + Keys("Space", "type valkyrie", "Return", "Return") + "wait 20\n" + fire + fire + fire);
+        Assert.Contains("You can fire an uncursed arrow with the sword icon.", run.Output);
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You shot the valkyrie.", run.Output);
+        Assert.Equal(17, Count(run, "arrow"));
+        Assert.Equal(3, Near(run, 6f).Count(it => (string)it.type.identifiedName == "arrow")); // they lie where they fell
+    }
+
     [Fact]
     public void J49_XWithNothingLeftSaysSo()
     {
@@ -153,7 +176,7 @@ public class PlayTests
     {
         GameRun inventory = GameRun.Run(NewGameTests.NewKnight + "Mouse0 53 5\nwait 20\n");
         Assert.Contains("[Inventory]\n[Equip]\n[Spellbook]\n[Chat]\n[Music]\n[Fight]\n[Rest]\n[Menu]", inventory.Output);
-        Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded)\n[Cancel]", inventory.LastScreen);
+        Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded in right hand)\n[Cancel]", inventory.LastScreen);
         Assert.Contains(">[Resume Game]<", GameRun.Run(NewGameTests.NewKnight + "Mouse0 767 5\nwait 20\n").LastScreen);
     }
 
