@@ -40,6 +40,19 @@ public class PlayTests
     }
 
     [Fact]
+    public void J41_ATapOnAClosedDoorWalksToItAndOpensIt()
+    {
+        // The wizard knight walks right, down a hole, toward the closed door of the room below (LootTests' way), stops
+        // short of it, and taps on the door
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
+            "wait 20\nhold RightArrow 200\nwait 20\nMouse0 590 450\nwait 60\n");
+        Assert.Contains("closed door", run.Output); // what the tap found under it
+        dynamic door = Player(run).NearbyDoor();
+        Assert.True((bool)door.isOpen);
+        Assert.True((float)Player(run).transform.position.x < (float)door.transform.position.x, "stopped at the door");
+    }
+
+    [Fact]
     public void J42_SpaceJumps()
     {
         GameRun run = GameRun.Run(NewGameTests.NewKnight + "Space\nwait 5\n");
