@@ -75,6 +75,20 @@ public class PlayTests
         Assert.DoesNotContain("Resting still", GameRun.Run(NewGameTests.NewKnight + "Tab\nwait 40\n").Output);
     }
 
+    [Fact]
+    public void J44_CancelStopsARest()
+    {
+        // The wizard knight kills the newt beside it; the bar's Rest heals it (its tutorial closed); Rest again, now
+        // healed: "Rest for a while?" rests until stopped; the Resting dialog's Cancel (its focus) taken with Return
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 100\n" +
+            "Mouse0 665 5\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 60\nMouse0 665 5\nwait 20\n" + Keys("Return") + "wait 60\n" +
+            Keys("Return") + "wait 20\n");
+        Assert.Contains("Rest\nRest for a while?\n>[Rest]<  [No]", run.Output);
+        Assert.Contains("Rest\nResting...\n>[Cancel]<", run.Output);
+        Assert.DoesNotContain("Resting...", run.LastScreen);
+        Assert.False((bool)run.Call("Player", "IsResting"));
+    }
+
     // X, the drop tutorial closed, the food (the second row) ticked, the focus down to it and one less (Left), Drop tapped
     const string DropOneFood = "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nDownArrow\nwait 3\nDownArrow\nwait 3\nLeftArrow\nwait 5\nMouse0 100 622\nwait 30\n";
 
