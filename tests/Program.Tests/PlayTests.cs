@@ -199,6 +199,17 @@ public class PlayTests
     }
 
     [Fact]
+    public void J48_PWithTwoCreaturesCloseAsksWhichAndTurnsToTheOneChosen()
+    {
+        // The wizard knight creates a gnome king (who has his own interaction) beside it and its pet; P lists both; the
+        // first row, the dog: its tutorial closed (with Escape: Return, after the list, does not close it), the pet's dialog
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Keys("PageDown") + "wait 20\n" +
+            Keys("Space", "type gnome king", "Return", "Return") + "wait 40\nP\nwait 30\n" + Keys("Alpha1") + "wait 60\n" + Keys("Escape") + "wait 20\n");
+        Assert.Contains("Interact with what?\nyour pet little dog\n[beastAbilityIcon]\nthe gnome king\n[beastAbilityIcon]\n[Cancel]", run.Output);
+        Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?", run.LastScreen);
+    }
+
+    [Fact]
     public void TheButtonBarShowsItsButtonsByNameAndATapRunsTheirCommand()
     {
         GameRun inventory = GameRun.Run(NewGameTests.NewKnight + "Mouse0 53 5\nwait 20\n");
