@@ -105,11 +105,14 @@ public class PeopleTests
     // Wizard mode's wish (Insert): the wish typed in the field, then the focus to Wish!
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
 
-    // J69 shops. The generation puts a general store in the second room of the first depth, past a hole in its floor:
-    // the knight walks right (held; Return closes the tutorials the newts' fights bring), jumps the hole, walks on to the
-    // keeper, then F.
-    static readonly string ToTheShopkeeper = string.Concat(Enumerable.Repeat("hold RightArrow 60\nwait 5\nReturn\nwait 5\n", 4)) +
-        "hold RightArrow 63\nSpace\nhold RightArrow 40\nwait 10\nReturn\nwait 5\nhold RightArrow 70\nwait 20\n";
+    // J69 shops. The general store nearest the start (a Shop special wall the generation placed), reached by wizard
+    // teleports to a little right of its middle, by the keeper; then F.
+    static readonly string ToTheShopkeeper = ShopPlace();
+    static string ShopPlace()
+    {
+        var (x, depth) = PlacesTests.Find("Shop");
+        return PlacesTests.GoTo(x + 2, depth, 1.9f); // from where Start leaves the knight
+    }
     static readonly string Shop = Start + ToTheShopkeeper + Keys("F") + "wait 20\n";
 
     // With 1000 coins wished for by the keeper
