@@ -31,6 +31,21 @@ public static partial class Data {
 				hitPointsBase = 1,
 				attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d2", range = 0.4f}},
 				equipmentSlots = new EquipmentSlot[0], meatSize = 0.1f, ai = new AIHints {startSleepingRate = 0}},
+			// Come out of the capped cells of a bee hive
+			new MonsterType {
+				name = "killer bee", description = "A bee as big as a fist, with a sting to match.",
+				race = Race.Insect, xSize = 0.3f, ySize = 0.3f, zSize = 0.3f, difficulty = 1, frequency = 0, level = 1, statBasis = StatBasis.Animal,
+				stats = Stats("1d3", "1d6+10", "1d4", "1d2", "1d3", "1d3"),
+				hitPointsBase = 1,
+				attacks = new Attack[] {new Attack {name = "sting", animationName = "bite", type = AttackType.Bodily, damageDice = "1d3", range = 0.4f}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.1f, ai = new AIHints {startSleepingRate = 0}},
+			new MonsterType {
+				name = "queen bee", description = "The mother of the hive, bigger and angrier than her brood.",
+				race = Race.Insect, xSize = 0.4f, ySize = 0.4f, zSize = 0.4f, difficulty = 3, frequency = 0, level = 3, statBasis = StatBasis.Animal,
+				stats = Stats("1d4+2", "1d6+10", "1d6+2", "1d2", "1d3", "1d3"),
+				hitPointsBase = 3,
+				attacks = new Attack[] {new Attack {name = "sting", animationName = "bite", type = AttackType.Bodily, damageDice = "1d6", range = 0.4f}},
+				equipmentSlots = new EquipmentSlot[0], meatSize = 0.2f, ai = new AIHints {startSleepingRate = 0}},
 		});
 	}
 
@@ -38,6 +53,12 @@ public static partial class Data {
 		items.Add(new ItemType {identifiedName = "Amulet of Zaw", category = ItemCategory.Amulet, appearance = Look("Amulet of Zaw", ZawPrefab),
 			mainMaterial = ItemMaterialType.Gold, preIdentified = true, identified = true, unique = true, frequency = 0, cost = 30000, weight = 20,
 			description = "The Amulet of Zaw, the prize of the deep. Bring it back to the light."});
+		// What the minable walls are dug with (MinableDecorations asks for it by this name)
+		items.Add(new ItemType {identifiedName = "pickaxe", category = ItemCategory.Weapon, appearance = Look("pickaxe", SwordPrefab),
+			mainMaterial = ItemMaterialType.Iron, preIdentified = true, identified = true, frequency = 0, cost = 50, weight = 100,
+			enchantStyle = EnchantStyle.Bonus, skillRequired = Skill.Axes, skillLevelRequired = SkillLevel.Unskilled, aiUse = ItemUse.HarmOther,
+			weaponAttack = new Attack {name = "hit", animationName = "swing", type = AttackType.Weapon, damageDice = "1d6", damageDiceVsLarge = "1d3", range = 1},
+			description = "A miner's pick on a stout handle, for digging through rock."});
 	}
 
 	static partial void PlacesSetUp(Dungeon d) {
@@ -51,9 +72,13 @@ public static partial class Data {
 		d.rumours = new TextAsset("t They say that the deeper you go, the deadlier it gets.\nf They say that the fountains are safe to drink from.\n" +
 			"u They say that this dungeon was dug by a gnome with a teaspoon.\n");
 		// The special walls of the main branch
-		AddSpecialWalls(d, Branch.Main, FountainInfo, ThroneInfo, GraffitiInfo, PrisonCellInfo, SpawningWallInfo);
-		// The Amulet of Zaw lies in a room of its own at the bottom of the main branch
-		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ZawRoom, branch = Branch.Main, depth = d.mapHeight - 1});
+		AddSpecialWalls(d, Branch.Main, FountainInfo, ThroneInfo, GraffitiInfo, PrisonCellInfo, SpawningWallInfo, MinableWallInfo, TrapWallInfo);
+		// The Amulet of Zaw lies in a room of its own at the bottom of the main branch; near the top, a room with writing
+		// carved into its wall
+		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ZawRoom, branch = Branch.Main, depth = d.mapHeight - 1},
+			new Dungeon.SpecialRoomPlacement {room = WritingRoom, branch = Branch.Main, depth = 1});
+		// Now and then a bee hive grows on the back wall of a room
+		d.beeHives = new BeeHiveSettings {hex = Hive("HiveCell", ref hiveCell), cap = Hive("HiveCap", ref hiveCap), mess = Blank("HiveMess", ref hiveMess)};
 	}
 
 	static T[] Add<T>(T[] array, params T[] more) {
@@ -97,6 +122,26 @@ public static partial class Data {
 	// The amulet's room: 16 wide, entered only from its right (a passage), with its own floor, ceiling and walls
 	static Room ZawRoom { get { return zawRoom ? zawRoom : zawRoom = SpecialRoom("AmuletRoom", 16, RoomConnectionConstraint.RightOnly, r => r.AddItemsExtra(new string[] {"Amulet of Zaw"})); } }
 
+	// A room whose back wall bears a fixed message, read with F where it stands
+	static Room WritingRoom { get {
+		if (writingRoom) return writingRoom;
+		writingRoom = SpecialRoom("WritingRoom", 12, RoomConnectionConstraint.LeftRightOnly, r => {});
+		GameObject writing = new GameObject("Writing");
+		writing.transform.parent = writingRoom.transform;
+		writing.transform.localPosition = new Vector3(6, 0, 0);
+		BoxCollider near = writing.AddComponent<BoxCollider>();
+		near.isTrigger = true;
+		near.center = new Vector3(0, 1.5f, 1);
+		near.size = new Vector3(3, 3, 2);
+		GraffitiFixed g = writing.AddComponent<GraffitiFixed>();
+		g.message = "the deeper you go, the less the way back up is worth";
+		g.subText = "- carved into the stone";
+		Scenes.Fill(writingRoom.gameObject);
+		return writingRoom;
+	} }
+
+	static Room writingRoom;
+
 	// A hand-built special room on its floor at y = 0, from x = 0 to its width: walls where it has no path, the wall above
 	// the opening onto a passage where it has
 	static Room SpecialRoom(string name, float width, RoomConnectionConstraint connectivity, System.Action<Room> extras) {
@@ -118,7 +163,7 @@ public static partial class Data {
 
 	// Special walls (made once)
 
-	static SpecialWallsInfo fountain, throne, graffiti, prisonCell, spawningWall;
+	static SpecialWallsInfo fountain, throne, graffiti, prisonCell, spawningWall, minableWall, trapWall;
 
 	// A special wall: its component on a prefab with a blank wall, its icons and its settings
 	static SpecialWallsInfo SpecialWall<T>(string name, int widthInWalls, int frequency, System.Action<T, GameObject> build) where T : SpecialWalls {
@@ -214,4 +259,75 @@ public static partial class Data {
 			w.interactMessage = "There is nothing in the cracks.";
 		}));
 	} }
+
+	// Rocks in the wall, knocked loose with a pickaxe
+	static SpecialWallsInfo MinableWallInfo { get {
+		return minableWall ?? (minableWall = SpecialWall<MinableDecorations>("MinableWall", 1, 2, (m, go) => {
+			m.minables = new Decoration[3];
+			for (int i = 0; i < 3; i++) {
+				GameObject rock = new GameObject("rock");
+				rock.transform.parent = go.transform;
+				rock.transform.localPosition = new Vector3(1 + i, 1, 2);
+				rock.layer = Layers.PhysicalDecoration;
+				rock.AddComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.6f);
+				rock.AddComponent<MeshRenderer>().sharedMaterial = Blank();
+				m.minables[i] = rock.AddComponent<Decoration>();
+			}
+		}));
+	} }
+
+	// A floor trap hidden under one of three covers: a dart flies up at whoever steps on it
+	static SpecialWallsInfo TrapWallInfo { get {
+		return trapWall ?? (trapWall = SpecialWall<TrapWall>("TrapWall", 1, 3, (t, go) => {
+			t.traps = new TrapSpec[] {new TrapSpec {trap = DartTrap}};
+		}));
+	} }
+
+	static Trap dartTrap;
+
+	// The trap: a trigger over the hole (moved with it to the cover it lies under), the revealed hole with its three
+	// covers, the hidden floor, and its effect
+	static Trap DartTrap { get {
+		if (dartTrap) return dartTrap;
+		GameObject go = Host.NewAsset("DartTrap");
+		BoxCollider trigger = go.AddComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		trigger.center = new Vector3(0.25f + 1.18f, 0.5f, 1);
+		trigger.size = new Vector3(0.5f, 1, 2);
+		GameObject revealed = new GameObject("Revealed");
+		revealed.transform.parent = go.transform;
+		GameObject hole = new GameObject("Hole");
+		hole.transform.parent = revealed.transform;
+		hole.transform.localPosition = new Vector3(0.25f, 0, 1);
+		for (int i = 1; i <= 3; i++) {
+			GameObject cover = new GameObject("Cover" + i);
+			cover.transform.parent = revealed.transform;
+			cover.transform.localPosition = new Vector3(0.25f + (i - 1) * Trap.holeSpacing, 0, 1);
+		}
+		new GameObject("Hidden").transform.parent = go.transform;
+		dartTrap = go.AddComponent<Trap>();
+		dartTrap.label = "dart trap";
+		GameObject dart = EffectObject<Damage>("TrapDart");
+		Damage damage = dart.GetComponent<Damage>();
+		damage.attack.name = "dart";
+		damage.attack.damageDice = "1d3";
+		dartTrap.effect = dart;
+		Scenes.Fill(go);
+		return dartTrap;
+	} }
+
+	static GameObject hiveMess;
+	static Decoration hiveCell, hiveCap;
+
+	// A cell of a bee hive, or the cap that seals it: a decoration that falls off when hit (made once)
+	static Decoration Hive(string name, ref Decoration made) {
+		if (made) return made;
+		GameObject go = Host.NewAsset(name);
+		go.layer = Layers.PhysicalDecoration;
+		go.AddComponent<BoxCollider>().size = new Vector3(0.7f, 0.6f, 0.3f);
+		go.AddComponent<MeshRenderer>().sharedMaterial = Blank();
+		made = go.AddComponent<Decoration>();
+		Scenes.Fill(go);
+		return made;
+	}
 }
