@@ -32,8 +32,8 @@ public class NewGameTests
         Assert.True((float)walked.x < (float)start.x - 0.5f, $"moved left from {start} to {walked}");
         Assert.Equal((float)start.y, (float)walked.y, 0.1f);
         // Further left the floor has the ladder hole down to the room below (its tutorial closed with Return),
-        // whose left wall stops the walk.
-        dynamic player = GameRun.Run(NewKnight + Left(20) + "wait 20\nReturn\nwait 5\n" + Left(40)).Static("Player", "creature");
+        // whose left wall stops the walk (a newt on the way is bumped into until it dies).
+        dynamic player = GameRun.Run(NewKnight + Left(20) + "wait 20\nReturn\nwait 5\n" + Left(80)).Static("Player", "creature");
         dynamic room = player.CurrentRoom();
         Assert.Equal(1, (int)room.depth);
         Assert.InRange((float)player.transform.position.x, (float)room.x, (float)room.x + 1);
