@@ -48,7 +48,7 @@ public static partial class Data {
 				Effect<EquipIncreaseStat>("GainStrength", e => { e.stat = StatType.STR; e.amountExtra = 1; })),
 			Magic("versus poison", ItemCategory.Amulet, "oval", AmuletPrefab, 150, 20,
 				Effect<AddIntrinsicCause>("VersusPoison", a => a.intrinsic = Intrinsic.PoisonResistance)),
-			Spell("force bolt", "red", Skill.DeathSpells, SkillLevel.Basic, "2d6",
+			Spell("force bolt", "red", Skill.LightSpells, SkillLevel.Basic, "2d6",
 				Effect<LightningAttack>("ForceBolt", l => l.visualEffectPrefab = Beam)),
 			Spell("healing", "white", Skill.LifeSpells, SkillLevel.Basic, "",
 				Effect<Healing>("HealingSpell", h => { h.amountDice = "4d4"; h.messageYou = "You feel better."; })),
@@ -63,6 +63,12 @@ public static partial class Data {
 				slots.Add(new EquipmentSlot {category = ItemCategory.Ring, bodyPart = "left hand", preposition = "on"});
 				slots.Add(new EquipmentSlot {category = ItemCategory.Amulet, bodyPart = "neck", preposition = "around"});
 				mt.equipmentSlots = slots.ToArray();
+			}
+			if (mt.name == "knight") { // a knight has a little of the magic of life and light, the schools of the data's spells
+				var skills = new List<SkillDefinition>(mt.skills);
+				skills.Add(new SkillDefinition {skill = Skill.LifeSpells, value = SkillLevel.Basic, max = SkillLevel.Expert});
+				skills.Add(new SkillDefinition {skill = Skill.LightSpells, value = SkillLevel.Basic, max = SkillLevel.Expert});
+				mt.skills = skills.ToArray();
 			}
 			if (mt.name == "newt") // a newt's meat gives a little mana
 				mt.eatEffects = new RatedEffect[] {new RatedEffect {rate = 1, effect = Effect<Mana>("NewtMana", m => { m.amountDice = "1d3"; m.messageYou = "You feel a mild buzz."; })}};

@@ -280,17 +280,44 @@ public class ItemTests
         Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
     }
 
+    // The newt eaten (a little more mana), the ring mail and the longsword taken off (metal hinders casting), the book
+    // read (its tutorials and the spell learned closed with Escape), then C (the tutorials on casting and on past
+    // messages closed with Escape) and the spell of the list
+    static string Cast(string book, string before = "") => Start + Use("E") + Equip(2, 1, 2) + Wish("blessed " + book) + Use("R") + "wait 60\n" +
+        Keys("Escape", "Escape", "Escape") + "wait 20\n" + before + Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" +
+        Keys("Alpha1") + "wait 30\n";
+
     [Fact]
-    public void J55_AKnightWithoutTheSchoolsSkillCannotCastForceBolt()
+    public void J55_ForceBoltCastToTheRightStrikesTheNewtSpendsManaAndExercisesLightSpells()
     {
-        // The book read (its tutorials and the spell learned closed with Escape), C (the casting chance tutorial closed
-        // with Escape), the spell of the list
-        string esc = Keys("Escape") + "wait 20\n";
-        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n" + esc + esc + esc + Keys("C") + "wait 20\n" + esc +
-            "wait 20\n" + Keys("Alpha1") + "wait 30\n");
-        Assert.Contains("With surprising ease, you learn force bolt.", run.Output);
-        Assert.Contains("Cast a spell\n0% force bolt", run.Output);
-        Assert.Contains("You do not have sufficient skill with death spells to cast that.", run.Output);
-        Assert.Equal((float)Player(run).manaMax, (float)Player(run).mana);
+        // A newt made before C; the direction (right) and Confirm; then 1 (the first spell) with too little mana left
+        GameRun run = GameRun.Run(Cast("red", Newt) + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("Cast a spell\n28% force bolt", run.Output);
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You bolt him.", run.Output);
+        Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 8f); // 17, less 10
+        Assert.Equal(75, (int)run.Static("Player", "skills")[3].exercise); // light spells: 3 a cast of a basic spell, 25 each
+    }
+
+    [Fact]
+    public void J55_AFailedCastOffersTryAgainAndCostsHalfTheManaThenHealingHealsTheHurtKnight()
+    {
+        // Failed, "Try Again" (type 1), failed again with too little mana left to try; 1 lacks mana; Tab held to rest
+        // until the mana is back (its tutorial closed); a rotten food ration eaten; 1, the target the knight (where the
+        // cursor begins), Confirm
+        string failed = Cast("white") + "type 1\nwait 30\n" + Keys("Alpha1") + "wait 30\n";
+        GameRun run = GameRun.Run(failed);
+        Assert.Contains("Healing\nYou fail to cast the spell correctly.\n>[Try Again]<  [Cancel]", run.Output);
+        Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 7.5f); // 17, less 5 a failure
+        Assert.Equal(0, (int)run.Static("Player", "skills")[1].exercise);
+        run = GameRun.Run(failed + "hold Tab 300\nwait 20\n" + Keys("Escape") + "wait 20\n" + Wish("-6200 food ration") + Use("E", 2) +
+            Keys("Alpha1") + "wait 30\n" + Confirm + "wait 40\n");
+        Assert.Contains("Yuck! Rotten food!", run.Output);
+        Assert.Contains("Choose a target.", run.Output);
+        Assert.Contains("You feel better.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 8f);
+        Assert.Equal(75, (int)run.Static("Player", "skills")[1].exercise); // life spells
     }
 }
