@@ -10,6 +10,17 @@ public static partial class Data {
 	static GameObject whistle, harp, toolPotion, blankScroll, lightScroll, marker, greaseCan, lamp, mushroom, attackStone, staff;
 	static GameObject[] portalStone = new GameObject[2];
 
+	// The djinni a magic lamp holds (Lamp.DoRub generates it by name)
+	static partial void ToolsMonsters(List<MonsterType> monsters) {
+		monsters.Add(new MonsterType {
+			name = "djinni", description = "A spirit of air and fire, bound to a lamp.",
+			race = Race.Elemental, ySize = 1.8f, difficulty = 8, frequency = 0, level = 7, statBasis = StatBasis.Human,
+			stats = Stats("2d4+12", "2d4+10", "2d4+10", "2d4+8", "2d4+8", "2d4+8"),
+			hitPointsBase = 16,
+			attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "2d8", range = 1f}},
+			equipmentSlots = new EquipmentSlot[0], ai = new AIHints()});
+	}
+
 	static partial void ToolsItems(List<ItemType> items) {
 		items.AddRange(new ItemType[] {
 			ToolType("tin whistle", "whistle", ItemCategory.Tool, Instrument(ref whistle, "Whistle"), 10, 3,
