@@ -160,6 +160,29 @@ public class ToolTests
     }
 
     [Fact]
+    public void J64_ALampWithoutOilNeitherLightsNorSpills()
+    {
+        // A lamp wished for with no oil (+0): Light, then Rub (the popup opens on the verb last taken)
+        GameRun run = GameRun.Run(Start("+0 lamp") + Use(6, 3) + Use(6, 1));
+        Assert.Contains("Your lamp has no oil.", run.Output);
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.False((bool)Item(run, "lamp").equipped);
+        Assert.False((bool)run.Static("Player", "creature").fumbling.On());
+    }
+
+    [Fact]
+    public void J64_ALitLampRunsOutOfOilAndGoesOut()
+    {
+        // A lamp with a little oil (+1) lit in the room darkened by a cursed scroll of light, then a walk
+        string walk = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("LeftArrow\n", 10)) + string.Concat(Enumerable.Repeat("RightArrow\n", 10)), 3));
+        GameRun run = GameRun.Run(Start("+1 lamp", "cursed light") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 10\n" + Use(6, 3) + walk);
+        Assert.Contains("Your lamp runs out of oil.", run.Output);
+        dynamic lamp = Item(run, "lamp");
+        Assert.False((bool)lamp.equipped);
+        Assert.Equal(0f, (float)lamp.enchantment);
+    }
+
+    [Fact]
     public void J66_EatingAToxicMushroomHurts()
     {
         // E lists the food: the food rations, then the mushroom
