@@ -54,7 +54,9 @@ public class ToolTests
     // longsword; its verbs: Knowledge, Drop, Throw, Quaff, Pour. Pour asks "Onto..." (type 1), then lists the other
     // items (ring mail, food rations, longsword: Alpha3), and asks again until Cancel (Escape, which opens the game's
     // menu too: Escape again resumes the game).
-    static string PourOnTheSword(string potion) => Start(potion) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha3") + "wait 10\n" +
+    static string PourOnTheSword(string potion) => Pour(3, potion);
+
+    static string Pour(int onto, params string[] items) => Start(items) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha" + onto) + "wait 10\n" +
         Keys("Escape") + "wait 10\n" + Keys("Escape") + "wait 10\n";
 
     static dynamic Item(GameRun run, string name)
@@ -92,6 +94,21 @@ public class ToolTests
         GameRun run = GameRun.Run(PourOnTheSword("uncursed water"));
         Assert.Contains("Nothing happens.", run.Output);
         Assert.Equal("Uncursed", Item(run, "longsword").buc.ToString());
+    }
+
+    [Theory]
+    [InlineData("uncursed healing", 0f, "The longsword looks as good as new!")]
+    [InlineData("cursed healing", 1f, "Nothing happens.")]
+    public void J61_PouringHealingMendsARustySwordUnlessCursed(string potion, float rust, string message)
+    {
+        // A rusty longsword wished for, then the potion poured on it (the fourth of the items listed)
+        GameRun run = GameRun.Run(Pour(4, "rusty longsword", potion));
+        Assert.Contains(message, run.Output);
+        dynamic sword = null;
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == "longsword" && !(bool)it.equipped) sword = it;
+        Assert.Equal(rust, (float)sword.decay);
+        Assert.Null(Item(run, "healing"));
     }
 
     static int Count(GameRun run, string name)
