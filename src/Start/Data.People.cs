@@ -57,7 +57,7 @@ public static partial class Data {
 				stats = Stats("2d4+2", "2d4+10", "2d4+8", "2d4+6", "2d4+6", "2d4+8"),
 				hitPointsBase = 10,
 				attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f,
-					effect = EffectObject<BegForLife>("BegForLife")}},
+					effect = HonestBeggar()}},
 				equipmentSlots = new EquipmentSlot[0], meatSize = 0.4f, ai = new AIHints {startSleepingRate = 0}},
 			// Keeps a shop (Shop.shopKeeperCreature), and defends it
 			new MonsterType {
@@ -129,6 +129,13 @@ public static partial class Data {
 	static partial void PeopleSetUp(Dungeon d) {
 		AddSpecialWalls(d, Branch.Main, new SpecialWallsInfo {prefab = ShopPrefab, widthInWalls = 3, frequency = 12, wantCreatures = false, wantItems = false,
 			mapLabel = "Shop", music = "shop"});
+	}
+
+	// The leprechaun's BegForLife: it keeps its word (honesty 1), so mercy brings its pot of gold
+	static GameObject HonestBeggar() {
+		GameObject go = EffectObject<BegForLife>("BegForLife");
+		go.GetComponent<BegForLife>().honesty = 1;
+		return go;
 	}
 
 	// An effect object: a GameObject holding the effect's component

@@ -218,4 +218,39 @@ public class PeopleTests
         Assert.Equal(peaceful, (bool)shop.shopKeeper.peace.On());
         Assert.Equal(peaceful ? 30 - 6 : 30, (int)run.Static("Player", "creature").inventory.TotalCoins()); // the 30 found on the way
     }
+
+    // J71: at the shop (a quiet place: no monsters are made in its walls), a leprechaun made to the left; the knight
+    // fights it (a step left, V), each round then taking the answer typed (counted from the last: 1 Have Mercy, 2 Kill!)
+    // to the dialog when it has come, and Return to a tutorial
+    static GameRun BeatTheLeprechaun(string answer) => GameRun.Run(Start + ToTheShopkeeper + Create("leprechaun") +
+        string.Concat(Enumerable.Repeat("LeftArrow\nV\nwait 8\ntype " + answer + "\nwait 2\nReturn\nwait 3\n", 16)) + "wait 20\n");
+
+    // Items lying near the creature (Inventory.AllInRange, outside any shop)
+    static List<string> ItemsNear(dynamic c, float range)
+    {
+        var asm = ((object)c).GetType().Assembly;
+        var inv = (dynamic)asm.GetType("Inventory").GetMethod("AllInRange", new[] { asm.GetType("Creature"), typeof(float), typeof(bool), asm.GetType("Shop") })
+            .Invoke(null, new object[] { c, range, false, null });
+        var names = new List<string>();
+        foreach (dynamic it in inv.items) names.Add((int)it.count + " " + (string)it.type.identifiedName);
+        return names;
+    }
+
+    [Theory]
+    [InlineData("1")]
+    [InlineData("2")]
+    public void J71_TheBeatenLeprechaunBegsForItsLife(string answer)
+    {
+        GameRun run = BeatTheLeprechaun(answer);
+        Assert.Contains("A leprechaun\n\"Please don't kill me! I'll give you my pot of gold!\"\n[Have Mercy]  >[Kill!]<", run.Output);
+        bool mercy = answer == "1";
+        Assert.Equal(mercy, run.Output.Contains("\"Thank you!\"\nThe leprechaun disappears."));
+        dynamic player = run.Static("Player", "creature");
+        dynamic leprechaun = Nearest(run, "leprechaun");
+        if (mercy) Assert.Null(leprechaun); // gone
+        else Assert.True((bool)leprechaun.IsDead());
+        Assert.Equal(mercy ? 1 : 0, (int)player.TagInt("mercy-Leprechaun", 0));
+        // the pot of gold (50 coins, and 5 more a depth) dropped by the knight on mercy, used up on a kill
+        Assert.Equal(mercy, ItemsNear(player, 3).Contains("50 coin"));
+    }
 }
