@@ -92,7 +92,7 @@ public partial class Dungeon {
 			if (mapLayers[d] == null) NewLayer(d, rnd);
 		mapHeight = layers;
 		foreach (Room r in rooms) {
-			if (r != startRoom && !r.isPassage && !r.IsBuilt()) AddSpecialWalls(r, rnd); // not in the hand-built special rooms
+			if (r != startRoom && !r.isPassage && !r.IsBuilt() && !AddTrain(r, rnd)) AddSpecialWalls(r, rnd); // not in the hand-built special rooms
 			r.CalculatePositionInfo();
 		}
 		foreach (MineShaft ms in GetComponentsInChildren<MineShaft>(true))
@@ -254,6 +254,48 @@ public partial class Dungeon {
 			info.lastDepth = room.depth;
 			return;
 		}
+	}
+
+	// The mines' trains: now and then (trainRate) one leaves from near the right end of a room for near the left end of the
+	// room past the passage on its right (nextTrainExit), clear of their holes; their special walls are the branch's
+	// TrainController and TrainExit
+	bool AddTrain(Room room, RandomStream rnd) {
+		if (room.branch != Branch.GnomishMines || gnomishMines == null || branchSpecialWalls == null) return false;
+		SpecialWallsInfo train = null, exit = null;
+		foreach (SpecialWallsInfo swi in branchSpecialWalls[(int)room.branch].specials) {
+			if (swi.prefab.GetComponent<TrainController>()) train = swi;
+			if (swi.prefab.GetComponent<TrainExit>()) exit = swi;
+		}
+		if (train == null || exit == null) return false;
+		if (room == gnomishMines.nextTrainExit) {
+			gnomishMines.nextTrainExit = null;
+			PlaceSpecialWalls(room, exit, ClearOfHoles(room, exit, room.x + spacing.x, spacing.x));
+			return true;
+		}
+		Room passage = room.PathRight(), next = passage ? passage.PathRight() : null;
+		if (!next || !passage.isPassage || next.IsBuilt() || rnd.NextDouble() >= gnomishMines.trainRate) return false;
+		float x = ClearOfHoles(room, train, room.x + room.width - spacing.x - train.widthInWalls * spacing.x * 2, -spacing.x);
+		float exitX = ClearOfHoles(next, exit, next.x + spacing.x, spacing.x);
+		if (float.IsNaN(x) || x < room.x + spacing.x || float.IsNaN(exitX) || exitX + exit.widthInWalls * spacing.x * 2 > next.x + next.width - spacing.x)
+			return false;
+		PlaceSpecialWalls(room, train, x);
+		gnomishMines.nextTrainExit = next;
+		return true;
+	}
+
+	// From x a wall at a time by step, the first place the special walls are clear of the room's holes
+	float ClearOfHoles(Room room, SpecialWallsInfo info, float x, float step) {
+		float w = info.widthInWalls * spacing.x * 2;
+		for (int tries = 0; tries < 4 && (Overlaps(room.up, x, w) || Overlaps(room.down, x, w)); tries++) x += step;
+		return Overlaps(room.up, x, w) || Overlaps(room.down, x, w) ? float.NaN : x;
+	}
+
+	void PlaceSpecialWalls(Room room, SpecialWallsInfo info, float x) {
+		room.parts.SetCurrentParent(room.gameObject);
+		GameObject go = room.parts.Make(info.prefab, x, room.depth);
+		room.parts.SetCurrentParent(gameObject);
+		room.AddSpecialWalls(info, x, go.GetComponent<SpecialWalls>());
+		info.lastDepth = room.depth;
 	}
 
 	static bool Overlaps(RoomVerticalConnection[] holes, float x, float w) {
