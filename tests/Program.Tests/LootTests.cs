@@ -19,10 +19,32 @@ public class LootTests
     static readonly string Chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest") + Wish("skeleton key") +
         "wait 30\n" + Keys("X") + "wait 30\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\n" + Keys("Alpha2") + "wait 5\n" + Tap(136, 306) + "wait 30\n";
 
-    // The wizard knight kills the newt beside it, wishes for a key and walks right, down a hole, into the door of the
-    // room below; the door's tutorial closed, a step back out of the doorway
-    static readonly string Door = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
-        "wait 20\n" + Wish("skeleton key") + "wait 20\nhold RightArrow 250\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\nhold LeftArrow 8\nwait 10\n";
+    // The wizard's dungeon (the same at each start), looked at in a first run: the closed door, locked or not, nearest
+    // the start on depth 1
+    static readonly Lazy<GameRun> layout = new(() => GameRun.Run(GameOverTests.WizardKnight));
+
+    internal static float DoorX(bool locked)
+    {
+        object player = Player(layout.Value);
+        float found = float.MaxValue;
+        foreach (dynamic d in Doors(player))
+            if (!(bool)d.isOpen && (bool)d.locked == locked && Math.Abs((float)d.transform.position.y + 10) < 1 && Math.Abs((float)d.transform.position.x - 2) < Math.Abs(found - 2))
+                found = (float)d.transform.position.x;
+        Assert.True(found < float.MaxValue, "a closed door on depth 1");
+        return found;
+    }
+
+    static Array Doors(object player) => (Array)player.GetType().GetProperty("transform").PropertyType.Assembly.GetType("UnityEngine.Object")
+        .GetMethod("FindObjectsOfType", new[] { typeof(Type) }).Invoke(null, new object[] { player.GetType().Assembly.GetType("Door") });
+
+
+    // The wizard knight teleports (J) onto depth 1, 7 feet left of the door, and walks right into it
+    internal static string ToDoor(bool locked) => PlacesTests.GoTo(DoorX(locked) - 7, 1) + "hold RightArrow 120\nwait 30\n";
+
+    // The wizard knight (its tutorials closed) wishes for a key and walks into the door, which opens; the door's tutorial
+    // closed, a step back out of the doorway
+    static readonly string Door = GameOverTests.WizardKnight + Keys("Return", "Return") + Wish("skeleton key") + ToDoor(false) +
+        Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\nhold LeftArrow 8\nwait 10\n";
 
     static dynamic Player(GameRun run) => run.Static("Player", "creature");
 
@@ -101,9 +123,7 @@ public class LootTests
         Assert.Contains("Your kick breaks the lock.", kick.LastScreen);
         Assert.False((bool)Assert.Single(Near(kick), it => (string)it.type.identifiedName == "chest").locked);
 
-        GameRun door = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
-            "wait 20\nhold RightArrow 250\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\nhold RightArrow 120\nwait 30\n" +
-            Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 30\n");
+        GameRun door = GameRun.Run(GameOverTests.WizardKnight + Keys("Return", "Return") + ToDoor(true) + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 30\n");
         Assert.Contains("Door\nThe door is locked, do you want to force the lock with a weapon, or kick it down?", door.Output);
         Assert.Contains("You break the lock.", door.LastScreen);
         Assert.True((bool)NearbyDoor(door).isOpen && (bool)NearbyDoor(door).lockBroken);

@@ -42,10 +42,10 @@ public class PlayTests
     [Fact]
     public void J41_ATapOnAClosedDoorWalksToItAndOpensIt()
     {
-        // The wizard knight walks right, down a hole, toward the closed door of the room below (LootTests' way), stops
-        // short of it, and taps on the door
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
-            "wait 20\nhold RightArrow 200\nwait 20\nMouse0 590 450\nwait 60\n");
+        // The wizard knight teleports onto depth 1 left of a closed door (LootTests.ToDoor), walks a little toward it, and
+        // taps on the door
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return", "Return") + PlacesTests.GoTo(LootTests.DoorX(false) - 7, 1) +
+            "hold RightArrow 30\nwait 40\nMouse0 634 450\nwait 80\n");
         Assert.Contains("closed door", run.Output); // what the tap found under it
         dynamic door = Player(run).NearbyDoor();
         Assert.True((bool)door.isOpen);
@@ -95,9 +95,9 @@ public class PlayTests
     [Fact]
     public void J44_HurtWithNothingNearTheBarsRestAsksToRestUntilHealedAndHitPointsComeBack()
     {
-        // The ring mail dropped, so the newt bites; V at it, the tutorials closed, a walk left away from it, the bar's Rest
+        // The ring mail dropped, so the newts bite; a walk right through them (the tutorials on the way closed), the bar's Rest
         string hurt = NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\nAlpha1\nwait 3\nMouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\n" +
-            string.Concat(Enumerable.Repeat("V\nwait 20\n", 4)) + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\nhold LeftArrow 20\nwait 10\nMouse0 665 5\nwait 20\n";
+            string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 4)) + Keys("Return") + "wait 10\n", 6)) + "wait 20\nMouse0 665 5\nwait 20\n";
         GameRun asked = GameRun.Run(hurt);
         Assert.Contains("Rest\nRest until healed?\n>[Rest]<  [No]", asked.LastScreen);
         GameRun rested = GameRun.Run(hurt + Keys("Return") + "wait 40\n");
