@@ -52,6 +52,10 @@ public static partial class Data {
 				Effect<LightningAttack>("ForceBolt", l => l.visualEffectPrefab = Beam)),
 			Spell("healing", "white", Skill.LifeSpells, SkillLevel.Basic, "",
 				Effect<Healing>("HealingSpell", h => { h.amountDice = "4d4"; h.messageYou = "You feel better."; })),
+			Rare(Spell("light", "yellow", Skill.LightSpells, SkillLevel.Basic, "", Effect<LightRoom>("LightSpell", null))),
+			Rare(Spell("clairvoyance", "grey", Skill.LightSpells, SkillLevel.Basic, "", PlayerFunction(SelectedPlayerFunctions.RevealMap))),
+			Rare(Spell("extra healing", "green", Skill.LifeSpells, SkillLevel.Skilled, "",
+				Effect<Healing>("ExtraHealingSpell", h => { h.amountDice = "6d4"; h.messageYou = "You feel much better."; }))),
 		});
 	}
 
@@ -80,6 +84,12 @@ public static partial class Data {
 		return new ItemType {identifiedName = name, category = category, appearance = Look(look, prefab), mainMaterial = ItemMaterialType.Paper,
 			frequency = 2, cost = cost, weight = weight, enchantStyle = category == ItemCategory.Ring ? EnchantStyle.Bonus : EnchantStyle.None,
 			effects = effects, confusedEffects = new GameObject[0]};
+	}
+
+	// Not placed by the generation (the tests wish for it)
+	static ItemType Rare(ItemType t) {
+		t.frequency = 0;
+		return t;
 	}
 
 	static ItemType Wand(string name, string look, int cost, string dice, GameObject effects) {

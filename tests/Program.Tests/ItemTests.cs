@@ -291,7 +291,7 @@ public class ItemTests
     public void J55_ForceBoltCastToTheRightStrikesTheNewtSpendsManaAndExercisesLightSpells()
     {
         // A newt made before C; the direction (right) and Confirm; then 1 (the first spell) with too little mana left
-        GameRun run = GameRun.Run(Cast("red", Newt) + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n" + Keys("Alpha1") + "wait 30\n");
+        GameRun run = GameRun.Run(Cast("force bolt", Newt) + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n" + Keys("Alpha1") + "wait 30\n");
         Assert.Contains("Cast a spell\n28% force bolt", run.Output);
         Assert.Contains("Choose a direction.", run.Output);
         Assert.Contains("You bolt him.", run.Output);
@@ -319,5 +319,25 @@ public class ItemTests
         Assert.Contains("You feel better.", run.Output);
         Assert.InRange((float)Player(run).mana, 7f, 8f);
         Assert.Equal(75, (int)run.Static("Player", "skills")[1].exercise); // life spells
+    }
+
+    [Fact]
+    public void J56_WithFiveSpellsArrangeMovesASpellUpAndAnotherDown()
+    {
+        // Five books wished for and read (the list sorts the known ones first; the tutorials and each "You learn" closed
+        // with Escape); C, its tutorial closed, Arrange... tapped; 2 and Move Up (the popup's focus moved down and back
+        // up, Space takes it); 3, Move Down; OK tapped
+        string books = string.Concat(new[] { "force bolt", "white", "yellow", "clairvoyance", "extra healing" }.Select(b => Wish("blessed " + b)));
+        string read = Use("R") + "wait 60\n" + Keys("Escape", "Escape", "Escape", "Escape") + "wait 20\n" +
+            string.Concat(new[] { 1, 3, 3, 3 }.Select(n => Use("R", n) + "wait 60\n" + Keys("Escape") + "wait 20\n"));
+        GameRun run = GameRun.Run(Start + books + read + Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Tap(136, 306) + "wait 20\n" +
+            Keys("Alpha2") + "wait 20\n" + Keys("DownArrow", "UpArrow", "Space") + "wait 20\n" + Keys("Alpha3") + "wait 20\n" + Keys("DownArrow", "Space") + "wait 20\n" +
+            Tap(8, 306) + "wait 20\n");
+        Assert.Contains("[Read...]  [Arrange...]  [Cancel]", run.Output);
+        Assert.Contains("Arrange Spells", run.Output);
+        Assert.Contains(">[Move Up]<\n[Move Down]\n[OK]", run.Output);
+        Assert.Equal(new[] { "healing", "extra healing", "force bolt", "clairvoyance", "light" },
+            ((IEnumerable<dynamic>)Player(run).spells).Select(s => (string)s.type.identifiedName).ToArray());
+        Assert.DoesNotContain("Arrange Spells", run.LastScreen);
     }
 }
