@@ -107,6 +107,11 @@ public class RangedAttack : DirectionalAttack
         item.DropInPosition(end - dir * 0.3f, Quaternion.identity, dir);
         activator.UseTime(input.itemType.weaponAttack.duration);
         yield return null;
+        if (item.type.category == ItemCategory.Potion) // a potion breaks where it falls, with its area effect (as EffectMoveAlongPath's)
+        {
+            item.blameOwner = activator;
+            yield return StartCoroutine(item.MonitorThrow(true));
+        }
     }
 
     public virtual float Range(Item item)

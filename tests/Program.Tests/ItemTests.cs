@@ -336,8 +336,46 @@ public class ItemTests
         Assert.Contains("[Read...]  [Arrange...]  [Cancel]", run.Output);
         Assert.Contains("Arrange Spells", run.Output);
         Assert.Contains(">[Move Up]<\n[Move Down]\n[OK]", run.Output);
-        Assert.Equal(new[] { "healing", "extra healing", "force bolt", "clairvoyance", "light" },
+        Assert.Equal(new[] { "healing", "extra healing", "force bolt", "clairvoyance", "magic missile" },
             ((IEnumerable<dynamic>)Player(run).spells).Select(s => (string)s.type.identifiedName).ToArray());
         Assert.DoesNotContain("Arrange Spells", run.LastScreen);
+    }
+
+    [Fact]
+    public void J59_ANoteTypedInKnowledgeIsKeptOnTheTypeAndShownNextTime()
+    {
+        // The potion's Knowledge (I, I, the sixth row, Return moves the popup's focus once, Space takes the verb); Space
+        // opens the touch keyboard on the note's field, the note, Return closes the keyboard, Return is OK; then
+        // Knowledge again
+        string knowledge = Keys("I") + "wait 10\n" + Keys("I") + "wait 20\n" + Keys("Alpha6") + "wait 20\n" + Keys("Return") + "wait 40\n" + Keys("Space") + "wait 10\n";
+        GameRun run = GameRun.Run(Start + Wish("murky") + knowledge + Keys("Space", "type bubbly and sour", "Return", "Return") + "wait 20\n" + knowledge);
+        Assert.Equal("bubbly and sour", (string)Type(run, "confusion", "Potion").knowledge);
+        Assert.Contains("a murky potion\n\n[Potion]\n(bubbly and sour)", run.Output); // the inventory shows it
+        Assert.Contains("Knowledge of murky potion:\n>[bubbly and sour]<\n[OK]  [Cancel]", run.LastScreen);
+    }
+
+    [Fact]
+    public void J53_APotionThrownAtTheNewtSplashesAndConfusesItThenShattersWhereItFalls()
+    {
+        // T, the potion (the first row), right and a little down at the newt made with Create Monster, Confirm
+        GameRun run = GameRun.Run(Start + Newt + Wish("murky") + Use("T") + "hold RightArrow 5\nhold DownArrow 1\nwait 5\n" + Confirm + "wait 80\n");
+        Assert.Contains("You splash her.\nThe newt looks worried!", run.Output); // its vapours where it hits
+        Assert.Contains("The potion of confusion shatters.\nYou splash the newt.", run.Output); // and around where it falls
+        Assert.True((bool)Type(run, "confusion", "Potion").identified);
+        Assert.Null(Find(run, "confusion"));
+        Assert.DoesNotContain(Near(run, 10f), it => (string)it.type.identifiedName == "confusion");
+    }
+
+    [Fact]
+    public void J51_BlindTheKnightCanReadNeitherAScrollNorASpellbook()
+    {
+        // A potion of blindness quaffed (its identification closed with Escape); R, the scroll; R, the book
+        GameRun run = GameRun.Run(Start + Wish("milky") + Wish("ZELGO MER") + Wish("blessed force bolt") + Use("Q") + Keys("Escape") + "wait 20\n" +
+            Use("R") + Use("R", 2));
+        Assert.Contains("You cannot see properly!", run.Output);
+        Assert.Contains("Your vision is too poor to read the scroll...", run.Output);
+        Assert.Contains("Your vision is too poor to read the book...", run.Output);
+        Assert.NotNull(Find(run, "enchant armour"));
+        Assert.Empty(Player(run).spells);
     }
 }
