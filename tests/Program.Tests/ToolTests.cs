@@ -282,6 +282,22 @@ public class ToolTests
         Assert.Null(Item(run, "attack stone"));
     }
 
+    // A gem may be bound while it is unknown, or, once identified, if it can be recharged (the attack stone)
+    [Theory]
+    [InlineData("blue portal stone", false, true)]
+    [InlineData("blue portal stone", true, false)]
+    [InlineData("attack stone", true, true)]
+    public void J65_AGemIsBoundWhileUnknownOrRechargeable(string gem, bool identify, bool bound)
+    {
+        // Home (the wizard's Identify) on the gem (the third item listed), its OK, the tutorial on blessed items that follows
+        // (it takes the second Return); then Bind Gem
+        string identified = identify ? Keys("Home") + "wait 20\n" + Keys("Alpha3") + "wait 20\n" + Keys("type 1") + "wait 60\n" +
+            Keys("Return") + "wait 30\n" + Keys("Return") + "wait 20\n" : "";
+        GameRun run = GameRun.Run(Start("quarterstaff", gem) + identified + BindGem);
+        Assert.Equal(bound, Item(run, "quarterstaff").compoundedItem != null);
+        Assert.Equal(!bound, run.Output.Contains("You have no gems that can be bound."));
+    }
+
     [Fact]
     public void J65_ChangingTheGemSmashesTheBoundOneAndBindsAnother()
     {
