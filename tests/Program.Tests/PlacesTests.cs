@@ -32,18 +32,36 @@ public class PlacesTests
         "UpArrow", "UpArrow", "UpArrow", "UpArrow", "Return") + GameOverTests.WizardKnight[("wait 5\n" +
         Keys("DownArrow", "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return")).Length..];
 
-    // The special wall of the type nearest the start in the first depth that has one (of the free dungeon's): its middle
-    // and depth
-    internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null, bool paid = false)
+    // The special wall of the type nearest the start in the first depth that has one (up to maxDepth: the free dungeon's
+    // last): its middle and depth, or depth int.MaxValue
+    static (float x, int depth) Search(string type, Func<dynamic, bool> which, bool paid, int maxDepth)
     {
         object dungeon = (paid ? layoutPaid : layout).Value.Static("Dungeon", "instance");
         (float x, int depth) found = (0, int.MaxValue);
         foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
-            if (((object)sw).GetType().Name == type && (which == null || which(sw)) && (int)sw.room.depth <= 8 && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
+            if (((object)sw).GetType().Name == type && (which == null || which(sw)) && (int)sw.room.depth <= maxDepth && ((int)sw.room.depth < found.depth || (int)sw.room.depth == found.depth &&
                 Math.Abs((float)sw.Center().x - 2) < Math.Abs(found.x - 2)))
                 found = ((float)sw.Center().x, (int)sw.room.depth);
+        return found;
+    }
+
+    internal static (float x, int depth) Find(string type, Func<dynamic, bool> which = null, bool paid = false)
+    {
+        var found = Search(type, which, paid, 8);
         Assert.True(found.depth <= 8, $"a {type} in the free dungeon (depths 0-8) of the wizard's dungeon");
         return found;
+    }
+
+    // The way to a special wall of the type: in the free dungeon of the wizard's dungeon if it has one, else in the
+    // whole dungeon of the wizard's start with the full dungeon bought. The keys from the start (with what is done
+    // before going), the product the run needs bought, and the place's depth
+    internal static (string keys, string paidFor, int depth) Place(string type, string before = "", Func<dynamic, bool> which = null)
+    {
+        bool paid = Search(type, which, false, 8).depth > 8;
+        var (x, depth) = Search(type, which, paid, paid ? int.MaxValue - 1 : 8);
+        Assert.True(depth < int.MaxValue, $"a {type} in the wizard's dungeon");
+        string start = (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + before;
+        return (start + GoToExactly(start, x, depth, paid), paid ? "fulldungeon" : null, depth);
     }
 
     // From the first room (at x 2, or from) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
@@ -59,14 +77,22 @@ public class PlacesTests
     }
 
     // To the top of the ladder down nearest the start on depth 8, the free dungeon's last, and down the ladder towards
-    // depth 9 (after a step to take hold of the ladder)
+    // depth 9 (after picking up what lies there, the pick-up tutorial closed, and a step to take hold of the ladder)
     internal static string DownToTheFourthTier(bool paid = false)
     {
         int hole = int.MaxValue;
         foreach (dynamic r in (paid ? layoutPaid : layout).Value.Call("Dungeon", "GetMapLayer", 8).rooms)
             foreach (dynamic h in r.down)
                 if (h != null && Math.Abs((int)h.holePos - 2) < Math.Abs(hole - 2)) hole = (int)h.holePos;
-        return (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + GoTo(hole + 2, 8) + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
+        string start = (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints;
+        return start + GoToExactly(start, hole + 2, 8, paid) + "G\nwait 40\n" + Hints + "LeftArrow\nhold DownArrow 80\nwait 30\n"; // the hole's middle: Room.holePosOffset on
+    }
+
+    // GoTo, and where a first run of it lands away from x (the cursor stops at times), a teleport across from there
+    internal static string GoToExactly(string start, float x, int depth, bool paid = false)
+    {
+        float landed = (float)GameRun.Run(start + GoTo(x, depth), paidFor: paid ? "fulldungeon" : null).Static("Player", "creature").transform.position.x;
+        return GoTo(x, depth) + (Math.Abs(landed - x) > 0.5f ? GoTo(x, 0, landed) : "");
     }
 
     [Fact]
@@ -132,17 +158,13 @@ public class PlacesTests
         return null;
     }
 
-    // The fountains and graffiti of the free dungeon lie deeper in the wizard's dungeon than a free player may go: these
-    // are looked for in the dungeon of the start with the full dungeon bought
-    static readonly string PaidStart = PaidWizardKnight + Hints;
-
     [Fact]
     public void J70_FountainDrinkAndDipACoinForAWish()
     {
         // With a coin wished for, at the fountain: Q, Drink; then F, Dip, the coin (the first of the list)
-        var (x, depth) = Find("FountainWall", paid: true);
-        GameRun run = GameRun.Run(PaidStart + Wish("1 coin") + Hints + GoTo(x, depth) + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
-            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n", paidFor: "fulldungeon");
+        var (keys, paidFor, depth) = Place("FountainWall", Wish("1 coin") + Hints);
+        GameRun run = GameRun.Run(keys + Keys("Q") + "wait 10\n" + Keys("type 1") + "wait 20\n" + Hints +
+            Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n", paidFor: paidFor);
         Assert.Contains("Fountain\nDrink from the fountain?\n>[Drink]<  [No]", run.Output);
         Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?\n>[Drink]<  [Dip]  [No]", run.Output);
         Assert.Contains("You dip the coin into the fountain.", run.Output);
@@ -157,8 +179,8 @@ public class PlacesTests
     public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
-        var (x, depth) = Find("Graffiti", paid: true);
-        GameRun run = GameRun.Run(PaidStart + GoTo(x, depth) + "wait 30\n" + Keys("F") + "wait 20\n", paidFor: "fulldungeon");
+        var (keys, paidFor, _) = Place("Graffiti");
+        GameRun run = GameRun.Run(keys + "wait 30\n" + Keys("F") + "wait 20\n", paidFor: paidFor);
         Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.LastScreen);
     }
 }
