@@ -53,15 +53,15 @@ public class PlacesTests
     }
 
     // The way to a special wall of the type: in the free dungeon of the wizard's dungeon if it has one, else in the
-    // whole dungeon of the wizard's start with the full dungeon bought. The keys from the start (with what is done
-    // before going), the product the run needs bought, and the place's depth
-    internal static (string keys, string paidFor, int depth) Place(string type, string before = "", Func<dynamic, bool> which = null)
+    // whole dungeon of the wizard's start with the full dungeon bought; dx from its middle. The keys from the start (with
+    // what is done before going), the product the run needs bought, and the place's depth
+    internal static (string keys, string paidFor, int depth) Place(string type, string before = "", Func<dynamic, bool> which = null, float dx = 0)
     {
         bool paid = Search(type, which, false, 8).depth > 8;
         var (x, depth) = Search(type, which, paid, paid ? int.MaxValue - 1 : 8);
         Assert.True(depth < int.MaxValue, $"a {type} in the wizard's dungeon");
         string start = (paid ? PaidWizardKnight : GameOverTests.WizardKnight) + Hints + before;
-        return (start + GoToExactly(start, x, depth, paid), paid ? "fulldungeon" : null, depth);
+        return (start + GoToExactly(start, x + dx, depth, paid), paid ? "fulldungeon" : null, depth);
     }
 
     // From the first room (at x 2, or from) to the place by wizard teleports: 30 feet down each (the farthest a teleport goes),
@@ -182,5 +182,28 @@ public class PlacesTests
         var (keys, paidFor, _) = Place("Graffiti");
         GameRun run = GameRun.Run(keys + "wait 30\n" + Keys("F") + "wait 20\n", paidFor: paidFor);
         Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.LastScreen);
+    }
+
+    // The Esc menu (wizard mode's, the focus on Resume Game), down to Give Up, the eleventh; Quit, no identification
+    static readonly string GiveUp = "Escape\nwait 10\n" + string.Concat(Enumerable.Repeat("DownArrow\nwait 3\n", 10)) + "Return\nwait 10\n" + Keys("type 1") + "wait 20\n" +
+        Keys("Escape") + "wait 20\n";
+
+    [Fact]
+    public void J70_ThroneClaimedOnceItsKingIsGone()
+    {
+        // F at the throne (at its left, clear of what may hang on the wall above): its king sleeps on it; Wake, and V
+        // until he is dead; F again: Claim the Throne
+        var (keys, paidFor, depth) = Place("Throne", dx: -3.3f);
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 40\n" + Keys("type 1") + "wait 20\n" + string.Concat(Enumerable.Repeat(Keys("V") + "wait 20\n", 20)) +
+            Hints + Keys("F") + "wait 40\n" + Keys("type 1") + "wait 20\n" + Keys("Return") + GiveUp, paidFor: paidFor);
+        Assert.Contains("Throne\nGrok sleeps upon his throne.", run.Output);
+        Assert.Contains("Throne of Grok\nWhat do you want to do?", run.Output);
+        Assert.Contains("Throne Claimed\nThe upper dungeon is under your rule.", run.Output);
+        Assert.True((bool)run.Call("Dungeon", "BranchInfoFor", Enum.Parse(run.Static("Dungeon", "instance").GetType().Assembly.GetType("Branch"), "Main")).ruledByPlayer);
+        // The rule: the game given up, each branch ruled counts 3000 in the score, this one only
+        string score = run.Static("Player", "scoreText");
+        Assert.Single(score.Split('\n'), line => line.Contains(" for throne of "));
+        Assert.Contains("+ 3000 for throne of Main\n", score);
+        Assert.True((int)run.Static("Player", "score") >= 3000);
     }
 }
