@@ -206,4 +206,23 @@ public class PlacesTests
         Assert.Contains("+ 3000 for throne of Main\n", score);
         Assert.True((int)run.Static("Player", "score") >= 3000);
     }
+
+    [Fact]
+    public void J70_PrisonCellOpensWithItsKeyOnly()
+    {
+        // F at the cell, Unlock: without a key it stays locked; with a skeleton key wished for, the prisoner goes free
+        var (keys, paidFor, _) = Place("PrisonCell");
+        string unlock = Keys("F") + "wait 30\n" + Keys("type 1") + "wait 30\n";
+        GameRun run = GameRun.Run(keys + unlock, paidFor: paidFor);
+        Assert.Matches("the Prisoner\n\"Please, \\w+, release me!\"\n>\\[Unlock\\]<  \\[No\\]", run.Output);
+        Assert.Contains("Locked\nYou don't have the key.", run.LastScreen);
+        (keys, paidFor, _) = Place("PrisonCell", Wish("skeleton key") + Hints);
+        run = GameRun.Run(keys + unlock + "wait 40\n", paidFor: paidFor);
+        Assert.DoesNotContain("You don't have the key.", run.Output);
+        Assert.Contains(" is happy!", run.LastScreen);
+        dynamic player = run.Static("Player", "creature");
+        dynamic freed = ((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f)).Single(c => !(bool)c.IsPlayer());
+        Assert.Contains((string)freed.monsterType.name, new[] { "knight", "valkyrie" });
+        Assert.True((bool)freed.tame.On());
+    }
 }
