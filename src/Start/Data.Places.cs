@@ -255,7 +255,7 @@ public static partial class Data {
 			w.interactQuestion = "There are cracks all over this wall. Investigate?";
 			w.spawns = new CreatureSpawn[] {new CreatureSpawn {creature = "cave spider", depth = 0, count = 3, max = 6}};
 			w.spawnPoint = Point(go, "Cracks", 2);
-			w.firstSpawnMessage = "%c crawl[s] out of the cracks!";
+			w.firstSpawnMessage = "%c (crawls|crawl) out of the cracks!";
 			w.interactMessage = "There is nothing in the cracks.";
 		}));
 	} }

@@ -225,4 +225,16 @@ public class PlacesTests
         Assert.Contains((string)freed.monsterType.name, new[] { "knight", "valkyrie" });
         Assert.True((bool)freed.tame.On());
     }
+
+    [Fact]
+    public void J70_SpawningWallInvestigatedLetsOutItsCreatures()
+    {
+        // F at the cracked wall, Yes: cave spiders crawl out
+        var (keys, paidFor, _) = Place("SpawningWall");
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 30\n" + Keys("type 1") + "wait 80\n", paidFor: paidFor);
+        Assert.Contains("Cracked wall\nThere are cracks all over this wall. Investigate?\n>[Yes]<  [No]", run.Output);
+        Assert.Contains("Cave spiders crawl out of the cracks!", run.Output);
+        dynamic player = run.Static("Player", "creature");
+        Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f), c => (string)c.monsterType.name == "cave spider");
+    }
 }
