@@ -217,7 +217,7 @@ public partial class Dungeon {
 				}
 			}
 			if (pos.Count == 0) {
-				if (CountHoles(below[0].up) == 0) Debug.LogError("No way down to depth " + below[0].depth);
+				if (!below.Exists(b => CountHoles(b.up) > 0)) Debug.LogError("No way down to depth " + below[0].depth);
 				return;
 			}
 			int i = rnd.Next(pos.Count);
