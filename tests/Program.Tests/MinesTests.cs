@@ -1,0 +1,99 @@
+namespace Program.Tests;
+
+// Issue 15, the Gnomish Mines: the branch the generation lays to the right of the main branch (from depth 2), its machine
+// room with the valve that powers the mine shaft, the shaft's lift and levers, the trains, and the trigger volumes.
+public class MinesTests
+{
+    static string Keys(params string[] keys) => GameOverTests.Keys(keys);
+
+    // The tutorials' hints that come up on the way, closed with Return (which does nothing when there is none)
+    static readonly string Hints = Keys("Return", "Return");
+
+    static readonly string Start = GameOverTests.WizardKnight + Hints;
+
+    // Wizard mode's teleport (J), as PlacesTests has it: the cursor moved by the held arrows, the bar's Confirm tapped
+    static string Teleport(string moves) => "J\nwait 5\n" + moves + "wait 5\nMouse0 868 15\nwait 40\n" + Hints + Hints;
+
+    // The wizard's dungeon (the same at each start), looked at in a first run
+    static readonly Lazy<GameRun> layout = new(() => GameRun.Run(Start));
+
+    static object Dungeon(GameRun run) => run.Static("Dungeon", "instance");
+
+    // The special walls of a type in the mines, by depth and then from the left
+    static List<dynamic> InMines(GameRun run, string type)
+    {
+        object dungeon = Dungeon(run);
+        var found = new List<dynamic>();
+        foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))
+            if (((object)sw).GetType().Name == type && sw.room.branch.ToString() == "GnomishMines") found.Add(sw);
+        return found.OrderBy(sw => (int)sw.room.depth).ThenBy(sw => (float)sw.transform.position.x).ToList();
+    }
+
+    // Wizard mode's teleport to (x, depth) from (from, fromDepth), as PlacesTests.GoTo counts it: the cursor goes down
+    // first, then across, 1.25 a frame held (1.3 more on its first move across after going down, 0.65 without)
+    static string Teleport(float x, int depth, float from, int fromDepth)
+    {
+        int down = depth > fromDepth ? (int)Math.Round(((depth - fromDepth) * 10 - 0.6 - 0.65) / 1.25) : 0;
+        int across = (int)Math.Round((Math.Abs(x - from) - (down > 0 ? 1.3 : 0.65)) / 1.25);
+        return Teleport((down > 0 ? $"hold DownArrow {down}\n" : "") + (across > 0 ? $"hold {(x > from ? "RightArrow" : "LeftArrow")} {across}\n" : ""));
+    }
+
+    // Into the mines: the cursor stays in the branch it starts in, so the teleport goes to the end of the passage from the
+    // main branch, and the knight walks on into the mines' first room
+    static string IntoMines()
+    {
+        var (x, depth) = Room(layout.Value, "Room", "GnomishMines");
+        return Start + Teleport(x - 2, depth, 2, 0) + "wait 30\n" + Hints + "hold RightArrow 30\nwait 30\n" + Hints;
+    }
+
+    // Where that leaves the knight
+    static readonly Lazy<GameRun> entered = new(() => GameRun.Run(IntoMines()));
+
+    // From there to (x, depth) in the mines
+    static string GoTo(float x, int depth)
+    {
+        float from = (float)entered.Value.Static("Player", "creature").transform.position.x;
+        return IntoMines() + Teleport(x, depth, from, (int)entered.Value.Static("Dungeon", "instance").gnomishMines.top);
+    }
+
+    // The first room of the mines by the name of its prefab (the special rooms; "Room" the others), from the top and the
+    // left: its x and depth
+    static (float x, int depth) Room(GameRun run, string name, string branch = "GnomishMines")
+    {
+        for (int depth = 0; depth < 9; depth++)
+            foreach (dynamic r in run.Call("Dungeon", "GetMapLayer", depth).rooms)
+                if (((string)r.gameObject.name).StartsWith(name + "(") && r.branch.ToString() == branch) return ((float)r.x, depth);
+        Assert.Fail($"a {name} in the wizard's dungeon");
+        return default;
+    }
+
+    // The valve in the machine room at the mines' top, turned on (F, and OK to its message)
+    static string ValveOn()
+    {
+        var (x, depth) = Room(layout.Value, "MachineRoom");
+        return GoTo(x + 6, depth) + Keys("F") + "wait 10\n" + Keys("Return");
+    }
+
+    static dynamic Player(GameRun run) => run.Static("Player", "creature");
+
+    static int Depth(GameRun run) => (int)((dynamic)Dungeon(run)).RoomAt(Player(run).transform.position).depth;
+
+    [Fact]
+    public void J70_TheLiftGoesDownAndUpAndNotAboveTheTop()
+    {
+        // The valve on; into the lift in the top room of the shaft, against its left wall, by its Up control: F; a step
+        // right, by its Down control: F; back left, by Up again: F
+        var (machineX, top) = Room(layout.Value, "MachineRoom");
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        string intoTheLift = Teleport(x + 3, depth, machineX + 6, top) + "hold LeftArrow 20\nwait 5\n";
+        GameRun run = GameRun.Run(ValveOn() + intoTheLift + Keys("F") + "wait 10\n");
+        Assert.Contains("You are already at the top.", run.LastScreen);
+        Assert.Equal(depth, Depth(run));
+        GameRun down = GameRun.Run(ValveOn() + intoTheLift + "hold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\n");
+        Assert.Equal(depth + 1, Depth(down));
+        Assert.Equal((depth + 1) * -10f, (float)((dynamic)Dungeon(down)).gnomishMines.lift.position.y, 0.01f);
+        GameRun up = GameRun.Run(ValveOn() + intoTheLift + "hold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\nhold LeftArrow 20\nwait 5\n" + Keys("F") + "wait 60\n");
+        Assert.Equal(depth, Depth(up));
+        Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(up)).gnomishMines.lift.position.y, 0.01f);
+    }
+}
