@@ -69,14 +69,14 @@ public static partial class Data {
 	static Room MachineRoom { get {
 		return machineRoom ? machineRoom : machineRoom = SpecialRoom("MachineRoom", 16, RoomConnectionConstraint.LeftRightOnly, r => {
 			GameObject go = r.gameObject;
-			GameObject valveObject = Volume(go, "Valve", 6, 1.2f, new Vector3(1.5f, 1.5f, 1.5f));
+			GameObject valveObject = Volume(go, "Valve", 6, 1.2f, new Vector3(2.5f, 2.5f, 2));
 			valveObject.AddComponent<MeshRenderer>().sharedMaterial = Blank();
 			ValveTap valve = valveObject.AddComponent<ValveTap>();
 			valve.clickToToggle = Animated(valveObject, "ValveTurn", WrapMode.Loop);
 			valve.onAngle = new Vector3(0, 0, 180);
 			GameObject steam = Child(go, "Steam", new Vector3(9, 3, 1.5f), Layers.NoCollide);
 			valve.onParticles = new ParticleSystem[] {steam.AddComponent<ParticleSystem>()};
-			GameObject generatorObject = Child(go, "Generator", new Vector3(9, 0, 2), Layers.Walls);
+			GameObject generatorObject = Child(go, "Generator", new Vector3(9, 0, 2), Layers.NoCollide);
 			VoltageGeneratorAnimated generator = generatorObject.AddComponent<VoltageGeneratorAnimated>();
 			generator.driveFrom = valve.clickToToggle;
 			GameObject lampsObject = Child(go, "Lamps", Vector3.zero, Layers.NoCollide);
@@ -98,22 +98,22 @@ public static partial class Data {
 	} }
 
 	// A room of the mine shaft (0 the top, holding the lift; 1 between; 2 the bottom), 12 wide, entered from the right only:
-	// the shaft at its left (x 2 to 6, the lift's middle at 4), the lever that calls the lift beside it, and at the way in a
-	// word of what is here
+	// the shaft against its left wall (x 0 to 4), the lift's cage in it (its middle at 2, its controls up at 1 and down at
+	// 3), the lever that calls the lift at 7, and at the way in a word of what is here
 	static Room ShaftRoom(int kind) {
 		if (shaftRooms[kind]) return shaftRooms[kind];
 		return shaftRooms[kind] = SpecialRoom(kind == 0 ? "MineShaftTop" : kind == 1 ? "MineShaft" : "MineShaftBottom", 12, RoomConnectionConstraint.RightOnly, r => {
 			GameObject go = r.gameObject;
-			GameObject shaftObject = Child(go, "Shaft", new Vector3(2, 0, 0), Layers.Walls);
+			GameObject shaftObject = Child(go, "Shaft", Vector3.zero, Layers.NoCollide);
 			MineShaft shaft = shaftObject.AddComponent<MineShaft>();
 			shaft.bottom = kind == 2;
 			Child(shaftObject, "DriveBelt", new Vector3(2, 4, 2), Layers.NoCollide).AddComponent<MeshRenderer>().sharedMaterial = Blank();
 			if (kind == 0) {
-				shaft.lift = Child(shaftObject, "Lift", new Vector3(2, 0, 0), Layers.Walls);
+				shaft.lift = Child(shaftObject, "Lift", new Vector3(2, 0, 0), Layers.NoCollide);
 				shaft.lift.AddComponent<UnparentFromRoom>(); // not put away with the room it starts in
 				Child(shaft.lift, "Cage", Vector3.zero, Layers.NoCollide).AddComponent<MeshRenderer>().sharedMaterial = Blank();
 				foreach (bool up in new bool[] {true, false}) {
-					GameObject control = Volume(shaft.lift, up ? "Up" : "Down", up ? -1 : 1, 1, new Vector3(1, 2, 2));
+					GameObject control = Volume(shaft.lift, up ? "Up" : "Down", up ? -1 : 1, 1, new Vector3(2, 2, 2));
 					LiftControl lc = control.AddComponent<LiftControl>();
 					lc.lift = shaft.lift;
 					lc.up = up;
@@ -122,7 +122,7 @@ public static partial class Data {
 					lc.offMesh = new Mesh {name = "LiftControlOff"};
 				}
 			}
-			GameObject lever = Volume(go, "Lever", 8, 1, new Vector3(1, 2, 2));
+			GameObject lever = Volume(go, "Lever", 7, 1, new Vector3(3, 2, 2));
 			Animated(lever, "LeverPull", WrapMode.Once);
 			lever.AddComponent<Lever>();
 			TriggerPlayerCommand sign = Volume(go, "Sign", 11, 1.5f, new Vector3(1, 3, 2)).AddComponent<TriggerPlayerCommand>();
