@@ -96,4 +96,51 @@ public class MinesTests
         Assert.Equal(depth, Depth(up));
         Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(up)).gnomishMines.lift.position.y, 0.01f);
     }
+
+    // The live components of a game type (Object.FindObjectsOfType)
+    static object[] All(GameRun run, string type)
+    {
+        Type game = ((object)Dungeon(run)).GetType(), engine = game.BaseType.BaseType.BaseType.BaseType;
+        return (object[])engine.Assembly.GetType("UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) })
+            .Invoke(null, new object[] { game.Assembly.GetType(type) });
+    }
+
+    [Fact]
+    public void J70_TheValveTurnsOnAndOffAndRunsTheMachineRoomsLamps()
+    {
+        // F at the valve, OK, a while; F again, OK, a while
+        GameRun on = GameRun.Run(ValveOn() + "wait 60\n");
+        Assert.Contains("Valve\nYou turn the valve on.", on.Output);
+        Assert.True((bool)((dynamic)Dungeon(on)).gnomishMines.mineShaftOperational);
+        dynamic lamps = All(on, "LightController").Single();
+        Assert.True((float)lamps.lights[0].light.intensity > 0.9f, "the generator's cables light the lamps");
+        GameRun off = GameRun.Run(ValveOn() + "wait 60\n" + Keys("F") + "wait 10\n" + Keys("Return") + "wait 60\n");
+        Assert.Contains("Valve\nYou turn the valve off.", off.Output);
+        Assert.False((bool)((dynamic)Dungeon(off)).gnomishMines.mineShaftOperational);
+        Assert.True((float)All(off, "LightController").Cast<dynamic>().Single().lights[0].light.intensity < 0.1f, "the lamps go out");
+    }
+
+    [Fact]
+    public void J70_TheLeverCallsTheLiftToItsDepth()
+    {
+        // The valve on; F at the lever of the shaft's room two depths below the lift
+        var (machineX, top) = Room(layout.Value, "MachineRoom");
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        GameRun run = GameRun.Run(ValveOn() + Teleport(x + 7, depth + 2, machineX + 6, top) + Keys("F") + "wait 10\n");
+        Assert.Contains("Lever\nYou hear gears grinding in the distance.", run.LastScreen);
+        run = GameRun.Run(ValveOn() + Teleport(x + 7, depth + 2, machineX + 6, top) + Keys("F") + "wait 10\n" + Keys("Return") + "wait 90\n");
+        Assert.Equal((depth + 2) * -10f, (float)((dynamic)Dungeon(run)).gnomishMines.lift.position.y, 0.01f);
+    }
+
+    [Fact]
+    public void WithTheValveOffTheLiftAndTheLeverDoNothing()
+    {
+        // Straight to the shaft's top room: F in the lift by its Down control; F at the lever
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        GameRun run = GameRun.Run(GoTo(x + 3, depth) + "hold LeftArrow 20\nwait 5\nhold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\n");
+        Assert.Contains("The lift does not move.", run.LastScreen);
+        Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(run)).gnomishMines.lift.position.y, 0.01f);
+        run = GameRun.Run(GoTo(x + 7, depth + 1) + Keys("F") + "wait 10\n");
+        Assert.Contains("Oh dear\nNothing happens", run.LastScreen);
+    }
 }
