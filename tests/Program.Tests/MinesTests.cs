@@ -53,7 +53,10 @@ public class MinesTests
     static string GoTo(float x, int depth)
     {
         float from = (float)entered.Value.Static("Player", "creature").transform.position.x;
-        return IntoMines() + Teleport(x, depth, from, (int)entered.Value.Static("Dungeon", "instance").gnomishMines.top);
+        string keys = IntoMines();
+        int fromDepth = (int)entered.Value.Static("Dungeon", "instance").gnomishMines.top;
+        for (; depth - fromDepth > 3; fromDepth += 3) keys += Teleport(from, fromDepth + 3, from, fromDepth); // 30 feet down at most
+        return keys + Teleport(x, depth, from, fromDepth);
     }
 
     // The first room of the mines by the name of its prefab (the special rooms; "Room" the others), from the top and the
@@ -142,5 +145,29 @@ public class MinesTests
         Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(run)).gnomishMines.lift.position.y, 0.01f);
         run = GameRun.Run(GoTo(x + 7, depth + 1) + Keys("F") + "wait 10\n");
         Assert.Contains("Oh dear\nNothing happens", run.LastScreen);
+    }
+
+    // A private field of the game's object
+    static dynamic Field(object o, string name) =>
+        o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+    [Fact]
+    public void J70_TheTrainIsBuiltFromItsResourcesWithAGnomeDrivingItAndRunsOnThePlayersClock()
+    {
+        // Into the room the mines' first train leaves from; a rest (Tab held, until something comes); the map (M)
+        dynamic first = InMines(layout.Value, "TrainController").First();
+        GameRun run = GameRun.Run(GoTo((float)first.transform.position.x + 2, (int)first.room.depth) + "wait 20\nhold Tab 40\nwait 20\n" + Hints + Keys("M") + "wait 20\n");
+        Assert.Contains("Train", run.LastScreen);
+        object train = InMines(run, "TrainController").First();
+        dynamic tunnel = Field(train, "leftTunnel");
+        Assert.Equal("TunnelLeft(Clone)", (string)tunnel.name);
+        Assert.Equal("TunnelRight(Clone)", (string)Field(train, "rightTunnel").name);
+        Assert.NotEmpty(Field(train, "extraTracks")); // the track to the exit in the next room
+        dynamic driver = Field(train, "driver");
+        Assert.Equal("gnome", (string)driver.monsterType.name);
+        Assert.True((bool)driver.IsAlive());
+        Assert.Equal((float)tunnel.transform.Find("TrainController/Train/CabinBase/DriverPosition").position.x, (float)driver.transform.position.x, 0.01f);
+        Assert.Equal((float)(double)Player(run).time, (float)Field(train, "time"), 0.01f); // advanced with the player's time
+        Assert.NotEqual(0f, (float)Field(train, "trainPosition"));
     }
 }
