@@ -91,7 +91,7 @@ public static partial class Data {
 			PowerCables cables = Child(go, "Cables", new Vector3(11, 2, 2), Layers.NoCollide).AddComponent<PowerCables>();
 			cables.from = generator;
 			cables.to = lamps;
-			TriggerEffect vent = Volume(go, "SteamVent", 12, 1.5f, new Vector3(1, 3, 2)).AddComponent<TriggerEffect>();
+			TriggerEffect vent = Volume(go, "SteamVent", 12, 1.5f, new Vector3(2, 3, 2)).AddComponent<TriggerEffect>();
 			vent.onEnterEffect = EffectObject<Message>("SteamJet");
 			vent.onEnterEffect.GetComponent<Message>().messageYou = "A jet of steam hisses from a leaking pipe.";
 		});
@@ -125,7 +125,7 @@ public static partial class Data {
 			GameObject lever = Volume(go, "Lever", 7, 1, new Vector3(3, 2, 2));
 			Animated(lever, "LeverPull", WrapMode.Once);
 			lever.AddComponent<Lever>();
-			TriggerPlayerCommand sign = Volume(go, "Sign", 11, 1.5f, new Vector3(1, 3, 2)).AddComponent<TriggerPlayerCommand>();
+			TriggerPlayerCommand sign = Volume(go, "Sign", 11, 1.5f, new Vector3(2, 3, 2)).AddComponent<TriggerPlayerCommand>();
 			sign.command = "QuickMessage";
 			sign.arg = "A lift cage hangs in a mine shaft here. A lever beside it calls the lift.";
 		});

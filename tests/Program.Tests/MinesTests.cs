@@ -170,4 +170,16 @@ public class MinesTests
         Assert.Equal((float)(double)Player(run).time, (float)Field(train, "time"), 0.01f); // advanced with the player's time
         Assert.NotEqual(0f, (float)Field(train, "trainPosition"));
     }
+
+    [Fact]
+    public void J70_TriggerVolumesFireTheirEffectAndTheirCommand()
+    {
+        // Into the machine room's steam vent (a TriggerEffect with a message effect), then to the way into the shaft's top
+        // room (a TriggerPlayerCommand: QuickMessage)
+        var (machineX, top) = Room(layout.Value, "MachineRoom");
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        GameRun run = GameRun.Run(GoTo(machineX + 12, top) + "wait 10\n" + Teleport(x + 11, depth, machineX + 12, top) + "wait 10\n");
+        Assert.Contains("A jet of steam hisses from a leaking pipe.", run.Output);
+        Assert.Contains("A lift cage hangs in a mine shaft here. A lever beside it calls the lift.", run.Output);
+    }
 }
