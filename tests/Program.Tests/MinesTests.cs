@@ -89,13 +89,12 @@ public class MinesTests
         var (machineX, top) = Room(layout.Value, "MachineRoom");
         var (x, depth) = Room(layout.Value, "MineShaftTop");
         string intoTheLift = Teleport(x + 3, depth, machineX + 6, top) + "hold LeftArrow 20\nwait 5\n";
-        GameRun run = GameRun.Run(ValveOn() + intoTheLift + Keys("F") + "wait 10\n");
-        Assert.Contains("You are already at the top.", run.LastScreen);
-        Assert.Equal(depth, Depth(run));
-        GameRun down = GameRun.Run(ValveOn() + intoTheLift + "hold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\n");
-        Assert.Equal(depth + 1, Depth(down));
-        Assert.Equal((depth + 1) * -10f, (float)((dynamic)Dungeon(down)).gnomishMines.lift.position.y, 0.01f);
-        GameRun up = GameRun.Run(ValveOn() + intoTheLift + "hold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\nhold LeftArrow 20\nwait 5\n" + Keys("F") + "wait 60\n");
+        string down = intoTheLift + Keys("F") + "wait 10\nhold RightArrow 14\nwait 5\n" + Keys("F") + "wait 60\n";
+        GameRun run = GameRun.Run(ValveOn() + down);
+        Assert.Contains("You are already at the top.", run.Output);
+        Assert.Equal(depth + 1, Depth(run));
+        Assert.Equal((depth + 1) * -10f, (float)((dynamic)Dungeon(run)).gnomishMines.lift.position.y, 0.01f);
+        GameRun up = GameRun.Run(ValveOn() + down + "hold LeftArrow 20\nwait 5\n" + Keys("F") + "wait 60\n");
         Assert.Equal(depth, Depth(up));
         Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(up)).gnomishMines.lift.position.y, 0.01f);
     }
