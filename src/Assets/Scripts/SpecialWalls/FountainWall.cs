@@ -143,7 +143,7 @@ public class FountainWall : SpecialWalls
 					UI.DoQuickMessage(item.LabelThe() + " turns blank.");
 				BUC b = item.buc;
 				item.UseUp();
-				item = Dungeon.ItemTypeNamed("blank scroll", owner.rnd).GenerateInactive(this.room);
+				item = Dungeon.ItemTypeNamed("blank paper", owner.rnd).GenerateInactive(this.room);
 				item.buc = b;
 				owner.AddToInventory(item);
 			} 
