@@ -108,6 +108,7 @@ public class ItemTests
         GameRun run = GameRun.Run(Start + Wish("cursed dagger") + Wish("blessed ELBIB YLOH") + Use("R"));
         Assert.Contains("glows briefly.", run.Output);
         Assert.Equal("Uncursed", Find(run, "dagger").buc.ToString());
+        Assert.True((bool)Type(run, "remove curse", "Scroll").identified); // its effect seen
     }
 
     [Fact]
@@ -280,44 +281,53 @@ public class ItemTests
         Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
     }
 
-    // The newt eaten (a little more mana), the ring mail and the longsword taken off (metal hinders casting), the book
-    // read (its tutorials and the spell learned closed with Escape), then C (the tutorials on casting and on past
-    // messages closed with Escape) and the spell of the list
-    static string Cast(string book, string before = "") => Start + Use("E") + Equip(2, 1, 2) + Wish("blessed " + book) + Use("R") + "wait 60\n" +
-        Keys("Escape", "Escape", "Escape") + "wait 20\n" + before + Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" +
-        Keys("Alpha1") + "wait 30\n";
+    // The newt eaten (a little more mana), the ring mail and the longsword taken off unless kept (metal hinders casting),
+    // the book read (its tutorials and the spell learned closed with Escape), what comes before, then C (its tutorials
+    // closed with Escape) and the spell of the list
+    static string Cast(string book, string before, int tutorials, bool armour = false) =>
+        Start + Use("E") + (armour ? "" : Equip(2, 1, 2)) + Wish("blessed " + book) + Use("R") + "wait 60\n" + Keys("Escape", "Escape", "Escape") + "wait 20\n" +
+        before + Keys("C") + "wait 20\n" + string.Concat(Enumerable.Repeat(Keys("Escape") + "wait 20\n", tutorials)) + Keys("Alpha1") + "wait 30\n";
+
+    // 75 more mana (the wizard's wish), and "Try Again" (type 1) taken after each failure: one cast in sixteen tries
+    static readonly string Mana = string.Concat(Enumerable.Repeat(Wish("25 mana"), 3));
+    static readonly string TryAgain = string.Concat(Enumerable.Repeat("type 1\nwait 30\n", 16));
 
     [Fact]
     public void J55_ForceBoltCastToTheRightStrikesTheNewtSpendsManaAndExercisesLightSpells()
     {
-        // A newt made before C; the direction (right) and Confirm; then 1 (the first spell) with too little mana left
-        GameRun run = GameRun.Run(Cast("force bolt", Newt) + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n" + Keys("Alpha1") + "wait 30\n");
+        // A newt made before C; the direction (right) and Confirm
+        GameRun run = GameRun.Run(Cast("force bolt", Mana + Newt, 1) + TryAgain + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n");
         Assert.Contains("Cast a spell\n28% force bolt", run.Output);
         Assert.Contains("Choose a direction.", run.Output);
-        Assert.Contains("You bolt him.", run.Output);
-        Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
-        Assert.InRange((float)Player(run).mana, 7f, 8f); // 17, less 10
+        Assert.Contains("You bolt the newt.", run.Output);
+        dynamic knight = Player(run);
+        Assert.True((float)knight.mana <= (float)knight.manaMax - 10, "mana spent");
         Assert.Equal(75, (int)run.Static("Player", "skills")[3].exercise); // light spells: 3 a cast of a basic spell, 25 each
     }
 
     [Fact]
-    public void J55_AFailedCastOffersTryAgainAndCostsHalfTheManaThenHealingHealsTheHurtKnight()
+    public void J55_AFailedCastOffersTryAgainAndCostsHalfTheMana()
     {
-        // Failed, "Try Again" (type 1), failed again with too little mana left to try; 1 lacks mana; Tab held to rest
-        // until the mana is back (its tutorial closed); a rotten food ration eaten; 1, the target the knight (where the
-        // cursor begins), Confirm
-        string failed = Cast("white") + "type 1\nwait 30\n" + Keys("Alpha1") + "wait 30\n";
-        GameRun run = GameRun.Run(failed);
+        // In ring mail (7%): failed, "Try Again" (type 1), failed again with too little mana left to try; then 1 lacks mana
+        GameRun run = GameRun.Run(Cast("white", "", 2, armour: true) + "type 1\nwait 30\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("Cast a spell\n7% healing", run.Output);
         Assert.Contains("Healing\nYou fail to cast the spell correctly.\n>[Try Again]<  [Cancel]", run.Output);
         Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
         Assert.InRange((float)Player(run).mana, 7f, 7.5f); // 17, less 5 a failure
         Assert.Equal(0, (int)run.Static("Player", "skills")[1].exercise);
-        run = GameRun.Run(failed + "hold Tab 300\nwait 20\n" + Keys("Escape") + "wait 20\n" + Wish("-6200 food ration") + Use("E", 2) +
-            Keys("Alpha1") + "wait 30\n" + Confirm + "wait 40\n");
+    }
+
+    [Fact]
+    public void J55_TheHealingSpellHealsTheKnightHurtByRottenFood()
+    {
+        // A rotten food ration eaten ("You are full" closed); the target: the cursor moved up from the knight's feet to
+        // him (not to the dead newt beside him), Confirm
+        GameRun run = GameRun.Run(Cast("white", Mana + Wish("-6200 food ration") + Use("E", 2) + Keys("Escape") + "wait 20\n", 1) + TryAgain +
+            "hold UpArrow 5\nwait 5\n" + Confirm + "wait 40\n");
         Assert.Contains("Yuck! Rotten food!", run.Output);
         Assert.Contains("Choose a target.", run.Output);
         Assert.Contains("You feel better.", run.Output);
-        Assert.InRange((float)Player(run).mana, 7f, 8f);
+        Assert.DoesNotContain("The newt recovers!", run.Output);
         Assert.Equal(75, (int)run.Static("Player", "skills")[1].exercise); // life spells
     }
 
@@ -377,5 +387,30 @@ public class ItemTests
         Assert.Contains("Your vision is too poor to read the book...", run.Output);
         Assert.NotNull(Find(run, "enchant armour"));
         Assert.Empty(Player(run).spells);
+    }
+
+    // Rules
+
+    [Fact]
+    public void AScrollWhoseUseShowsNothingIsUsedUpButStaysUnknownWithANote()
+    {
+        // Remove curse read with nothing cursed
+        GameRun run = GameRun.Run(Start + Wish("ELBIB YLOH") + Use("R"));
+        Assert.Contains("ELBIB YLOH scroll\nNothing happens.", run.Output);
+        Assert.Null(Find(run, "remove curse"));
+        dynamic type = Type(run, "remove curse", "Scroll");
+        Assert.False((bool)type.identified);
+        Assert.Equal("nothing happened", (string)type.knowledge);
+    }
+
+    [Fact]
+    public void AWandChargedMoreTimesThanItTakesExplodes()
+    {
+        // Two scrolls of charging read on the wand of striking (it takes one recharge); BOOM! then the tutorial closed
+        GameRun run = GameRun.Run(Start + Wish("+1 oak") + Wish("2 HACKEM MUCHE") + Use("R") + Keys("Alpha1") + "wait 20\n" + Use("R") + Keys("Alpha1") + "wait 20\n" +
+            Keys("Escape") + "wait 20\n"); // the tutorial on past messages closed
+        Assert.Contains("The oak wand shudders with magical energy.", run.Output);
+        Assert.Contains("The oak wand shakes violently then explodes!", run.Output);
+        Assert.Null(Find(run, "striking"));
     }
 }
