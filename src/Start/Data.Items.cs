@@ -8,7 +8,7 @@ public static partial class Data {
 
 	static GameObject potion, scroll, spellbook, wand, dagger, ring, amulet, beam;
 
-	static GameObject PotionPrefab { get { return potion ? potion : potion = Contents(ItemPrefab<Potion>("Potion", new Vector3(0.15f, 0.3f, 0.15f))); } }
+	static GameObject PotionPrefab { get { return potion ? potion : potion = ItemPrefab<Potion>("Potion", new Vector3(0.15f, 0.3f, 0.15f)); } }
 	static GameObject ScrollPrefab { get { return scroll ? scroll : scroll = ItemPrefab<Scroll>("Scroll", new Vector3(0.3f, 0.05f, 0.2f)); } }
 	static GameObject SpellbookPrefab { get { return spellbook ? spellbook : spellbook = ItemPrefab<Spellbook>("Spellbook", new Vector3(0.3f, 0.1f, 0.25f)); } }
 	static GameObject WandPrefab { get { return wand ? wand : wand = ItemPrefab<Wand>("Wand", new Vector3(0.05f, 0.4f, 0.05f)); } }
@@ -24,10 +24,10 @@ public static partial class Data {
 
 	static partial void ItemsItems(List<ItemType> items) {
 		items.AddRange(new ItemType[] {
-			Potion(Magic("healing", ItemCategory.Potion, "ruby", PotionPrefab, 100, 20,
-				Effect<Healing>("Healing", h => { h.amountDice = "6d4"; h.overhealMaxHP = 1; h.messageYou = "You feel better."; }))),
-			Potion(Magic("confusion", ItemCategory.Potion, "murky", PotionPrefab, 100, 20,
-				Effect<AddIntrinsicTime>("Confusion", a => { a.sickness = ""; a.confusion = "4+1d2"; }))),
+			Magic("healing", ItemCategory.Potion, "ruby", PotionPrefab, 100, 20,
+				Effect<Healing>("Healing", h => { h.amountDice = "6d4"; h.overhealMaxHP = 1; h.messageYou = "You feel better."; })),
+			Magic("confusion", ItemCategory.Potion, "murky", PotionPrefab, 100, 20,
+				Effect<AddIntrinsicTime>("Confusion", a => { a.sickness = ""; a.confusion = "4+1d2"; })),
 			Magic("identify", ItemCategory.Scroll, "FOOBIE BLETCH", ScrollPrefab, 20, 5, PlayerFunction(SelectedPlayerFunctions.Identify)),
 			Magic("enchant armour", ItemCategory.Scroll, "ZELGO MER", ScrollPrefab, 80, 5,
 				Effect<Enchant>("EnchantArmour", e => { e.slots = new ItemCategory[] {ItemCategory.Suit, ItemCategory.Shield}; })),
@@ -56,8 +56,8 @@ public static partial class Data {
 			Rare(Spell("clairvoyance", "grey", Skill.LightSpells, SkillLevel.Basic, "", PlayerFunction(SelectedPlayerFunctions.RevealMap))),
 			Rare(Spell("extra healing", "green", Skill.LifeSpells, SkillLevel.Skilled, "",
 				Effect<Healing>("ExtraHealingSpell", h => { h.amountDice = "6d4"; h.messageYou = "You feel much better."; }))),
-			Rare(Potion(Magic("blindness", ItemCategory.Potion, "milky", PotionPrefab, 150, 20,
-				Effect<AddIntrinsicTime>("Blindness", a => { a.sickness = ""; a.blindness = "100+1d50"; })))),
+			Rare(Magic("blindness", ItemCategory.Potion, "milky", PotionPrefab, 150, 20,
+				Effect<AddIntrinsicTime>("Blindness", a => { a.sickness = ""; a.blindness = "100+1d50"; }))),
 		});
 	}
 
@@ -66,6 +66,8 @@ public static partial class Data {
 			d.shatteredPotionPrefab = Host.NewAsset("ShatteredPotion");
 			Child(d.shatteredPotionPrefab, "Splash", Vector3.zero, 0).AddComponent<ParticleSystem>();
 		}
+		foreach (ItemType t in d.itemTypes) // every potion of the data set can be thrown and break
+			if (t.category == ItemCategory.Potion) Potion(t);
 		foreach (MonsterType mt in d.monsterTypes) {
 			if (mt.name == "knight" || mt.name == "valkyrie") {
 				var slots = new List<EquipmentSlot>(mt.equipmentSlots);
@@ -98,16 +100,14 @@ public static partial class Data {
 		return t;
 	}
 
-	// A potion's liquid, whose colour a broken potion splashes
-	static GameObject Contents(GameObject go) {
-		Child(go, "Contents0", Vector3.zero, go.layer).AddComponent<MeshRenderer>().sharedMaterial = Blank();
-		return go;
-	}
-
-	// A potion: thrown, it splashes what it meets with its effect, and breaks where it falls over whoever is near (AreaOfEffect)
-	static ItemType Potion(ItemType t) {
-		t.weaponAttack = new Attack {name = "splash", animationName = "swing", type = AttackType.Magic, damageDice = "", range = 1, effect = t.effects};
-		return t;
+	// A potion thrown splashes what it meets with its effect, and breaks where it falls over whoever is near (AreaOfEffect);
+	// its liquid (Contents0) gives the splash its colour
+	static void Potion(ItemType t) {
+		if (t.weaponAttack == null)
+			t.weaponAttack = new Attack {name = "splash", animationName = "swing", type = AttackType.Magic, damageDice = "", range = 1, effect = t.effects};
+		GameObject go = t.appearance.prefab;
+		if (go && !go.transform.Find("Contents0"))
+			Child(go, "Contents0", Vector3.zero, go.layer).AddComponent<MeshRenderer>().sharedMaterial = Blank();
 	}
 
 	static ItemType Wand(string name, string look, int cost, string dice, GameObject effects) {
