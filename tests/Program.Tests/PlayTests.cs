@@ -42,10 +42,10 @@ public class PlayTests
     [Fact]
     public void J41_ATapOnAClosedDoorWalksToItAndOpensIt()
     {
-        // The wizard knight walks right, down a hole, toward the closed door of the room below (LootTests' way), stops
-        // short of it, and taps on the door
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) +
-            "wait 20\nhold RightArrow 200\nwait 20\nMouse0 590 450\nwait 60\n");
+        // The wizard knight teleports onto depth 1 left of a closed door (LootTests.ToDoor), walks a little toward it, and
+        // taps on the door
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return", "Return") + PlacesTests.GoTo(LootTests.DoorX(false) - 7, 1) +
+            "hold RightArrow 30\nwait 40\nMouse0 634 450\nwait 80\n");
         Assert.Contains("closed door", run.Output); // what the tap found under it
         dynamic door = Player(run).NearbyDoor();
         Assert.True((bool)door.isOpen);
@@ -75,15 +75,29 @@ public class PlayTests
         Assert.DoesNotContain("Resting still", GameRun.Run(NewGameTests.NewKnight + "Tab\nwait 40\n").Output);
     }
 
+    [Fact]
+    public void J44_CancelStopsARest()
+    {
+        // The wizard knight kills the newt beside it; the bar's Rest heals it (its tutorial closed); Rest again, now
+        // healed: "Rest for a while?" rests until stopped; the Resting dialog's Cancel (its focus) taken with Return
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 100\n" +
+            "Mouse0 665 5\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 60\nMouse0 665 5\nwait 20\n" + Keys("Return") + "wait 60\n" +
+            Keys("Return") + "wait 20\n");
+        Assert.Contains("Rest\nRest for a while?\n>[Rest]<  [No]", run.Output);
+        Assert.Contains("Rest\nResting...\n>[Cancel]<", run.Output);
+        Assert.DoesNotContain("Resting...", run.LastScreen);
+        Assert.False((bool)run.Call("Player", "IsResting"));
+    }
+
     // X, the drop tutorial closed, the food (the second row) ticked, the focus down to it and one less (Left), Drop tapped
     const string DropOneFood = "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nDownArrow\nwait 3\nDownArrow\nwait 3\nLeftArrow\nwait 5\nMouse0 100 622\nwait 30\n";
 
     [Fact]
     public void J44_HurtWithNothingNearTheBarsRestAsksToRestUntilHealedAndHitPointsComeBack()
     {
-        // The ring mail dropped, so the newt bites; V at it, the tutorials closed, a walk left away from it, the bar's Rest
+        // The ring mail dropped, so the newts bite; a walk right through them (the tutorials on the way closed), the bar's Rest
         string hurt = NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\nAlpha1\nwait 3\nMouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\n" +
-            string.Concat(Enumerable.Repeat("V\nwait 20\n", 4)) + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\nhold LeftArrow 20\nwait 10\nMouse0 665 5\nwait 20\n";
+            string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 4)) + Keys("Return") + "wait 10\n", 6)) + "wait 20\nMouse0 665 5\nwait 20\n";
         GameRun asked = GameRun.Run(hurt);
         Assert.Contains("Rest\nRest until healed?\n>[Rest]<  [No]", asked.LastScreen);
         GameRun rested = GameRun.Run(hurt + Keys("Return") + "wait 40\n");
@@ -182,6 +196,17 @@ public class PlayTests
             "wait 20\nP\nwait 40\n" + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\n" + Keys("type 4") + "wait 20\n" + Keys("Alpha1") + "wait 40\n");
         Assert.Contains("Your pet little dog eats a newt meat.", fed.Output);
         Assert.Equal(0, Count(fed, "meat"));
+    }
+
+    [Fact]
+    public void J48_PWithTwoCreaturesCloseAsksWhichAndTurnsToTheOneChosen()
+    {
+        // The wizard knight creates a gnome king (who has his own interaction) beside it and its pet; P lists both; the
+        // first row, the dog: its tutorial closed (with Escape: Return, after the list, does not close it), the pet's dialog
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Keys("PageDown") + "wait 20\n" +
+            Keys("Space", "type gnome king", "Return", "Return") + "wait 40\nP\nwait 30\n" + Keys("Alpha1") + "wait 60\n" + Keys("Escape") + "wait 20\n");
+        Assert.Contains("Interact with what?\nyour pet little dog\n[beastAbilityIcon]\nthe gnome king\n[beastAbilityIcon]\n[Cancel]", run.Output);
+        Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?", run.LastScreen);
     }
 
     [Fact]
