@@ -133,7 +133,7 @@ public static partial class Data {
 		if (staff) return staff;
 		staff = ItemPrefab<Staff>("Staff", new Vector3(0.08f, 1.6f, 0.08f));
 		Staff s = staff.GetComponent<Staff>();
-		s.magicSchool = Skill.DeathSpells;
+		s.magicSchool = Skill.LightSpells;
 		s.gemPosition = Child(staff, "Gem", new Vector3(0, 0.8f, 0), Layers.Item).transform;
 		s.chargeParticles = Child(staff, "Charge", new Vector3(0, 0.8f, 0), Layers.Item).AddComponent<ParticleSystem>();
 		return staff;

@@ -330,4 +330,30 @@ public class ToolTests
         Assert.Contains("Spells\nYou know no spells.", run.Output);
         Assert.Null(Item(run, "quarterstaff").imbuedSpell);
     }
+
+    // A tutorial's hint, closed by the second Return a while after it shows
+    const string Hint = "wait 60\nReturn\nwait 30\nReturn\nwait 20\n";
+
+    [Fact]
+    public void J65_AStaffStoresAKnownSpell()
+    {
+        // A wish for levels (its tutorials' OKs, then OK, not "Level up...": the mana to try the spell again); the knight
+        // walks right into the newt beside it until it is dead, reads force bolt (its messages closed with Escape), takes
+        // off the ring mail (its verbs: Knowledge, Drop, Throw, Take off) and wields the staff (the popup opens on the
+        // verb last taken: Wield). The staff, now the first weapon (8th row; verbs: Knowledge, Drop, Throw, Unwield,
+        // Store Spell, Bind Gem; its popup opens on Unwield): Store Spell, force bolt, and Try Again (the arrows, Return)
+        // while the spell fails; then the inventory.
+        string levels = Wish("level up") + string.Concat(Enumerable.Repeat("wait 20\n" + Keys("Return"), 3)) + "wait 20\n" + Keys("type 2") + "wait 20\n" + Hint;
+        string learn = GameOverTests.WizardKnight + levels + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n" +
+            Wish("quarterstaff") + Wish("blessed force bolt") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 80\n" +
+            string.Concat(Enumerable.Repeat(Keys("Escape") + "wait 20\n", 3));
+        string wield = Use(2, 3) + "wait 40\n" + Use(9, 0) + Hint;
+        string store = Use(8, 1) + "wait 10\n" + Keys("Alpha1") + "wait 30\n" +
+            string.Concat(Enumerable.Repeat(Keys("LeftArrow", "LeftArrow", "Return") + "wait 30\n", 4));
+        GameRun run = GameRun.Run(learn + wield + store + "wait 20\n" + Keys("I") + "wait 10\n");
+        Assert.Contains("Store spell in your", run.Output);
+        Assert.Contains("force bolt can now be cast from your", run.Output);
+        Assert.Contains("(charging force bolt, wielded in right hand)", run.LastScreen);
+        Assert.Equal("force bolt", (string)Item(run, "quarterstaff").imbuedSpell.identifiedName);
+    }
 }
