@@ -335,14 +335,16 @@ public class ToolTests
     const string Hint = "wait 60\nReturn\nwait 30\nReturn\nwait 20\n";
 
     [Fact]
-    public void J65_AStaffStoresAKnownSpell()
+    public void J65_AStaffStoresAKnownSpellChargesWhileWieldedAndCastsIt()
     {
         // A wish for levels (its tutorials' OKs, then OK, not "Level up...": the mana to try the spell again); the knight
         // walks right into the newt beside it until it is dead, reads force bolt (its messages closed with Escape), takes
         // off the ring mail (its verbs: Knowledge, Drop, Throw, Take off) and wields the staff (the popup opens on the
         // verb last taken: Wield). The staff, now the first weapon (8th row; verbs: Knowledge, Drop, Throw, Unwield,
         // Store Spell, Bind Gem; its popup opens on Unwield): Store Spell, force bolt, and Try Again (the arrows, Return)
-        // while the spell fails; then the inventory.
+        // while the spell fails. Tab held to rest while the staff charges (the tutorials on resting and hunger closed, and
+        // the rest taken up again after the hunger stops it); a newt made with Create Monster; the staff's Cast (its
+        // popup opens on Knowledge now), to the right, and Confirm.
         string levels = Wish("level up") + string.Concat(Enumerable.Repeat("wait 20\n" + Keys("Return"), 3)) + "wait 20\n" + Keys("type 2") + "wait 20\n" + Hint;
         string learn = GameOverTests.WizardKnight + levels + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n" +
             Wish("quarterstaff") + Wish("blessed force bolt") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 80\n" +
@@ -350,10 +352,19 @@ public class ToolTests
         string wield = Use(2, 3) + "wait 40\n" + Use(9, 0) + Hint;
         string store = Use(8, 1) + "wait 10\n" + Keys("Alpha1") + "wait 30\n" +
             string.Concat(Enumerable.Repeat(Keys("LeftArrow", "LeftArrow", "Return") + "wait 30\n", 4));
-        GameRun run = GameRun.Run(learn + wield + store + "wait 20\n" + Keys("I") + "wait 10\n");
+        string charge = "hold Tab 40\n" + Hint + "hold Tab 2400\n" + Hint + "hold Tab 1200\n" + Hint;
+        string cast = Keys("PageDown") + "wait 20\n" + Keys("Space", "type newt", "Return", "Return") + "wait 20\n" + Use(8, 4) + "wait 20\n" +
+            "hold RightArrow 5\nwait 5\nMouse0 868 11\nwait 60\n";
+        GameRun run = GameRun.Run(learn + wield + store + charge + cast);
         Assert.Contains("Store spell in your", run.Output);
         Assert.Contains("force bolt can now be cast from your", run.Output);
-        Assert.Contains("(charging force bolt, wielded in right hand)", run.LastScreen);
-        Assert.Equal("force bolt", (string)Item(run, "quarterstaff").imbuedSpell.identifiedName);
+        Assert.Contains("(charged with force bolt, wielded in right hand)", run.Output);
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You bolt the newt.", run.Output);
+        dynamic staff = Item(run, "quarterstaff");
+        Assert.Equal("force bolt", (string)staff.imbuedSpell.identifiedName);
+        Assert.True((float)staff.mana < 10, "the staff's charge is spent");
+        dynamic knight = run.Static("Player", "creature");
+        Assert.Equal((float)knight.manaMax, (float)knight.mana); // the knight's own mana is not
     }
 }
