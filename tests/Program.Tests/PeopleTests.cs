@@ -240,6 +240,22 @@ public class PeopleTests
         foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
     }
 
+    // Prices: the shop sells dearer than it buys back (its margin, from the customer's charisma, on the item's cost both
+    // ways): a dagger bought (Buy, the third row, after the ring mail and the food ration) and sold back (Sell, the second
+    // row, after the food rations)
+    [Fact]
+    public void J69_TheShopBuysBackForLessThanItSellsFor()
+    {
+        GameRun run = GameRun.Run(Shop + Keys("type 1") + "wait 20\n" + Keys("Alpha3") + "wait 10\nMouse0 97 567\nwait 20\n" +
+            Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha2") + "wait 10\nMouse0 100 647\nwait 20\n");
+        Assert.Contains("That cost you 6 coins.", run.Output);
+        Assert.Contains("\"Thank-you. Here are 3 coins.\"", run.LastScreen);
+        Assert.Equal(30 - 6 + 3, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(500 + 6 - 3, (int)Shopkeeper(run).inventory.TotalCoins());
+        Assert.Equal(0, (int)TheShop(run).storeCredit);
+        Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
+    }
+
     // What counts as theft: paying for what is taken is not, running off with it is
     [Theory(Skip = "The bees of the bee hive in the shop's room (since the layout of issue 15) fight the knight on his way out of the shop: to be re-aimed")]
     [InlineData("1", 0, true)]
