@@ -256,6 +256,23 @@ public class PeopleTests
         Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
     }
 
+    // The shop's fee elsewhere: an unpaid dagger (taken up as in Unpaid) thrown (T, the second row, after the longsword;
+    // its weapon skill tutorial closed with Escape) to the left, away from the keeper, and Confirm: its price is charged
+    [Fact]
+    public void J69_AThrownUnpaidItemIsChargedAsDamagedGoods()
+    {
+        GameRun run = GameRun.Run(Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
+            "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n" + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
+            Keys("Escape") + "wait 20\nhold LeftArrow 5\nwait 5\nMouse0 868 11\nwait 60\n");
+        Assert.Contains("Throw\nWeapons\na +0 longsword", run.Output);
+        Assert.Contains("Damaged goods! That will be 6 coins.", run.LastScreen);
+        dynamic shop = TheShop(run);
+        Assert.Equal(-6, (int)shop.storeCredit);
+        Assert.True((bool)shop.shopKeeper.peace.On());
+        Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
+        Assert.Equal(30, (int)run.Static("Player", "creature").inventory.TotalCoins());
+    }
+
     // What counts as theft: paying for what is taken is not, running off with it is
     [Theory(Skip = "The bees of the bee hive in the shop's room (since the layout of issue 15) fight the knight on his way out of the shop: to be re-aimed")]
     [InlineData("1", 0, true)]
