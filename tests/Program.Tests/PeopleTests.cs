@@ -258,12 +258,14 @@ public class PeopleTests
 
     // The shop's fee elsewhere: an unpaid dagger (taken up as in Unpaid) thrown (T, the second row, after the longsword;
     // its weapon skill tutorial closed with Escape) to the left, away from the keeper, and Confirm: its price is charged
+    static readonly string Thrown = Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
+        "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n" + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
+        Keys("Escape") + "wait 20\nhold LeftArrow 5\nwait 5\nMouse0 868 11\nwait 60\n";
+
     [Fact]
     public void J69_AThrownUnpaidItemIsChargedAsDamagedGoods()
     {
-        GameRun run = GameRun.Run(Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
-            "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n" + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
-            Keys("Escape") + "wait 20\nhold LeftArrow 5\nwait 5\nMouse0 868 11\nwait 60\n");
+        GameRun run = GameRun.Run(Thrown);
         Assert.Contains("Throw\nWeapons\na +0 longsword", run.Output);
         Assert.Contains("Damaged goods! That will be 6 coins.", run.LastScreen);
         dynamic shop = TheShop(run);
@@ -271,6 +273,19 @@ public class PeopleTests
         Assert.True((bool)shop.shopKeeper.peace.On());
         Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
         Assert.Equal(30, (int)run.Static("Player", "creature").inventory.TotalCoins());
+    }
+
+    // Credit: a debt to the shop (the thrown dagger's 6) is told at the counter and taken first from what the shop pays for
+    // goods sold to it: Sell, the food rations (the only row), a tap on Sell: 56, less the 6 owed
+    [Fact]
+    public void J69_ADebtToTheShopIsTakenFromWhatItPaysForGoods()
+    {
+        GameRun run = GameRun.Run(Thrown + Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\nMouse0 100 687\nwait 20\n");
+        Assert.Contains("\"Are you here for services, to sell, or to buy? You still owe me 6 coins.\"", run.Output);
+        Assert.Contains("\"You have cleared your debt.\"\n\"Thank-you. Here are 50 coins.\"", run.Output);
+        Assert.Equal(0, (int)TheShop(run).storeCredit);
+        Assert.Equal(30 + 50, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(500 - 50, (int)Shopkeeper(run).inventory.TotalCoins());
     }
 
     // What counts as theft: paying for what is taken is not, running off with it is
