@@ -228,8 +228,8 @@ public class ItemTests
     public void J57_ARingOfGainStrengthRaisesStrengthWhileWornAndAnotherWeaponIsWielded()
     {
         // The rows: the ring mail, the ring, the longsword, the dagger; the ring's tutorial, its identification and the
-        // weapon skill tutorial closed with Escape
-        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 4) + Keys("Escape") + "wait 20\n";
+        // weapon skill tutorial closed with Escape; the longsword unticked as the dagger is ticked (else it goes in the free hand)
+        string wear = Start + Wish("+2 granite") + Wish("dagger") + Equip(4, 2) + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Equip(4, 3, 4) + Keys("Escape") + "wait 20\n";
         GameRun run = GameRun.Run(wear);
         Assert.Contains("You feel strong!", run.Output);
         dynamic knight = Player(run);
@@ -280,17 +280,102 @@ public class ItemTests
         Assert.InRange((float)dagger.transform.position.y, 0f, 0.5f); // on the floor
     }
 
+    // The newt eaten (a little more mana), the ring mail and the longsword taken off (metal hinders casting), the book
+    // read (its tutorials and the spell learned closed with Escape), then C (the tutorials on casting and on past
+    // messages closed with Escape) and the spell of the list
+    static string Cast(string book, string before = "") => Start + Use("E") + Equip(2, 1, 2) + Wish("blessed " + book) + Use("R") + "wait 60\n" +
+        Keys("Escape", "Escape", "Escape") + "wait 20\n" + before + Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Keys("Escape") + "wait 20\n" +
+        Keys("Alpha1") + "wait 30\n";
+
     [Fact]
-    public void J55_AKnightWithoutTheSchoolsSkillCannotCastForceBolt()
+    public void J55_ForceBoltCastToTheRightStrikesTheNewtSpendsManaAndExercisesLightSpells()
     {
-        // The book read (its tutorials and the spell learned closed with Escape), C (the casting chance tutorial closed
-        // with Escape), the spell of the list
-        string esc = Keys("Escape") + "wait 20\n";
-        GameRun run = GameRun.Run(Start + Wish("blessed force bolt") + Use("R") + "wait 60\n" + esc + esc + esc + Keys("C") + "wait 20\n" + esc +
-            "wait 20\n" + Keys("Alpha1") + "wait 30\n");
-        Assert.Contains("With surprising ease, you learn force bolt.", run.Output);
-        Assert.Contains("Cast a spell\n0% force bolt", run.Output);
-        Assert.Contains("You do not have sufficient skill with death spells to cast that.", run.Output);
-        Assert.Equal((float)Player(run).manaMax, (float)Player(run).mana);
+        // A newt made before C; the direction (right) and Confirm; then 1 (the first spell) with too little mana left
+        GameRun run = GameRun.Run(Cast("force bolt", Newt) + "hold RightArrow 5\nwait 5\n" + Confirm + "wait 60\n" + Keys("Alpha1") + "wait 30\n");
+        Assert.Contains("Cast a spell\n28% force bolt", run.Output);
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You bolt him.", run.Output);
+        Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 8f); // 17, less 10
+        Assert.Equal(75, (int)run.Static("Player", "skills")[3].exercise); // light spells: 3 a cast of a basic spell, 25 each
+    }
+
+    [Fact]
+    public void J55_AFailedCastOffersTryAgainAndCostsHalfTheManaThenHealingHealsTheHurtKnight()
+    {
+        // Failed, "Try Again" (type 1), failed again with too little mana left to try; 1 lacks mana; Tab held to rest
+        // until the mana is back (its tutorial closed); a rotten food ration eaten; 1, the target the knight (where the
+        // cursor begins), Confirm
+        string failed = Cast("white") + "type 1\nwait 30\n" + Keys("Alpha1") + "wait 30\n";
+        GameRun run = GameRun.Run(failed);
+        Assert.Contains("Healing\nYou fail to cast the spell correctly.\n>[Try Again]<  [Cancel]", run.Output);
+        Assert.Contains("You do not have enough mana to cast that spell.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 7.5f); // 17, less 5 a failure
+        Assert.Equal(0, (int)run.Static("Player", "skills")[1].exercise);
+        run = GameRun.Run(failed + "hold Tab 300\nwait 20\n" + Keys("Escape") + "wait 20\n" + Wish("-6200 food ration") + Use("E", 2) +
+            Keys("Alpha1") + "wait 30\n" + Confirm + "wait 40\n");
+        Assert.Contains("Yuck! Rotten food!", run.Output);
+        Assert.Contains("Choose a target.", run.Output);
+        Assert.Contains("You feel better.", run.Output);
+        Assert.InRange((float)Player(run).mana, 7f, 8f);
+        Assert.Equal(75, (int)run.Static("Player", "skills")[1].exercise); // life spells
+    }
+
+    [Fact]
+    public void J56_WithFiveSpellsArrangeMovesASpellUpAndAnotherDown()
+    {
+        // Five books wished for and read (the list sorts the known ones first; the tutorials and each "You learn" closed
+        // with Escape); C, its tutorial closed, Arrange... tapped; 2 and Move Up (the popup's focus moved down and back
+        // up, Space takes it); 3, Move Down; OK tapped
+        string books = string.Concat(new[] { "force bolt", "white", "yellow", "clairvoyance", "extra healing" }.Select(b => Wish("blessed " + b)));
+        string read = Use("R") + "wait 60\n" + Keys("Escape", "Escape", "Escape", "Escape") + "wait 20\n" +
+            string.Concat(new[] { 1, 3, 3, 3 }.Select(n => Use("R", n) + "wait 60\n" + Keys("Escape") + "wait 20\n"));
+        GameRun run = GameRun.Run(Start + books + read + Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Tap(136, 306) + "wait 20\n" +
+            Keys("Alpha2") + "wait 20\n" + Keys("DownArrow", "UpArrow", "Space") + "wait 20\n" + Keys("Alpha3") + "wait 20\n" + Keys("DownArrow", "Space") + "wait 20\n" +
+            Tap(8, 306) + "wait 20\n");
+        Assert.Contains("[Read...]  [Arrange...]  [Cancel]", run.Output);
+        Assert.Contains("Arrange Spells", run.Output);
+        Assert.Contains(">[Move Up]<\n[Move Down]\n[OK]", run.Output);
+        Assert.Equal(new[] { "healing", "extra healing", "force bolt", "clairvoyance", "magic missile" },
+            ((IEnumerable<dynamic>)Player(run).spells).Select(s => (string)s.type.identifiedName).ToArray());
+        Assert.DoesNotContain("Arrange Spells", run.LastScreen);
+    }
+
+    [Fact]
+    public void J59_ANoteTypedInKnowledgeIsKeptOnTheTypeAndShownNextTime()
+    {
+        // The potion's Knowledge (I, I, the sixth row, Return moves the popup's focus once, Space takes the verb); Space
+        // opens the touch keyboard on the note's field, the note, Return closes the keyboard, Return is OK; then
+        // Knowledge again
+        string knowledge = Keys("I") + "wait 10\n" + Keys("I") + "wait 20\n" + Keys("Alpha6") + "wait 20\n" + Keys("Return") + "wait 40\n" + Keys("Space") + "wait 10\n";
+        GameRun run = GameRun.Run(Start + Wish("murky") + knowledge + Keys("Space", "type bubbly and sour", "Return", "Return") + "wait 20\n" + knowledge);
+        Assert.Equal("bubbly and sour", (string)Type(run, "confusion", "Potion").knowledge);
+        Assert.Contains("a murky potion\n\n[Potion]\n(bubbly and sour)", run.Output); // the inventory shows it
+        Assert.Contains("Knowledge of murky potion:\n>[bubbly and sour]<\n[OK]  [Cancel]", run.LastScreen);
+    }
+
+    [Fact]
+    public void J53_APotionThrownAtTheNewtSplashesAndConfusesItThenShattersWhereItFalls()
+    {
+        // T, the potion (the first row), right and a little down at the newt made with Create Monster, Confirm
+        GameRun run = GameRun.Run(Start + Newt + Wish("murky") + Use("T") + "hold RightArrow 5\nhold DownArrow 1\nwait 5\n" + Confirm + "wait 80\n");
+        Assert.Contains("You splash her.\nThe newt looks worried!", run.Output); // its vapours where it hits
+        Assert.Contains("The potion of confusion shatters.\nYou splash the newt.", run.Output); // and around where it falls
+        Assert.True((bool)Type(run, "confusion", "Potion").identified);
+        Assert.Null(Find(run, "confusion"));
+        Assert.DoesNotContain(Near(run, 10f), it => (string)it.type.identifiedName == "confusion");
+    }
+
+    [Fact]
+    public void J51_BlindTheKnightCanReadNeitherAScrollNorASpellbook()
+    {
+        // A potion of blindness quaffed (its identification closed with Escape); R, the scroll; R, the book
+        GameRun run = GameRun.Run(Start + Wish("milky") + Wish("ZELGO MER") + Wish("blessed force bolt") + Use("Q") + Keys("Escape") + "wait 20\n" +
+            Use("R") + Use("R", 2));
+        Assert.Contains("You cannot see properly!", run.Output);
+        Assert.Contains("Your vision is too poor to read the scroll...", run.Output);
+        Assert.Contains("Your vision is too poor to read the book...", run.Output);
+        Assert.NotNull(Find(run, "enchant armour"));
+        Assert.Empty(Player(run).spells);
     }
 }

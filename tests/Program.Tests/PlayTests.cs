@@ -19,10 +19,10 @@ public class PlayTests
     }
 
     // The items lying within reach of the player
-    static IEnumerable<dynamic> Near(GameRun run)
+    static IEnumerable<dynamic> Near(GameRun run, float range = 3f)
     {
         object player = Player(run);
-        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, 3f, false, null });
+        dynamic inv = player.GetType().Assembly.GetType("Inventory").GetMethod("AllInRange").Invoke(null, new object[] { player, range, false, null });
         foreach (dynamic it in inv.items) yield return it;
     }
 
@@ -37,6 +37,19 @@ public class PlayTests
         GameRun coins = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\nMouse0 50 285\nwait 80\n");
         Assert.Contains("You pick up 30 coins.", coins.Output);
         Assert.Equal(30, Count(coins, "coin"));
+    }
+
+    [Fact]
+    public void J41_ATapOnAClosedDoorWalksToItAndOpensIt()
+    {
+        // The wizard knight teleports onto depth 1 left of a closed door (LootTests.ToDoor), walks a little toward it, and
+        // taps on the door
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return", "Return") + PlacesTests.GoTo(LootTests.DoorX(false) - 7, 1) +
+            "hold RightArrow 30\nwait 40\nMouse0 634 450\nwait 80\n");
+        Assert.Contains("closed door", run.Output); // what the tap found under it
+        dynamic door = Player(run).NearbyDoor();
+        Assert.True((bool)door.isOpen);
+        Assert.True((float)Player(run).transform.position.x < (float)door.transform.position.x, "stopped at the door");
     }
 
     [Fact]
@@ -62,15 +75,29 @@ public class PlayTests
         Assert.DoesNotContain("Resting still", GameRun.Run(NewGameTests.NewKnight + "Tab\nwait 40\n").Output);
     }
 
+    [Fact]
+    public void J44_CancelStopsARest()
+    {
+        // The wizard knight kills the newt beside it; the bar's Rest heals it (its tutorial closed); Rest again, now
+        // healed: "Rest for a while?" rests until stopped; the Resting dialog's Cancel (its focus) taken with Return
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 100\n" +
+            "Mouse0 665 5\nwait 20\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 60\nMouse0 665 5\nwait 20\n" + Keys("Return") + "wait 60\n" +
+            Keys("Return") + "wait 20\n");
+        Assert.Contains("Rest\nRest for a while?\n>[Rest]<  [No]", run.Output);
+        Assert.Contains("Rest\nResting...\n>[Cancel]<", run.Output);
+        Assert.DoesNotContain("Resting...", run.LastScreen);
+        Assert.False((bool)run.Call("Player", "IsResting"));
+    }
+
     // X, the drop tutorial closed, the food (the second row) ticked, the focus down to it and one less (Left), Drop tapped
     const string DropOneFood = "X\nwait 10\nReturn\nwait 10\nAlpha2\nwait 3\nDownArrow\nwait 3\nDownArrow\nwait 3\nLeftArrow\nwait 5\nMouse0 100 622\nwait 30\n";
 
     [Fact]
     public void J44_HurtWithNothingNearTheBarsRestAsksToRestUntilHealedAndHitPointsComeBack()
     {
-        // The ring mail dropped, so the newt bites; V at it, the tutorials closed, a walk left away from it, the bar's Rest
+        // The ring mail dropped, so the newts bite; a walk right through them (the tutorials on the way closed), the bar's Rest
         string hurt = NewGameTests.NewKnight + "X\nwait 10\nReturn\nwait 10\nAlpha1\nwait 3\nMouse0 100 622\nwait 60\n" + Keys("Return") + "wait 10\n" +
-            string.Concat(Enumerable.Repeat("V\nwait 20\n", 4)) + Keys("Return") + "wait 20\n" + Keys("Return") + "wait 20\nhold LeftArrow 20\nwait 10\nMouse0 665 5\nwait 20\n";
+            string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 4)) + Keys("Return") + "wait 10\n", 6)) + "wait 20\nMouse0 665 5\nwait 20\n";
         GameRun asked = GameRun.Run(hurt);
         Assert.Contains("Rest\nRest until healed?\n>[Rest]<  [No]", asked.LastScreen);
         GameRun rested = GameRun.Run(hurt + Keys("Return") + "wait 40\n");
@@ -117,6 +144,29 @@ public class PlayTests
         Assert.DoesNotContain("You hit", GameRun.Run(NewGameTests.NewKnight + "wait 43\n").Output); // not without V
     }
 
+    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
+
+    // U (Equip), the rows ticked or unticked by their number keys, and the list's OK tapped below its rows
+    static string Equip(int rows, params int[] toggle) =>
+        Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) + $"Mouse0 94 {768 - (36 + 54 * rows) * 768 / 1040}\nwait 60\n";
+
+    [Fact]
+    public void J43_WithABowWieldedAndArrowsVFiresAtTheMonster()
+    {
+        // The wizard knight walks right past the newt, wishes for a bow and arrows; U: the longsword off, the arrows on
+        // (their tutorial stops the change, closed with Escape), U again: the bow on (its tutorial closed); PageDown
+        // creates a valkyrie ahead; V fires (the direction, straight ahead, confirmed on the bar) three times
+        string fire = Keys("V") + "wait 20\nMouse0 868 11\nwait 40\n";
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n" +
+            Wish("bow") + Wish("20 arrows") + Equip(4, 2, 3) + Keys("Escape") + "wait 20\n" + Equip(4, 3) + Keys("Escape") + "wait 20\n" +
+            Keys("PageDown") + "wait 20\n" + Keys("Space", "type valkyrie", "Return", "Return") + "wait 20\n" + fire + fire + fire);
+        Assert.Contains("You can fire an uncursed arrow with the sword icon.", run.Output);
+        Assert.Contains("Choose a direction.", run.Output);
+        Assert.Contains("You shot the valkyrie.", run.Output);
+        Assert.Equal(17, Count(run, "arrow"));
+        Assert.Equal(3, Near(run, 6f).Count(it => (string)it.type.identifiedName == "arrow")); // they lie where they fell
+    }
+
     [Fact]
     public void J49_XWithNothingLeftSaysSo()
     {
@@ -149,11 +199,22 @@ public class PlayTests
     }
 
     [Fact]
+    public void J48_PWithTwoCreaturesCloseAsksWhichAndTurnsToTheOneChosen()
+    {
+        // The wizard knight creates a gnome king (who has his own interaction) beside it and its pet; P lists both; the
+        // first row, the dog: its tutorial closed (with Escape: Return, after the list, does not close it), the pet's dialog
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Keys("PageDown") + "wait 20\n" +
+            Keys("Space", "type gnome king", "Return", "Return") + "wait 40\nP\nwait 30\n" + Keys("Alpha1") + "wait 60\n" + Keys("Escape") + "wait 20\n");
+        Assert.Contains("Interact with what?\nyour pet little dog\n[beastAbilityIcon]\nthe gnome king\n[beastAbilityIcon]\n[Cancel]", run.Output);
+        Assert.Contains("Your pet little dog is happy.\nWhat do you want to do?", run.LastScreen);
+    }
+
+    [Fact]
     public void TheButtonBarShowsItsButtonsByNameAndATapRunsTheirCommand()
     {
         GameRun inventory = GameRun.Run(NewGameTests.NewKnight + "Mouse0 53 5\nwait 20\n");
         Assert.Contains("[Inventory]\n[Equip]\n[Spellbook]\n[Chat]\n[Music]\n[Fight]\n[Rest]\n[Menu]", inventory.Output);
-        Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded)\n[Cancel]", inventory.LastScreen);
+        Assert.Contains("a +0 longsword\n\n[Sword]\n(wielded in right hand)\n[Cancel]", inventory.LastScreen);
         Assert.Contains(">[Resume Game]<", GameRun.Run(NewGameTests.NewKnight + "Mouse0 767 5\nwait 20\n").LastScreen);
     }
 

@@ -54,7 +54,9 @@ public class ToolTests
     // longsword; its verbs: Knowledge, Drop, Throw, Quaff, Pour. Pour asks "Onto..." (type 1), then lists the other
     // items (ring mail, food rations, longsword: Alpha3), and asks again until Cancel (Escape, which opens the game's
     // menu too: Escape again resumes the game).
-    static string PourOnTheSword(string potion) => Start(potion) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha3") + "wait 10\n" +
+    static string PourOnTheSword(string potion) => Pour(3, potion);
+
+    static string Pour(int onto, params string[] items) => Start(items) + Use(6, 4) + Keys("type 1") + "wait 10\n" + Keys("Alpha" + onto) + "wait 10\n" +
         Keys("Escape") + "wait 10\n" + Keys("Escape") + "wait 10\n";
 
     static dynamic Item(GameRun run, string name)
@@ -92,6 +94,21 @@ public class ToolTests
         GameRun run = GameRun.Run(PourOnTheSword("uncursed water"));
         Assert.Contains("Nothing happens.", run.Output);
         Assert.Equal("Uncursed", Item(run, "longsword").buc.ToString());
+    }
+
+    [Theory]
+    [InlineData("uncursed healing", 0f, "The longsword looks as good as new!")]
+    [InlineData("cursed healing", 1f, "Nothing happens.")]
+    public void J61_PouringHealingMendsARustySwordUnlessCursed(string potion, float rust, string message)
+    {
+        // A rusty longsword wished for, then the potion poured on it (the fourth of the items listed)
+        GameRun run = GameRun.Run(Pour(4, "rusty longsword", potion));
+        Assert.Contains(message, run.Output);
+        dynamic sword = null;
+        foreach (dynamic it in run.Static("Player", "creature").inventory.items)
+            if ((string)it.type.identifiedName == "longsword" && !(bool)it.equipped) sword = it;
+        Assert.Equal(rust, (float)sword.decay);
+        Assert.Null(Item(run, "healing"));
     }
 
     static int Count(GameRun run, string name)
@@ -157,6 +174,29 @@ public class ToolTests
         Assert.False((bool)lit.Static("Player", "creature").CurrentRoom().HasLight());
         Assert.True((bool)Item(lit, "lamp").equipped);
         Assert.True((float)Item(lit, "lamp").enchantment < (float)Item(unlit, "lamp").enchantment);
+    }
+
+    [Fact]
+    public void J64_ALampWithoutOilNeitherLightsNorSpills()
+    {
+        // A lamp wished for with no oil (+0): Light, then Rub (the popup opens on the verb last taken)
+        GameRun run = GameRun.Run(Start("+0 lamp") + Use(6, 3) + Use(6, 1));
+        Assert.Contains("Your lamp has no oil.", run.Output);
+        Assert.Contains("Nothing happens.", run.Output);
+        Assert.False((bool)Item(run, "lamp").equipped);
+        Assert.False((bool)run.Static("Player", "creature").fumbling.On());
+    }
+
+    [Fact]
+    public void J64_ALitLampRunsOutOfOilAndGoesOut()
+    {
+        // A lamp with a little oil (+1) lit in the room darkened by a cursed scroll of light, then a walk
+        string walk = string.Concat(Enumerable.Repeat(string.Concat(Enumerable.Repeat("LeftArrow\n", 10)) + string.Concat(Enumerable.Repeat("RightArrow\n", 10)), 3));
+        GameRun run = GameRun.Run(Start("+1 lamp", "cursed light") + Keys("R") + "wait 10\n" + Keys("Alpha1") + "wait 10\n" + Use(6, 3) + walk);
+        Assert.Contains("Your lamp runs out of oil.", run.Output);
+        dynamic lamp = Item(run, "lamp");
+        Assert.False((bool)lamp.equipped);
+        Assert.Equal(0f, (float)lamp.enchantment);
     }
 
     [Fact]
@@ -240,6 +280,22 @@ public class ToolTests
         dynamic staff = Item(run, "quarterstaff");
         Assert.Equal("attack stone", (string)staff.compoundedItem.type.identifiedName);
         Assert.Null(Item(run, "attack stone"));
+    }
+
+    // A gem may be bound while it is unknown, or, once identified, if it can be recharged (the attack stone)
+    [Theory]
+    [InlineData("blue portal stone", false, true)]
+    [InlineData("blue portal stone", true, false)]
+    [InlineData("attack stone", true, true)]
+    public void J65_AGemIsBoundWhileUnknownOrRechargeable(string gem, bool identify, bool bound)
+    {
+        // Home (the wizard's Identify) on the gem (the third item listed), its OK, the tutorial on blessed items that follows
+        // (it takes the second Return); then Bind Gem
+        string identified = identify ? Keys("Home") + "wait 20\n" + Keys("Alpha3") + "wait 20\n" + Keys("type 1") + "wait 60\n" +
+            Keys("Return") + "wait 30\n" + Keys("Return") + "wait 20\n" : "";
+        GameRun run = GameRun.Run(Start("quarterstaff", gem) + identified + BindGem);
+        Assert.Equal(bound, Item(run, "quarterstaff").compoundedItem != null);
+        Assert.Equal(!bound, run.Output.Contains("You have no gems that can be bound."));
     }
 
     [Fact]
