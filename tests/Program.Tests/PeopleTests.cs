@@ -139,22 +139,22 @@ public class PeopleTests
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
 
     // J69 shops. The general store nearest the start (a Shop special wall the generation placed), reached by wizard
-    // teleports to a little right of its middle, near enough the keeper (who stands 3.5 right of it) to deal with him, and
-    // far enough from what may lie past the shop's ends (a bee hive's cells, in reach of F); then F.
-    static readonly string ToTheShopkeeper = ShopPlace();
-    static string ShopPlace()
+    // teleports to a little right of its middle, near enough the keeper (who stands 3.5 right of it) to deal with him; then F.
+    static readonly string ToTheShopkeeper = ShopPlace(2);
+    static string ShopPlace(float right)
     {
         var (x, depth) = PlacesTests.Find("Shop");
-        return PlacesTests.GoTo(x + 1, depth, 1.9f); // from where Start leaves the knight
+        return PlacesTests.GoTo(x + right, depth, 1.9f); // from where Start leaves the knight
     }
     static readonly string Shop = Start + ToTheShopkeeper + Keys("F") + "wait 20\n";
 
     // With 1000 coins wished for by the keeper
     static readonly string RichShop = Start + ToTheShopkeeper + Wish("1000 coins") + Keys("F") + "wait 20\n";
 
-    // "Nothing" (Escape), then G: the goods that lie near, the dagger (the second row, after a ring mail), a tap on Pick up
-    // (below the list's four rows), Return to the tutorial that brings, and out of the shop to the left: "You owe me 6."
-    static readonly string Unpaid = Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
+    // A little nearer the shop's middle (by the goods), G: the goods that lie near, the shortsword (the second row, after a
+    // ring mail), a tap on Pick up (below the list's two rows), Return to the tutorial that brings, and out of the shop to
+    // the left: "You owe me 14."
+    static readonly string Unpaid = Start + ShopPlace(1) + Keys("G") + "wait 20\n" + Keys("Alpha2") +
         "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\nhold LeftArrow 120\nwait 30\n";
 
     static dynamic TheShop(GameRun run) => Shopkeeper(run).Shop();
@@ -162,7 +162,7 @@ public class PeopleTests
     // "Sell" (the second answer from the last), the first row (the food rations), a tap on the list's Sell button
     static readonly string Sell = Shop + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\n" + "Mouse0 100 687\nwait 20\n";
 
-    // Then F again, "Buy", the fifth row (the dagger, after the goods and the food rations just sold), a tap on Buy
+    // Then F again, "Buy", the fifth row (the shortsword, after the goods and the food rations just sold), a tap on Buy
     static readonly string Buy = Sell + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha5") + "wait 10\n" + "Mouse0 97 527\nwait 20\n";
 
     static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper", 15);
@@ -191,27 +191,27 @@ public class PeopleTests
     public void J69_BuyingTakesTheGoodsAndTheCoins()
     {
         GameRun run = GameRun.Run(Buy);
-        Assert.Contains("That cost you 6 coins.", run.LastScreen);
+        Assert.Contains("That cost you 14 coins.", run.LastScreen);
         dynamic player = run.Static("Player", "creature");
-        Assert.Equal(30 + 56 - 6, (int)player.inventory.TotalCoins());
-        Assert.Contains("dagger", Inventory(player));
+        Assert.Equal(30 + 56 - 14, (int)player.inventory.TotalCoins());
+        Assert.Contains("shortsword", Inventory(player));
         foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
     }
 
     [Fact]
     public void J69_TheShopIdentifiesAnItemForItsFee()
     {
-        // Buy the dagger (the fourth row), then Services, "Identify an item" (the first row), the dagger
+        // Buy the shortsword (the fourth row), then Services, "Identify an item" (the first row), the shortsword
         GameRun run = GameRun.Run(RichShop + Keys("type 1") + "wait 20\n" + Keys("Alpha4") + "wait 10\nMouse0 97 567\nwait 20\n" +
             Keys("F") + "wait 20\n" + Keys("type 3") + "wait 20\n" + Keys("Alpha1") + "wait 20\n" + Keys("Alpha1") + "wait 20\n");
         Assert.Contains("\"How can I be of service?\"", run.Output);
         Assert.Contains("Identify an item", run.Output);
         Assert.Contains("That cost you 200 coins.", run.LastScreen);
-        Assert.Contains("That is a +0 dagger!", run.LastScreen);
+        Assert.Contains("That is a +0 shortsword!", run.LastScreen);
         dynamic player = run.Static("Player", "creature");
-        Assert.Equal(1030 - 6 - 200, (int)player.inventory.TotalCoins());
+        Assert.Equal(1030 - 14 - 200, (int)player.inventory.TotalCoins());
         foreach (dynamic it in player.inventory.items)
-            if ((string)it.type.identifiedName == "dagger") Assert.True((bool)it.enchantmentKnown);
+            if ((string)it.type.identifiedName == "shortsword") Assert.True((bool)it.enchantmentKnown);
     }
 
     [Fact]
@@ -224,41 +224,44 @@ public class PeopleTests
         Assert.Equal(1030 - 100, (int)run.Static("Player", "creature").inventory.TotalCoins());
     }
 
-    [Fact(Skip = "The bees of the bee hive in the shop's room (since the layout of issue 15) fight the knight on his way out of the shop: to be re-aimed")]
+    [Fact]
     public void J69_RunningOffWithUnpaidGoodsIsTheftAndTheKeeperDemandsPayment()
     {
         // "Run!", then resting (Tab) while the keeper comes
         GameRun run = GameRun.Run(Unpaid + Keys("type 2") + "wait 20\n" + Repeat("Tab", 40) + "wait 30\n");
-        Assert.Contains("\"You owe me 6.\"", run.Output);
+        Assert.Contains("\"You owe me 14.\"", run.Output);
         Assert.Contains("[Return Items]", run.Output);
         Assert.Contains("\"Pay me 200 gold, or die!", run.LastScreen);
         dynamic shop = TheShop(run);
-        Assert.Equal(-6, (int)shop.storeCredit);
+        Assert.Equal(-14, (int)shop.storeCredit);
         Assert.True((bool)shop.shopKeeper.peace.Off());
         dynamic player = run.Static("Player", "creature");
-        Assert.Contains("dagger", Inventory(player));
+        Assert.Contains("shortsword", Inventory(player));
         foreach (dynamic it in player.inventory.items) Assert.Null(it.shopOwner);
     }
 
     // Prices: the shop sells dearer than it buys back (its margin, from the customer's charisma, on the item's cost both
-    // ways): a dagger bought (Buy, the third row, after the ring mail and the food ration) and sold back (Sell, the second
+    // ways): a shortsword bought (Buy, the fourth row, after two ring mails and a longsword) and sold back (Sell, the second
     // row, after the food rations)
     [Fact]
     public void J69_TheShopBuysBackForLessThanItSellsFor()
     {
-        GameRun run = GameRun.Run(Shop + Keys("type 1") + "wait 20\n" + Keys("Alpha3") + "wait 10\nMouse0 97 567\nwait 20\n" +
+        GameRun run = GameRun.Run(Shop + Keys("type 1") + "wait 20\n" + Keys("Alpha4") + "wait 10\nMouse0 97 567\nwait 20\n" +
             Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha2") + "wait 10\nMouse0 100 647\nwait 20\n");
-        Assert.Contains("That cost you 6 coins.", run.Output);
-        Assert.Contains("\"Thank-you. Here are 3 coins.\"", run.LastScreen);
-        Assert.Equal(30 - 6 + 3, (int)run.Static("Player", "creature").inventory.TotalCoins());
-        Assert.Equal(500 + 6 - 3, (int)Shopkeeper(run).inventory.TotalCoins());
+        Assert.Contains("That cost you 14 coins.", run.Output);
+        Assert.Contains("\"Thank-you. Here are 6 coins.\"", run.LastScreen);
+        Assert.Equal(30 - 14 + 6, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(500 + 14 - 6, (int)Shopkeeper(run).inventory.TotalCoins());
         Assert.Equal(0, (int)TheShop(run).storeCredit);
-        Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
+        Assert.DoesNotContain("shortsword", Inventory(run.Static("Player", "creature")));
     }
 
-    // The shop's fee elsewhere: an unpaid dagger (taken up as in Unpaid) thrown (T, the second row, after the longsword;
-    // its weapon skill tutorial closed with Escape) to the left, away from the keeper, and Confirm: its price is charged
-    static readonly string Thrown = Shop + Keys("Escape") + "wait 20\n" + Keys("G") + "wait 20\n" + Keys("Alpha2") +
+    // The shop's fee elsewhere: a little nearer the shop's middle (by the goods, too far from the keeper to deal with him),
+    // G: the goods that lie near, the shortsword (the second row, after a ring mail), a tap on Pick up (below the list's
+    // two rows), Return to the tutorial that brings; then the unpaid shortsword thrown (T, the second row, after the
+    // longsword; its weapon skill tutorial closed with Escape) to the left, away from the keeper, and Confirm: its price
+    // is charged
+    static readonly string Thrown = Start + ShopPlace(1) + Keys("G") + "wait 20\n" + Keys("Alpha2") +
         "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n" + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
         Keys("Escape") + "wait 20\nhold LeftArrow 5\nwait 5\nMouse0 868 11\nwait 60\n";
 
@@ -266,39 +269,39 @@ public class PeopleTests
     public void J69_AThrownUnpaidItemIsChargedAsDamagedGoods()
     {
         GameRun run = GameRun.Run(Thrown);
-        Assert.Contains("Throw\nWeapons\na +0 longsword", run.Output);
-        Assert.Contains("Damaged goods! That will be 6 coins.", run.LastScreen);
+        Assert.Contains("Damaged goods! That will be 14 coins.", run.LastScreen);
         dynamic shop = TheShop(run);
-        Assert.Equal(-6, (int)shop.storeCredit);
+        Assert.Equal(-14, (int)shop.storeCredit);
         Assert.True((bool)shop.shopKeeper.peace.On());
-        Assert.DoesNotContain("dagger", Inventory(run.Static("Player", "creature")));
+        Assert.DoesNotContain("shortsword", Inventory(run.Static("Player", "creature")));
         Assert.Equal(30, (int)run.Static("Player", "creature").inventory.TotalCoins());
     }
 
-    // Credit: a debt to the shop (the thrown dagger's 6) is told at the counter and taken first from what the shop pays for
-    // goods sold to it: Sell, the food rations (the only row), a tap on Sell: 56, less the 6 owed
+    // Credit: a debt to the shop (the thrown shortsword's 14) is told at the counter (a few steps right, by the keeper) and
+    // taken first from what the shop pays for goods sold to it: Sell, the food rations (the only row), a tap on Sell: 56,
+    // less the 14 owed
     [Fact]
     public void J69_ADebtToTheShopIsTakenFromWhatItPaysForGoods()
     {
-        GameRun run = GameRun.Run(Thrown + Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\nMouse0 100 687\nwait 20\n");
-        Assert.Contains("\"Are you here for services, to sell, or to buy? You still owe me 6 coins.\"", run.Output);
-        Assert.Contains("\"You have cleared your debt.\"\n\"Thank-you. Here are 50 coins.\"", run.Output);
+        GameRun run = GameRun.Run(Thrown + "hold RightArrow 10\nwait 10\n" + Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 10\nMouse0 100 687\nwait 20\n");
+        Assert.Contains("\"Are you here for services, to sell, or to buy? You still owe me 14 coins.\"", run.Output);
+        Assert.Contains("\"You have cleared your debt.\"\n\"Thank-you. Here are 42 coins.\"", run.Output);
         Assert.Equal(0, (int)TheShop(run).storeCredit);
-        Assert.Equal(30 + 50, (int)run.Static("Player", "creature").inventory.TotalCoins());
-        Assert.Equal(500 - 50, (int)Shopkeeper(run).inventory.TotalCoins());
+        Assert.Equal(30 + 42, (int)run.Static("Player", "creature").inventory.TotalCoins());
+        Assert.Equal(500 - 42, (int)Shopkeeper(run).inventory.TotalCoins());
     }
 
     // What counts as theft: paying for what is taken is not, running off with it is
-    [Theory(Skip = "The bees of the bee hive in the shop's room (since the layout of issue 15) fight the knight on his way out of the shop: to be re-aimed")]
+    [Theory]
     [InlineData("1", 0, true)]
-    [InlineData("2", -6, false)]
+    [InlineData("2", -14, false)]
     public void J69_PayingForTakenGoodsIsNotTheft(string answer, int credit, bool peaceful)
     {
         GameRun run = GameRun.Run(Unpaid + Keys("type " + answer) + "wait 20\n");
         dynamic shop = TheShop(run);
         Assert.Equal(credit, (int)shop.storeCredit);
         Assert.Equal(peaceful, (bool)shop.shopKeeper.peace.On());
-        Assert.Equal(peaceful ? 30 - 6 : 30, (int)run.Static("Player", "creature").inventory.TotalCoins()); // the 30 found on the way
+        Assert.Equal(peaceful ? 30 - 14 : 30, (int)run.Static("Player", "creature").inventory.TotalCoins()); // the 30 found on the way
     }
 
     // J71: at a quiet place, a leprechaun made to the left; the knight
