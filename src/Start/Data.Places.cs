@@ -73,6 +73,7 @@ public static partial class Data {
 			"u They say that this dungeon was dug by a gnome with a teaspoon.\n");
 		// The special walls of the main branch
 		AddSpecialWalls(d, Branch.Main, FountainInfo, ThroneInfo, GraffitiInfo, PrisonCellInfo, SpawningWallInfo, MinableWallInfo, TrapWallInfo);
+		d.branchSpecialWalls[(int)Branch.Main].targetCount = 40; // enough for each kind to be met in the branch's 30 depths
 		// The Amulet of Zaw lies in a room of its own at the bottom of the main branch; near the top, a room with writing
 		// carved into its wall
 		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ZawRoom, branch = Branch.Main, depth = d.mapHeight - 1},

@@ -237,4 +237,22 @@ public class PlacesTests
         dynamic player = run.Static("Player", "creature");
         Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f), c => (string)c.monsterType.name == "cave spider");
     }
+
+    // U (Equip), the rows ticked or unticked by their number keys, and a tap on the list's OK (below its n rows; the GUI
+    // is 1386.67 x 1040 points on the 1024 x 768 screen)
+    static string Equip(int rows, params int[] toggle) => Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) +
+        $"Mouse0 {128 * 1024 / 1386.667f:0} {768 - (20 + 54 * rows + 16) * 768 / 1040f:0}\n" + "wait 60\n";
+
+    [Fact]
+    public void J70_MinableWallIsDugWithAPickaxeOnly()
+    {
+        // A pickaxe wished for and the longsword put away (the rows: the ring mail, the longsword, the pickaxe); F at the
+        // rocks in the wall; then the pickaxe wielded, F again
+        var (keys, paidFor, depth) = Place("MinableDecorations", Wish("pickaxe") + Hints + Equip(3, 2));
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 30\n" + Hints + Equip(3, 3) + Hints + Keys("F") + "wait 40\n", paidFor: paidFor);
+        Assert.Contains("You need something to dig with here.", run.Output);
+        Assert.Equal("pickaxe", (string)run.Static("Player", "creature").FirstEquipped(Enum.Parse(run.Static("Dungeon", "instance").GetType().Assembly.GetType("ItemCategory"), "Weapon")).type.identifiedName);
+        dynamic wall = SpecialWall(run, "MinableDecorations", depth);
+        Assert.Contains((IEnumerable<dynamic>)wall.minables, d => (object)d == null || (object)d.rigidbody != null); // knocked loose
+    }
 }
