@@ -255,4 +255,17 @@ public class PlacesTests
         dynamic wall = SpecialWall(run, "MinableDecorations", depth);
         Assert.Contains((IEnumerable<dynamic>)wall.minables, d => (object)d == null || (object)d.rigidbody != null); // knocked loose
     }
+
+    [Fact]
+    public void J70_TrapWallsTrapFiresOnWhoeverStepsOnIt()
+    {
+        // From the left end of the trap wall, a walk to its right end, over the trap's cover
+        var (keys, paidFor, depth) = Place("TrapWall", dx: -2);
+        GameRun run = GameRun.Run(keys + "hold RightArrow 30\nwait 30\n", paidFor: paidFor);
+        Assert.Contains("You step on a dart trap", run.Output);
+        dynamic wall = SpecialWall(run, "TrapWall", depth);
+        dynamic trap = wall.GetComponentInChildren(wall.GetType().Assembly.GetType("Trap"));
+        Assert.True((bool)trap.isRevealed);
+        Assert.Equal(2, (int)trap.activations);
+    }
 }
