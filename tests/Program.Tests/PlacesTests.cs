@@ -268,4 +268,43 @@ public class PlacesTests
         Assert.True((bool)trap.isRevealed);
         Assert.Equal(2, (int)trap.activations);
     }
+
+    // The first room of the free dungeon whose name starts so, or holding a room feature (the bee hive): its left and depth
+    static (float x, int depth) Room(Func<dynamic, bool> which)
+    {
+        for (int d = 0; d <= 8; d++)
+            foreach (dynamic r in layout.Value.Call("Dungeon", "GetMapLayer", d).rooms)
+                if (which(r)) return ((float)r.x, d);
+        Assert.Fail("no such room in the free dungeon");
+        return default;
+    }
+
+    static object Features(dynamic room) =>
+        ((object)room).GetType().GetField("features", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
+
+    [Fact]
+    public void J70_FixedWritingIsReadWhereItStands()
+    {
+        // Into the room with the writing, to its middle; F
+        var (x, depth) = Room(r => ((string)r.gameObject.name).StartsWith("WritingRoom"));
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, x + 6, depth) + "wait 20\n" + Keys("F") + "wait 20\n");
+        Assert.Contains("There is something written on the wall here.", run.Output);
+        Assert.Contains("Writing on the wall\n\"The deeper you go, the less the way back up is worth.\"\n- carved into the stone", run.LastScreen);
+    }
+
+    [Fact]
+    public void J70_BeeHiveCellsKnockedOffAndItsBeesComeOut()
+    {
+        // Into the room with a bee hive, below it; F (at the cells in reach), F again, and a while there
+        var (x, depth) = Room(r => Features(r) != null);
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, x + 9, depth) + "wait 20\n" + Keys("F") + "wait 40\n" + Keys("F") + "wait 100\n");
+        dynamic here = run.Static("Player", "creature").CurrentRoom();
+        var cells = ((IEnumerable<dynamic>)here.GetComponentsInChildren(here.GetType().Assembly.GetType("Decoration"), true)).Where(c => ((string)c.name).StartsWith("HiveCell"));
+        Assert.Contains(cells, c => (object)c.rigidbody != null); // knocked off
+        Assert.Contains(cells, c => (object)c.rigidbody == null);
+        Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", run.Static("Player", "creature").transform.position, 20f),
+            c => (string)c.monsterType.name is "killer bee" or "queen bee");
+    }
 }
