@@ -176,6 +176,23 @@ public class PlacesTests
     }
 
     [Fact]
+    public void FountainDipReplacesAPotionWithItsWater()
+    {
+        // A potion of healing wished for and dipped (the first of the list, before the longsword): it comes out as the
+        // fountain's water, unless its nymph comes for it
+        var (keys, paidFor, _) = Place("FountainWall", Wish("healing") + Hints);
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n", paidFor: paidFor);
+        Assert.Matches("You dip the .*potion.* into the fountain.", run.Output);
+        dynamic player = run.Static("Player", "creature");
+        if (!run.Output.Contains("You summon a water nymph."))
+        {
+            Assert.Matches("The .*potion.* is replaced by (water|liquid) from the fountain.", run.Output);
+            Assert.Null(player.FirstInventoryItem("healing"));
+            Assert.NotNull(player.FirstInventoryItem("water"));
+        }
+    }
+
+    [Fact]
     public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
