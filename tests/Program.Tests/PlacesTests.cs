@@ -176,6 +176,23 @@ public class PlacesTests
     }
 
     [Fact]
+    public void FountainDipReplacesAPotionWithItsWater()
+    {
+        // A potion of healing wished for and dipped (the first of the list, before the longsword): it comes out as the
+        // fountain's water, unless its nymph comes for it
+        var (keys, paidFor, _) = Place("FountainWall", Wish("healing") + Hints);
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 10\n" + Keys("type 2") + "wait 30\n" + Keys("Alpha1") + "wait 40\n", paidFor: paidFor);
+        Assert.Matches("You dip the .*potion.* into the fountain.", run.Output);
+        dynamic player = run.Static("Player", "creature");
+        if (!run.Output.Contains("You summon a water nymph."))
+        {
+            Assert.Matches("The .*potion.* is replaced by (water|liquid) from the fountain.", run.Output);
+            Assert.Null(player.FirstInventoryItem("healing"));
+            Assert.NotNull(player.FirstInventoryItem("water"));
+        }
+    }
+
+    [Fact]
     public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
@@ -236,5 +253,75 @@ public class PlacesTests
         Assert.Contains("Cave spiders crawl out of the cracks!", run.Output);
         dynamic player = run.Static("Player", "creature");
         Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", player.transform.position, 10f), c => (string)c.monsterType.name == "cave spider");
+    }
+
+    // U (Equip), the rows ticked or unticked by their number keys, and a tap on the list's OK (below its n rows; the GUI
+    // is 1386.67 x 1040 points on the 1024 x 768 screen)
+    static string Equip(int rows, params int[] toggle) => Keys("U") + "wait 20\n" + Keys(toggle.Select(n => "Alpha" + n).ToArray()) +
+        $"Mouse0 {128 * 1024 / 1386.667f:0} {768 - (20 + 54 * rows + 16) * 768 / 1040f:0}\n" + "wait 60\n";
+
+    [Fact]
+    public void J70_MinableWallIsDugWithAPickaxeOnly()
+    {
+        // A pickaxe wished for and the longsword put away (the rows: the ring mail, the longsword, the pickaxe); F at the
+        // rocks in the wall; then the pickaxe wielded, F again
+        var (keys, paidFor, depth) = Place("MinableDecorations", Wish("pickaxe") + Hints + Equip(3, 2));
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 30\n" + Hints + Equip(3, 3) + Hints + Keys("F") + "wait 40\n", paidFor: paidFor);
+        Assert.Contains("You need something to dig with here.", run.Output);
+        Assert.Equal("pickaxe", (string)run.Static("Player", "creature").FirstEquipped(Enum.Parse(run.Static("Dungeon", "instance").GetType().Assembly.GetType("ItemCategory"), "Weapon")).type.identifiedName);
+        dynamic wall = SpecialWall(run, "MinableDecorations", depth);
+        Assert.Contains((IEnumerable<dynamic>)wall.minables, d => (object)d == null || (object)d.rigidbody != null); // knocked loose
+    }
+
+    [Fact]
+    public void J70_TrapWallsTrapFiresOnWhoeverStepsOnIt()
+    {
+        // From the left end of the trap wall, a walk to its right end, over the trap's cover
+        var (keys, paidFor, depth) = Place("TrapWall", dx: -2);
+        GameRun run = GameRun.Run(keys + "hold RightArrow 30\nwait 30\n", paidFor: paidFor);
+        Assert.Contains("You step on a dart trap", run.Output);
+        dynamic wall = SpecialWall(run, "TrapWall", depth);
+        dynamic trap = wall.GetComponentInChildren(wall.GetType().Assembly.GetType("Trap"));
+        Assert.True((bool)trap.isRevealed);
+        Assert.Equal(2, (int)trap.activations);
+    }
+
+    // The first room of the free dungeon whose name starts so, or holding a room feature (the bee hive): its left and depth
+    static (float x, int depth) Room(Func<dynamic, bool> which)
+    {
+        for (int d = 0; d <= 8; d++)
+            foreach (dynamic r in layout.Value.Call("Dungeon", "GetMapLayer", d).rooms)
+                if (which(r)) return ((float)r.x, d);
+        Assert.Fail("no such room in the free dungeon");
+        return default;
+    }
+
+    static object Features(dynamic room) =>
+        ((object)room).GetType().GetField("features", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
+
+    [Fact]
+    public void J70_FixedWritingIsReadWhereItStands()
+    {
+        // Into the room with the writing, to its middle; F
+        var (x, depth) = Room(r => ((string)r.gameObject.name).StartsWith("WritingRoom"));
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, x + 6, depth) + "wait 20\n" + Keys("F") + "wait 20\n");
+        Assert.Contains("There is something written on the wall here.", run.Output);
+        Assert.Contains("Writing on the wall\n\"The deeper you go, the less the way back up is worth.\"\n- carved into the stone", run.LastScreen);
+    }
+
+    [Fact]
+    public void J70_BeeHiveCellsKnockedOffAndItsBeesComeOut()
+    {
+        // Into the room with a bee hive, below it; F (at the cells in reach), F again, and a while there
+        var (x, depth) = Room(r => Features(r) != null);
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, x + 9, depth) + "wait 20\n" + Keys("F") + "wait 40\n" + Keys("F") + "wait 100\n");
+        dynamic here = run.Static("Player", "creature").CurrentRoom();
+        var cells = ((IEnumerable<dynamic>)here.GetComponentsInChildren(here.GetType().Assembly.GetType("Decoration"), true)).Where(c => ((string)c.name).StartsWith("HiveCell"));
+        Assert.Contains(cells, c => (object)c.rigidbody != null); // knocked off
+        Assert.Contains(cells, c => (object)c.rigidbody == null);
+        Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", run.Static("Player", "creature").transform.position, 20f),
+            c => (string)c.monsterType.name is "killer bee" or "queen bee");
     }
 }
