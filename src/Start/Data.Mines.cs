@@ -2,23 +2,13 @@
 // depth 2 down six depths. Its first depth holds the machine room, whose valve powers the mine shaft (a generator,
 // its cables and its lamps run on it); each depth below begins with a room of the mine shaft, with a lever that calls the
 // lift; the lift hangs in the top one, with its controls up and down. Now and then a train runs from a room to the next
-// (TrainController, TrainExit), its tunnels and track loaded by name (Resources "Gnomish/Train/..."), a gnome driving it.
+// (TrainController, TrainExit), its tunnels and track loaded by name (Resources "Gnomish/Train/..."), a gnome (issue 14's)
+// driving it.
 // Blank placeholder art.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Data {
-
-	static partial void MinesMonsters(List<MonsterType> monsters) {
-		// Drives the mines' trains
-		monsters.Add(new MonsterType {
-			name = "gnome", description = "A small bearded miner of the deep, quick with a pick.",
-			race = Race.Gnome, xSize = 0.6f, ySize = 1f, zSize = 0.5f, difficulty = 1, frequency = 0, level = 1, statBasis = StatBasis.Human,
-			stats = Stats("2d4+4", "2d4+6", "2d4+6", "2d4+6", "2d4+4", "2d4+4"),
-			hitPointsBase = 3,
-			attacks = new Attack[] {new Attack {name = "hit", animationName = "swing", type = AttackType.Bodily, damageDice = "1d3", range = 0.6f}},
-			equipmentSlots = new EquipmentSlot[0], meatSize = 0.5f, ai = new AIHints()});
-	}
 
 	static partial void MinesSetUp(Dungeon d) {
 		d.branchParts[(int)Branch.GnomishMines] = new DungeonParts {other = new GameObject[0]}; // the main branch's parts stand in
