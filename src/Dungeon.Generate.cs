@@ -246,12 +246,8 @@ public partial class Dungeon {
 				x = room.x + room.width - spacing.x - w;
 			}
 			if (Overlaps(room.up, x, w) || Overlaps(room.down, x, w)) continue;
-			room.parts.SetCurrentParent(room.gameObject);
-			GameObject go = room.parts.Make(info.prefab, x, room.depth);
-			room.parts.SetCurrentParent(gameObject);
-			room.AddSpecialWalls(info, x, go.GetComponent<SpecialWalls>());
+			PlaceSpecialWalls(room, info, x);
 			settings.count++;
-			info.lastDepth = room.depth;
 			return;
 		}
 	}
