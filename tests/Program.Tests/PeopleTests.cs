@@ -151,11 +151,13 @@ public class PeopleTests
     // With 1000 coins wished for by the keeper
     static readonly string RichShop = Start + ToTheShopkeeper + Wish("1000 coins") + Keys("F") + "wait 20\n";
 
-    // A little nearer the shop's middle (by the goods), G: the goods that lie near, the shortsword (the second row, after a
-    // ring mail), a tap on Pick up (below the list's two rows), Return to the tutorial that brings, and out of the shop to
-    // the left: "You owe me 14."
-    static readonly string Unpaid = Start + ShopPlace(1) + Keys("G") + "wait 20\n" + Keys("Alpha2") +
-        "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\nhold LeftArrow 120\nwait 30\n";
+    // G: the goods that lie near, the second row (after a ring mail), a tap on Pick up (below the list's two rows), Return to
+    // the tutorial that brings
+    static readonly string PickUpTheSecond = Keys("G") + "wait 20\n" + Keys("Alpha2") + "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n";
+
+    // A little nearer the shop's middle (by the goods), the shortsword picked up, and out of the shop to the left:
+    // "You owe me 14."
+    static readonly string Unpaid = Start + ShopPlace(1) + PickUpTheSecond + "hold LeftArrow 120\nwait 30\n";
 
     static dynamic TheShop(GameRun run) => Shopkeeper(run).Shop();
 
@@ -164,6 +166,17 @@ public class PeopleTests
 
     // Then F again, "Buy", the fifth row (the shortsword, after the goods and the food rations just sold), a tap on Buy
     static readonly string Buy = Sell + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha5") + "wait 10\n" + "Mouse0 97 527\nwait 20\n";
+
+    // The shop the knight stands in (the Shop special walls nearest him)
+    static dynamic ShopNear(GameRun run)
+    {
+        dynamic dungeon = run.Static("Dungeon", "instance");
+        dynamic player = run.Static("Player", "creature");
+        foreach (dynamic shop in dungeon.GetComponentsInChildren(((object)dungeon).GetType().Assembly.GetType("Shop"), true))
+            if (Math.Abs((float)shop.Center().x - (float)player.transform.position.x) < 7 && Math.Abs((float)shop.Center().y - (float)player.transform.position.y) < 2)
+                return shop;
+        return null;
+    }
 
     static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper", 15);
 
@@ -261,8 +274,7 @@ public class PeopleTests
     // two rows), Return to the tutorial that brings; then the unpaid shortsword thrown (T, the second row, after the
     // longsword; its weapon skill tutorial closed with Escape) to the left, away from the keeper, and Confirm: its price
     // is charged
-    static readonly string Thrown = Start + ShopPlace(1) + Keys("G") + "wait 20\n" + Keys("Alpha2") +
-        "wait 10\nMouse0 109 662\nwait 20\nReturn\nwait 10\n" + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
+    static readonly string Thrown = Start + ShopPlace(1) + PickUpTheSecond + Keys("T") + "wait 10\n" + Keys("Alpha2") + "wait 20\n" +
         Keys("Escape") + "wait 20\nhold LeftArrow 5\nwait 5\nMouse0 868 11\nwait 60\n";
 
     [Fact]
@@ -275,6 +287,45 @@ public class PeopleTests
         Assert.True((bool)shop.shopKeeper.peace.On());
         Assert.DoesNotContain("shortsword", Inventory(run.Static("Player", "creature")));
         Assert.Equal(30, (int)run.Static("Player", "creature").inventory.TotalCoins());
+    }
+
+    // The shop's stock grows by what it buys: with a shelf freed (the shortsword bought: Buy, the fourth row, a tap on Buy),
+    // the item wished for and sold to the keeper (Sell, the second row, after the food rations; a tap on Sell below the three
+    // rows) goes on that shelf as the shop's; a step left, and it is picked up (the second row, after a ring mail) unpaid.
+    // Then used: read (R, the first row), or zapped (Z, the first row; a wand of create monster) and Confirm
+    [Theory]
+    [InlineData("blessed force bolt", "R\nwait 10\nAlpha1\nwait 30\n", "The library fee is 103 coins, thanks.\nYou begin reading the red spellbook.", 6, 103)]
+    [InlineData("+2 balsa", "Z\nwait 10\nAlpha1\nwait 20\nMouse0 868 11\nwait 60\n", "The usage fee will be 55 coins.\nYou summon a newt.", 2, 55)]
+    public void J69_UsingTheShopsSpellbookOrWandCostsAFee(string wish, string use, string message, int sold, int fee)
+    {
+        GameRun run = GameRun.Run(Start + ToTheShopkeeper + Wish(wish) + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha4") +
+            "wait 10\nMouse0 97 567\nwait 20\n" + Keys("F") + "wait 20\n" + Keys("type 2") + "wait 20\n" + Keys("Alpha2") + "wait 10\nMouse0 100 607\nwait 20\n" +
+            "hold LeftArrow 3\nwait 20\n" + PickUpTheSecond + use);
+        Assert.Contains(message, run.Output);
+        dynamic shop = TheShop(run);
+        Assert.Equal(-fee, (int)shop.storeCredit);
+        Assert.True((bool)shop.shopKeeper.peace.On());
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal(30 - 14 + sold, (int)player.inventory.TotalCoins());
+        foreach (dynamic it in player.inventory.items)
+            if (it.type.category.ToString() is "Spellbook" or "Wand") Assert.NotNull(it.shopOwner);
+    }
+
+    // A shop whose keeper is gone: the knight, with a +200 longsword (the wizard's wish, wielded in place of his own: U, the
+    // second and third rows, OK; the weapon tutorial closed), runs off with the shortsword (slower, laden) and won't pay the
+    // keeper who comes after him ("I don't have it!": "Too bad! Die, pauper!"); she dies at his first blow. The tutorials and
+    // the level-up closed, F in the shop
+    [Fact]
+    public void J69_AShopWhoseKeeperIsDeadSeemsAbandoned()
+    {
+        GameRun run = GameRun.Run(Start + ShopPlace(1) + Wish("+200 longsword") + Keys("U") + "wait 20\n" + Keys("Alpha2", "Alpha3") + "Mouse0 95 622\nwait 60\nReturn\nwait 10\n" +
+            PickUpTheSecond + "hold LeftArrow 120\nwait 30\n" + Keys("type 2") + "wait 20\n" + Repeat("Tab", 40) + "wait 10\n" + Keys("type 1") + "wait 20\n" +
+            Repeat("RightArrow\nRightArrow\nRightArrow\nwait 10", 15) + "wait 40\n" + Repeat("Return\nwait 30", 5) + Keys("F") + "wait 30\n");
+        Assert.Contains("\"Too bad! Die, pauper!\"\nYou hit Izchak.\nYou kill her.", run.Output);
+        Assert.Contains("The store seems abandoned.", run.LastScreen);
+        dynamic shop = ShopNear(run);
+        Assert.True((bool)shop.shopKeeper.IsDead());
+        Assert.False((bool)shop.ShopKeeperPresent());
     }
 
     // Credit: a debt to the shop (the thrown shortsword's 14) is told at the counter (a few steps right, by the keeper) and
