@@ -324,4 +324,23 @@ public class PlacesTests
         Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", run.Static("Player", "creature").transform.position, 20f),
             c => (string)c.monsterType.name is "killer bee" or "queen bee");
     }
+
+    [Fact]
+    public void J70_BeeHiveStruckByTheBarsFightWithNoFoeNear()
+    {
+        // Below the hive's right end, the bar's Fight (Player.AttackSomething; the V key strikes foes only): with no foe
+        // near, the attack falls to the room's features, and the cells in reach are knocked off the hive
+        var (_, depth) = Room(r => Features(r) != null);
+        dynamic hive = ((dynamic)Features(((IEnumerable<dynamic>)layout.Value.Call("Dungeon", "GetMapLayer", depth).rooms).First(r => Features(r) != null)))[0];
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, ((IEnumerable<dynamic>)hive.usedCells).Max(c => (float)c.obj.transform.position.x) - 1, depth) +
+            "wait 20\nMouse0 563 5\nwait 40\n");
+        Assert.Contains("[Fight]", run.LastScreen); // no dialog, no message: the hive's cells just fall
+        dynamic here = run.Static("Player", "creature").CurrentRoom();
+        var cells = ((IEnumerable<dynamic>)here.GetComponentsInChildren(here.GetType().Assembly.GetType("Decoration"), true)).Where(c => ((string)c.name).StartsWith("HiveCell"));
+        Assert.Contains(cells, c => (object)c.rigidbody != null);
+        dynamic struck = ((dynamic)Features(here))[0];
+        Assert.True(struck.usedCells.Length < hive.usedCells.Length);
+        Assert.DoesNotContain((IEnumerable<dynamic>)struck.usedCells, c => (object)c.obj.rigidbody != null); // the fallen ones no longer the hive's
+    }
 }
