@@ -126,6 +126,20 @@ public class PlacesTests
         Assert.Equal(9, (int)loaded.Call("Dungeon", "SavedGames")[0].depth); // kept, for when it is bought again
     }
 
+    [Fact]
+    public void J27_TheFreeDungeonsLastTierIsDepthEightEnteredFromAbove()
+    {
+        // Wizard teleports to depth 5 (the second tier), then 30 feet down in one teleport, to depth 8: the section change
+        // reads depth 8 (tier 2 of demoEndDepth / 3 = 3) and lets the player stay
+        GameRun run = GameRun.Run(Start + GoTo(2, 5) + Teleport("hold DownArrow 60\n"));
+        string arrival = run.Output[run.Output.LastIndexOf("Choose your destination.")..];
+        Assert.Contains("In the More section of your Character Sheet, there is a map.", arrival); // the tier 2 hint: the check ran here
+        Assert.DoesNotContain("End of Free Dungeon", run.Output);
+        Assert.Equal("None", run.Static("UI", "mode").ToString());
+        dynamic position = run.Static("Player", "creature").transform.position;
+        Assert.Equal(8, (int)run.Static("Dungeon", "instance").RoomAt(position).depth);
+    }
+
     const string SaveAndQuit = "Escape\nwait 10\nDownArrow\nwait 3\nReturn\nwait 30\n";
 
     [Fact]
