@@ -99,6 +99,23 @@ public class MinesTests
         Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(up)).gnomishMines.lift.position.y, 0.01f);
     }
 
+    [Fact]
+    public void J70_ACreatureStraddlingTheCagesEdgeBlocksTheLift()
+    {
+        // The valve on; into the lift by its Down control, facing right; a newt made there (PageDown), 4 to the right; a
+        // rest (Tab held, its tutorial closed; again, each time the newt breaks it off) while it comes to bite, standing
+        // across the cage's right edge; F
+        var (machineX, top) = Room(layout.Value, "MachineRoom");
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        string newt = Keys("PageDown") + "wait 20\n" + Keys("Return", "type newt", "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
+        string rest = "hold Tab 40\nwait 20\n" + Keys("Return") + "hold Tab 40\nwait 20\nhold Tab 40\nwait 20\n";
+        GameRun run = GameRun.Run(ValveOn() + Teleport(x + 3, depth, machineX + 6, top) + "hold LeftArrow 20\nwait 5\nhold RightArrow 14\nwait 5\n" +
+            newt + rest + Keys("F") + "wait 60\n");
+        Assert.Contains("The newt is blocking the lift cage.", run.LastScreen);
+        Assert.Equal(depth, Depth(run));
+        Assert.Equal(depth * -10f, (float)((dynamic)Dungeon(run)).gnomishMines.lift.position.y, 0.01f);
+    }
+
     // The live components of a game type (Object.FindObjectsOfType)
     static object[] All(GameRun run, string type)
     {
