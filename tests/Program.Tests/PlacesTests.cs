@@ -126,6 +126,20 @@ public class PlacesTests
         Assert.Equal(9, (int)loaded.Call("Dungeon", "SavedGames")[0].depth); // kept, for when it is bought again
     }
 
+    [Fact]
+    public void J27_TheFreeDungeonsLastTierIsDepthEightEnteredFromAbove()
+    {
+        // Wizard teleports to depth 5 (the second tier), then 30 feet down in one teleport, to depth 8: the section change
+        // reads depth 8 (tier 2 of demoEndDepth / 3 = 3) and lets the player stay
+        GameRun run = GameRun.Run(Start + GoTo(2, 5) + Teleport("hold DownArrow 60\n"));
+        string arrival = run.Output[run.Output.LastIndexOf("Choose your destination.")..];
+        Assert.Contains("In the More section of your Character Sheet, there is a map.", arrival); // the tier 2 hint: the check ran here
+        Assert.DoesNotContain("End of Free Dungeon", run.Output);
+        Assert.Equal("None", run.Static("UI", "mode").ToString());
+        dynamic position = run.Static("Player", "creature").transform.position;
+        Assert.Equal(8, (int)run.Static("Dungeon", "instance").RoomAt(position).depth);
+    }
+
     const string SaveAndQuit = "Escape\nwait 10\nDownArrow\nwait 3\nReturn\nwait 30\n";
 
     [Fact]
@@ -323,5 +337,24 @@ public class PlacesTests
         Assert.Contains(cells, c => (object)c.rigidbody == null);
         Assert.Contains((IEnumerable<dynamic>)run.Call("Creature", "AllInRange", run.Static("Player", "creature").transform.position, 20f),
             c => (string)c.monsterType.name is "killer bee" or "queen bee");
+    }
+
+    [Fact]
+    public void J70_BeeHiveStruckByTheBarsFightWithNoFoeNear()
+    {
+        // Below the hive's right end, the bar's Fight (Player.AttackSomething; the V key strikes foes only): with no foe
+        // near, the attack falls to the room's features, and the cells in reach are knocked off the hive
+        var (_, depth) = Room(r => Features(r) != null);
+        dynamic hive = ((dynamic)Features(((IEnumerable<dynamic>)layout.Value.Call("Dungeon", "GetMapLayer", depth).rooms).First(r => Features(r) != null)))[0];
+        string start = GameOverTests.WizardKnight + Hints;
+        GameRun run = GameRun.Run(start + GoToExactly(start, ((IEnumerable<dynamic>)hive.usedCells).Max(c => (float)c.obj.transform.position.x) - 1, depth) +
+            "wait 20\nMouse0 563 5\nwait 40\n");
+        Assert.Contains("[Fight]", run.LastScreen); // no dialog, no message: the hive's cells just fall
+        dynamic here = run.Static("Player", "creature").CurrentRoom();
+        var cells = ((IEnumerable<dynamic>)here.GetComponentsInChildren(here.GetType().Assembly.GetType("Decoration"), true)).Where(c => ((string)c.name).StartsWith("HiveCell"));
+        Assert.Contains(cells, c => (object)c.rigidbody != null);
+        dynamic struck = ((dynamic)Features(here))[0];
+        Assert.True(struck.usedCells.Length < hive.usedCells.Length);
+        Assert.DoesNotContain((IEnumerable<dynamic>)struck.usedCells, c => (object)c.obj.rigidbody != null); // the fallen ones no longer the hive's
     }
 }
