@@ -352,6 +352,30 @@ public class ItemTests
     }
 
     [Fact]
+    public void J56_ASpellReadAsANewtIsForgottenAndArrangeDeletesIt()
+    {
+        // The five books of the test above, four read by the knight (they stay 2250 s); then the wizard's Polymorph
+        // (PageUp) into a newt (its hints and "Burdened" closed), whose little wisdom keeps a spell at most 140 s
+        // (4000 x WIS x WIS / 256, Creature.LearnSpell), and the fifth read; the newt meat and the food rations eaten
+        // ("Gluttony" closed); Tab pressed in short holds lets the time pass (under the half second that starts a rest,
+        // so the creatures passing by do not stop it); C, Arrange..., the fifth row, Delete (the popup's focus moved
+        // down), OK
+        string books = string.Concat(new[] { "force bolt", "white", "yellow", "clairvoyance", "extra healing" }.Select(b => Wish("blessed " + b)));
+        string read = Use("R") + "wait 60\n" + Keys("Escape", "Escape", "Escape", "Escape") + "wait 20\n" +
+            string.Concat(new[] { 1, 3, 3 }.Select(n => Use("R", n) + "wait 60\n" + Keys("Escape") + "wait 20\n"));
+        string newt = Keys("PageUp") + "wait 20\n" + Answer("newt") + string.Concat(Enumerable.Repeat("wait 60\n" + Keys("Return"), 4)) + "wait 40\n" +
+            Keys("type 1") + "wait 20\n" + Use("R", 3) + "wait 60\n" + Keys("Escape") + "wait 20\n" + Use("E") + "wait 20\n" + Use("E") + "wait 20\n" + Keys("type 1") + "wait 20\n";
+        GameRun run = GameRun.Run(Start + books + read + newt + string.Concat(Enumerable.Repeat("hold Tab 6\nwait 1\n", 400)) + "wait 20\n" +
+            Keys("C") + "wait 20\n" + Keys("Escape") + "wait 20\n" + Tap(136, 306) + "wait 20\n" + Keys("Alpha5") + "wait 20\n" + Keys("DownArrow", "Space") + "wait 20\n" +
+            Tap(8, 252) + "wait 20\n");
+        Assert.Contains("You don't remember the spell well enough!\n[Move Up]\n>[Delete]<\n[OK]", run.Output);
+        Assert.Contains("8% force bolt\n\n[Spellbook]\nLevel 1 light spell\n[OK]", run.Output); // the list after, the last row gone
+        Assert.Equal(new[] { "extra healing", "healing", "clairvoyance", "force bolt" },
+            ((IEnumerable<dynamic>)Player(run).spells).Select(s => (string)s.type.identifiedName).ToArray());
+        Assert.DoesNotContain("Arrange Spells", run.LastScreen);
+    }
+
+    [Fact]
     public void J59_ANoteTypedInKnowledgeIsKeptOnTheTypeAndShownNextTime()
     {
         // The potion's Knowledge (I, I, the sixth row, Return moves the popup's focus once, Space takes the verb); Space
