@@ -16,7 +16,7 @@ public class LootTests
 
     // The wizard knight with a chest and a key wished for, the chest dropped: X, its tutorial closed, the chest (the
     // second of five rows) ticked, Drop (below the rows) tapped
-    static readonly string Chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest") + Wish("skeleton key") +
+    static readonly string Chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest (count=0,locked)") + Wish("skeleton key") +
         "wait 30\n" + Keys("X") + "wait 30\n" + Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\n" + Keys("Alpha2") + "wait 5\n" + Tap(136, 306) + "wait 30\n";
 
     // The wizard's dungeon (the same at each start), looked at in a first run: the closed door, locked or not, nearest
@@ -108,7 +108,7 @@ public class LootTests
     [Fact]
     public void WithoutAKeyALockIsForcedWithAWeaponOrKicked()
     {
-        string chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest") + "wait 30\n" + Keys("X") + "wait 30\n" +
+        string chest = GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("chest (count=0,locked)") + "wait 30\n" + Keys("X") + "wait 30\n" +
             Keys("Return") + "wait 10\n" + Keys("Return") + "wait 10\n" + Keys("Alpha2") + "wait 5\n" + Tap(136, 252) + "wait 30\n" + L;
         GameRun force = GameRun.Run(chest + Keys("type 2") + "wait 20\n" + Keys("Alpha1") + "wait 30\n");
         Assert.Contains("Chest\nThe chest is locked, do you want to force the lock with a weapon, or try to kick it open?\n>[Kick]<  [Force]  [No]", force.Output);

@@ -1914,7 +1914,9 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 							it2.enchantment = enchant;
 						it2.FirstCreated(room);
 					}
-				}
+				} else if (room)
+					foreach (var it2 in items)
+						it2.FirstCreated(room);
 			}
 			
 			Food f = item as Food;
