@@ -200,6 +200,23 @@ public class ToolTests
     }
 
     [Fact]
+    public void J64_RubbingAMagicLampFreesADjinniWhoGrantsAWish()
+    {
+        // Two blessed lamps wished for; each new lamp is magic one time in five (Lamp.FirstCreated), here the second
+        // (row 7): Rub, then the djinni's wish typed (Space opens the keyboard; Return, Return)
+        GameRun run = GameRun.Run(Start("2 blessed lamps") + Use(7, 4) + "wait 20\n" + Keys("Space", "type tin whistle", "Return", "Return") + "wait 20\n");
+        Assert.Contains("Djinni\n\"I am in your debt. I will grant one wish!\"", run.Output);
+        Assert.Contains("A tin whistle appears!", run.Output);
+        dynamic player = run.Static("Player", "creature");
+        dynamic djinni = null;
+        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 10f))
+            if ((string)c.monsterType.name == "djinni") djinni = c;
+        Assert.True((bool)djinni.peace.On());
+        foreach (dynamic it in player.inventory.items)
+            Assert.False(float.IsInfinity((float)it.enchantment)); // the lamp freed of its djinni is an oil lamp
+    }
+
+    [Fact]
     public void J66_EatingAToxicMushroomHurts()
     {
         // E lists the food: the food rations, then the mushroom
