@@ -1,7 +1,8 @@
 // The data set's part for playing by keys and taps (issue 11): a chest with a lock, the skeleton key that locks and
 // unlocks chests and doors, a bow with its arrows (their effect object a RangedAttack, as is the throw effect's), a
 // jackal that fights back, and an acid blob that has only a passive attack (to be hopped over). They are reached by
-// wizard mode's wish and create monster (frequency 0, so the generated levels stay as they were). The gold coins are the people's part's (Data.People.cs).
+// wizard mode's wish and create monster (frequency 0, so the generated levels stay as they were). The gold coins are
+// the people's part's (Data.People.cs).
 using System.Collections.Generic;
 using UnityEngine;
 
