@@ -1,8 +1,7 @@
 // The data set's part for playing by keys and taps (issue 11): a chest with a lock, the skeleton key that locks and
-// unlocks chests and doors, a bow with its arrows (their effect object a RangedAttack, as is the throw effect's), a
-// jackal that fights back, and an acid blob that has only a passive attack (to be hopped over). They are reached by
-// wizard mode's wish and create monster (frequency 0, so the generated levels stay as they were). The gold coins are
-// the people's part's (Data.People.cs).
+// unlocks chests and doors, a bow with its arrows (their effect object a RangedAttack, as is the throw effect's), and a
+// jackal that fights back. They are reached by wizard mode's wish and create monster (frequency 0, so the generated
+// levels stay as they were). The gold coins are the people's part's (Data.People.cs).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -26,14 +25,6 @@ public static partial class Data {
 			hitPointsBase = 3,
 			attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d2", range = 0.8f}},
 			meatSize = 0.4f, voreType = Vore.Carni, equipmentSlots = new EquipmentSlot[0], ai = new AIHints()});
-		monsters.Add(new MonsterType {
-			name = "acid blob", description = "A small blob of acid. It never attacks, but what strikes it is burned.",
-			race = Race.Amoeboid, xSize = 0.5f, ySize = 0.3f, zSize = 0.3f, difficulty = 1, frequency = 0, level = 1, statBasis = StatBasis.Animal,
-			stats = Stats("1d3", "1d3", "1d6", "1", "1", "1"),
-			hitPointsBase = 2,
-			attacks = new Attack[0],
-			passiveAttacks = new Attack[] {new Attack {name = "acid", type = AttackType.Bodily, damageDice = "1d8", range = 0.5f}},
-			meatSize = 0.2f, equipmentSlots = new EquipmentSlot[0], ai = new AIHints()});
 	}
 
 	static partial void PlayItems(List<ItemType> items) {

@@ -62,28 +62,6 @@ public class PlayTests
     }
 
     [Fact]
-    public void J42_SpaceHopsOverAPassiveMonsterThatIsLeftUnharmed()
-    {
-        // The wizard knight teleports to a quiet spot and creates an acid blob ahead (only a passive attack); walking at it
-        // gives the tutorial (closed with Escape), not an attack; a few steps on, Space, and on to the right
-        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + PlacesTests.GoTo(18, 0) + Keys("PageDown") +
-            "wait 20\n" + Keys("Space", "type acid blob", "Return", "Return") + "wait 40\nhold RightArrow 30\nwait 20\n" + Keys("Escape") +
-            "wait 10\nhold RightArrow 6\nSpace\nhold RightArrow 30\nwait 20\n");
-        Assert.Contains("To attack a passive creature, tap the sword icon. Or jump over it by tapping well above it.", run.Output);
-        dynamic knight = Player(run);
-        object k = knight;
-        Assert.True((float)k.GetType().GetField("lastJumpTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .GetValue(k) > 0, "the knight jumped");
-        Type engine = k.GetType().BaseType; while (engine.Assembly == k.GetType().Assembly) engine = engine.BaseType;
-        dynamic blob = ((object[])engine.Assembly.GetType("UnityEngine.Object").GetMethod("FindObjectsOfType", new[] { typeof(Type) })
-            .Invoke(null, new object[] { k.GetType().Assembly.GetType("Creature") })).Cast<dynamic>().Single(c => (string)c.monsterType.name == "acid blob");
-        Assert.True((float)knight.transform.position.x > (float)blob.transform.position.x + 0.3f, "landed on the blob's far side");
-        Assert.Equal(0f, (float)knight.transform.position.y, 0.05f);
-        Assert.Equal((float)blob.hpMax, (float)blob.hp); // unharmed
-        Assert.DoesNotContain("You hit the acid blob", run.Output);
-    }
-
-    [Fact]
     public void J44_RestingByTheBarOrByHoldingTabStopsWhenTheNewtComesNear()
     {
         // The bar's Rest: with the newt beside the knight there is no question; it rests, and the threat stops it
