@@ -20,7 +20,7 @@ public class PeopleTests
     static readonly string WalkRight = Repeat("RightArrow", 30) + "wait 10\nReturn\nwait 5\n" + Repeat("RightArrow", 40) +
         "wait 10\nReturn\nwait 5\n";
 
-    static dynamic Nearest(GameRun run, string name, float range = 8)
+    internal static dynamic Nearest(GameRun run, string name, float range = 8)
     {
         dynamic player = run.Static("Player", "creature");
         foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, range))
@@ -167,17 +167,6 @@ public class PeopleTests
     // Then F again, "Buy", the fifth row (the shortsword, after the goods and the food rations just sold), a tap on Buy
     static readonly string Buy = Sell + Keys("F") + "wait 20\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha5") + "wait 10\n" + "Mouse0 97 527\nwait 20\n";
 
-    // The shop the knight stands in (the Shop special walls nearest him)
-    static dynamic ShopNear(GameRun run)
-    {
-        dynamic dungeon = run.Static("Dungeon", "instance");
-        dynamic player = run.Static("Player", "creature");
-        foreach (dynamic shop in dungeon.GetComponentsInChildren(((object)dungeon).GetType().Assembly.GetType("Shop"), true))
-            if (Math.Abs((float)shop.Center().x - (float)player.transform.position.x) < 7 && Math.Abs((float)shop.Center().y - (float)player.transform.position.y) < 2)
-                return shop;
-        return null;
-    }
-
     static dynamic Shopkeeper(GameRun run) => Nearest(run, "shopkeeper", 15);
 
     static List<string> Inventory(dynamic c)
@@ -323,7 +312,7 @@ public class PeopleTests
             Repeat("RightArrow\nRightArrow\nRightArrow\nwait 10", 15) + "wait 40\n" + Repeat("Return\nwait 30", 5) + Keys("F") + "wait 30\n");
         Assert.Contains("\"Too bad! Die, pauper!\"\nYou hit Izchak.\nYou kill her.", run.Output);
         Assert.Contains("The store seems abandoned.", run.LastScreen);
-        dynamic shop = ShopNear(run);
+        dynamic shop = PlacesTests.SpecialWall(run, "Shop", PlacesTests.Find("Shop").depth);
         Assert.True((bool)shop.shopKeeper.IsDead());
         Assert.False((bool)shop.ShopKeeperPresent());
     }

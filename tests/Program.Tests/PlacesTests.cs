@@ -164,7 +164,7 @@ public class PlacesTests
     }
 
     // A special wall of the run's dungeon by its type and depth
-    static dynamic SpecialWall(GameRun run, string type, int depth)
+    internal static dynamic SpecialWall(GameRun run, string type, int depth)
     {
         object dungeon = run.Static("Dungeon", "instance");
         foreach (dynamic sw in ((dynamic)dungeon).GetComponentsInChildren(dungeon.GetType().Assembly.GetType("SpecialWalls"), true))

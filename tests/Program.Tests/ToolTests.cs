@@ -13,13 +13,7 @@ public class ToolTests
     // Wizard mode; the tutorial on the items lying near the start closed (Return); the items wished for
     static string Start(params string[] items) => GameOverTests.WizardKnight + "wait 20\n" + Keys("Return") + "wait 20\n" + string.Concat(items.Select(Wish));
 
-    static dynamic Pet(GameRun run)
-    {
-        dynamic player = run.Static("Player", "creature");
-        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 100f))
-            if ((string)c.monsterType.name == "little dog") return c;
-        return null;
-    }
+    static dynamic Pet(GameRun run) => PeopleTests.Nearest(run, "little dog", 100);
 
     [Fact]
     public void J60_BlowingATinWhistleCallsThePet()
@@ -208,10 +202,7 @@ public class ToolTests
         Assert.Contains("Djinni\n\"I am in your debt. I will grant one wish!\"", run.Output);
         Assert.Contains("A tin whistle appears!", run.Output);
         dynamic player = run.Static("Player", "creature");
-        dynamic djinni = null;
-        foreach (dynamic c in run.Call("Creature", "AllInRange", player.transform.position, 10f))
-            if ((string)c.monsterType.name == "djinni") djinni = c;
-        Assert.True((bool)djinni.peace.On());
+        Assert.True((bool)PeopleTests.Nearest(run, "djinni", 10).peace.On());
         foreach (dynamic it in player.inventory.items)
             Assert.False(float.IsInfinity((float)it.enchantment)); // the lamp freed of its djinni is an oil lamp
     }
