@@ -61,6 +61,19 @@ public static partial class Data {
 		});
 	}
 
+	// The slots of the wand, the ring and the amulet, with the monster types so that the creature prefabs hold their body
+	// parts (where a worn item is shown)
+	static partial void ItemsMonsters(List<MonsterType> monsters) {
+		foreach (MonsterType mt in monsters)
+			if (mt.name == "knight" || mt.name == "valkyrie") {
+				var slots = new List<EquipmentSlot>(mt.equipmentSlots);
+				slots.Add(new EquipmentSlot {category = ItemCategory.Wand, bodyPart = "left hand", preposition = "in"});
+				slots.Add(new EquipmentSlot {category = ItemCategory.Ring, bodyPart = "left hand", preposition = "on"});
+				slots.Add(new EquipmentSlot {category = ItemCategory.Amulet, bodyPart = "neck", preposition = "around"});
+				mt.equipmentSlots = slots.ToArray();
+			}
+	}
+
 	static partial void ItemsSetUp(Dungeon d) {
 		if (!d.shatteredPotionPrefab) { // what is left of a broken potion: a splash of its colour
 			d.shatteredPotionPrefab = Host.NewAsset("ShatteredPotion");
@@ -69,13 +82,6 @@ public static partial class Data {
 		foreach (ItemType t in d.itemTypes) // every potion of the data set can be thrown and break
 			if (t.category == ItemCategory.Potion) Potion(t);
 		foreach (MonsterType mt in d.monsterTypes) {
-			if (mt.name == "knight" || mt.name == "valkyrie") {
-				var slots = new List<EquipmentSlot>(mt.equipmentSlots);
-				slots.Add(new EquipmentSlot {category = ItemCategory.Wand, bodyPart = "left hand", preposition = "in"});
-				slots.Add(new EquipmentSlot {category = ItemCategory.Ring, bodyPart = "left hand", preposition = "on"});
-				slots.Add(new EquipmentSlot {category = ItemCategory.Amulet, bodyPart = "neck", preposition = "around"});
-				mt.equipmentSlots = slots.ToArray();
-			}
 			if (mt.name == "knight") { // a knight has a little of the magic of life and light, the schools of the data's spells
 				var skills = new List<SkillDefinition>(mt.skills);
 				skills.Add(new SkillDefinition {skill = Skill.LifeSpells, value = SkillLevel.Basic, max = SkillLevel.Expert});

@@ -249,6 +249,7 @@ public class ItemTests
         // The rows: the amulet, the ring mail, the longsword
         GameRun run = GameRun.Run(Start + Wish("cursed oval") + Equip(3, 1) + Equip(3, 1));
         Assert.True((bool)Find(run, "versus poison").equipped);
+        Assert.True((bool)Find(run, "versus poison").gameObject.activeInHierarchy); // shown around the neck
         Assert.True((bool)Player(run).poisonResistance.On());
         Assert.Contains("cursed!", run.Output);
     }

@@ -149,6 +149,7 @@ public class PlacesTests
         GameRun run = GameRun.Run(Start + Wish("Amulet of Zaw") + Hints + ClimbOut +
             "wait 250\nMouse0\nwait 100\n" + Keys("type 3") + "wait 20\n");
         Assert.Contains("Waz the Cheater has escaped the dungeon with the Amulet of Zaw!", run.Output);
+        Assert.DoesNotContain("Exception", run.Errors); // the carried amulet rose, its light brightening, until used up
         Assert.Contains("Do you want your possessions identified?", run.Output);
         Assert.Contains("You scored", run.LastScreen);
         Assert.Contains("+ 10000 for escaping", (string)run.Static("Player", "scoreText"));

@@ -677,12 +677,12 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		{
 			particles.transform.parent = Util.FindRecursively(amulet.transform, "Point light");
 			particles.transform.localPosition = Vector3.zero;
-			Light light = particles.GetComponentInChildren<Light>();
 			if (!amulet.equipped)
 			{
 				amulet.transform.position = this.transform.position + new Vector3(0f, 2f, 0f);
 				amulet.SetActive(true);
 			}
+			Light light = particles.GetComponentInChildren<Light>();
 			Rigidbody[] rbs = amulet.gameObject.GetComponentsInChildren<Rigidbody>(true);
 			foreach (Rigidbody body in rbs)
 			{
