@@ -128,4 +128,20 @@ public class LootTests
         Assert.Contains("You break the lock.", door.LastScreen);
         Assert.True((bool)NearbyDoor(door).isOpen && (bool)NearbyDoor(door).lockBroken);
     }
+
+    // Forcing snaps the weapon one time in ten; the knight's rolls are the same at each start: with a dagger, two locked
+    // chests dropped and health wished for (the newt bites meanwhile), the first chest holds against four kicks and its
+    // force with the dagger (the second row) is the snap. The longsword, put away for the dagger, is wielded again.
+    [Fact]
+    public void AWeaponSnappingOnALockGivesBackTheWeaponWieldedBefore()
+    {
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Keys("Return") + "wait 10\n" + Wish("dagger") + Wish("chest (count=0,locked)") +
+            Wish("chest (count=0,locked)") + Wish("35 hp") + "wait 30\n" + Keys("X") + "wait 30\n" + Keys("Return") + "wait 10\n" + Keys("Return") +
+            "wait 10\n" + Keys("Alpha2", "Alpha3") + "wait 5\n" + Tap(136, 360) + "wait 30\n" + L + string.Concat(Enumerable.Repeat(Keys("type 1") + "wait 20\n", 4)) +
+            Keys("type 2") + "wait 20\n" + Keys("Alpha2") + "wait 30\n");
+        Assert.Contains("Your uncursed dagger snaps and is destroyed!", run.Output);
+        Assert.DoesNotContain("Exception", run.Errors);
+        dynamic weapon = Player(run).FirstEquipped(Enum.Parse(run.Static("Dungeon", "instance").GetType().Assembly.GetType("ItemCategory"), "Weapon"));
+        Assert.Equal("longsword", (string)weapon.type.identifiedName);
+    }
 }

@@ -463,8 +463,8 @@ public partial class Player : MonoBehaviour {
 						}
 						var did = c.DoAction (RuntimeServices.op_Addition ("Force", creature.FindEquipmentIndex (UI.inventorySelectedItem)));
 						if (origw && !origw.equipped &&
-						    UI.inventorySelectedItem.DoAction ("Unequip") &&
-						    origw) origw.DoAction ("Wield");
+						    (!UI.inventorySelectedItem.owner || UI.inventorySelectedItem.DoAction ("Unequip")) &&
+						    origw.owner) origw.DoAction ("Wield");
 						if (!did)
 							yield break;
 					} else
