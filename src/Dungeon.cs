@@ -278,12 +278,14 @@ public partial class Dungeon : MonoBehaviour {
 		return null;
 	}
 
-	// All types called name (as identified, in either number, or by their look), or null if there are none
+	// All types called name (as identified, in either number, with or without the category as Label writes it, or by
+	// their look), or null if there are none
 	public static ItemType[] ItemTypesNamed(string name) {
 		var found = new List<ItemType>();
 		foreach (ItemType it in instance.itemTypes)
 			if (!it.Dummy() && (it.identifiedName == name || Util.Plural(it.identifiedName, false) == name
-				|| Util.Plural(it.identifiedName, true) == name || it.appearance.name == name))
+				|| Util.Plural(it.identifiedName, true) == name || it.appearance.name == name
+				|| it.Label(true, false, true) == name || it.Label(true, true, true) == name))
 				found.Add(it);
 		if (found.Count == 0) return null;
 		return found.ToArray();

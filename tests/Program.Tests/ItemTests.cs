@@ -150,6 +150,18 @@ public class ItemTests
     }
 
     [Fact]
+    public void J67_AWishByTheNameAsTheGameWritesIt()
+    {
+        // Insert: the README's "potion of healing", then two blessed ones; Delete (a wish of the player's own, which
+        // knows holy water): "holy water", a blessed potion of water, near the knight
+        GameRun run = GameRun.Run(GameOverTests.WizardKnight + Wish("potion of healing") + Wish("2 blessed potions of healing") +
+            Keys("Delete") + "wait 20\n" + Answer("holy water"));
+        Assert.DoesNotContain("Never heard of", run.Output);
+        Assert.Equal(3, ((IEnumerable<dynamic>)Player(run).inventory.items).Where(it => (string)it.type.identifiedName == "healing").Sum(it => (int)it.count));
+        Assert.Contains(Near(run), it => (string)it.type.identifiedName == "water" && it.buc.ToString() == "Blessed");
+    }
+
+    [Fact]
     public void J68_MagicMappingRevealsTheMapAndAmnesiaForgetsIt()
     {
         GameRun run = GameRun.Run(Start + Wish("KERNOD WEL") + Use("R") + Keys("Escape") + Wish("DUAM XNAHT") + Use("R"));
