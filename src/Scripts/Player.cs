@@ -90,7 +90,7 @@ public partial class Player : MonoBehaviour
 	{
 		string[] names = new string[0];
 		Texture[] icons = new Texture[0];
-		if ((bool)currentSpecialWalls && (bool)currentSpecialWalls.InteractIcon())
+		if (full && (bool)currentSpecialWalls && (bool)currentSpecialWalls.InteractIcon())
 		{
 			names = (string[])RuntimeServices.AddArrays(typeof(string), names, new string[1] { currentSpecialWalls.Label() });
 			icons = (Texture[])RuntimeServices.AddArrays(typeof(Texture), icons, new Texture[1] { currentSpecialWalls.InteractIcon() });
@@ -132,7 +132,7 @@ public partial class Player : MonoBehaviour
 		{
 			yield break;
 		}
-		if ((bool)currentSpecialWalls && (bool)currentSpecialWalls.InteractIcon())
+		if (full && (bool)currentSpecialWalls && (bool)currentSpecialWalls.InteractIcon())
 		{
 			if (index == 0)
 			{

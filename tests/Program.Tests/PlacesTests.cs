@@ -207,6 +207,16 @@ public class PlacesTests
     }
 
     [Fact]
+    public void J70_FountainAnsweredNoAsksOnce()
+    {
+        // F at the fountain, No (the third answer counted from the last): its question is gone, not asked again
+        var (keys, paidFor, _) = Place("FountainWall");
+        GameRun run = GameRun.Run(keys + Keys("F") + "wait 10\n" + Keys("type 3") + "wait 30\n", paidFor: paidFor);
+        Assert.Contains("Fountain\nDrink from the fountain, or dip something into it?", run.Output);
+        Assert.DoesNotContain("Drink from the fountain", run.LastScreen);
+    }
+
+    [Fact]
     public void J70_GraffitiShowsItsRumourOrIsTooDarkToRead()
     {
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
