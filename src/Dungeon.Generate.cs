@@ -445,13 +445,15 @@ public partial class Dungeon {
 		Stretch(make(a, room.depth), room.x + room.width - a);
 	}
 
-	static void Stretch(BoxCollider bc, float w) {
-		Vector3 size = bc.size;
-		size.x = w;
-		bc.size = size;
-		Vector3 center = bc.center;
-		center.x = w / 2;
-		bc.center = center;
+	static void Stretch(BoxCollider part, float w) {
+		foreach (BoxCollider bc in part.GetComponentsInChildren<BoxCollider>()) { // with its front part, if any
+			Vector3 size = bc.size;
+			size.x = w;
+			bc.size = size;
+			Vector3 center = bc.center;
+			center.x = w / 2;
+			bc.center = center;
+		}
 	}
 
 	// A closed end is walled; a room's open end onto a lower passage keeps the wall above the opening

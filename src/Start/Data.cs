@@ -234,7 +234,7 @@ public static partial class Data {
 	}
 
 	static readonly string[] animations = {
-		"idle", "walk", "jump", "falling", "land", "climb", "sleep", "die", "swing1H1", "bite", "zapself", "zapcircle"};
+		"idle", "walk", "jump", "falling", "land", "climb", "sleep", "die", "swing1H1", "bite", "zapself", "zapcircle", "swing"};
 
 	static GameObject Child(GameObject parent, string name, Vector3 localPosition, int layer) {
 		GameObject go = new GameObject(name);
@@ -270,7 +270,7 @@ public static partial class Data {
 		parts.doorUnbuilt.AddComponent<Door>();
 		Door door = parts.door.AddComponent<Door>();
 		door.built = true;
-		door.door = Wall("Door", new Vector3(0, 1.5f, 0), new Vector3(0.2f, 3, 6));
+		door.door = Wall("Door", new Vector3(0, 1.5f, 0.75f), new Vector3(0.2f, 3, 4.5f)); // the room's depth and behind (its isTrigger opens it)
 		door.door.tag = "Door";
 		door.door.transform.parent = parts.door.transform;
 		// The doorway: a creature within it has the door near (Creature.OnTriggerEnter)
@@ -297,9 +297,19 @@ public static partial class Data {
 		return Host.NewAsset(name);
 	}
 
+	// A box on the Walls layer. Its part in front of the room's space (z below -1.5, Room.SpaceBounds) is a child "Front"
+	// on the FrontCollider layer, which stops things as a wall does but is left out of the cursor's casts (UI's mask).
 	static GameObject Wall(string name, Vector3 center, Vector3 size) {
 		GameObject go = Host.NewAsset(name);
 		go.layer = Layers.Walls;
+		float front = center.z - size.z / 2, back = center.z + size.z / 2, room = -1.5f;
+		if (front < room) {
+			BoxCollider fc = Child(go, "Front", Vector3.zero, Layers.FrontCollider).AddComponent<BoxCollider>();
+			fc.center = new Vector3(center.x, center.y, (front + room) / 2);
+			fc.size = new Vector3(size.x, size.y, room - front);
+			center.z = (room + back) / 2;
+			size.z = back - room;
+		}
 		BoxCollider bc = go.AddComponent<BoxCollider>();
 		bc.center = center;
 		bc.size = size;

@@ -221,21 +221,35 @@ namespace UnityEngine
         static Vector3 Closest(Bounds b, Vector3 p) => Vector3.Max(b.min, Vector3.Min(b.max, p));
         static bool InMask(Collider c, int mask) => (mask & (1 << c.gameObject.layer)) != 0;
 
-        // Every collider whose box the box of half size `half`, moved from origin along direction for up to distance, touches,
-        // nearest first. A ray (half zero) ignores the boxes it starts in; a cast reports them at distance 0.
-        static RaycastHit[] Cast(Vector3 origin, Vector3 direction, Vector3 half, float distance, int mask, bool ray)
+        // Every collider whose box the box of half size `half` (or, with a radius, the sphere of that radius), moved from
+        // origin along direction for up to distance, touches, nearest first. A ray (half zero) ignores the boxes it starts
+        // in; a cast reports them at distance 0.
+        static RaycastHit[] Cast(Vector3 origin, Vector3 direction, Vector3 half, float distance, int mask, bool ray, float radius = 0)
         {
             var list = new List<RaycastHit>(); Vector3 dir = direction.normalized;
             foreach (var c in Live())
             {
                 if (!InMask(c, mask)) continue;
                 Bounds b = c.bounds, g = new Bounds(b.center, b.size + half * 2);
-                if (g.Contains(origin))
+                float Gap(float s) => (Closest(b, origin + dir * s) - (origin + dir * s)).magnitude;
+                if (g.Contains(origin) && (radius == 0 || Gap(0) <= radius))
                 {
                     if (!ray) list.Add(new RaycastHit { collider = c, point = Closest(b, origin), normal = -dir, distance = 0 });
                     continue;
                 }
                 if (!g.IntersectRay(new Ray(origin, dir), out float t) || t > distance) continue;
+                if (radius > 0) // the box g holds the sphere's sweep; its first point within radius of the box, if any
+                {
+                    float lo = t, hi = t + g.size.magnitude;
+                    for (int i = 0; i < 40; i++) { float m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3; if (Gap(m1) <= Gap(m2)) hi = m2; else lo = m1; }
+                    float mid = (lo + hi) / 2;
+                    if (Gap(mid) > radius) continue;
+                    for (lo = t, hi = mid; hi - lo > 1e-4f;) { float m = (lo + hi) / 2; if (Gap(m) > radius) lo = m; else hi = m; }
+                    if (hi > distance) continue;
+                    Vector3 centre = origin + dir * hi, touch = Closest(b, centre);
+                    list.Add(new RaycastHit { collider = c, point = touch, normal = (centre - touch).normalized, distance = hi });
+                    continue;
+                }
                 Vector3 at = origin + dir * t, n = Vector3.zero; int axis = 0; float best = -1;
                 for (int i = 0; i < 3; i++)
                 {
@@ -262,9 +276,9 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Cast(origin, direction, Vector3.zero, distance, layerMask, true);
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(ray.origin, ray.direction, Vector3.one * radius, distance, layerMask, false);
+            Cast(ray.origin, ray.direction, Vector3.one * radius, distance, layerMask, false, radius);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(origin, direction, Vector3.one * radius, distance, layerMask, false);
+            Cast(origin, direction, Vector3.one * radius, distance, layerMask, false, radius);
         public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             Vector3 d = point2 - point1, half = new Vector3(Math.Abs(d.x) / 2 + radius, Math.Abs(d.y) / 2 + radius, Math.Abs(d.z) / 2 + radius);

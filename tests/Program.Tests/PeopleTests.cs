@@ -8,13 +8,13 @@ public class PeopleTests
     // Wizard mode's Create Monster (PageDown) facing left: the name typed in the field, then the focus from the field
     // past Cancel to Create!. The monster stands 4 units to the left.
     // (A Return first closes a tutorial the step may have brought.) The monster stands 4 units that way.
-    static string Create(string name, string facing = "LeftArrow") => Keys(facing) + "wait 10\nReturn\nwait 5\n" + Keys("PageDown") +
+    internal static string Create(string name, string facing = "LeftArrow") => Keys(facing) + "wait 10\nReturn\nwait 5\n" + Keys("PageDown") +
         "wait 20\n" + Keys("Return", "type " + name, "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
 
     static string Repeat(string key, int n) => string.Concat(Enumerable.Repeat(key + "\n", n));
 
     // Wizard mode's knight, a few steps left to take up the coins lying there (and close the tutorial that brings)
-    static readonly string Start = GameOverTests.WizardKnight + Repeat("LeftArrow", 3) + "wait 10\nReturn\nwait 5\n";
+    internal static readonly string Start = GameOverTests.WizardKnight + Repeat("LeftArrow", 3) + "wait 10\nReturn\nwait 5\n";
 
     // Walks right through the newts there (each fight's tutorial closed with Return) to the monster made on the right
     static readonly string WalkRight = Repeat("RightArrow", 30) + "wait 10\nReturn\nwait 5\n" + Repeat("RightArrow", 40) +
@@ -31,7 +31,7 @@ public class PeopleTests
     // A quiet place in the wizard's dungeon, looked for after a first run: on the floor of a lit room of the first depths, with
     // no creature within 8 units, no hole within 6, no trap or special wall near; reached by wizard teleports from where
     // Start leaves the knight
-    static readonly Lazy<string> quiet = new(() =>
+    internal static readonly Lazy<string> quiet = new(() =>
     {
         GameRun run = GameRun.Run(Start);
         dynamic dungeon = run.Static("Dungeon", "instance");

@@ -144,6 +144,20 @@ public class PlayTests
         Assert.DoesNotContain("You hit", GameRun.Run(NewGameTests.NewKnight + "wait 43\n").Output); // not without V
     }
 
+    [Fact]
+    public void J43_ATapOnAMonsterAFewUnitsAwayWalksToItAndStrikesIt()
+    {
+        // At PeopleTests' quiet place, a few steps right so that the camera follows, a jackal made 4 units to the right and
+        // tapped on: the walk's target is the jackal's, within the room's space, not the floor's front edge far short of it
+        GameRun run = GameRun.Run(PeopleTests.Start + PeopleTests.quiet.Value + "hold RightArrow 8\nwait 60\n" + PeopleTests.Create("jackal") +
+            "Mouse0 950 290\nwait 100\n");
+        Assert.Contains("You hit the jackal.", run.Output);
+        Type player = ((object)Player(run)).GetType().Assembly.GetType("Player");
+        const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+        dynamic target = player.GetField("goingPosition", hidden).GetValue(player.GetField("instance", hidden).GetValue(null));
+        Assert.True((float)target.z >= -1.5f, "the walk's target is on the jackal");
+    }
+
     static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Space", "type " + what, "Return", "Return") + "wait 20\n";
 
     // U (Equip), the rows ticked or unticked by their number keys, and the list's OK tapped below its rows
