@@ -446,7 +446,7 @@ public partial class Dungeon {
 	}
 
 	static void Stretch(BoxCollider part, float w) {
-		foreach (BoxCollider bc in part.GetComponentsInChildren<BoxCollider>()) { // with its front part, if any
+		foreach (BoxCollider bc in part.GetComponentsInChildren<BoxCollider>(true)) { // with its front and back parts, if any
 			Vector3 size = bc.size;
 			size.x = w;
 			bc.size = size;

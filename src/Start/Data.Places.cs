@@ -154,7 +154,7 @@ public static partial class Data {
 		r.lights = new Light[0];
 		extras(r);
 		Wall("Floor", new Vector3(width / 2, -1, 0), new Vector3(width, 2, 6)).transform.parent = go.transform;
-		Wall("Ceiling", new Vector3(width / 2, Room.ceilingHeightNormal + 1, 0), new Vector3(width, 2, 6)).transform.parent = go.transform;
+		Back(Wall("Ceiling", new Vector3(width / 2, Room.ceilingHeightNormal + 1, 0), new Vector3(width, 2, 6))).transform.parent = go.transform;
 		bool left = connectivity != RoomConnectionConstraint.RightOnly, right = connectivity != RoomConnectionConstraint.LeftOnly;
 		Wall("WallLeft", left ? new Vector3(0, 5, 0) : new Vector3(0, 3, 0), left ? new Vector3(1, 6, 6) : new Vector3(1, 10, 6)).transform.parent = go.transform;
 		Wall("WallRight", right ? new Vector3(width, 5, 0) : new Vector3(width, 3, 0), right ? new Vector3(1, 6, 6) : new Vector3(1, 10, 6)).transform.parent = go.transform;

@@ -256,8 +256,8 @@ public static partial class Data {
 			passage = Part("Passage"), stairLeft = Part("StairLeft"), stairRight = Part("StairRight"),
 			wall = Part("Wall"), wallLeft = Part("WallLeft"), wallRight = Part("WallRight"), lightBlocker = Part("LightBlocker"),
 			colliderFloor = Wall("ColliderFloor", new Vector3(0.5f, -1, 0), new Vector3(1, 2, 6)),
-			colliderCeiling = Wall("ColliderCeiling", new Vector3(0.5f, Room.ceilingHeightNormal + 1, 0), new Vector3(1, 2, 6)),
-			colliderPassageCeiling = Wall("ColliderPassageCeiling", new Vector3(0.5f, Room.ceilingHeightPassage + 1, 0), new Vector3(1, 2, 6)),
+			colliderCeiling = Back(Wall("ColliderCeiling", new Vector3(0.5f, Room.ceilingHeightNormal + 1, 0), new Vector3(1, 2, 6))),
+			colliderPassageCeiling = Back(Wall("ColliderPassageCeiling", new Vector3(0.5f, Room.ceilingHeightPassage + 1, 0), new Vector3(1, 2, 6))),
 			colliderWall = Wall("ColliderWall", new Vector3(0, 3, 0), new Vector3(1, 10, 6)),
 			colliderPassageWall = Wall("ColliderPassageWall", new Vector3(0, 1.5f, 0), new Vector3(1, 7, 6)),
 			colliderWallBottom = Part("ColliderWallBottom"),
@@ -316,6 +316,16 @@ public static partial class Data {
 		return go;
 	}
 
+	// The back wall behind the room's space, under a ceiling's box and as wide (stretched with it): where a tap on the
+	// room's open space lands
+	static GameObject Back(GameObject ceiling) {
+		BoxCollider bc = ceiling.GetComponent<BoxCollider>(), back = Child(ceiling, "Back", Vector3.zero, Layers.Walls).AddComponent<BoxCollider>();
+		float height = bc.center.y - bc.size.y / 2;
+		back.center = new Vector3(bc.center.x, height / 2, 3.05f);
+		back.size = new Vector3(bc.size.x, height, 0.1f);
+		return ceiling;
+	}
+
 	// A wall torch: its light flickers and takes the room's "Dim"
 	static GameObject Torch(string name) {
 		GameObject go = Host.NewAsset(name);
@@ -351,7 +361,7 @@ public static partial class Data {
 		}
 		Wall("Floor", new Vector3(-3.25f, -1, 0), new Vector3(9.5f, 2, 6)).transform.parent = go.transform;
 		Wall("Floor", new Vector3(7.25f, -1, 0), new Vector3(9.5f, 2, 6)).transform.parent = go.transform;
-		Wall("Ceiling", new Vector3(2, Room.ceilingHeightNormal + 1, 0), new Vector3(20, 2, 6)).transform.parent = go.transform;
+		Back(Wall("Ceiling", new Vector3(2, Room.ceilingHeightNormal + 1, 0), new Vector3(20, 2, 6))).transform.parent = go.transform;
 		Wall("WallLeft", new Vector3(-8.5f, 3, 0), new Vector3(1, 10, 6)).transform.parent = go.transform;
 		Wall("WallRight", new Vector3(12.5f, 3, 0), new Vector3(1, 10, 6)).transform.parent = go.transform;
 		Scenes.Fill(go);

@@ -52,13 +52,18 @@ public class PlayTests
         Assert.True((float)Player(run).transform.position.x < (float)door.transform.position.x, "stopped at the door");
     }
 
+    static float LastJump(GameRun run) => (float)Player(run).GetType().GetField("lastJumpTime", System.Reflection.BindingFlags.Instance |
+        System.Reflection.BindingFlags.NonPublic).GetValue((object)Player(run));
+
     [Fact]
-    public void J42_SpaceJumps()
+    public void J42_SpaceOrATapWellAboveTheKnightJumps()
     {
         GameRun run = GameRun.Run(NewGameTests.NewKnight + "Space\nwait 5\n");
-        Assert.True((float)Player(run).GetType().GetField("lastJumpTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .GetValue((object)Player(run)) > 0, "the knight jumped");
+        Assert.True(LastJump(run) > 0, "the knight jumped");
         Assert.Equal(0f, (float)Player(run).transform.position.y, 0.05f); // and landed
+        // Clear of the first room's ladder, a tap at the top of the screen a little left of the knight lands on the room's
+        // back wall, 2.9 above his feet and 1.3 to the left: he jumps
+        Assert.True(LastJump(GameRun.Run(NewGameTests.NewKnight + "hold LeftArrow 24\nwait 60\nMouse0 150 765\nwait 5\n")) > 0, "a tap well above jumps");
     }
 
     [Fact]
