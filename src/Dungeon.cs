@@ -258,6 +258,7 @@ public partial class Dungeon : MonoBehaviour {
 			UI.DoMainMenu();
 			yield break;
 		}
+		UI.menu = Menu.Main; // in play the menus go back to the game's main menu (Resume Game), not to the title's Starting or Loading
 		if (loadingGame)
 			yield return StartCoroutine(LoadGame());
 		else

@@ -245,12 +245,17 @@ public class OnlineTests
     [Fact]
     public void J15_GuildLoginStoresTheSaltedPasswordResetAsksTheServerAndTheWebLoginStaysOff()
     {
-        // The email (its field's keyboard), the password, Reset Password, then Login.
+        // The email (its field's keyboard), the password, Reset Password, then Login, then Back.
         GameRun run = GameRun.Run(MeetWaz("2") + Keys("DownArrow", "UpArrow", "Return", "type me@mail.example", "Return", "DownArrow", "type secret",
-            "DownArrow", "DownArrow", "Return") + "wait 15\n" + Keys("DownArrow", "Return") + "wait 10\n");
+            "DownArrow", "DownArrow", "Return") + "wait 15\n" + Keys("DownArrow", "Return") + "wait 10\n" + Keys("UpArrow", "UpArrow", "Return") + "wait 10\n");
         Assert.Contains("Guild Email:  [me@mail.example]  Guild Password:  >{••••••}", run.Output);
         Assert.Contains("WWW GET https://game-server.example/account?username=me%40mail.example&resetpw=simple\nRESET ERROR: could not connect", run.Errors);
-        Assert.Contains("Guild Password:  {}  Connecting...  [Back]  [Reset Password]  [Login]", run.LastScreen);
+        Assert.Contains("Guild Password:  {}  Connecting...  [Back]  [Reset Password]  [Login]", run.Output);
+        // Back returns to the game in play (its own menu, with Resume Game), not to a new game: one "Hail", Waz still there.
+        Assert.Contains("You pick up 30 coins.", run.LastScreen);
+        Assert.Contains("[Resume Game]", run.LastScreen);
+        Assert.Equal(1, run.Output.Split("Hail, Waz the Cheater!").Length - 1);
+        Assert.True((bool)run.Static("Player", "waz"));
         Assert.Equal("me@mail.example", Pref(run, "guildEmail"));
         string salted = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("me@mail.examplePASSWORD_SALT_PLACEHOLDERsecret"u8.ToArray()));
         Assert.Equal(salted, Pref(run, "guildPassword"));
