@@ -50,13 +50,17 @@ public partial class Dungeon {
 		float branchesLeft = 0;
 		List<Room> above = null;
 		for (int d = 0; d < mapHeight; d++) {
+			int first = rooms.Count;
 			List<Room> chain = GenerateChain(main, d, -2 * rnd.Next(2, 5), d == 0 ? 2 * rnd.Next(7, 12) : 0, rnd);
 			if (d == 0) {
 				startRoomBelow = chain[0];
 				startRoom.MarkHoleDown(0, startRoomBelow, true);
 				startRoomBelow.MarkHoleUp(0, startRoom, true);
-			} else
-				ConnectLayers(above, chain, rnd);
+			} else if (!ConnectLayers(above, chain, rnd)) {
+				RemoveRooms(first); // no ladder fits between it and the depth above: lay the depth again
+				d--;
+				continue;
+			}
 			branchesLeft = Mathf.Max(branchesLeft, chain[chain.Count - 1].x + chain[chain.Count - 1].width);
 			above = chain;
 			generationProgress = (d + 1f) / (layers + 1);
@@ -71,9 +75,15 @@ public partial class Dungeon {
 			above = null;
 			float right = branchesLeft;
 			for (int d = bi.top; d < bi.top + bi.height; d++) {
+				int first = rooms.Count;
 				List<Room> chain = GenerateChain(branchParts[b], d, branchesLeft, 0, rnd);
-				if (above != null) ConnectLayers(above, chain, rnd);
-				else if (d < mapHeight) {
+				if (above != null) {
+					if (!ConnectLayers(above, chain, rnd)) {
+						RemoveRooms(first);
+						d--;
+						continue;
+					}
+				} else if (d < mapHeight) {
 					Room entrance = null;
 					foreach (Room r in mapLayers[d].rooms)
 						if (r.branch == Branch.Main && (!entrance || r.x > entrance.x)) entrance = r;
@@ -196,8 +206,8 @@ public partial class Dungeon {
 		return n;
 	}
 
-	// One or two ladders down from the rooms above to the rooms below, where they overlap
-	void ConnectLayers(List<Room> above, List<Room> below, RandomStream rnd) {
+	// One or two ladders down from the rooms above to the rooms below, where they overlap; false if none fits
+	bool ConnectLayers(List<Room> above, List<Room> below, RandomStream rnd) {
 		for (int n = 1 + rnd.Next(2); n > 0; n--) {
 			var from = new List<Room>();
 			var to = new List<Room>();
@@ -216,14 +226,24 @@ public partial class Dungeon {
 						}
 				}
 			}
-			if (pos.Count == 0) {
-				if (!below.Exists(b => CountHoles(b.up) > 0)) Debug.LogError("No way down to depth " + below[0].depth);
-				return;
-			}
+			if (pos.Count == 0) return below.Exists(b => CountHoles(b.up) > 0);
 			int i = rnd.Next(pos.Count);
 			from[i].MarkHoleDown(pos[i], to[i], true);
 			to[i].MarkHoleUp(pos[i], from[i], true);
 		}
+		return true;
+	}
+
+	// Takes away the rooms and passages added from the index first on
+	void RemoveRooms(int first) {
+		for (int i = first; i < rooms.Count; i++) {
+			MapLayer ml = mapLayers[rooms[i].depth];
+			ml.rooms = Array.FindAll(ml.rooms, r => r != rooms[i]);
+			ml.passages = Array.FindAll(ml.passages, r => r != rooms[i]);
+			newFeatures.Remove(rooms[i]);
+			Destroy(rooms[i].gameObject);
+		}
+		rooms.RemoveRange(first, rooms.Count - first);
 	}
 
 	// Now and then special walls in a room, clear of its holes and of other special walls

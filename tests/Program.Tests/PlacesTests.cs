@@ -96,6 +96,22 @@ public class PlacesTests
     }
 
     [Fact]
+    public void J02_EveryDepthBelowABranchsTopHasALadderUpToTheDepthAbove()
+    {
+        // Three dungeons: the wizard's, free and with the full dungeon bought, and a new knight's with it bought
+        foreach (GameRun run in new[] { layout.Value, layoutPaid.Value, GameRun.Run(NewGameTests.NewKnight, paidFor: "fulldungeon") })
+        {
+            var rooms = new List<(string branch, int depth, bool up)>();
+            for (int d = 0; d < (int)run.Static("Dungeon", "instance").mapHeight; d++)
+                foreach (dynamic r in run.Call("Dungeon", "GetMapLayer", d).rooms)
+                    rooms.Add(((string)r.branch.ToString(), d, (bool)(r.up[0] != null)));
+            foreach (var branch in rooms.GroupBy(r => r.branch))
+                foreach (var depth in branch.GroupBy(r => r.depth).Skip(1))
+                    Assert.True(depth.Any(r => r.up), $"a ladder up from {branch.Key} depth {depth.Key}, seed {run.Static("Dungeon", "instance").seed}");
+        }
+    }
+
+    [Fact]
     public void J27_GoingPastTheFreeDungeonPutsThePlayerBackUpAndAsksToUpgrade()
     {
         // Down the ladder from depth 8 (the third tier, free) towards depth 9; the tutorial closed, then Back
@@ -212,7 +228,7 @@ public class PlacesTests
         // F at writing on a wall: a rumour of the data set's in a lit room, else too dark to read
         var (keys, paidFor, _) = Place("Graffiti");
         GameRun run = GameRun.Run(keys + "wait 30\n" + Keys("F") + "wait 20\n", paidFor: paidFor);
-        Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.LastScreen);
+        Assert.Matches("Writing on the wall\n(\"They say |It's too dark to read, but there is a message here.)", run.Output);
     }
 
     // The Esc menu (wizard mode's, the focus on Resume Game), down to Give Up, the eleventh; Quit, no identification
@@ -290,14 +306,15 @@ public class PlacesTests
     [Fact]
     public void J70_TrapWallsTrapFiresOnWhoeverStepsOnIt()
     {
-        // From the left end of the trap wall, a walk to its right end, over the trap's cover
+        // From the left end of the trap wall, a walk to its right end, over the trap's cover; a newt that follows steps on it too
         var (keys, paidFor, depth) = Place("TrapWall", dx: -2);
         GameRun run = GameRun.Run(keys + "hold RightArrow 30\nwait 30\n", paidFor: paidFor);
         Assert.Contains("You step on a dart trap", run.Output);
+        Assert.Contains("The newt steps on the dart trap.", run.Output);
         dynamic wall = SpecialWall(run, "TrapWall", depth);
         dynamic trap = wall.GetComponentInChildren(wall.GetType().Assembly.GetType("Trap"));
         Assert.True((bool)trap.isRevealed);
-        Assert.Equal(2, (int)trap.activations);
+        Assert.Equal(1, (int)trap.activations);
     }
 
     // The first room of the free dungeon whose name starts so, or holding a room feature (the bee hive): its left and depth
