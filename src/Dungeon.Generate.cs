@@ -95,6 +95,13 @@ public partial class Dungeon {
 			if (r != startRoom && !r.isPassage && !r.IsBuilt() && !AddTrain(r, rnd)) AddSpecialWalls(r, rnd); // not in the hand-built special rooms
 			r.CalculatePositionInfo();
 		}
+		// The special rooms laid last, so that the rest stays as it was; the mines' one is their wine cellar
+		if (specialRooms != null)
+			foreach (SpecialRoomPlacement sr in specialRooms)
+				if (sr.last) {
+					Room r = AddLast(sr, rnd);
+					if (r.branch == Branch.GnomishMines) gnomishMines.wineCellar = r;
+				}
 		foreach (MineShaft ms in GetComponentsInChildren<MineShaft>(true))
 			if (ms.lift) gnomishMines.lift = ms.lift.transform; // the one lift of the mines' shaft
 		generated = true;
@@ -133,7 +140,7 @@ public partial class Dungeon {
 		SpecialRoomPlacement special = null;
 		if (specialRooms != null)
 			foreach (SpecialRoomPlacement sr in specialRooms)
-				if (sr.branch == parts.branch && sr.depth == depth) special = sr;
+				if (sr.branch == parts.branch && sr.depth == depth && !sr.last) special = sr;
 		int n = rnd.Next(3, 6);
 		int specialAt = special == null ? -1 : !special.room.LeftAllowed() ? 0 : !special.room.RightAllowed() ? n - 1 : rnd.Next(n);
 		parts.SetCurrentParent(gameObject);
@@ -168,6 +175,24 @@ public partial class Dungeon {
 		return chain;
 	}
 
+	// A special room past a passage at the right end of its depth's rooms of its branch
+	Room AddLast(SpecialRoomPlacement sr, RandomStream rnd) {
+		DungeonParts parts = branchParts[(int)sr.branch];
+		Room last = null;
+		foreach (Room r in mapLayers[sr.depth].rooms)
+			if (r.branch == parts.branch && (!last || r.x > last.x)) last = r;
+		parts.SetCurrentParent(gameObject);
+		Room passage = NewPassage(parts, last.x + last.width, sr.depth, 2 * rnd.Next(2, 6), rnd);
+		Join(parts, last, passage, rnd);
+		Room room = parts.SpecialRoom(sr.room, passage.x + passage.width, sr.depth);
+		room.InitSpecialRoom();
+		AddRoom(room, rnd);
+		Join(parts, passage, room, rnd);
+		passage.CalculatePositionInfo();
+		room.CalculatePositionInfo();
+		return room;
+	}
+
 	// Links the room or passage right to the one on its left, with a door between a room and a passage now and then
 	void Join(DungeonParts parts, Room left, Room right, RandomStream rnd) {
 		left.SetRightPath(right);
@@ -175,7 +200,8 @@ public partial class Dungeon {
 		bool forced = left.ForceDoorRight() || right.ForceDoorLeft();
 		if (!forced && (left.isPassage == right.isPassage || rnd.Next(3) != 0)) return;
 		parts.SetCurrentParent(right.gameObject);
-		Door door = parts.MakeUnbuiltDoor(right.x, right.depth);
+		// (a hand-built room builds no door of its own, Room.Build: one it asks for is built now)
+		Door door = right.IsBuilt() && right.ForceDoorLeft() ? parts.MakeBuiltDoor(right.x, right.depth) : parts.MakeUnbuiltDoor(right.x, right.depth);
 		parts.SetCurrentParent(gameObject);
 		door.locked = left.ForceDoorRightLocked() || right.ForceDoorLeftLocked() || (!forced && rnd.Next(8) == 0);
 		string key = left.SpecialRightDoor() + right.SpecialLeftDoor();

@@ -77,6 +77,7 @@ public partial class Dungeon : MonoBehaviour {
 		public Room room; // prefab
 		public Branch branch = Branch.Main;
 		public int depth;
+		public bool last; // laid after the rest, past a passage at the right end of its depth
 	}
 
 	// The game's own tables

@@ -3,12 +3,40 @@
 // its cables and its lamps run on it); each depth below begins with a room of the mine shaft, with a lever that calls the
 // lift; the lift hangs in the top one, with its controls up and down. Now and then a train runs from a room to the next
 // (TrainController, TrainExit), its tunnels and track loaded by name (Resources "Gnomish/Train/..."), a gnome (issue 14's)
-// driving it.
+// driving it. The gnome king's old wine cellar ends the depth below the machine room, behind a door that only his wine
+// cellar key opens, with rats in it; and boots, which the leprechaun king's cobblers make.
 // Blank placeholder art.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Data {
+
+	// The rats of the wine cellar (frequency 0: only there)
+	static partial void MinesMonsters(List<MonsterType> monsters) {
+		monsters.Add(new MonsterType {
+			name = "sewer rat", description = "A big grey rat, bold and hungry.",
+			race = Race.Rodent, xSize = 0.5f, ySize = 0.3f, zSize = 0.3f, difficulty = 1, frequency = 0, level = 0, statBasis = StatBasis.Animal,
+			stats = Stats("1d3", "1d6+4", "1d6", "1d2", "1d3", "1d3"),
+			hitPointsBase = 1,
+			attacks = new Attack[] {new Attack {name = "bite", animationName = "bite", type = AttackType.Bodily, damageDice = "1d3", range = 0.5f}},
+			meatSize = 0.2f, equipmentSlots = new EquipmentSlot[0], ai = new AIHints {startSleepingRate = 0}});
+	}
+
+	static partial void MinesItems(List<ItemType> items) {
+		items.AddRange(new ItemType[] {
+			new ItemType {identifiedName = "wine cellar key", category = ItemCategory.Tool, appearance = Look("key", KeyPrefab),
+				mainMaterial = ItemMaterialType.Iron, preIdentified = true, identified = true, cost = 10, weight = 3,
+				description = "The key to the gnome king's wine cellar."},
+			BootsType("boots", ItemMaterialType.Leather, 8, 10, "A pair of plain leather boots."),
+			BootsType("iron shoes", ItemMaterialType.Iron, 16, 50, "A pair of heavy shoes of iron."),
+		});
+	}
+
+	static ItemType BootsType(string name, ItemMaterialType material, int cost, float weight, string description) {
+		return new ItemType {identifiedName = name, category = ItemCategory.Boots, appearance = Look(name, BootsPrefab),
+			mainMaterial = material, preIdentified = true, identified = true, cost = cost, weight = weight,
+			enchantStyle = EnchantStyle.Bonus, enchantmentExpect = 1, description = description};
+	}
 
 	static partial void MinesSetUp(Dungeon d) {
 		d.branchParts[(int)Branch.GnomishMines] = new DungeonParts {other = new GameObject[0]}; // the main branch's parts stand in
@@ -21,6 +49,8 @@ public static partial class Data {
 		for (int depth = m.top + 2; depth < m.top + m.height - 1; depth++)
 			d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ShaftRoom(1), branch = Branch.GnomishMines, depth = depth});
 		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = ShaftRoom(2), branch = Branch.GnomishMines, depth = m.top + m.height - 1});
+		// The wine cellar, laid last at the right end of the depth below the machine room (the generation sets m.wineCellar)
+		d.specialRooms = Add(d.specialRooms, new Dungeon.SpecialRoomPlacement {room = WineCellar, branch = Branch.GnomishMines, depth = m.top + 1, last = true});
 		// The trains, placed by the generation at its rate only: none at random
 		AddSpecialWalls(d, Branch.GnomishMines, TrainInfo, TrainExitInfo);
 		d.branchSpecialWalls[(int)Branch.GnomishMines].baseRate = 0;
@@ -31,10 +61,12 @@ public static partial class Data {
 
 	// Prefabs (made once)
 
-	static Room machineRoom;
+	static Room machineRoom, wineCellar;
 	static Room[] shaftRooms = new Room[3];
 	static SpecialWallsInfo train, trainExit;
-	static GameObject tunnelLeft, tunnelRight, track;
+	static GameObject tunnelLeft, tunnelRight, track, boots;
+
+	static GameObject BootsPrefab { get { return boots ? boots : boots = ItemPrefab<Armour>("Boots", new Vector3(0.3f, 0.3f, 0.2f)); } }
 
 	// A trigger volume on the layer rays pass through, its box centred on the object at (x, y) of the parent, in the
 	// creatures' plane
@@ -120,6 +152,15 @@ public static partial class Data {
 			sign.arg = "A lift cage hangs in a mine shaft here. A lever beside it calls the lift.";
 		});
 	}
+
+	// The wine cellar, 12 wide, entered from the left only, through a locked door that the wine cellar key opens: three rats
+	// in it, tagged as the beasts the gnome king wants slain (BranchInfoGnomishMines.AllBeastsKilled)
+	static Room WineCellar { get {
+		return wineCellar ? wineCellar : wineCellar = SpecialRoom("WineCellar", 12, RoomConnectionConstraint.LeftOnly, r => {
+			r.SetLeftDoorExtra(true, true, "wine cellar key");
+			for (int i = 0; i < 3; i++) r.AddCreatureExtra(new string[] {"sewer rat"}, null, new string[] {"winecellarbeast"});
+		});
+	} }
 
 	// The train's special walls: where it leaves from, at the right end of a room, and where it arrives, at the left end of
 	// the next room

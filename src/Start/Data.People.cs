@@ -41,6 +41,7 @@ public static partial class Data {
 				statBasis = StatBasis.Human, stats = Stats("2d4+6", "2d4+6", "2d4+8", "2d4+8", "2d4+8", "2d4+8"),
 				hitPointsBase = 10, branch = Branch.GnomishMines,
 				attacks = new Attack[] {WeaponAttack()}, equipmentSlots = HumanSlots(), doorBypassType = DoorBypass.Open, meatSize = 0.5f,
+				initialInventory = Kit("wine cellar key"),
 				ai = new AIHints {startPeacefulRate = 1, startSleepingRate = 0, playerInteractFunction = "DoGnomeKing"}},
 			// The leprechauns' king, who remembers who spared his people (DoLeprechaunKing, HelpLostLeprechaun)
 			new MonsterType {

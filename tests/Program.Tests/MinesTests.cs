@@ -198,4 +198,32 @@ public class MinesTests
         Assert.Contains("A jet of steam hisses from a leaking pipe.", run.Output);
         Assert.Contains("A lift cage hangs in a mine shaft here. A lever beside it calls the lift.", run.Output);
     }
+
+    // Wizard mode's Create Monster (PageDown) facing left, as PeopleTests has it: the monster stands 4 units to the left
+    static string Create(string name) => Keys("LeftArrow") + "wait 10\n" + Hints + Keys("PageDown") + "wait 20\n" +
+        Keys("Return", "type " + name, "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
+
+    [Fact]
+    public void J71_TheGnomeKingsKeyOpensTheWineCellarAndHePaysForTheSlainBeasts()
+    {
+        // In the top room of the mine shaft (the first of the wine cellar's depth, far enough from the cellar that it is put
+        // away, its corpses with it, while the knight is there): the king made to the left, a walk to him, P, Yes. A teleport
+        // to the passage before the cellar, a walk into its door (the key unlocks it), and on through the cellar striking
+        // the rats (V) to its right wall; a teleport back to the same place, the walk to the king, P, Yes
+        var (x, depth) = Room(layout.Value, "MineShaftTop");
+        float cellarX = (float)((dynamic)Dungeon(layout.Value)).gnomishMines.wineCellar.x;
+        string face = "hold LeftArrow 4\nwait 5\n" + Keys("LeftArrow") + "wait 10\n";
+        string talk = "hold LeftArrow 30\nwait 10\n" + Keys("P") + "wait 10\n" + Keys("type 1") + "wait 20\n";
+        string strike = Hints + "hold RightArrow 10\n" + Keys("V") + "wait 10\n" + Keys("V") + "wait 10\n";
+        GameRun run = GameRun.Run(GoTo(x + 9, depth) + face + Create("gnome king") + talk +
+            Teleport(cellarX - 4, depth, x + 5.25f, depth) + "hold RightArrow 100\nwait 20\n" + string.Concat(Enumerable.Repeat(strike, 8)) + Hints +
+            "hold RightArrow 40\nwait 5\n" + Teleport(x + 9, depth, cellarX + 11.2f, depth) + face + talk);
+        Assert.Contains("I beg you, take this key to my wine cellar and slay the mighty beasts that have come to dwell there.", run.Output);
+        Assert.Contains("You receive a wine cellar key.", run.Output);
+        Assert.Contains("You unlock the door with the wine cellar key.", run.Output);
+        Assert.Contains("Have you slain the beasts yet?\n[Yes]  >[No]<", run.Output);
+        Assert.Contains("\"Excellent!\"\n\nHe gives you 1000 gold coins.", run.LastScreen);
+        Assert.True((int)Player(run).inventory.TotalCoins() >= 1000);
+        Assert.Equal("n", (string)PeopleTests.Nearest(run, "gnome king").Tag("quest"));
+    }
 }
