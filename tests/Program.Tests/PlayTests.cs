@@ -174,14 +174,15 @@ public class PlayTests
     {
         // The wizard knight walks right past the newt, wishes for a bow and arrows; U: the longsword off, the arrows on
         // (their tutorial stops the change, closed with Escape), U again: the bow on (its tutorial closed); PageDown
-        // creates a valkyrie ahead; V fires (the direction, straight ahead, confirmed on the bar) three times
-        string fire = Keys("V") + "wait 20\nMouse0 868 11\nwait 40\n";
+        // creates a jackal ahead; V fires three times: the direction (straight ahead from the neck, over the jackal)
+        // taken a step down with DownArrow, confirmed on the bar
+        string fire = Keys("V") + "wait 20\nDownArrow\nMouse0 868 11\nwait 40\n";
         GameRun run = GameRun.Run(GameOverTests.WizardKnight + string.Concat(Enumerable.Repeat("RightArrow\nwait 8\n", 16)) + "wait 20\n" +
             Wish("bow") + Wish("20 arrows") + Equip(4, 2, 3) + Keys("Escape") + "wait 20\n" + Equip(4, 3) + Keys("Escape") + "wait 20\n" +
-            Keys("PageDown") + "wait 20\n" + Keys("Space", "type valkyrie", "Return", "Return") + "wait 20\n" + fire + fire + fire);
+            Keys("PageDown") + "wait 20\n" + Keys("Space", "type jackal", "Return", "Return") + "wait 20\n" + fire + fire + fire);
         Assert.Contains("You can fire an uncursed arrow with the sword icon.", run.Output);
         Assert.Contains("Choose a direction.", run.Output);
-        Assert.Contains("You shot the valkyrie.", run.Output);
+        Assert.Contains("You shot the jackal.", run.Output);
         Assert.Equal(17, Count(run, "arrow"));
         Assert.Equal(3, Near(run, 6f).Count(it => (string)it.type.identifiedName == "arrow")); // they lie where they fell
     }
