@@ -24,7 +24,7 @@ public class ItemTests
     static readonly string Newt = Keys("PageDown") + "wait 20\n" + Answer("newt");
 
     // A verb key, the first item of the list, then the direction: the arrow held for a few frames, and Confirm
-    static string Aim(string key, string arrow = "RightArrow") => Use(key) + "wait 20\nhold " + arrow + " 5\nwait 5\n" + Confirm + "wait 60\n";
+    internal static string Aim(string key, string arrow = "RightArrow") => Use(key) + "wait 20\nhold " + arrow + " 5\nwait 5\n" + Confirm + "wait 60\n";
 
     // A tap at a GUI point (the GUI is 1386.67 x 1040 points on the 1024 x 768 screen; taps are in screen pixels from
     // the bottom left)

@@ -226,4 +226,24 @@ public class MinesTests
         Assert.True((int)Player(run).inventory.TotalCoins() >= 1000);
         Assert.Equal("n", (string)PeopleTests.Nearest(run, "gnome king").Tag("quest"));
     }
+
+    // J71, the banishment: at the people's quiet place the knight wishes for levels (Return takes the level-up's OK, so that
+    // no later kill brings its talents screen) and a blessed wand of striking with 30 charges; gnomes made to the left ten at
+    // a time and struck by its chained lightning (zapped left, Z) until the player has slain more than 30; then the gnome
+    // king made there, the walk past him and a step back, P, and "Submit to punishment" (typed, the first from the last)
+    [Fact]
+    public void J71_TheGnomeKingBanishesTheSlayerOfHisPeopleToTheWineCellar()
+    {
+        string zaps = string.Concat(Enumerable.Repeat(ItemTests.Aim("Z", "LeftArrow") + Hints, 3));
+        GameRun run = GameRun.Run(PeopleTests.Start + PeopleTests.quiet.Value + PeopleTests.Wish("level up") + Keys("Return") + "wait 30\n" + Hints +
+            PeopleTests.Create("10 gnome") + PeopleTests.Wish("blessed +30 oak") + zaps + string.Concat(Enumerable.Repeat(PeopleTests.Create("10 gnome") + zaps, 4)) +
+            PeopleTests.Create("gnome king") + "hold LeftArrow 60\nwait 10\n" + string.Concat(Enumerable.Repeat("RightArrow\n", 15)) + "wait 10\n" +
+            Keys("P") + "wait 10\n" + Keys("type 1") + "wait 40\n");
+        Assert.True((int)run.Call("Dungeon", "RaceKills", Enum.Parse(Dungeon(run).GetType().Assembly.GetType("Race"), "Gnome")) >= 30);
+        Assert.Contains("You have viciously slain my people. For this, I banish you to the old wine cellar which is now home to mighty beasts.\n" +
+            "[Submit to punishment]  >[Fight the King]<", run.Output);
+        Assert.Contains("You feel a wrenching sensation.", run.LastScreen);
+        dynamic dungeon = Dungeon(run);
+        Assert.Equal(dungeon.gnomishMines.wineCellar, dungeon.RoomAt(Player(run).transform.position));
+    }
 }

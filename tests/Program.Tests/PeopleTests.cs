@@ -136,7 +136,7 @@ public class PeopleTests
     }
 
     // Wizard mode's wish (Insert): the wish typed in the field, then the focus to Wish!
-    static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
+    internal static string Wish(string what) => Keys("Insert") + "wait 20\n" + Keys("Return", "type " + what, "Return", "LeftArrow", "Return") + "wait 20\n";
 
     // J69 shops. The general store nearest the start (a Shop special wall the generation placed), reached by wizard
     // teleports to a little right of its middle, near enough the keeper (who stands 3.5 right of it) to deal with him; then F.
@@ -347,8 +347,11 @@ public class PeopleTests
     // J71: at a quiet place, a leprechaun made to the left; the knight
     // fights it (a step left, V), each round then taking the answer typed (counted from the last: 1 Have Mercy, 2 Kill!)
     // to the dialog when it has come, and Return to a tutorial
-    static GameRun BeatTheLeprechaun(string answer) => GameRun.Run(Start + quiet.Value + Create("leprechaun") +
-        string.Concat(Enumerable.Repeat("LeftArrow\nV\nwait 8\ntype " + answer + "\nwait 2\nReturn\nwait 3\n", 16)) + "wait 20\n");
+    static GameRun BeatTheLeprechaun(string answer) => GameRun.Run(Start + quiet.Value + Create("leprechaun") + Fight(answer, 8, 16) + "wait 20\n");
+
+    // The rounds of that fight, each waiting so many frames after V
+    static string Fight(string answer, int wait, int rounds) =>
+        string.Concat(Enumerable.Repeat($"LeftArrow\nV\nwait {wait}\ntype {answer}\nwait 2\nReturn\nwait 3\n", rounds));
 
     // Items lying near the creature (Inventory.AllInRange, outside any shop)
     static List<string> ItemsNear(dynamic c, float range)
@@ -377,5 +380,22 @@ public class PeopleTests
         Assert.Equal(mercy ? 1 : 0, (int)player.TagInt("mercy-Leprechaun", 0));
         // the pot of gold (50 coins, and 5 more a depth) dropped by the knight on mercy, used up on a kill
         Assert.Equal(mercy, ItemsNear(player, 3).Contains("50 coin"));
+    }
+
+    // J71 (issue 23): at the quiet place, health wished for (35 hp, so that three fights leave the knight standing), then three
+    // leprechauns, one after another, each fought until it begs and spared (as above, with more frames for it to strike back
+    // in each round); the leprechaun king made there comes over to the knight: "New Boots" (typed, the first from the last)
+    // lists the boot types, and the second row, the iron shoes, is taken
+    [Fact]
+    public void J71_TheLeprechaunKingMakesNewBootsForWhoSparedThreeOfHisPeople()
+    {
+        GameRun run = GameRun.Run(Start + quiet.Value + Wish("35 hp") + string.Concat(Enumerable.Repeat(Create("leprechaun") + Fight("1", 15, 20), 3)) +
+            Create("leprechaun king") + Keys("LeftArrow", "LeftArrow", "LeftArrow") + "wait 30\n" + Keys("type 1") + "wait 20\n" + Keys("Alpha2") + "wait 20\n");
+        dynamic player = run.Static("Player", "creature");
+        Assert.Equal(3, (int)player.TagInt("mercy-Leprechaun", 0));
+        Assert.Contains("You're the one who has been saving my people!", run.Output);
+        Assert.Contains("New Shoes\nChoose your new shoes...\nboots\n[Boots]\niron shoes\n[Boots]\n[Cancel]", run.Output);
+        Assert.Contains("The leprechaun king\nA pair of iron shoes appears and the leprechaun king disappears.", run.LastScreen);
+        Assert.Contains("1 iron shoes", ItemsNear(player, 5));
     }
 }
