@@ -199,10 +199,6 @@ public class MinesTests
         Assert.Contains("A lift cage hangs in a mine shaft here. A lever beside it calls the lift.", run.Output);
     }
 
-    // Wizard mode's Create Monster (PageDown) facing left, as PeopleTests has it: the monster stands 4 units to the left
-    static string Create(string name) => Keys("LeftArrow") + "wait 10\n" + Hints + Keys("PageDown") + "wait 20\n" +
-        Keys("Return", "type " + name, "Return", "LeftArrow", "LeftArrow", "Return") + "wait 20\n";
-
     [Fact]
     public void J71_TheGnomeKingsKeyOpensTheWineCellarAndHePaysForTheSlainBeasts()
     {
@@ -215,7 +211,7 @@ public class MinesTests
         string face = "hold LeftArrow 4\nwait 5\n" + Keys("LeftArrow") + "wait 10\n";
         string talk = "hold LeftArrow 30\nwait 10\n" + Keys("P") + "wait 10\n" + Keys("type 1") + "wait 20\n";
         string strike = Hints + "hold RightArrow 10\n" + Keys("V") + "wait 10\n" + Keys("V") + "wait 10\n";
-        GameRun run = GameRun.Run(GoTo(x + 9, depth) + face + Create("gnome king") + talk +
+        GameRun run = GameRun.Run(GoTo(x + 9, depth) + face + PeopleTests.Create("gnome king") + talk +
             Teleport(cellarX - 4, depth, x + 5.25f, depth) + "hold RightArrow 100\nwait 20\n" + string.Concat(Enumerable.Repeat(strike, 8)) + Hints +
             "hold RightArrow 40\nwait 5\n" + Teleport(x + 9, depth, cellarX + 11.2f, depth) + face + talk);
         Assert.Contains("I beg you, take this key to my wine cellar and slay the mighty beasts that have come to dwell there.", run.Output);
