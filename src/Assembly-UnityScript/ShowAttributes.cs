@@ -13,7 +13,7 @@ public class ShowAttributes : MonoBehaviour
                 input.item.IdentifyAfterUse();
             }
             string text = input.target.ProbeInfo();
-            UI.DoMessage(input.item.LabelX(), text, input.target);
+            UI.DoMessage(((bool)input.item) ? input.item.LabelX() : string.Empty, text, input.target);
         }
     }
 }
