@@ -57,11 +57,11 @@ public class Door : MonoBehaviour {
 	    positionInfoR = d.positionInfoR;
 	    if (built)
 	    {
-	        door.transform.localPosition = door2.DoorPosition();
-	        door.transform.localRotation = door2.DoorRotation();
+	        if (door) door.transform.localPosition = door2.DoorPosition();
+	        if (door) door.transform.localRotation = door2.DoorRotation();
 	        lockRenderer.enabled = locked;
 	        UpdatePositionInfo();
-	        door.GetComponent<Collider>().isTrigger = isOpen;
+	        if (door) door.GetComponent<Collider>().isTrigger = isOpen;
 	    }
 	}
 	
@@ -92,11 +92,11 @@ public class Door : MonoBehaviour {
 	    }
 	    if (built)
 	    {
-	        door.transform.localPosition = door2.DoorPosition();
-	        door.transform.localRotation = door2.DoorRotation();
+	        if (door) door.transform.localPosition = door2.DoorPosition();
+	        if (door) door.transform.localRotation = door2.DoorRotation();
 	        lockRenderer.enabled = locked;
 	        UpdatePositionInfo();
-	        door.GetComponent<Collider>().isTrigger = isOpen;
+	        if (door) door.GetComponent<Collider>().isTrigger = isOpen;
 	    }
 	}
 	
@@ -239,7 +239,7 @@ public class Door : MonoBehaviour {
 	
 	public virtual void PositionDoorImmediate() {
 	    var door2 = this;
-	    if (!built)
+	    if (!built || !door)
 	    {
 	        return;
 	    }
