@@ -68,6 +68,7 @@ public class AttackStone : Item
 				}
 			}
 			else {
+				dropper = null;
 				if (type.identified && Player.CanSee(this)) {
 					UI.DoQuickMessage(LabelThe() + " glows briefly, then fades.");
 					enchantmentKnown = true;
