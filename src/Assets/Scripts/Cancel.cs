@@ -19,7 +19,7 @@ public class Cancel : MonoBehaviour {
 		Item affected = null;
 		foreach (ItemCategory category in slots) {
 			affected = input.target.FirstEquipped(category);
-			if (affected.buc != BUC.Blessed && affected.buc != BUC.Cursed && affected.enchantment == 0) {
+			if (affected && affected.buc != BUC.Blessed && affected.buc != BUC.Cursed && affected.enchantment == 0) {
 				affected = null;
 			}
 			if (affected) {
