@@ -941,7 +941,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				Player.freezeCamera = true;
 			}
 		}
-		if (room != room2)
+		if ((bool)room2 && room != room2)
 		{
 			room2.Resume();
 		}
