@@ -94,7 +94,7 @@ public class IntrinsicState : NoBoolean
     {
         if (timeRemaining > m)
         {
-            m = timeRemaining;
+            timeRemaining = m;
         }
     }
 
