@@ -149,7 +149,7 @@ public class Container : Item {
         return true;
       }
       if(Player.creature.STR.Value() >= 18) {
-        if(Player.creature.rnd.Next(25) >= Player.creature.STR.Value()) {
+        if(Player.creature.rnd.Next(25) < Player.creature.STR.Value()) {
           UI.DoQuickMessage("You break the lock.");
           lockable = false; lockBroken = true;
           SetLocked(false);
