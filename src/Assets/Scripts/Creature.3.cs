@@ -181,7 +181,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 				if (maxLevelOfNewForm > Dungeon.MaxDepth())
 					maxLevelOfNewForm = Dungeon.MaxDepth();
 				newType = Dungeon.RandomMonsterType( currentRoom.branch, maxLevelOfNewForm, rnd, Dungeon.NotAllowSpecial );
-				Creature c = newType.GetPrefab().GetComponent<Creature>();
+				Creature c = newType == null ? null : newType.GetPrefab().GetComponent<Creature>();
 				if (newType == null || newType.Initially(Intrinsic.PolymorphPrevention) || (this == Player.creature && (newType.attacks.Length == 0 || c.walkSpeed < 2.0f || c.climbSpeed < 1.0f)))
 					continue;
 				if (newType != monsterType)
