@@ -300,7 +300,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
                 loss *= 1-courageDamageProp;
                 courageDamageProp *= loss / Dungeon.courageManaValue[(int) courage];
                 if(courageDamageProp > mana) { // only takes the damage bit you can afford now with your remaining mana, removing mana afterwards
-                    loss += courageDamageProp*Dungeon.courageManaValue[(int) courage]; // courage can make this zero; that's fine and intended.
+                    loss += (courageDamageProp - mana)*Dungeon.courageManaValue[(int) courage]; // courage can make this zero; that's fine and intended.
                     courageDamageProp = mana;
                 }
                 if(courageDamageProp > 0) mana -= courageDamageProp; // removes mana after damage
