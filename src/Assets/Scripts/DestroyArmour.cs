@@ -43,8 +43,10 @@ public class DestroyArmour : MonoBehaviour {
 		} else if (buc == BUC.Cursed) {
 			foreach (Item it in items) {
 				if (it.type.IsArmour() && it.equipped && it.buc == BUC.Cursed) {
-					input.item.bucKnown = true;
-					input.item.IdentifyAfterUse();
+					if (input.item) {
+						input.item.bucKnown = true;
+						input.item.IdentifyAfterUse();
+					}
 					it.Enchant(-4);
 					UI.DoQuickMessage(it.owner.My() + " " + it.LabelX() + " glows a deep black.");
 					return false;
@@ -57,7 +59,9 @@ public class DestroyArmour : MonoBehaviour {
 			}
 			return false;
 		}
-		input.item.IdentifyAfterUse();
+		if (input.item) {
+			input.item.IdentifyAfterUse();
+		}
 		Bounds bounds = victim.owner.EquippedBounds(victim);
 		GameObject dissapate = (GameObject) Instantiate(visual, bounds.center, Quaternion.identity);
 		if (dissapate.particleEmitter) {
