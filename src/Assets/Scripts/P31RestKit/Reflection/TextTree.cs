@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using System;
+using System.Globalization;
 [System.Serializable]
 public sealed class TextTree {
     string key;
@@ -44,17 +45,17 @@ public sealed class TextTree {
     }
 
     public TextTree Add(string k, Transform t) {
-        return Add(k, string.Format("{0:R},{1:R},{2:R},{3:R},{4:R},{5:R},{6:R}",
+        return Add(k, string.Format(CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R},{3:R},{4:R},{5:R},{6:R}",
             t.localPosition.x, t.localPosition.y, t.localPosition.z,
             t.localRotation.x, t.localRotation.y, t.localRotation.z, t.localRotation.w));
     }
 
     public TextTree Add(string k, Vector3 v) {
-        return Add(k, string.Format("{0:R},{1:R},{2:R}", v.x, v.y, v.z));
+        return Add(k, string.Format(CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R}", v.x, v.y, v.z));
     }
 
     public TextTree Add(string k, Color c) {
-        return Add(k, string.Format("{0:R},{1:R},{2:R},{3:R}", c.r, c.g, c.b, c.a));
+        return Add(k, string.Format(CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R},{3:R}", c.r, c.g, c.b, c.a));
     }
 
     public TextTree Add(string k, DateTime t) {
@@ -175,18 +176,18 @@ public sealed class TextTree {
 
     public void GetTo(string k, Transform t) {
         string[] v = GetCommaList(k);
-        t.localRotation = new Quaternion(float.Parse(v[3]), float.Parse(v[4]), float.Parse(v[5]), float.Parse(v[6]));
-        t.localPosition = new Vector3(float.Parse(v[0]), float.Parse(v[1]), float.Parse(v[2]));
+        t.localRotation = new Quaternion(float.Parse(v[3], CultureInfo.InvariantCulture), float.Parse(v[4], CultureInfo.InvariantCulture), float.Parse(v[5], CultureInfo.InvariantCulture), float.Parse(v[6], CultureInfo.InvariantCulture));
+        t.localPosition = new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture), float.Parse(v[2], CultureInfo.InvariantCulture));
     }
 
     public Vector3 GetVector3(string k) {
         string[] v = GetCommaList(k);
-        return new Vector3(float.Parse(v[0]), float.Parse(v[1]), float.Parse(v[2]));
+        return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture), float.Parse(v[2], CultureInfo.InvariantCulture));
     }
 
     public Color GetColor(string k) {
         string[] v = GetCommaList(k);
-        return new Color(float.Parse(v[0]), float.Parse(v[1]), float.Parse(v[2]), float.Parse(v[3]));
+        return new Color(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture), float.Parse(v[2], CultureInfo.InvariantCulture), float.Parse(v[3], CultureInfo.InvariantCulture));
     }
 
     public DateTime GetDateTime(string k) {
