@@ -421,7 +421,7 @@ public partial class Player : MonoBehaviour {
 				}
 				while (i < name.Length && Char.IsWhiteSpace(name[i])) i++;
 				if (populationCount == 0) populationCount = 1;
-				name = name.Substring(i);
+				if (i < name.Length) name = name.Substring(i);
 				var mt = Dungeon.MonsterTypeNamed(name);
 				if (mt != null) {
 					var any = false;
