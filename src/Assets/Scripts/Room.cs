@@ -230,11 +230,11 @@ public partial class Room : MonoBehaviour {
 	[NonSerialized] // not serialized
 	public RoomVerticalConnection[] down = new RoomVerticalConnection[maxVHole];
 	public virtual void UnmarkHolesUp() {
-		for (int i = 0; up[i] != null; i++)
+		for (int i = 0; i < maxVHole && up[i] != null; i++)
 			up[i] = null;
 	}
 	public virtual void UnmarkHolesDown() {
-		for (int i = 0; down[i] != null; i++)
+		for (int i = 0; i < maxVHole && down[i] != null; i++)
 			down[i] = null;
 	}
 	public virtual void MarkHoleUp(float pos, Room destination, bool ladder) {
@@ -296,9 +296,9 @@ public partial class Room : MonoBehaviour {
 		if (roomLeft) n++;
 		if (roomRight) n++;
 		int i = 0;
-		for (; up[i] != null; i++) ++n;
+		for (; i < maxVHole && up[i] != null; i++) ++n;
 		i = 0;
-		for (; down[i] != null; i++) ++n;
+		for (; i < maxVHole && down[i] != null; i++) ++n;
 		return n;
 	}
 	
@@ -331,9 +331,9 @@ public partial class Room : MonoBehaviour {
 	private void ClearFlow() {
 		if (flowFlag) {
 			flowFlag = false;
-			for (int i = 0; up[i] != null; i++)
+			for (int i = 0; i < maxVHole && up[i] != null; i++)
 				up[i].room.ClearFlow();
-			for (int i = 0; down[i] != null; i++)
+			for (int i = 0; i < maxVHole && down[i] != null; i++)
 				down[i].room.ClearFlow();
 			if (roomLeft) roomLeft.ClearFlow();
 			if (roomRight) roomRight.ClearFlow();
@@ -577,11 +577,11 @@ public partial class Room : MonoBehaviour {
 						newMap.Add(flow.roomLeft, flow.HasOpenPathLeft() ? flowRange-1 : 0);
 					if (flow.roomRight && !flow.roomRight.flowFlag && !newMap.ContainsKey(flow.roomRight))
 						newMap.Add(flow.roomRight, flow.HasOpenPathRight() ? flowRange-1 : 0);
-					for (int i = 0; flow.up[i] != null; i++) {
+					for (int i = 0; i < maxVHole && flow.up[i] != null; i++) {
 						if (!flow.up[i].room.flowFlag && !newMap.ContainsKey(flow.up[i].room))
 							newMap.Add(flow.up[i].room, flowRange > 2 ? 2 : 0);
 					}
-					for (int i = 0; flow.down[i] != null; i++) {
+					for (int i = 0; i < maxVHole && flow.down[i] != null; i++) {
 						if (!flow.down[i].room.flowFlag && !newMap.ContainsKey(flow.down[i].room))
 							newMap.Add(flow.down[i].room, flowRange > 2 ? 2 : 0);
 					}
@@ -597,9 +597,9 @@ public partial class Room : MonoBehaviour {
 			return;
 		Suspend();
 
-		for (int i = 0; up[i] != null; i++)
+		for (int i = 0; i < maxVHole && up[i] != null; i++)
 			up[i].room.SuspendConnected();
-		for (int i = 0; down[i] != null; i++)
+		for (int i = 0; i < maxVHole && down[i] != null; i++)
 			down[i].room.SuspendConnected();
 		if (roomLeft) roomLeft.SuspendConnected();
 		if (roomRight) roomRight.SuspendConnected();
@@ -636,13 +636,13 @@ public partial class Room : MonoBehaviour {
 					}
 					
 					if ((dirs & 1) != 0) {
-						for (int j = 0; flow.up[j] != null; j++) {
+						for (int j = 0; j < maxVHole && flow.up[j] != null; j++) {
 							newList.Add(flow.up[j].room);
 							newDirList.Add(dir == Vector2.zero ? new Vector2(flow.up[j].holePos + holePosOffset - x, 1) : dir);
 						}
 					}
 					if ((dirs & 2) != 0) {
-						for (int j = 0; flow.down[j] != null; j++) {
+						for (int j = 0; j < maxVHole && flow.down[j] != null; j++) {
 							newList.Add(flow.down[j].room);
 							newDirList.Add(dir == Vector2.zero ? new Vector2(flow.down[j].holePos + holePosOffset - x, -1) : dir);
 						}
@@ -865,11 +865,11 @@ public partial class Room : MonoBehaviour {
 	}
 	public virtual bool IsDirectlyYConnectedTo(Room r) {
 		int i = 0;
-		for (; up[i] != null; i++)
+		for (; i < maxVHole && up[i] != null; i++)
 			if (up[i].room == r)
 				return true;
 		i = 0;
-		for (; down[i] != null; i++)
+		for (; i < maxVHole && down[i] != null; i++)
 			if (down[i].room == r)
 				return true;
 		return false;
@@ -906,11 +906,11 @@ public partial class Room : MonoBehaviour {
 		if (roomLeft == r) return true;
 		if (roomRight == r) return true;
 		int i = 0;
-		for (; up[i] != null; i++)
+		for (; i < maxVHole && up[i] != null; i++)
 			if (up[i].room == r)
 				return true;
 		i = 0;
-		for (; down[i] != null; i++)
+		for (; i < maxVHole && down[i] != null; i++)
 			if (down[i].room == r)
 				return true;
 		return false;
@@ -926,11 +926,11 @@ public partial class Room : MonoBehaviour {
 			return true;
 		else {
 			int i = 0;
-			for (; up[i] != null; i++)
+			for (; i < maxVHole && up[i] != null; i++)
 				if (up[i].room.IsDirectlyConnectedTo(r))
 					return true;
 			i = 0;
-			for (; down[i] != null; i++)
+			for (; i < maxVHole && down[i] != null; i++)
 				if (down[i].room.IsDirectlyConnectedTo(r))
 					return true;
 			return FindConnectedRoom(r, x + 0.1f, range, false, -1) != Vector2.zero;
@@ -942,7 +942,7 @@ public partial class Room : MonoBehaviour {
 	// Returns true iff there is a hole at any point within the given range.
 	public virtual bool HoleDownAt(float x) {
 		int i = 0;
-		for (; down[i] != null; i++)
+		for (; i < maxVHole && down[i] != null; i++)
 			if (down[i].holePos + 1f < x && down[i].holePos + 3f > x)
 				return true;
 		return false;
@@ -951,12 +951,12 @@ public partial class Room : MonoBehaviour {
 		float y = FloorY();
 		float px = pos.x;
 		int i = 0;
-		for (; up[i] != null; i++) {
+		for (; i < maxVHole && up[i] != null; i++) {
 			if (up[i].ladder && up[i].holePos + 1.5f - r < px && up[i].holePos + 2.5f + r > px && pos.y + r > y)
 				return true;
 		}
 		i = 0;
-		for (; down[i] != null; i++) {
+		for (; i < maxVHole && down[i] != null; i++) {
 			if (down[i].ladder && down[i].holePos + 1.5f - r < px && down[i].holePos + 2.5f + r > px && pos.y - r < y + 2f)
 				return true;
 		}
@@ -1413,11 +1413,11 @@ public partial class Room : MonoBehaviour {
 						newMap.Add(flow.roomLeft, dir+"L");
 					if (flow.roomRight && !flow.roomRight.flowFlag && !newMap.ContainsKey(flow.roomRight))
 						newMap.Add(flow.roomRight, dir+"R");
-					for (int i = 0; flow.up[i] != null; i++) {
+					for (int i = 0; i < maxVHole && flow.up[i] != null; i++) {
 						if (!flow.up[i].room.flowFlag && !newMap.ContainsKey(flow.up[i].room))
 							newMap.Add(flow.up[i].room, dir+"U");
 					}
-					for (int i = 0; flow.down[i] != null; i++) {
+					for (int i = 0; i < maxVHole && flow.down[i] != null; i++) {
 						if (!flow.down[i].room.flowFlag && !newMap.ContainsKey(flow.down[i].room))
 							newMap.Add(flow.down[i].room, dir+"D");
 					}
