@@ -92,7 +92,7 @@ public partial class UI : MonoBehaviour
 					int space = txt.IndexOf(" "[0], 4);
 					string name = "Go";
 					string url = string.Empty;
-					if (space < 0)
+					if (space < 0 || space > eol)
 						url = txt.Substring(4, eol - 4);
 					else
 					{
