@@ -66,7 +66,7 @@ public class DoorInteraction : MonoBehaviour
 					UI.DoQuickMessage("The door closes.");
 				}
 			}
-			else if (open)
+			else if (open && !door.locked)
 			{
 				door.SetOpen(true, vector);
 				UI.DoQuickMessage((!force) ? "The door opens." : "The door bursts open.");
