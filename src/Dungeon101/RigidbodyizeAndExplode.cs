@@ -24,7 +24,7 @@ public class RigidbodyizeAndExplode : MonoBehaviour {
 	public virtual void Explode () {
 		Rigidbody[] rbs = Rigidbodyize(toExplode);
 		Vector3 pos = transform.position;
-		foreach (Rigidbody rb in rbs) rb.AddExplosionForce(explosionForce, pos, explosionRadius, upwardsModifier);
+		foreach (Rigidbody rb in rbs) rb.AddExplosionForce(explosionForce, pos, explosionRadius, upwardsModifier, mode);
 	}
 	private Rigidbody[] Rigidbodyize(Transform from) {
 		Rigidbody[] rigidbodys = new Rigidbody[0];
