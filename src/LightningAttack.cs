@@ -83,6 +83,7 @@ public class LightningAttack : DirectionalAttack {
       }
 
       Item item = null;
+      Equipment.Hit itemHit = hit;
       int i = 0;
       for (; i < hits.Length; i++) {
 	hit = hits[i];
@@ -108,6 +109,7 @@ public class LightningAttack : DirectionalAttack {
 	  }
 	  break;
 	} else if (!item && hit.item && System.Array.IndexOf(exclude, hit.item.gameObject) < 0) {
+	  itemHit = hit;
 	  item = hit.item;	
 	} else if (hit.decoration && !hit.decoration.rigidbody &&
 		   System.Array.IndexOf(exclude, hit.decoration.gameObject) < 0) {
@@ -119,6 +121,7 @@ public class LightningAttack : DirectionalAttack {
       }
       if (i == hits.Length) {
 	if (item) {
+	  hit = itemHit;
 	  exclude = (GameObject[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(GameObject), exclude, new GameObject[]{item.gameObject});
 	  item.BeAttacked(input.itemType.weaponAttack, input.activator, input.item);
 	} else {
