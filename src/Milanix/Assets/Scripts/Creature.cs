@@ -46,12 +46,13 @@ public partial class Creature : UnityEngine.MonoBehaviour, SimpleIndexable {
 
     public virtual bool TeleportForcedTo (Room r) {
         bool allowedR = r.teleportAllowed;
-        bool allowedHere = CurrentRoom ().teleportAllowed;
+        Room here = CurrentRoom ();
+        bool allowedHere = here.teleportAllowed;
         r.teleportAllowed = true;
-        CurrentRoom ().teleportAllowed = true;
+        here.teleportAllowed = true;
         bool moved = TeleportTo (r, true);
         r.teleportAllowed = allowedR;
-        CurrentRoom ().teleportAllowed = allowedHere;
+        here.teleportAllowed = allowedHere;
         return moved;
     }
 
@@ -300,7 +301,7 @@ public partial class Creature : UnityEngine.MonoBehaviour, SimpleIndexable {
 			}
 		}
 		if (mount) {
-			float value = _animation[mountAnim].weight;
+			float value = _animation ? _animation[mountAnim].weight : 1;
 			riderSpine.rotation = UnityEngine.Quaternion.Slerp(riderSpine.rotation,
 					UnityEngine.Quaternion.LookRotation(mount.transform.forward) * UnityEngine.Quaternion.Euler(riderSpineUp),
 					value);
