@@ -19,6 +19,7 @@ public class Music : MonoBehaviour
 	AudioSource[] background;
 	int buffer;
 	bool fading;
+	int fadeId;
 
 	public virtual MusicClip MusicRec(string name){
 		for (var i=0; i < music.Length; i++) if (music[i].clip.name == name) return music[i];
@@ -47,7 +48,7 @@ public class Music : MonoBehaviour
 	public virtual IEnumerator SetBackground(string name)
 	{
 		if (current != null && current.clip.name == name) yield break;
-		if (fading) fading = false;
+		var fadeToken = ++fadeId;
 		var fadingOut = current;
 		current = null;
 		MusicClip m = null;
@@ -75,7 +76,7 @@ public class Music : MonoBehaviour
 				* fadingOut.volume * Mathf.Sqrt(1-v);
 			else background[1-buffer].volume = 0;
 			yield return null;
-			if (!fading) yield break;
+			if (fadeToken != fadeId) yield break;
 		}
 		if (m != null) background[buffer].volume = (m.isSpecialMusic ? UI.volumeMusicSpecial : UI.volumeMusic) 
 			* m.volume;
