@@ -602,7 +602,7 @@ public partial class Player : MonoBehaviour
 					}
 					else
 					{
-						UI.DoQuickMessage(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition("Never heard of ", "aeiouAEIOU".IndexOf(text[0]) < 0 ? "a " : "an "), text), "..."));
+						UI.DoQuickMessage(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition("Never heard of ", (text.Length == 0 || "aeiouAEIOU".IndexOf(text[0]) < 0) ? "a " : "an "), text), "..."));
 					}
 					if (i == 1)
 					{
