@@ -304,7 +304,7 @@ public class Equipment : Item {
 		return GetHits(from, dir, exclude, exclude, range, bounce);
 	}
 	public static int ByDistanceFromTLoc(RaycastHit a, RaycastHit b) {
-		return (int) Mathf.Sign((a.point-tLoc).sqrMagnitude - (b.point-tLoc).sqrMagnitude);
+		return ((a.point-tLoc).sqrMagnitude).CompareTo((b.point-tLoc).sqrMagnitude);
 	}
 	[NonSerialized]
 	static Vector3 tLoc;
