@@ -130,7 +130,7 @@ public class Food : Item {
 					if (freshness < 0) {
 						if (by.IsPlayer())
 							UI.DoQuickMessage("Yuck! Rotten food!");
-						by.LoseHP((2+freshness*4), "eating rotten food");
+						by.LoseHP((2-freshness*4), "eating rotten food");
 					}
 					if (by.IsAlive() && freshness < -.3f)
 						by.sickness.AddTime(50);
