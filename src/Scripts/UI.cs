@@ -694,7 +694,7 @@ public partial class UI : MonoBehaviour {
 			GoBackInMenu();
 		}
 		GUILayout.FlexibleSpace();
-		GUI.enabled = wwwVote == null;
+		GUI.enabled = wwwVote == null && wishes != null;
 		if (input.Button("Vote", menuDualButtonStyle)) {
 			string[] wu = new String[0], wd = new String[0];
 			foreach (WishInfo wi in wishes) {
