@@ -254,13 +254,14 @@ public partial class Player : MonoBehaviour {
 						} else {
 							var attack = specialAttacks [UI.messageAnswer];
 							if (!(creature.mana <= creature.manaMax / 4)) {
-								creature.mana = creature.mana - creature.manaMax / 4;
 								if (attack.name.IndexOf ("%nyou") >= 0) {
+									creature.mana = creature.mana - creature.manaMax / 4;
 									new EffectInput (creature).Activate (attack.effect);
 									creature.UseTime (attack.duration);
 								} else {
 									yield return UI.DoModalChooseTarget ("Special Ability", "Choose a target.", attack.PluralVerb (false), attack.range);
 									if (UI.messageAnswer == 1) {
+										creature.mana = creature.mana - creature.manaMax / 4;
 										freezeCamera = false;
 										UI.chosenTarget.BeAttacked (attack, creature, null, null);
 										creature.UseTime (attack.duration);
