@@ -68,8 +68,8 @@ public partial class Item : MonoBehaviour, SimpleIndexable
         new EquivalentItemNamePair("potions of holy water", "blessed potions of water"),
         new EquivalentItemNamePair("potions of unholy water", "cursed potions of water"),
         // Catch more alternatives
-        new EquivalentItemNamePair("unholy waters", "blessed potions of water"),
-        new EquivalentItemNamePair("unholy water", "blessed potion of water"),
+        new EquivalentItemNamePair("unholy waters", "cursed potions of water"),
+        new EquivalentItemNamePair("unholy water", "cursed potion of water"),
         new EquivalentItemNamePair("holy waters", "blessed potions of water"),
         new EquivalentItemNamePair("holy water", "blessed potion of water"),
         // US/UK spelling differences
@@ -1713,9 +1713,9 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 			} else if (!excessOK && (String.Compare(name, count, "rusted", 0, 6, true) == 0 || String.Compare(name, count, "rotted", 0, 6, true) == 0)) {
 				decay = label;
 				count += 6;
-			} else if (String.Compare(name, count, "eroded", 0, 6, true) == 0 || String.Compare(name, count, "burned", 0, 6, true) == 0 || String.Compare(name, count, "corroded", 0, 6, true) == 0) {
+			} else if (String.Compare(name, count, "eroded", 0, 6, true) == 0 || String.Compare(name, count, "burned", 0, 6, true) == 0 || String.Compare(name, count, "corroded", 0, 8, true) == 0) {
 				erosion = label;
-				count += 6;
+				count += String.Compare(name, count, "corroded", 0, 8, true) == 0 ? 8 : 6;
 			}
 		}
 		// In case they put stuff after the label instead of before, you toolish cheater
@@ -1778,7 +1778,7 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 				string ms = name.Substring(count, name.Length-("pie").Length-count-1);
 				mt = Dungeon.MonsterTypeNamed(ms);
 				if (mt == null)
-					it = Dungeon.ItemTypeNamed(name.Substring(count, name.Length-4), ItemCategory.Food);
+					it = Dungeon.ItemTypeNamed(name.Substring(count, name.Length-4-count), ItemCategory.Food);
 				if (mt != null || it != null) {
 					typeChoices = Dungeon.ItemTypesNamed("pie");
 					count = name.Length;
@@ -1862,7 +1862,7 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 			foreach (Item.EquivalentItemNamePair pair in equivalentItemNamePair) {
 				int cindx = name.IndexOf(pair.a, StringComparison.OrdinalIgnoreCase);
 				if (cindx >= 0 && name.IndexOf(pair.b) < 0)
-					if (pair.chance == 1 || rnd.NextSingle() < pair.chance)
+					if (pair.chance == 1 || (rnd != null && rnd.NextSingle() < pair.chance))
 						return GenerateNamedItems(name.Substring(0, cindx)+pair.b+name.Substring(cindx+pair.a.Length), rnd, room, maxValue, maxCount);
 			}
 		}
@@ -2001,7 +2001,7 @@ public partial class Item : MonoBehaviour, SimpleIndexable
 				else if (change == -1)
 					count--;
 				else
-					count = change/-count;
+					count = count/-change;
                 if (count < 1) 
 					count = 1;
 			} else 
