@@ -19,7 +19,7 @@ public class VideoCapture : MonoBehaviour
 	public virtual void Update(){
 		gameScreenWidth = Screen.width;
 		gameScreenHeight = Screen.height;
-		gameObject.SetActive(false);
+		if (!captureVideo) gameObject.SetActive(false);
 	}
 
 	public static string SetCaptureVideo(bool on){
