@@ -35,7 +35,17 @@ public class WriggleBones : MonoBehaviour
 		qt.eulerAngles = rot;
 		t.localRotation = qt;
 		var childW = Vector3.Scale(w, childWriggleMultiply) + childWriggleAdd;
-		foreach (Transform child in t) Wriggle(child, childW, ++index);
+		int next = index + 1;
+		foreach (Transform child in t){
+			Wriggle(child, childW, next);
+			next += CountBones(child);
+		}
+	}
+
+	private int CountBones(Transform t){
+		int n = 1;
+		foreach (Transform child in t) n += CountBones(child);
+		return n;
 	}
 	
 	public virtual void OnRagdollize(Creature c){Object.Destroy(this);}
