@@ -77,7 +77,7 @@ public partial class Player : MonoBehaviour
   {
     if ( creature )
     {
-      Item.sharedTimeDelta = (float) ((double) lastLateUpdateTime - creature.time);
+      Item.sharedTimeDelta = (float) (creature.time - (double) lastLateUpdateTime);
       lastLateUpdateTime = (float) creature.time;
       if ( (threatXmin <= threatXmax ? 0 : 1) != 0 )
       {
