@@ -1519,7 +1519,8 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			preferredClass = null;
 			alignmentPopup = null;
 			preferredAlignmentIndex = 0;
-			preferredAlignment = preferredClass.alignments[preferredAlignmentIndex];
+			if ( preferredClass != null )
+				preferredAlignment = preferredClass.alignments[preferredAlignmentIndex];
 			}
 		}
 	EndPopup();
