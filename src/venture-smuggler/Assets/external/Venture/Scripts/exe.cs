@@ -301,7 +301,7 @@ public partial class Player : MonoBehaviour
 					input = input.Replace("a ", string.Empty); // Cleanup unnecessary words
 					input = input.Replace("an ", string.Empty);
 					MonsterType monType = Dungeon.MonsterTypeNamed(input);
-					if (monType == null && input[input.Length -1] == 's') // Try to remove trailing "s" if no creature type found yet
+					if (monType == null && input.Length > 0 && input[input.Length -1] == 's') // Try to remove trailing "s" if no creature type found yet
 						monType = Dungeon.MonsterTypeNamed(input.Substring(0, input.Length-1));
 
 					if (monType != null && monType.difficulty <= (value/50) && Dungeon.NotAllowSpecial(monType)) {
@@ -316,7 +316,7 @@ public partial class Player : MonoBehaviour
 
 					response = string.Empty;
 					if(!input.StartsWith("the ") && !input.StartsWith("a ") && !input.StartsWith("an "))
-						input = ("aeiouAEIOU".IndexOf(input[0]) < 0 ? "a " : "an ") + input;
+						input = ((input.Length == 0 || "aeiouAEIOU".IndexOf(input[0]) < 0) ? "a " : "an ") + input;
 					UI.DoQuickMessage("Never heard of " + input + "..."); // As default error answer
 				}
 			}
