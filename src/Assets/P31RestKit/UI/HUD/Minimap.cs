@@ -435,7 +435,7 @@ public class Minimap : MonoBehaviour
                     pix[(int)((wd - 2) + (wd * i))] = dr;
                   }
               }
-            for (int k = 0; ((r.up[k]) != null); k++)
+            for (int k = 0; k < Room.maxVHole && ((r.up[k]) != null); k++)
               {
                 int x = (int)((((r.up[k].holePos - r.x) * sw) + 5));
                 for (int i = 0; (i <= 2); i++)
@@ -458,7 +458,7 @@ public class Minimap : MonoBehaviour
                       }
                   }
               }
-            for (int k = 0; ((r.down[k]) != null); k++)
+            for (int k = 0; k < Room.maxVHole && ((r.down[k]) != null); k++)
               {
                 int x = (int)((((r.down[k].holePos - r.x) * sw) + 5));
                 pix[(int)(x + (wd * 11))] = roomColor;
@@ -624,7 +624,7 @@ public class Minimap : MonoBehaviour
         int k = 0;
         while (true)
           {
-            if (((r.up[k]) == null))
+            if (k == Room.maxVHole || ((r.up[k]) == null))
               {
                 break;
               }
@@ -641,7 +641,7 @@ public class Minimap : MonoBehaviour
         int k2 = 0;
         while (true)
           {
-            if (((r.down[k2]) == null))
+            if (k2 == Room.maxVHole || ((r.down[k2]) == null))
               {
                 break;
               }
