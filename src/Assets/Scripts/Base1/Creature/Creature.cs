@@ -637,7 +637,7 @@ public partial class Creature : MonoBehaviour {
 		return bottom ? count : -1;
 	}
 
-	int ByDecoY (Decoration a, Decoration b) { return (int)Mathf.Sign (b.renderer.bounds.max.y - a.renderer.bounds.max.y); }
+	int ByDecoY (Decoration a, Decoration b) { return b.renderer.bounds.max.y.CompareTo(a.renderer.bounds.max.y); }
 
 	IEnumerator FallToPieces(Vector3 killforce) {
 		Destroy (GetComponent<MonsterAI> ());
