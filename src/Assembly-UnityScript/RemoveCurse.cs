@@ -45,9 +45,12 @@ public class RemoveCurse : MonoBehaviour
         }
         else if (bUC2 == BUC.Cursed)
         {
-            input.item.bucKnown = true;
-            input.item.IdentifyAfterUse();
-            UI.DoQuickMessage(RuntimeServices.op_Addition(input.item.LabelThe(), " removes itself."));
+            if ((bool)item)
+            {
+                input.item.bucKnown = true;
+                input.item.IdentifyAfterUse();
+                UI.DoQuickMessage(RuntimeServices.op_Addition(input.item.LabelThe(), " removes itself."));
+            }
         }
         else
         {

@@ -43,9 +43,9 @@ public class AddIntrinsicTimeInRange : MonoBehaviour {
         }
         if (creatures.Length == 0 && Player.CanSee(input.activator)) {
             Player.NothingHappens(input.item);
-        } else if (identify) {
+        } else if (identify && input.item) {
             input.item.IdentifyAfterUse();
-        } else if (!input.item.type.identified) {
+        } else if (input.item && !input.item.type.identified) {
             input.item.type.knowledge = "a monster resisted it";
         }
     }

@@ -3,6 +3,6 @@ using UnityEngine;
 [System.Serializable]
 public class Burn : MonoBehaviour {
 	public virtual void ActivateEffect (EffectInput input) {
-		input.item.IdentifyAfterUse();
+		if (input.item) input.item.IdentifyAfterUse();
 	}
 }

@@ -5,7 +5,7 @@ public class Freeze : EffectFunctions
     public override void ActivateEffect(EffectInput input)
     {
         // I figured this is a safe default. Most freeze wands have no other effect anyway so the player doesn't gain any info.
-        input.item.IdentifyAfterUse();
+        if (input.item) input.item.IdentifyAfterUse();
     }
 }
 
@@ -18,7 +18,7 @@ public class GainExperience : EffectFunctions
     public override void ActivateEffect(EffectInput input)
     {
         if (input.target.IsDead()) return;
-        if (Player.CanSee(input.target)) input.item.IdentifyAfterUse();
+        if (Player.CanSee(input.target) && input.item) input.item.IdentifyAfterUse();
         int newXP = xp;
         if (wholeLevel)
         {
@@ -161,7 +161,7 @@ public class Impregnability : EffectFunctions
             {
                 if (item.owner.IsAlive())
                 {
-                    input.item.IdentifyAfterUse();
+                    if (input.item) input.item.IdentifyAfterUse();
                     UI.DoQuickMessage(item.LabelYour() + " is surrounded by a " + (!decayProof ? "blue" : (!erosionProof ? "pink" : "purple")) + " glow!");
                 }
                 didGlow = true;
