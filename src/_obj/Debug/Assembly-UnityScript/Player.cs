@@ -225,7 +225,7 @@ public partial class Player : MonoBehaviour
                 wish = wish.Replace("a ", string.Empty);
                 wish = wish.Replace("an ", string.Empty);
                 MonsterType mt = Dungeon.MonsterTypeNamed(wish);
-                if ((mt == null) && (wish[(wish.Length - 1)] == 's')) mt = Dungeon.MonsterTypeNamed(wish.Substring(0, ((wish.Length - 1))));
+                if ((mt == null) && (wish.Length > 0) && (wish[(wish.Length - 1)] == 's')) mt = Dungeon.MonsterTypeNamed(wish.Substring(0, ((wish.Length - 1))));
                 if ((mt != null) && !((mt.difficulty > (value / 50))) && Dungeon.NotAllowSpecial(mt)) {
                     Creature m = Dungeon.instance.GenerateMonster(creature.CurrentRoom(), mt);
                     if ((UnityEngine.Object) m) {
@@ -236,7 +236,7 @@ public partial class Player : MonoBehaviour
                     }
                 }
                 finalMessage = string.Empty;
-                if (!wish.StartsWith("the ") && !wish.StartsWith("a ") && !wish.StartsWith("an ")) wish = (("aeiouAEIOU".IndexOf(wish[0]) < 0) ? "a " : "an ") + wish;
+                if (!wish.StartsWith("the ") && !wish.StartsWith("a ") && !wish.StartsWith("an ")) wish = (((wish.Length == 0) || ("aeiouAEIOU".IndexOf(wish[0]) < 0)) ? "a " : "an ") + wish;
                 UI.DoQuickMessage((("Never heard of " + wish) + "..."));
             }
             if (attempts == 1) UI.DoQuickMessage("One last chance, butter-fingers..."); else if ((attempts > 1) && string.IsNullOrEmpty(UI.inputText)) UI.DoQuickMessage("You want nothing?");
