@@ -139,10 +139,11 @@ public class ItemTests
     [Fact]
     public void J67_AScrollOfWishingGrantsAWishButNotTooMuchNorWhatNobodyHeardOf()
     {
-        GameRun run = GameRun.Run(Start + Wish("THARR") + Use("R") + Answer("blessed wishing") + Answer("wand of wonder") + Answer("ruby") + "wait 20\n");
+        GameRun run = GameRun.Run(Start + Wish("THARR") + Use("R") + Answer("blessed wishing") + Answer("wand of wonder") + Answer("5") + Answer("ruby") + "wait 20\n");
         Assert.Contains("What do you wish for?", run.Output);
         Assert.Contains("That is too much to ask.", run.Output);
         Assert.Contains("Never heard of a wand of wonder...", run.Output);
+        Assert.Contains("Never heard of a ...", run.Output); // a number alone
         Assert.Contains("A ruby potion appears!", run.Output);
         Assert.Null(Find(run, "wishing"));
         Assert.Null(Find(run, "healing"));

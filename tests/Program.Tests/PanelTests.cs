@@ -161,6 +161,13 @@ public class PanelTests
 	}
 
 	[Fact]
+	public void WizardModesCreateMonsterHasNeverHeardOfANumberAlone()
+	{
+		GameRun run = GameRun.Run(Wizard + Keys("PageDown") + "wait 20\n" + Answer("2") + "wait 20\n");
+		Assert.Contains("Never heard of a 2...", run.Output);
+	}
+
+	[Fact]
 	public void J75_F5sLogsWindowListsWhatTheGameLogged()
 	{
 		// In wizard mode: Esc, Help (the tenth button; its address is logged), Esc; F5, a tap on "Logs" (the tap also
