@@ -13,7 +13,7 @@ public partial class Player : MonoBehaviour
 {
 #pragma warning disable 1591
 
-    // BegForLife(beggar, reward, prompt, yesMessage) (_obj/Debug/Assembly-UnityScript/Player.cs)
+    // BegForLife(beggar, reward, prompt, yesMessage) (Player.EndGame.cs)
     internal sealed partial class np : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
     {
         internal Creature bum;
@@ -803,7 +803,7 @@ public partial class Player : MonoBehaviour
             {
                 this.bxv = c;
             }
-            // runs the readable twin, Player.DoGnomeKing (resources/scripts/clone/Player.cs)
+            // runs the readable twin, Player.DoGnomeKing (Player.Specials.cs)
             public override bool MoveNext()
             {
                 if (twin == null)

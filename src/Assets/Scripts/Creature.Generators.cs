@@ -6,7 +6,7 @@ using Boo.Lang.Runtime;
 
 public partial class Creature : MonoBehaviour, SimpleIndexable 
 {
-	// DoStartRoomBehaviour(startRoomLadderPos, alreadySelected) (UnityScript_C_/Assets/Scripts/Creature.cs)
+	// DoStartRoomBehaviour(startRoomLadderPos, alreadySelected) (Creature.Text.cs)
 	internal sealed partial class aj : Boo.Lang.GenericGenerator<object>
 	{
 		internal UnityEngine.Vector3 aad;
