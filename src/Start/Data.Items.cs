@@ -1,4 +1,4 @@
-// The data set's part for using items (issue 12): potions, scrolls, spellbooks, wands, a dagger, a ring and an amulet,
+// The data set's part for using items: potions, scrolls, spellbooks, wands, a dagger, a ring and an amulet,
 // each with its effect object (a GameObject holding the effect components the code has) and, where unidentified, the
 // look it has until known; the places for wands, rings and amulets on the classes; the effects of eating a newt.
 using System.Collections.Generic;

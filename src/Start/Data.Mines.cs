@@ -1,8 +1,8 @@
-// The data set's Gnomish Mines (issue 15): the side branch the generation lays to the right of the main branch, from
+// The data set's Gnomish Mines: the side branch the generation lays to the right of the main branch, from
 // depth 2 down six depths. Its first depth holds the machine room, whose valve powers the mine shaft (a generator,
 // its cables and its lamps run on it); each depth below begins with a room of the mine shaft, with a lever that calls the
 // lift; the lift hangs in the top one, with its controls up and down. Now and then a train runs from a room to the next
-// (TrainController, TrainExit), its tunnels and track loaded by name (Resources "Gnomish/Train/..."), a gnome (issue 14's)
+// (TrainController, TrainExit), its tunnels and track loaded by name (Resources "Gnomish/Train/..."), a gnome (the people's)
 // driving it. The gnome king's old wine cellar ends the depth below the machine room, behind a door that only his wine
 // cellar key opens, with rats in it; and boots, which the leprechaun king's cobblers make.
 // Blank placeholder art.

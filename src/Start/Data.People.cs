@@ -1,4 +1,4 @@
-// The dungeon's people (issue 14): the shop with its keeper and goods, the leprechaun that begs for its life, Waz the
+// The dungeon's people: the shop with its keeper and goods, the leprechaun that begs for its life, Waz the
 // Guild's gatekeeper, and the monsters whose AI calls on the player by name (AIHints.peacefulPlayerFunction and
 // playerInteractFunction).
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The data set's places (issue 15): the dungeon's features the generation places (special walls, special rooms, room
+// The data set's places: the dungeon's features the generation places (special walls, special rooms, room
 // features), their settings, and the monster and item types they need; blank placeholder art.
 using System.Collections.Generic;
 using UnityEngine;

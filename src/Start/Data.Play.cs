@@ -1,4 +1,4 @@
-// The data set's part for playing by keys and taps (issue 11): a chest with a lock, the skeleton key that locks and
+// The data set's part for playing by keys and taps: a chest with a lock, the skeleton key that locks and
 // unlocks chests and doors, a bow with its arrows (their effect object a RangedAttack, as is the throw effect's), and a
 // jackal that fights back. They are reached by wizard mode's wish and create monster (frequency 0, so the generated
 // levels stay as they were). The gold coins are the people's part's (Data.People.cs).

@@ -1,4 +1,4 @@
-// The data set's part for tools and crafts (issue 13): musical instruments, the potions poured, written with and filled
+// The data set's part for tools and crafts: musical instruments, the potions poured, written with and filled
 // into lamps, blank paper and a scroll to copy, a marker, a can of grease, a lamp, mushrooms and the recipes brewed from
 // them, the magic stones (an attack stone and two colours of portal stone) and a staff; each with its effect object
 // (a GameObject holding the effect component the code has) and the prefab holding its Item subclass.

@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Using items (issue 12): each verb from the start, in wizard mode, on items wished for with Insert.
+// Using items: each verb from the start, in wizard mode, on items wished for with Insert.
 public class ItemTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);

@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Issue 11: looting and locking (J46) and interacting (J47), each from the start by keys, in wizard mode with a chest and
+// Looting and locking (J46) and interacting (J47), each from the start by keys, in wizard mode with a chest and
 // the skeleton key (Dungeon.keyItemType) wished for. Taps are "Mouse0 X Y" in screen pixels from the bottom left; the
 // GUI is 1386.67 x 1040 points on the 1024 x 768 screen.
 public class LootTests

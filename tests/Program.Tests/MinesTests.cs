@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Issue 15, the Gnomish Mines: the branch the generation lays to the right of the main branch (from depth 2), its machine
+// The Gnomish Mines: the branch the generation lays to the right of the main branch (from depth 2), its machine
 // room with the valve that powers the mine shaft, the shaft's lift and levers, the trains, and the trigger volumes.
 public class MinesTests
 {

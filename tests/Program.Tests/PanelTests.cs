@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Issue 16: the panels and modes, each from the start.
+// The panels and modes, each from the start.
 public class PanelTests
 {
 	static string Keys(params string[] keys) => GameOverTests.Keys(keys);

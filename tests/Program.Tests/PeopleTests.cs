@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// The dungeon's people (issue 14): shops, the beggar, Waz and the monsters whose AI calls on the player.
+// The dungeon's people: shops, the beggar, Waz and the monsters whose AI calls on the player.
 public class PeopleTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);
@@ -382,7 +382,7 @@ public class PeopleTests
         Assert.Equal(mercy, ItemsNear(player, 3).Contains("50 coin"));
     }
 
-    // J71 (issue 23): at the quiet place, health wished for (35 hp, so that three fights leave the knight standing), then three
+    // J71: at the quiet place, health wished for (35 hp, so that three fights leave the knight standing), then three
     // leprechauns, one after another, each fought until it begs and spared (as above, with more frames for it to strike back
     // in each round); the leprechaun king made there comes over to the knight: "New Boots" (typed, the first from the last)
     // lists the boot types, and the second row, the iron shoes, is taken

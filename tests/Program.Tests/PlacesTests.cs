@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Issue 15: the dungeon's places (features, the demo depth limit, the win).
+// The dungeon's places (features, the demo depth limit, the win).
 public class PlacesTests
 {
     static string Keys(params string[] keys) => GameOverTests.Keys(keys);

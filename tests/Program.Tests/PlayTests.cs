@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Issue 11: playing by keys and taps, each job from the start. Taps are "Mouse0 X Y" in screen pixels from the bottom
+// Playing by keys and taps, each job from the start. Taps are "Mouse0 X Y" in screen pixels from the bottom
 // left of the 1024 x 768 screen: a new knight stands at (94, 272), the first newt right beside it at about (230, 300);
 // the button bar's buttons are 102 pixels wide along the bottom (y 5): Inventory at x 53, Equip 155, Spellbook 257,
 // Chat 359, Music 461, Fight 563, Rest 665, Menu 767; Confirm and Cancel, when shown, at 869 and 971.

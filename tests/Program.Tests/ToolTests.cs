@@ -1,6 +1,6 @@
 namespace Program.Tests;
 
-// Tools and crafts (issue 13): each job from the start, in wizard mode (GameOverTests.WizardKnight), its items wished
+// Tools and crafts: each job from the start, in wizard mode (GameOverTests.WizardKnight), its items wished
 // for with Insert as the game's wizard mode has it.
 public class ToolTests
 {
