@@ -197,12 +197,12 @@ public partial class GameInput
 
 
     // Toggle a rebinding key value
-    private bool KeyButton(bool alt, GameInputKey gik) {
-	GUIContent kc = (alt && !String.IsNullOrEmpty(gik.joyAxis) ?
-		UI.JoyAxisContent(gik.joyAxis,gik.joyAxisPositive) :
-		KeyContent(!alt ? gik.key : gik.altKey));
+    private bool KeyButton(bool alt, GameInputKey inputKey) {
+	GUIContent kc = (alt && !String.IsNullOrEmpty(inputKey.joyAxis) ?
+		UI.JoyAxisContent(inputKey.joyAxis,inputKey.joyAxisPositive) :
+		KeyContent(!alt ? inputKey.key : inputKey.altKey));
 	string s = kc.text;
-	bool f = (gik == editing && alt == editingAlt);
+	bool f = (inputKey == editing && alt == editingAlt);
 	bool t = GUILayout.Toggle(f,kc,FocusStyle(
 		s.Length == 0 ? "KeyButtonIcon" : (
 		  s.Length == 1 || (s.Length <= 3 && s.Length > 1 &&
@@ -217,9 +217,9 @@ public partial class GameInput
     }
 
     // Like KeyButton, but for a joystick axis readout.
-    private bool AxisButton(GameInputAxis gia) {
-	bool t = GUILayout.Toggle(gia==editing,
-	    (gia.invert ? "+ " : "- ")+gia.axisname+(gia.invert ? " -" : " +"),
+    private bool AxisButton(GameInputAxis inputAxis) {
+	bool t = GUILayout.Toggle(inputAxis==editing,
+	    (inputAxis.invert ? "+ " : "- ")+inputAxis.axisname+(inputAxis.invert ? " -" : " +"),
 		FocusStyle("KeyButton"),
 		GUILayout.ExpandWidth(true));
 	if (!t) {
@@ -254,16 +254,16 @@ public partial class GameInput
 	joystickAxisButtons = new GameInputKey[] {};
 	FieldInfo[] controls = this.GetType().GetFields(
 	        BindingFlags.Instance | BindingFlags.Public);
-	foreach (FieldInfo uv in controls) {
-	    GameInputKey qz = uv.GetValue(this) as GameInputKey;
-	    if (qz != null) {
-		if (qz.altKey >= KeyCode.JoystickButton0 &&
-			qz.altKey <= KeyCode.JoystickButton19)
+	foreach (FieldInfo control in controls) {
+	    GameInputKey inputKey = control.GetValue(this) as GameInputKey;
+	    if (inputKey != null) {
+		if (inputKey.altKey >= KeyCode.JoystickButton0 &&
+			inputKey.altKey <= KeyCode.JoystickButton19)
 		    joystickButtons = joystickButtons.Concat(
-			    new GameInputKey[] { qz }).ToArray();
-		if (!String.IsNullOrEmpty(qz.joyAxis))
+			    new GameInputKey[] { inputKey }).ToArray();
+		if (!String.IsNullOrEmpty(inputKey.joyAxis))
 		    joystickAxisButtons = joystickAxisButtons.Concat(
-			    new GameInputKey[] { qz }).ToArray();
+			    new GameInputKey[] { inputKey }).ToArray();
 	    }
 	}
     }
@@ -756,84 +756,84 @@ public partial class GameInput
 		    k <= KeyCode.JoystickButton19; k++)
 		if (Input.GetKey(k)) { mkeyc = k; break; }
 	    for (int axis = 1; axis <= 10 /*MAXAXES*/; axis++) {
-		string qz = "JA"+axis;
-		float f = Input.GetAxisRaw(qz);
-		if (f < -0.1f && !normallyNegative.ContainsKey(qz)) {
-		    maxis = qz;
+		string axisName = "JA"+axis;
+		float f = Input.GetAxisRaw(axisName);
+		if (f < -0.1f && !normallyNegative.ContainsKey(axisName)) {
+		    maxis = axisName;
 		    mapos = false;
 		    break;
-		} else if (f > 0.1f && !normallyPositive.ContainsKey(qz)) {
-		    maxis = qz;
+		} else if (f > 0.1f && !normallyPositive.ContainsKey(axisName)) {
+		    maxis = axisName;
 		    mapos = true;
 		    break;
 		}
 	    }
 	}
-	foreach (FieldInfo uv in controls) {
-	    object xy = uv.GetValue(this);
-	    GameInputKey qz = xy as GameInputKey;
-	    if (qz != null) {
+	foreach (FieldInfo control in controls) {
+	    object value = control.GetValue(this);
+	    GameInputKey inputKey = value as GameInputKey;
+	    if (inputKey != null) {
 		GUILayout.BeginHorizontal();
-		GUILayout.Label(qz.label,"KeyLabel");
-		if (editing == qz) {
+		GUILayout.Label(inputKey.label,"KeyLabel");
+		if (editing == inputKey) {
 		    if (mkeyc != KeyCode.None || !String.IsNullOrEmpty(maxis)) {
 			if (!String.IsNullOrEmpty(maxis)) {
-			    qz.joyAxis = maxis;
-			    qz.joyAxisPositive = mapos;
-			    if (!editingAlt) qz.key = qz.altKey;
-			    qz.altKey = KeyCode.None;
+			    inputKey.joyAxis = maxis;
+			    inputKey.joyAxisPositive = mapos;
+			    if (!editingAlt) inputKey.key = inputKey.altKey;
+			    inputKey.altKey = KeyCode.None;
 			} else if (AllowToBind(mkeyc)) {
-			    if (qz.altKey >= KeyCode.JoystickButton0 &&
-			        qz.altKey <= KeyCode.JoystickButton19 &&
+			    if (inputKey.altKey >= KeyCode.JoystickButton0 &&
+			        inputKey.altKey <= KeyCode.JoystickButton19 &&
 				!editingAlt) {
-				qz.key = qz.altKey;
+				inputKey.key = inputKey.altKey;
 				editingAlt = true;
 			    }
-			    if (editingAlt) qz.altKey = mkeyc;
-			    else qz.key = mkeyc;
+			    if (editingAlt) inputKey.altKey = mkeyc;
+			    else inputKey.key = mkeyc;
 			}
 			editing = null;
 		    }
 		}
-		if (KeyButton(false,qz)) {
+		if (KeyButton(false,inputKey)) {
 		    ReFindJoystickBases();
 		    editingAlt = false;
-		    editing = qz;
-		} else if (qz == editing && !editingAlt) editing = null;
+		    editing = inputKey;
+		} else if (inputKey == editing && !editingAlt) editing = null;
 		bool last = FocusedLast();
-		if (KeyButton(true,qz)) {
+		if (KeyButton(true,inputKey)) {
 		    ReFindJoystickBases();
 		    editingAlt = true;
-		    editing = qz;
-		} else if (qz == editing && editingAlt) editing = null;
+		    editing = inputKey;
+		} else if (inputKey == editing && editingAlt) editing = null;
 
 		if (!last) last = FocusedLast();
 		GUILayout.EndHorizontal();
 
 		if (GUILayoutUtility.GetLastRect().Contains(Event.current.mousePosition) ||
 			last)
-		    desc = qz.description;
+		    desc = inputKey.description;
 	    }
 
-	    GameInputAxis gia = xy as GameInputAxis;
-	    if (gia != null) {
+	    GameInputAxis inputAxis = value as GameInputAxis;
+	    if (inputAxis != null) {
 		GUILayout.BeginHorizontal();
-		GUILayout.Label(gia.label,"KeyLabel");
-		if (editing == gia && !String.IsNullOrEmpty(maxis)) {
-		    gia.axisname = maxis;
-		    gia.invert = !mapos;
+		GUILayout.Label(inputAxis.label,"KeyLabel");
+		if (editing == inputAxis && !String.IsNullOrEmpty(maxis)) {
+		    inputAxis.axisname = maxis;
+		    inputAxis.invert = !mapos;
 		    editing = null;
 		}
-		if (AxisButton(gia)) {
+		if (AxisButton(inputAxis)) {
 		    ReFindJoystickBases();
 		    editingAlt = false;
-		    editing = gia;
+		    editing = inputAxis;
 		}
 		GUILayout.EndHorizontal();
 
 		if (GUILayoutUtility.GetLastRect().Contains(Event.current.mousePosition) ||
 			FocusedLast())
-		    desc = gia.description;
+		    desc = inputAxis.description;
 	    }
 	}
 	scroll.End();
@@ -856,14 +856,14 @@ public partial class GameInput
 	string res = String.Empty;
 	FieldInfo[] controls = this.GetType().GetFields(
 	        BindingFlags.Instance | BindingFlags.Public);
-	foreach (FieldInfo uv in controls) {
-	    GameInputKey qz = uv.GetValue(this) as GameInputKey;
-	    if (qz != null) {
+	foreach (FieldInfo control in controls) {
+	    GameInputKey inputKey = control.GetValue(this) as GameInputKey;
+	    if (inputKey != null) {
 		if (!String.IsNullOrEmpty(res)) res += ";";
-		res += uv.Name+":"+Convert.ToInt32(qz.key)+"/";
-		if (!String.IsNullOrEmpty(qz.joyAxis))
-		    res += (qz.joyAxisPositive?"+":"-")+qz.joyAxis;
-		else res += Convert.ToInt32(qz.altKey);
+		res += control.Name+":"+Convert.ToInt32(inputKey.key)+"/";
+		if (!String.IsNullOrEmpty(inputKey.joyAxis))
+		    res += (inputKey.joyAxisPositive?"+":"-")+inputKey.joyAxis;
+		else res += Convert.ToInt32(inputKey.altKey);
 	    }
 	}
 	return res;
@@ -877,10 +877,10 @@ public partial class GameInput
 		    new Dictionary<string, GameInputKey>();
 	    FieldInfo[] controls = this.GetType().GetFields(
 		    BindingFlags.Instance | BindingFlags.Public);
-	    foreach (FieldInfo uv in controls) {
-		GameInputKey qz = uv.GetValue(this) as GameInputKey;
-		if (qz != null)
-		    dd.Add(uv.Name,qz);
+	    foreach (FieldInfo control in controls) {
+		GameInputKey inputKey = control.GetValue(this) as GameInputKey;
+		if (inputKey != null)
+		    dd.Add(control.Name,inputKey);
 	    }
 	    string[] defs = def.Split(';');
 	    foreach (string def1 in defs) {
