@@ -19,12 +19,12 @@ public class GameInputKey : GameInputField {
     public bool joyAxisLastFrame;
     public bool joyAxisDown;
     public bool joyAxisUp;
-    private bool ave;
+    private bool initialized;
 
     public GameInputKey(KeyCode k, KeyCode ak, string lbl, string desc) {
-        if (ave == true) {
+        if (initialized == true) {
         } else 
-            ave = true;
+            initialized = true;
         
         label = lbl;
         key = k;
@@ -33,9 +33,9 @@ public class GameInputKey : GameInputField {
     }
 
     public GameInputKey(KeyCode k, string ja, bool japos, string lbl, string desc) {
-        if (ave == true) {
+        if (initialized == true) {
         } else 
-            ave = true;
+            initialized = true;
         
         label = lbl;
         key = k;
@@ -46,9 +46,9 @@ public class GameInputKey : GameInputField {
     }
 
     public GameInputKey(KeyCode k, string lbl, string desc) {
-        if (ave == true) {
+        if (initialized == true) {
         } else 
-            ave = true;
+            initialized = true;
         
         label = lbl;
         key = k;

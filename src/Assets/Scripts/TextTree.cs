@@ -9,29 +9,29 @@ public sealed class TextTree {
     public bool open;
     string value;
     Dictionary<string, TextTree> subtree;
-    bool aon;
+    bool initialized;
     string comment;
     public TextTree() {
-        if (aon) return;
-        aon= true;
+        if (initialized) return;
+        initialized= true;
     }
     public TextTree(string k) {
-        if (aon) {
+        if (initialized) {
         }
-        else aon = true;
+        else initialized = true;
         this.key= k;
     }
     public TextTree(string k, string v) {
-        if (aon) {
+        if (initialized) {
         }
-        else aon = true;
+        else initialized = true;
         this.key= k;
         this.value= v;
     }
     public TextTree(string k, int v) {
-        if (aon) {
+        if (initialized) {
         }
-        else aon = true;
+        else initialized = true;
         this.key= k;
         this.value= v.ToString();
     }
