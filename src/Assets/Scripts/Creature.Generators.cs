@@ -7,44 +7,44 @@ using Boo.Lang.Runtime;
 public partial class Creature : MonoBehaviour, SimpleIndexable 
 {
 	// DoStartRoomBehaviour(startRoomLadderPos, alreadySelected) (Creature.Text.cs)
-	internal sealed partial class aj : Boo.Lang.GenericGenerator<object>
+	internal sealed partial class StartRoomBehaviourGenerator : Boo.Lang.GenericGenerator<object>
 	{
-		internal UnityEngine.Vector3 aad;
-		internal bool aae;
-		internal Creature aaf;
+		internal UnityEngine.Vector3 startRoomLadderPos;
+		internal bool alreadySelected;
+		internal Creature creature;
 
-		public aj(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
+		public StartRoomBehaviourGenerator(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
 		{
-			this.aad = startRoomLadderPos;
-			this.aae = alreadySelected;
-			this.aaf = self_;
+			this.startRoomLadderPos = startRoomLadderPos;
+			this.alreadySelected = alreadySelected;
+			this.creature = self_;
 		}
 
 		public override System.Collections.Generic.IEnumerator<object> GetEnumerator()
 		{
-			return new Creature.aj.al(aad, aae, aaf);
+			return new Creature.StartRoomBehaviourGenerator.Enumerator(startRoomLadderPos, alreadySelected, creature);
 		}
 
-		internal sealed partial class al : Boo.Lang.GenericGeneratorEnumerator<object>, System.Collections.IEnumerator
+		internal sealed partial class Enumerator : Boo.Lang.GenericGeneratorEnumerator<object>, System.Collections.IEnumerator
 		{
-			internal UnityEngine.Vector3 zu;
-			internal UnityEngine.Vector3 zv;
-			internal string zw;
-			internal UnityEngine.Vector3 zx;
-			internal Creature.StartRoomMode zy;
-			internal float zz;
-			internal UnityEngine.Vector3 aaa;
-			internal UnityEngine.Vector3 aab;
-			internal UnityEngine.Quaternion aac;
-			internal UnityEngine.Vector3 aad;
-			internal bool aae;
-			internal Creature aaf;
+			internal UnityEngine.Vector3 forward;
+			internal UnityEngine.Vector3 localPos;
+			internal string idle;
+			internal UnityEngine.Vector3 pos;
+			internal Creature.StartRoomMode mode;
+			internal float arc;
+			internal UnityEngine.Vector3 ladderPos;
+			internal UnityEngine.Vector3 position;
+			internal UnityEngine.Quaternion petFace;
+			internal UnityEngine.Vector3 startRoomLadderPos;
+			internal bool alreadySelected;
+			internal Creature creature;
 
-			public al(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
+			public Enumerator(UnityEngine.Vector3 startRoomLadderPos, bool alreadySelected, Creature self_)
 			{
-				this.aad = startRoomLadderPos;
-				this.aae = alreadySelected;
-				this.aaf = self_;
+				this.startRoomLadderPos = startRoomLadderPos;
+				this.alreadySelected = alreadySelected;
+				this.creature = self_;
 			}
 
 			public override bool MoveNext()
@@ -57,118 +57,118 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				case 3:
 					break;
 				default:
-					aaf.noSweeps = true;
-					aaf.ProcessAnimations();
-					aaf._animation.Stop();
-					aaf._animation[aaf.IdleAnim()].speed = aaf.idleAnimationSpeed;
-					aaf._animation.CrossFade(aaf.IdleAnim());
-					aaf.startRoomMode = (aae ? Creature.StartRoomMode.StepUp : Creature.StartRoomMode.Wait);
+					creature.noSweeps = true;
+					creature.ProcessAnimations();
+					creature._animation.Stop();
+					creature._animation[creature.IdleAnim()].speed = creature.idleAnimationSpeed;
+					creature._animation.CrossFade(creature.IdleAnim());
+					creature.startRoomMode = (alreadySelected ? Creature.StartRoomMode.StepUp : Creature.StartRoomMode.Wait);
 					if (!UI.mobile)
 					{
-						aaf.startRoomForwardness = -2.1f - UnityEngine.Random.value * 1.5f;
+						creature.startRoomForwardness = -2.1f - UnityEngine.Random.value * 1.5f;
 					}
 					else
 					{
-						aaf.startRoomForwardness = 0f;
+						creature.startRoomForwardness = 0f;
 					}
-					if (aae)
+					if (alreadySelected)
 					{
-						aaf.startRoomForwardness = 1f;
+						creature.startRoomForwardness = 1f;
 					}
-					zu = aaf.transform.forward;
-					zv = aaf.transform.localPosition;
-					zw = aaf.IdleAnim();
-					if (!UI.mobile && aaf._animation["idlestaff"]!=null)
+					forward = creature.transform.forward;
+					localPos = creature.transform.localPosition;
+					idle = creature.IdleAnim();
+					if (!UI.mobile && creature._animation["idlestaff"]!=null)
 					{
-						zw = "idlestaff";
+						idle = "idlestaff";
 					}
 					break;
 				}
-				if (!aaf)
+				if (!creature)
 				{
 					YieldDefault(1);
 					return false;
 				}
-				zx = aaf.transform.parent.TransformPoint(zv);
-				zy = aaf.startRoomMode;
-				if (zy == Creature.StartRoomMode.StepUp)
+				pos = creature.transform.parent.TransformPoint(localPos);
+				mode = creature.startRoomMode;
+				if (mode == Creature.StartRoomMode.StepUp)
 				{
-					if (aaf.startRoomForwardness < 1f)
+					if (creature.startRoomForwardness < 1f)
 					{
-						aaf._animation[aaf.walkAnim].speed = 0.5f;
-						aaf.startRoomForwardness += UnityEngine.Time.deltaTime * 2f;
-						aaf._animation.CrossFade(aaf.walkAnim);
+						creature._animation[creature.walkAnim].speed = 0.5f;
+						creature.startRoomForwardness += UnityEngine.Time.deltaTime * 2f;
+						creature._animation.CrossFade(creature.walkAnim);
 					}
 					else
 					{
-						aaf.startRoomForwardness = 1f;
-						aaf._animation.CrossFade(zw);
+						creature.startRoomForwardness = 1f;
+						creature._animation.CrossFade(idle);
 					}
 				}
-				else if (zy == Creature.StartRoomMode.Wait)
+				else if (mode == Creature.StartRoomMode.Wait)
 				{
-					if (aaf.startRoomForwardness > 0f)
+					if (creature.startRoomForwardness > 0f)
 					{
-						aaf._animation[aaf.walkAnim].speed = -0.25f;
-						aaf.startRoomForwardness -= UnityEngine.Time.deltaTime;
-						if (aaf.startRoomForwardness < 0f)
+						creature._animation[creature.walkAnim].speed = -0.25f;
+						creature.startRoomForwardness -= UnityEngine.Time.deltaTime;
+						if (creature.startRoomForwardness < 0f)
 						{
-							aaf.startRoomForwardness = 0f;
+							creature.startRoomForwardness = 0f;
 						}
-						aaf._animation.CrossFade(aaf.walkAnim);
+						creature._animation.CrossFade(creature.walkAnim);
 					}
-					else if (aaf.startRoomForwardness < 0f)
+					else if (creature.startRoomForwardness < 0f)
 					{
-						aaf._animation[aaf.walkAnim].speed = 1.1f;
-						aaf.startRoomForwardness += UnityEngine.Time.deltaTime * 4f;
-						if (aaf.startRoomForwardness > 0f)
+						creature._animation[creature.walkAnim].speed = 1.1f;
+						creature.startRoomForwardness += UnityEngine.Time.deltaTime * 4f;
+						if (creature.startRoomForwardness > 0f)
 						{
-							aaf.startRoomForwardness = 0f;
+							creature.startRoomForwardness = 0f;
 						}
-						aaf._animation.CrossFade(aaf.walkAnim);
+						creature._animation.CrossFade(creature.walkAnim);
 					}
 					else
 					{
-						aaf._animation.CrossFade(zw);
+						creature._animation.CrossFade(idle);
 					}
 				}
-				else if (zy == Creature.StartRoomMode.WalkAway)
+				else if (mode == Creature.StartRoomMode.WalkAway)
 				{
-					aaf._animation[aaf.walkAnim].speed = -0.5f;
-					aaf.startRoomForwardness -= UnityEngine.Time.deltaTime * 2f;
-					aaf._animation.CrossFade(aaf.walkAnim);
+					creature._animation[creature.walkAnim].speed = -0.5f;
+					creature.startRoomForwardness -= UnityEngine.Time.deltaTime * 2f;
+					creature._animation.CrossFade(creature.walkAnim);
 				}
-				else if (zy == Creature.StartRoomMode.GoDownStairs || zy == Creature.StartRoomMode.PetGoDownStairs)
+				else if (mode == Creature.StartRoomMode.GoDownStairs || mode == Creature.StartRoomMode.PetGoDownStairs)
 				{
-					aaf.startRoomForwardness += UnityEngine.Time.deltaTime * 2f;
-					aaf._animation.CrossFade(aaf.jumpAnim);
-					zz = aaf.startRoomForwardness - 1f - 0.6f;
-					aaa = aad;
-					if (aaf.startRoomMode == Creature.StartRoomMode.PetGoDownStairs)
+					creature.startRoomForwardness += UnityEngine.Time.deltaTime * 2f;
+					creature._animation.CrossFade(creature.jumpAnim);
+					arc = creature.startRoomForwardness - 1f - 0.6f;
+					ladderPos = startRoomLadderPos;
+					if (creature.startRoomMode == Creature.StartRoomMode.PetGoDownStairs)
 					{
-						aaa += Creature.petStartOffset;
+						ladderPos += Creature.petStartOffset;
 					}
-					aab = Easing.Hermite(zx + zu * 0.7f, aaf.transform.parent.TransformPoint(aaa), (aaf.startRoomForwardness - 1f) * 0.8f);
-					aab.y += 2.5f * (0.36f - zz * zz);
-					aaf.transform.position = aab;
-					if (aaf.startRoomMode == Creature.StartRoomMode.PetGoDownStairs)
+					position = Easing.Hermite(pos + forward * 0.7f, creature.transform.parent.TransformPoint(ladderPos), (creature.startRoomForwardness - 1f) * 0.8f);
+					position.y += 2.5f * (0.36f - arc * arc);
+					creature.transform.position = position;
+					if (creature.startRoomMode == Creature.StartRoomMode.PetGoDownStairs)
 					{
-						aac = UnityEngine.Quaternion.LookRotation(new UnityEngine.Vector3(Dungeon.instance.startRoomBelow.HasPathLeft() ? -1f : 1f, 0f, 0f));
-						aaf.transform.rotation = UnityEngine.Quaternion.RotateTowards(aaf.transform.rotation, aac, UnityEngine.Time.deltaTime * 200f);
+						petFace = UnityEngine.Quaternion.LookRotation(new UnityEngine.Vector3(Dungeon.instance.startRoomBelow.HasPathLeft() ? -1f : 1f, 0f, 0f));
+						creature.transform.rotation = UnityEngine.Quaternion.RotateTowards(creature.transform.rotation, petFace, UnityEngine.Time.deltaTime * 200f);
 					}
 					else
 					{
-						aaf.transform.rotation = UnityEngine.Quaternion.RotateTowards(aaf.transform.rotation, UnityEngine.Quaternion.LookRotation(new UnityEngine.Vector3(0f, 0f, 1f)), UnityEngine.Time.deltaTime * 200f);
+						creature.transform.rotation = UnityEngine.Quaternion.RotateTowards(creature.transform.rotation, UnityEngine.Quaternion.LookRotation(new UnityEngine.Vector3(0f, 0f, 1f)), UnityEngine.Time.deltaTime * 200f);
 					}
 					return YieldDefault(2);
 				}
-				if (!(aaf.startRoomForwardness >= 0f) || !(aaf.startRoomForwardness <= 1f))
+				if (!(creature.startRoomForwardness >= 0f) || !(creature.startRoomForwardness <= 1f))
 				{
-					aaf.transform.position = zx + zu * aaf.startRoomForwardness * 0.7f;
+					creature.transform.position = pos + forward * creature.startRoomForwardness * 0.7f;
 				}
 				else
 				{
-					aaf.transform.position = zx + zu * Easing.InOutQuad(0, 0.7f, aaf.startRoomForwardness);
+					creature.transform.position = pos + forward * Easing.InOutQuad(0, 0.7f, creature.startRoomForwardness);
 				}
 				return YieldDefault(3);
 			}

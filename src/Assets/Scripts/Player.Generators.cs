@@ -14,24 +14,24 @@ public partial class Player : MonoBehaviour
 #pragma warning disable 1591
 
     // BegForLife(beggar, reward, prompt, yesMessage) (Player.EndGame.cs)
-    internal sealed partial class np : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
+    internal sealed partial class BegForLifeGenerator : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
     {
-        internal Creature bum;
-        internal Item bun;
-        internal string buo;
-        internal string bup;
-        internal Player buq;
-        public np(Creature beggar, Item reward, string prompt, string yesMessage, Player self_)
+        internal Creature beggar;
+        internal Item reward;
+        internal string prompt;
+        internal string yesMessage;
+        internal Player player;
+        public BegForLifeGenerator(Creature beggar, Item reward, string prompt, string yesMessage, Player self_)
         {
-            bum = beggar;
-            bun = reward;
-            buo = prompt;
-            bup = yesMessage;
-            buq = self_;
+            this.beggar = beggar;
+            this.reward = reward;
+            this.prompt = prompt;
+            this.yesMessage = yesMessage;
+            player = self_;
         }
         public override System.Collections.Generic.IEnumerator<UnityEngine.YieldInstruction> GetEnumerator()
         {
-            return new np.Enumerator(bum, bun, buo, bup, buq);
+            return new BegForLifeGenerator.Enumerator(beggar, reward, prompt, yesMessage, player);
         }
         [Serializable]
         internal sealed class Enumerator : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.YieldInstruction>, System.Collections.IEnumerator
@@ -775,19 +775,19 @@ public partial class Player : MonoBehaviour
         }
     }
     [Serializable]
-    internal sealed partial class oo : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
+    internal sealed partial class GnomeKingGenerator : Boo.Lang.GenericGenerator<UnityEngine.YieldInstruction>
     {
-        internal Creature bxm;
-        public oo(Creature c)
+        internal Creature creature;
+        public GnomeKingGenerator(Creature c)
         {
-            bxm = c;
+            creature = c;
         }
         public override System.Collections.Generic.IEnumerator<UnityEngine.YieldInstruction> GetEnumerator()
         {
-            return new oo.oq(bxm);
+            return new GnomeKingGenerator.Enumerator(creature);
         }
         [Serializable]
-        internal sealed partial class oq : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.YieldInstruction>, System.Collections.IEnumerator
+        internal sealed partial class Enumerator : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.YieldInstruction>, System.Collections.IEnumerator
         {
             internal float bxn;
             internal string bxo;
@@ -797,17 +797,17 @@ public partial class Player : MonoBehaviour
             internal string bxs;
             internal bool bxt;
             internal int bxu;
-            internal Creature bxv;
+            internal Creature creature;
             private System.Collections.IEnumerator twin;
-            public oq(Creature c)
+            public Enumerator(Creature c)
             {
-                this.bxv = c;
+                this.creature = c;
             }
             // runs the readable twin, Player.DoGnomeKing (Player.Specials.cs)
             public override bool MoveNext()
             {
                 if (twin == null)
-                    twin = Player.instance.DoGnomeKing(bxv);
+                    twin = Player.instance.DoGnomeKing(creature);
                 if (twin.MoveNext())
                     return Yield(2, twin.Current as UnityEngine.YieldInstruction);
                 YieldDefault(1);

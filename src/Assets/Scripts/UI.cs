@@ -1,8 +1,8 @@
 public partial class UI : UnityEngine.MonoBehaviour
 {
-    internal sealed partial class gk : Boo.Lang.GenericGenerator<object>
+    internal sealed partial class CheckGameSharingGenerator : Boo.Lang.GenericGenerator<object>
     {
-        internal sealed partial class gl : Boo.Lang.GenericGeneratorEnumerator<object>, System.Collections.IEnumerator
+        internal sealed partial class Enumerator : Boo.Lang.GenericGeneratorEnumerator<object>, System.Collections.IEnumerator
         {
             public override bool MoveNext()
             {
@@ -15,7 +15,7 @@ public partial class UI : UnityEngine.MonoBehaviour
                     case 3:
                         return this.FindSharedGame();
                     case 4:
-                        ayt++;
+                        att++;
                         return this.PollForServer();
                     default:
                         return false;
@@ -24,8 +24,8 @@ public partial class UI : UnityEngine.MonoBehaviour
 
             private bool StartCheck()
             {
-                azb.debugNetwork = false;
-                if (azb.debugNetwork) UnityEngine.Debug.Log("CheckGameSharing");
+                owner.debugNetwork = false;
+                if (owner.debugNetwork) UnityEngine.Debug.Log("CheckGameSharing");
                 if (!Dungeon.instance || Dungeon.gameMode == GameMode.Single)
                 {
                     UnityEngine.Application.runInBackground = false;
@@ -33,71 +33,71 @@ public partial class UI : UnityEngine.MonoBehaviour
                 }
 
                 UnityEngine.Application.runInBackground = true;
-                if (azb.debugNetwork) UnityEngine.Debug.Log("  yes, shared");
+                if (owner.debugNetwork) UnityEngine.Debug.Log("  yes, shared");
                 if (!UI.LoggedIn()) return false;
-                if (azb.debugNetwork) UnityEngine.Debug.Log("  yes, logged in");
+                if (owner.debugNetwork) UnityEngine.Debug.Log("  yes, logged in");
                 if (UnityEngine.Network.isClient || UnityEngine.Network.isServer)
                 {
-                    if (azb.debugNetwork) UnityEngine.Debug.Log("Already connected");
+                    if (owner.debugNetwork) UnityEngine.Debug.Log("Already connected");
                     return false;
                 }
-                if (azb.checkingGameSharing) return false;
-                if (azb.debugNetwork) UnityEngine.Debug.Log("  yes, not checking already");
-                azb.checkingGameSharing = true;
-                if (azb.wwwCheckFriendsWithServer != null)
+                if (owner.checkingGameSharing) return false;
+                if (owner.debugNetwork) UnityEngine.Debug.Log("  yes, not checking already");
+                owner.checkingGameSharing = true;
+                if (owner.wwwCheckFriendsWithServer != null)
                 {
-                    return Yield(2, azb.wwwCheckFriendsWithServer);
+                    return Yield(2, owner.wwwCheckFriendsWithServer);
                 }
                 return this.RequestFriends();
             }
 
             private bool RequestFriends()
             {
-                azb.StartCoroutine_Auto(azb.CheckFriendsWithServer(true));
-                if (azb.wwwCheckFriendsWithServer == null)
+                owner.StartCoroutine_Auto(owner.CheckFriendsWithServer(true));
+                if (owner.wwwCheckFriendsWithServer == null)
                 {
-                    azb.checkingGameSharing = false;
+                    owner.checkingGameSharing = false;
                     return false;
                 }
-                if (azb.debugNetwork) UnityEngine.Debug.Log("  yes, checking");
-                return Yield(3, azb.wwwCheckFriendsWithServer);
+                if (owner.debugNetwork) UnityEngine.Debug.Log("  yes, checking");
+                return Yield(3, owner.wwwCheckFriendsWithServer);
             }
 
             private bool FindSharedGame()
             {
-                azb.serverid = string.Empty;
-                azb.masterServerError = false;
-                if (azb.debugNetwork) UnityEngine.Debug.Log(azb.guildFriends.Length + " friends");
-                ayy = 0;
-                ayz = azb.guildFriends;
-                aza = ayz.Length;
-                for (; ayy < aza; ayy++)
+                owner.serverid = string.Empty;
+                owner.masterServerError = false;
+                if (owner.debugNetwork) UnityEngine.Debug.Log(owner.guildFriends.Length + " friends");
+                friendIndex = 0;
+                friends = owner.guildFriends;
+                friendCount = friends.Length;
+                for (; friendIndex < friendCount; friendIndex++)
                 {
-                    if (ayz[ayy].invitegameseed == Dungeon.instance.seed)
+                    if (friends[friendIndex].invitegameseed == Dungeon.instance.seed)
                     {
-                        if (azb.debugNetwork) UnityEngine.Debug.Log("Seed " + ayz[ayy].invitegameseed + " is shared");
-                        ays = ayz[ayy].invitestatus == "served";
-                        azb.serverid = "WazHack-" + (!ays ? ayz[ayy].nick : UI.guildNick) + "-" + ayz[ayy].invitegameseed;
+                        if (owner.debugNetwork) UnityEngine.Debug.Log("Seed " + friends[friendIndex].invitegameseed + " is shared");
+                        iShared = friends[friendIndex].invitestatus == "served";
+                        owner.serverid = "WazHack-" + (!iShared ? friends[friendIndex].nick : UI.guildNick) + "-" + friends[friendIndex].invitegameseed;
                         UnityEngine.MasterServer.ClearHostList();
-                        if (ays) UI.DoQuickMessage("Network: Starting server..."); else UI.DoQuickMessage("Network: Waiting for server...");
-                        ayt = 0;
+                        if (iShared) UI.DoQuickMessage("Network: Starting server..."); else UI.DoQuickMessage("Network: Waiting for server...");
+                        att = 0;
                         return this.PollForServer();
                     }
-                    if (azb.debugNetwork) UnityEngine.Debug.Log("NOT " + ayz[ayy].nick + " seed=" + ayz[ayy].invitegameseed);
+                    if (owner.debugNetwork) UnityEngine.Debug.Log("NOT " + friends[friendIndex].nick + " seed=" + friends[friendIndex].invitegameseed);
                 }
                 return this.FinishCheck();
             }
 
             private bool PollForServer()
             {
-                if (ayt < (!ays ? 150 : 30) && UnityEngine.MasterServer.PollHostList().Length == 0)
+                if (att < (!iShared ? 150 : 30) && UnityEngine.MasterServer.PollHostList().Length == 0)
                 {
-                    if (azb.debugNetwork) UnityEngine.Debug.Log("Looking for server " + azb.serverid);
-                    if (ayt % 20 == 0) UnityEngine.MasterServer.RequestHostList(azb.serverid);
+                    if (owner.debugNetwork) UnityEngine.Debug.Log("Looking for server " + owner.serverid);
+                    if (att % 20 == 0) UnityEngine.MasterServer.RequestHostList(owner.serverid);
                     return Yield(4, new UnityEngine.WaitForSeconds(0.2f));
                 }
 
-                if (!azb.masterServerError)
+                if (!owner.masterServerError)
                 {
                     if (UnityEngine.Network.isServer || UnityEngine.Network.isClient)
                     {
@@ -105,26 +105,26 @@ public partial class UI : UnityEngine.MonoBehaviour
                     }
                     else
                     {
-                        ayu = UnityEngine.MasterServer.PollHostList();
-                        if (ayu.Length > 0)
+                        hostData = UnityEngine.MasterServer.PollHostList();
+                        if (hostData.Length > 0)
                         {
-                            ayv = ayu[0];
-                            if (azb.debugNetwork) UnityEngine.Debug.Log("Connecting to server " + azb.serverid + " " + ayv.ip);
-                            ayw = UnityEngine.Network.Connect(ayv);
+                            host = hostData[0];
+                            if (owner.debugNetwork) UnityEngine.Debug.Log("Connecting to server " + owner.serverid + " " + host.ip);
+                            err = UnityEngine.Network.Connect(host);
                         }
                         else
                         {
-                            ayx = !UnityEngine.Network.HavePublicAddress();
-                            ayw = UnityEngine.Network.InitializeServer(32, azb.serverPort, ayx);
+                            useNat = !UnityEngine.Network.HavePublicAddress();
+                            err = UnityEngine.Network.InitializeServer(32, owner.serverPort, useNat);
                         }
-                        if (ayw == UnityEngine.NetworkConnectionError.NoError)
+                        if (err == UnityEngine.NetworkConnectionError.NoError)
                         {
-                            azb.networkError = string.Empty;
+                            owner.networkError = string.Empty;
                         }
                         else
                         {
-                            azb.networkError = ayw.ToString();
-                            UI.DoQuickMessage("Network: " + azb.networkError, 20f);
+                            owner.networkError = err.ToString();
+                            UI.DoQuickMessage("Network: " + owner.networkError, 20f);
                         }
                     }
                 }
@@ -133,8 +133,8 @@ public partial class UI : UnityEngine.MonoBehaviour
 
             private bool FinishCheck()
             {
-                if (azb.debugNetwork) UnityEngine.Debug.Log("Sharing check complete");
-                azb.checkingGameSharing = false;
+                if (owner.debugNetwork) UnityEngine.Debug.Log("Sharing check complete");
+                owner.checkingGameSharing = false;
                 YieldDefault(1);
                 return false;
             }
@@ -795,30 +795,30 @@ public partial class UI : UnityEngine.MonoBehaviour
     }
 
     [System.Serializable]
-    internal sealed partial class hn : Boo.Lang.GenericGenerator<UnityEngine.WaitForSeconds>
+    internal sealed partial class MonitorResolutionGenerator : Boo.Lang.GenericGenerator<UnityEngine.WaitForSeconds>
     {
         internal UI owner;
 
-        public hn(UI self_)
+        public MonitorResolutionGenerator(UI self_)
         {
             this.owner = self_;
         }
 
         public override System.Collections.Generic.IEnumerator<UnityEngine.WaitForSeconds> GetEnumerator()
         {
-            return new UI.hn.ho(owner);
+            return new UI.MonitorResolutionGenerator.Enumerator(owner);
         }
 
         // MonitorResolution (src/UI.cs)
         [System.Serializable]
-        internal sealed class ho : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.WaitForSeconds>, System.Collections.IEnumerator
+        internal sealed class Enumerator : Boo.Lang.GenericGeneratorEnumerator<UnityEngine.WaitForSeconds>, System.Collections.IEnumerator
         {
             internal int w;
             internal int h;
             internal bool fs;
             internal UI owner;
 
-            public ho(UI self_)
+            public Enumerator(UI self_)
             {
                 this.owner = self_;
             }
@@ -850,36 +850,36 @@ public partial class UI : UnityEngine.MonoBehaviour
     }
 
     // CheckGameSharing (src/Scripts/UI.cs): the generator and the enumerator's hoisted locals
-    internal sealed partial class gk
+    internal sealed partial class CheckGameSharingGenerator
     {
         internal UI owner;
 
-        public gk(UI self_)
+        public CheckGameSharingGenerator(UI self_)
         {
             this.owner = self_;
         }
 
         public override System.Collections.Generic.IEnumerator<object> GetEnumerator()
         {
-            return new UI.gk.gl(owner);
+            return new UI.CheckGameSharingGenerator.Enumerator(owner);
         }
 
-        internal sealed partial class gl
+        internal sealed partial class Enumerator
         {
-            internal bool ays;
-            internal int ayt;
-            internal UnityEngine.HostData[] ayu;
-            internal UnityEngine.HostData ayv;
-            internal UnityEngine.NetworkConnectionError ayw;
-            internal bool ayx;
-            internal int ayy;
-            internal GuildFriend[] ayz;
-            internal int aza;
-            internal UI azb;
+            internal bool iShared;
+            internal int att;
+            internal UnityEngine.HostData[] hostData;
+            internal UnityEngine.HostData host;
+            internal UnityEngine.NetworkConnectionError err;
+            internal bool useNat;
+            internal int friendIndex;
+            internal GuildFriend[] friends;
+            internal int friendCount;
+            internal UI owner;
 
-            public gl(UI self_)
+            public Enumerator(UI self_)
             {
-                this.azb = self_;
+                this.owner = self_;
             }
         }
     }
