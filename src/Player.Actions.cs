@@ -569,7 +569,7 @@ public partial class Player : MonoBehaviour {
 	public virtual IEnumerator AddStuffTo (Container c)
 	{
 		var inv = creature.inventory;
-		var y = UI.DoInventorySelectMultipleFiltered (inv, "Inventory", RuntimeServices.op_Addition ("Move to ", c.LabelX ()), CompilerGenerated.rr.Adapt(c.ItemNotEquippedAndNotContainer));
+		var y = UI.DoInventorySelectMultipleFiltered (inv, "Inventory", RuntimeServices.op_Addition ("Move to ", c.LabelX ()), CompilerGenerated.ItemFilterAdapter.Adapt(c.ItemNotEquippedAndNotContainer));
 		if (y != null) {
 			yield return y;
 			if (inv.flags != null) {

@@ -334,7 +334,7 @@ public partial class Player : MonoBehaviour
 	{
 		UI.SkipTutorial("equip");
 		Inventory inventory = Player.creature.inventory;
-		YieldInstruction ya = UI.DoInventorySelectMultipleFilteredInitialized(inventory, "Equipment", "OK", CompilerGenerated.rr.Adapt(Player.ItemIsEquipable), Player.ItemIsEquipped);
+		YieldInstruction ya = UI.DoInventorySelectMultipleFilteredInitialized(inventory, "Equipment", "OK", CompilerGenerated.ItemFilterAdapter.Adapt(Player.ItemIsEquipable), Player.ItemIsEquipped);
 		if (ya != null)
 		{
 			yield return ya;

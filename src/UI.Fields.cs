@@ -60,11 +60,11 @@ public partial class UI : MonoBehaviour
     [System.NonSerialized]
     public static Shop inventoryShop;
 
-    static CompilerGenerated.qm inventoryFilter = null;
+    static InventoryFilterCallback inventoryFilter = null;
     static string[] inventoryFilterArgs = null;
 
-    static CompilerGenerated.qn inventoryCallBackGetActions = null;
-    static CompilerGenerated.qo inventoryCallBackDoAction = null;
+    static InventoryGetActionsCallback inventoryCallBackGetActions = null;
+    static InventoryDoActionCallback inventoryCallBackDoAction = null;
     static SelectionType inventorySelectionType;
     [System.NonSerialized]
     public static Item inventorySelectedItem;

@@ -1,7 +1,7 @@
 #pragma warning disable 114,219,414
 public partial class UI : UnityEngine.MonoBehaviour
 {
-    private static UnityEngine.YieldInstruction DoInventoryFiltered(Inventory inv, string title, string button, CompilerGenerated.qm filter, string[] filterArgs)
+    private static UnityEngine.YieldInstruction DoInventoryFiltered(Inventory inv, string title, string button, InventoryFilterCallback filter, string[] filterArgs)
     {
         inventorySelectedItem = null;
         inventoryCallBackGetActions = null;
@@ -636,7 +636,7 @@ public partial class UI : UnityEngine.MonoBehaviour
                 {
                     inventory.ClearFlags();
                     StartCoroutine(EndMode());
-                    CompilerGenerated.qo f = inventoryCallBackDoAction;
+                    InventoryDoActionCallback f = inventoryCallBackDoAction;
                     if (!(bool)(UnityEngine.Object)menuActionItem.owner)
                     {
                         menuActionItem.RemoveFromInventories();

@@ -120,7 +120,7 @@ public partial class UI : MonoBehaviour
     public IEnumerator DoOfferItemsAndWait() {
         var inv = Player.creature.inventory;
 
-        var waitInventory = DoInventorySelectMultipleFiltered(inv, "Inventory", "Offer", CompilerGenerated.rr.Adapt(TradeAllowed));
+        var waitInventory = DoInventorySelectMultipleFiltered(inv, "Inventory", "Offer", CompilerGenerated.ItemFilterAdapter.Adapt(TradeAllowed));
 
         for (int i = 0; i < inv.items.Length; i++)
             for (int j = 0; j < tradeOfferItems.Length; j++) 

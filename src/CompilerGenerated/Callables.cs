@@ -1,15 +1,13 @@
-// The callable types that the Boo/UnityScript compiler generated for the game's item filters and inventory callbacks.
+// The callable types that the Boo/UnityScript compiler generated for the game's item filters; the inventory's filters
+// and callbacks that take more are UIDelegates.cs's.
 namespace CompilerGenerated
 {
-	public delegate bool qi(Item item);
-	public delegate bool qm(Item item, string[] args);
-	public delegate string[] qn(Item item);
-	public delegate void qo(Item item, string action);
+	public delegate bool ItemFilterCallback(Item item);
 
 	// Adapts a one-argument item filter to a filter that takes arguments (and ignores them).
-	public static class rr
+	public static class ItemFilterAdapter
 	{
-		public static qm Adapt(qi filter)
+		public static InventoryFilterCallback Adapt(ItemFilterCallback filter)
 		{
 			return (item, args) => filter(item);
 		}

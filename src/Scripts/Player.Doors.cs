@@ -20,7 +20,7 @@ public partial class Player : MonoBehaviour {
 
 	public IEnumerator<YieldInstruction> AddItems(Container c) {
 		Inventory sack = creature.inventory;
-		YieldInstruction ui = UI.DoInventorySelectMultipleFiltered(sack, "Inventory", "Move to "+c.LabelX(), CompilerGenerated.rr.Adapt(c.ItemNotEquippedAndNotContainer));
+		YieldInstruction ui = UI.DoInventorySelectMultipleFiltered(sack, "Inventory", "Move to "+c.LabelX(), CompilerGenerated.ItemFilterAdapter.Adapt(c.ItemNotEquippedAndNotContainer));
 		if (ui != null) {
 			yield return ui;
 			if (sack.flags != null) {

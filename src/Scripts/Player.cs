@@ -209,7 +209,7 @@ public partial class Player : MonoBehaviour
 	public IEnumerator ManyActionOnSomething(string title, string action, string noneMessage, float time)
 	{
 		Inventory inv = creature.inventory;
-		YieldInstruction msg = UI.DoInventorySelectMultipleFiltered(inv, title, action, new CompilerGenerated.qm(ItemHasAction), new string[1] { action });
+		YieldInstruction msg = UI.DoInventorySelectMultipleFiltered(inv, title, action, new InventoryFilterCallback(ItemHasAction), new string[1] { action });
 		if (msg != null)
 		{
 			yield return msg;

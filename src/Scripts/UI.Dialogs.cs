@@ -620,30 +620,30 @@ public partial class UI : MonoBehaviour
 
     public static YieldInstruction DoInventorySelectMultiple(Inventory inv, string title, string button) 
     {
-        return DoInventorySelectMultipleFiltered(inv, title, button, new qm(AnyItem), new string[0]);
+        return DoInventorySelectMultipleFiltered(inv, title, button, new InventoryFilterCallback(AnyItem), new string[0]);
     }
 
     public static YieldInstruction DoInventorySelectAll(Inventory inv, string title, string button)
     {
         instance.selectAll = true;
-        return DoInventorySelectMultipleFiltered(inv, title, button, new qm(AnyItem), new string[0]);
+        return DoInventorySelectMultipleFiltered(inv, title, button, new InventoryFilterCallback(AnyItem), new string[0]);
     }
 
     public static YieldInstruction DoInventoryNoCounts(Inventory inv, string title, string button) 
     {
-        YieldInstruction result = DoInventorySelectMultipleFiltered(inv, title, button, new qm(AnyItem), new string[0]);
+        YieldInstruction result = DoInventorySelectMultipleFiltered(inv, title, button, new InventoryFilterCallback(AnyItem), new string[0]);
         inventorySelectionType = SelectionType.Multiple;
         return result;
     }
 
     public static YieldInstruction DoInventorySelectOne(Inventory inv, string title) 
     {
-        return DoInventorySelectOneFiltered(inv, title, new qm(AnyItem), new string[0]);
+        return DoInventorySelectOneFiltered(inv, title, new InventoryFilterCallback(AnyItem), new string[0]);
     }
 
-    public static YieldInstruction DoInventoryWithActions(Inventory inv, string title, qn getActions, qo doAction)
+    public static YieldInstruction DoInventoryWithActions(Inventory inv, string title, InventoryGetActionsCallback getActions, InventoryDoActionCallback doAction)
     {
-        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new qm(AnyItem), new string[0]);
+        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new InventoryFilterCallback(AnyItem), new string[0]);
         inventoryCallBackGetActions = getActions;
         inventoryCallBackDoAction = doAction;
         return result;
@@ -651,42 +651,42 @@ public partial class UI : MonoBehaviour
 
     public static YieldInstruction DoInventoryNoSelection(Inventory inv, string title) 
     {
-        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new qm(AnyItem), new string[0]);
+        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new InventoryFilterCallback(AnyItem), new string[0]);
         inventorySelectionType = SelectionType.None;
         return result;
     }
 
-    public static YieldInstruction DoInventorySelectAlwaysOneFiltered(Inventory inv, string title, qi filter)
+    public static YieldInstruction DoInventorySelectAlwaysOneFiltered(Inventory inv, string title, ItemFilterCallback filter)
     {
-        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new qm((item, args) => filter(item)), new string[0]);
+        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new InventoryFilterCallback((item, args) => filter(item)), new string[0]);
         inventoryCancelButton = String.Empty;
         return result;
     }
 
-    public static YieldInstruction DoInventorySelectOneFiltered(Inventory inv, string title, qi filter) 
+    public static YieldInstruction DoInventorySelectOneFiltered(Inventory inv, string title, ItemFilterCallback filter) 
     {
-        return DoInventoryFiltered(inv, title, string.Empty, new qm((item, args) => filter(item)), new string[0]);
+        return DoInventoryFiltered(inv, title, string.Empty, new InventoryFilterCallback((item, args) => filter(item)), new string[0]);
     }
 
-    public static YieldInstruction DoInventorySelectOneFilteredExtraButton(Inventory inv, string title, qi filter, string extraButton)
+    public static YieldInstruction DoInventorySelectOneFilteredExtraButton(Inventory inv, string title, ItemFilterCallback filter, string extraButton)
     {
-        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new qm((item, args) => filter(item)), new string[0]);
+        YieldInstruction result = DoInventoryFiltered(inv, title, String.Empty, new InventoryFilterCallback((item, args) => filter(item)), new string[0]);
         inventoryButton = extraButton;
         inventoryAllowNotAny = true;
         return result;
     }
 
-    public static YieldInstruction DoInventorySelectOneFiltered(Inventory inv, string title, qm filter, string[] filterArgs)
+    public static YieldInstruction DoInventorySelectOneFiltered(Inventory inv, string title, InventoryFilterCallback filter, string[] filterArgs)
     {
         return DoInventoryFiltered(inv, title, String.Empty, filter, filterArgs);
     }
 
-    public static YieldInstruction DoInventorySelectMultipleFiltered(Inventory inv, string title, string button, qm filter) 
+    public static YieldInstruction DoInventorySelectMultipleFiltered(Inventory inv, string title, string button, InventoryFilterCallback filter) 
     { 
         return DoInventoryFiltered(inv, title, button, filter, new string[0]);
     }
 
-    public static YieldInstruction DoInventorySelectMultipleFilteredInitialized(Inventory inv, string title, string button, qm filter, qi initialSelect)
+    public static YieldInstruction DoInventorySelectMultipleFilteredInitialized(Inventory inv, string title, string button, InventoryFilterCallback filter, ItemFilterCallback initialSelect)
     {
         YieldInstruction result = DoInventoryFiltered(inv, title, button, filter, new string[0]);
         if (result != null && initialSelect != null)
@@ -698,7 +698,7 @@ public partial class UI : MonoBehaviour
         return result;
     }
 
-    public static YieldInstruction DoInventorySelectMultipleFiltered(Inventory inv, string title, string button, qm filter, string[] filterArgs) 
+    public static YieldInstruction DoInventorySelectMultipleFiltered(Inventory inv, string title, string button, InventoryFilterCallback filter, string[] filterArgs) 
     {
         return DoInventoryFiltered(inv, title, button, filter, filterArgs);
     }

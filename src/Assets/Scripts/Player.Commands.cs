@@ -186,7 +186,7 @@ public partial class Player : MonoBehaviour {
 		UI.SkipTutorial("equip");
 
 		var inv = creature.inventory;
-		var y = UI.DoInventorySelectMultipleFilteredInitialized(inv, "Equipment", "OK", CompilerGenerated.rr.Adapt(ItemIsEquipable), ItemIsEquipped);
+		var y = UI.DoInventorySelectMultipleFilteredInitialized(inv, "Equipment", "OK", CompilerGenerated.ItemFilterAdapter.Adapt(ItemIsEquipable), ItemIsEquipped);
 		if (y != null) {
 			yield return y;
 			if (UI.messageAnswer == 1) {

@@ -682,7 +682,7 @@ public partial class Player : MonoBehaviour
                         YieldDefault(1);
                         return false;
                     default:
-                        selection = UI.DoInventorySelectOneFiltered(Player.creature.inventory, RuntimeServices.op_Addition("Bind to ", staff.LabelYour()), new CompilerGenerated.qi(player.IsBindableGem));
+                        selection = UI.DoInventorySelectOneFiltered(Player.creature.inventory, RuntimeServices.op_Addition("Bind to ", staff.LabelYour()), new CompilerGenerated.ItemFilterCallback(player.IsBindableGem));
                         return Yield(2, selection);
                 }
             }

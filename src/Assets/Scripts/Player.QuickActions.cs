@@ -27,7 +27,7 @@ public partial class Player : MonoBehaviour {
                             Player.creature.inventory,
                             "Dip into Fountain",
                             "Dip",
-                            CompilerGenerated.rr.Adapt(UI.inventorySelectedItem.IsThis)
+                            CompilerGenerated.ItemFilterAdapter.Adapt(UI.inventorySelectedItem.IsThis)
                         );
                         if (UI.messageAnswer >= 1) {
                             item = null;
@@ -277,7 +277,7 @@ public partial class Player : MonoBehaviour {
             Player.creature.inventory,
             "Apply " + tool.LabelThe() + " to...",
             "Apply",
-            CompilerGenerated.rr.Adapt(tool.ItemApplicable)
+            CompilerGenerated.ItemFilterAdapter.Adapt(tool.ItemApplicable)
         );
         if (dlg != null) {
             yield return dlg;

@@ -493,7 +493,7 @@ public class Shop : SpecialWalls
 		YieldInstruction wait;
 		if (service.selection == ShopServiceSelectionType.Single)
 		{
-			wait = UI.DoInventorySelectOneFiltered(Player.creature.inventory, service.action, new CompilerGenerated.qi(service.filter));
+			wait = UI.DoInventorySelectOneFiltered(Player.creature.inventory, service.action, new CompilerGenerated.ItemFilterCallback(service.filter));
 			if (wait != null)
 			{
 				yield return wait;
