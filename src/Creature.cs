@@ -592,9 +592,9 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 		if(!(hp > 0)) {
 			TextTree ragt = t.Add("rigidbodies");
 			if(ragdollInfo.Length > 0 && ragdollInfo[0].rigidbody && !ragdollInfo[0].rigidbody.isKinematic) ragt.Add("awake", true);
-			foreach(RagdollInfo iuT in ragdollInfo) {
-				if(iuT != null) if(iuT.gameObject) {
-					Transform ragObject = iuT.gameObject.transform;
+			foreach(RagdollInfo info in ragdollInfo) {
+				if(info != null) if(info.gameObject) {
+					Transform ragObject = info.gameObject.transform;
 					ragt.Add(Util.TransformPath(transform, ragObject).Replace(" ", "_"), ragObject);
 				}
 			}

@@ -34,7 +34,7 @@ public class LightningTitle : MonoBehaviour {
 	int p = Random.Range(0, effectPositions.Length), np;
 	var e = effectPositions[p].position;
 	var edist = float.PositiveInfinity;
-	for (int trye = 1; trye < 10; trye++) {
+	for (int attempt = 1; attempt < 10; attempt++) {
 	  np = Random.Range(0, effectPositions.Length);
 	  var ne = effectPositions[np].position;
 	  if (System.Array.IndexOf(used, np) >= 0) continue;

@@ -8,8 +8,8 @@ public partial class Player : MonoBehaviour
 {
 	public IEnumerator Interact()
 	{
-		Room irfr = creature.CurrentRoom();
-		if (!irfr.InteractWithRoomFeatures(creature))
+		Room room = creature.CurrentRoom();
+		if (!room.InteractWithRoomFeatures(creature))
 		{
 			didInteract = false;
 			Interactive irfi = creature.NearbyInteractive();

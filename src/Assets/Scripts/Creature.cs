@@ -99,10 +99,10 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		
 		spellTree = t.Subtree("intrinsics");
-		for (int ixi = 0; ixi < intrinsic.Length; ++ixi)
+		for (int index = 0; index < intrinsic.Length; ++index)
 		{
-			TextTree spellNode = spellTree.Subtree(ixi.ToString());
-			intrinsic[ixi].Deserialize(spellNode);
+			TextTree spellNode = spellTree.Subtree(index.ToString());
+			intrinsic[index].Deserialize(spellNode);
 		}
 		if (tame.On())
 			targetLocation = Vector3.zero;

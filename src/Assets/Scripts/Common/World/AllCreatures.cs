@@ -46,9 +46,9 @@ public class AllCreatures : MonoBehaviour
     {
         if (generated != null)
         {
-            foreach (GameObject ggg in generated)
+            foreach (GameObject go in generated)
             {
-                DestroyImmediateRecursively(ggg);
+                DestroyImmediateRecursively(go);
             }
 
             generated = null;
