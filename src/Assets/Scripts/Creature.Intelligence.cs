@@ -31,22 +31,22 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 
 	public virtual bool Wants(Item it)
 	{
-		bool flag = it.buc == BUC.Cursed;
-		if (flag)
+		bool sensitiveToItem = it.buc == BUC.Cursed;
+		if (sensitiveToItem)
 		{
-			flag = monsterType.race == Race.Feline;
-			if (!(flag))
+			sensitiveToItem = monsterType.race == Race.Feline;
+			if (!(sensitiveToItem))
 			{
-				flag = monsterType.race == Race.Canine;
+				sensitiveToItem = monsterType.race == Race.Canine;
 			}
 		}
-		bool flag2 = flag;
+		bool sensesCurse = sensitiveToItem;
 		int num = (int)it.type.category;
 		if (tame.On())
 		{
-			return flag2 && !it.bucKnown;
+			return sensesCurse && !it.bucKnown;
 		}
-		if (flag2)
+		if (sensesCurse)
 		{
 			return false;
 		}
@@ -57,31 +57,31 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				return false;
 			}
 		}
-		bool flag3 = 0 != (1 << (num & 0x1F) & monsterType.ai.likeItemCategories);
-		if (flag3 && (bool)(it as PortalStone))
+		bool likesItem = 0 != (1 << (num & 0x1F) & monsterType.ai.likeItemCategories);
+		if (likesItem && (bool)(it as PortalStone))
 		{
-			flag3 = false;
+			likesItem = false;
 		}
-		return flag3;
+		return likesItem;
 	}
 
 	public virtual bool WillTake(Item it)
 	{
-		bool flag = it.buc == BUC.Cursed;
-		if (flag)
+		bool sensitiveToItem = it.buc == BUC.Cursed;
+		if (sensitiveToItem)
 		{
-			flag = monsterType.race == Race.Feline;
-			if (!(flag))
+			sensitiveToItem = monsterType.race == Race.Feline;
+			if (!(sensitiveToItem))
 			{
-				flag = monsterType.race == Race.Canine;
+				sensitiveToItem = monsterType.race == Race.Canine;
 			}
 		}
-		bool flag2 = flag;
+		bool sensesCurse = sensitiveToItem;
 		int num = (int)it.type.category;
 		bool result;
 		if (tame.On())
 		{
-			if (flag2 && it.bucKnown)
+			if (sensesCurse && it.bucKnown)
 			{
 				result = false;
 			}
@@ -103,7 +103,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		else
 		{
-			result = ((!flag2) ? (0 != (1 << (num & 0x1F) & monsterType.ai.likeItemCategories)) : false);
+			result = ((!sensesCurse) ? (0 != (1 << (num & 0x1F) & monsterType.ai.likeItemCategories)) : false);
 		}
 		return result;
 	}
@@ -149,49 +149,49 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		Creature creature = this;
 		float intelligence = INT.Value();
 		bool flag = false;
-		Item item = FirstEquipped(ItemCategory.Weapon);
+		Item weapon = FirstEquipped(ItemCategory.Weapon);
 		if ((bool)targetItem)
 		{
-			float num = 1.2f;
-			float num2 = DistanceTo(targetItem);
-			if (!(num2 > num))
+			float reach = 1.2f;
+			float distanceToItem = DistanceTo(targetItem);
+			if (!(distanceToItem > reach))
 			{
-				Item item2 = targetItem;
+				Item reachedItem = targetItem;
 				targetItem = null;
-				if (GrowlIfSensitive(item2))
+				if (GrowlIfSensitive(reachedItem))
 				{
 					UseTime(0.075f);
 					flag = true;
 				}
-				else if (tame.On() && (int)hungerStatus > 2 && WillEat(item2))
+				else if (tame.On() && (int)hungerStatus > 2 && WillEat(reachedItem))
 				{
-					if (item2.type.category == ItemCategory.Potion)
+					if (reachedItem.type.category == ItemCategory.Potion)
 					{
-						AddToInventory(item2);
-						item2.DoAction("Quaff");
+						AddToInventory(reachedItem);
+						reachedItem.DoAction("Quaff");
 					}
 					else
 					{
-						item2.EatBy(this);
+						reachedItem.EatBy(this);
 					}
 				}
-				else if (tame.Off() || !(Player.creature.DistanceTo(item2) <= 1.5f))
+				else if (tame.Off() || !(Player.creature.DistanceTo(reachedItem) <= 1.5f))
 				{
 					if (Player.CanSee(this))
 					{
-						if ((bool)item2.owner)
+						if ((bool)reachedItem.owner)
 						{
-							UI.DoQuickMessage(I() + PluralVerb((!(item2.owner.IsDead())) ? " steal" : " take") + " " + item2.LabelYour());
+							UI.DoQuickMessage(I() + PluralVerb((!(reachedItem.owner.IsDead())) ? " steal" : " take") + " " + reachedItem.LabelYour());
 						}
 						else
 						{
-							UI.DoQuickMessage(I() + PluralVerb(" pick") + " up " + item2.LabelThe());
+							UI.DoQuickMessage(I() + PluralVerb(" pick") + " up " + reachedItem.LabelThe());
 						}
 					}
-					AddToInventory(item2);
-					if (item2.type.category == ItemCategory.Weapon && !(item))
+					AddToInventory(reachedItem);
+					if (reachedItem.type.category == ItemCategory.Weapon && !(weapon))
 					{
-						TryEquip(item2);
+						TryEquip(reachedItem);
 					}
 					UseTime(0.2f);
 					flag = true;
@@ -200,10 +200,10 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		if (!flag && rnd.PerSecond((intelligence * intelligence * intelligence * 0.001f) + ((!tame.On()) ? 0.05f : 0.25f), deltaT))
 		{
-			float num3 = 8f;
+			float targetingRange = 8f;
 			if (!peace.On())
 			{
-				Creature[] array = OthersInRange(num3, WantToTarget);
+				Creature[] candidates = OthersInRange(targetingRange, WantToTarget);
 				if (Player.creature.invisibility.Off() || seeInvisible.On())
 				{
 					if (Dungeon.instance.debugCreatureTargeting)
@@ -221,31 +221,30 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 					targetCreature = null;
 				}
 				string text = string.Empty;
-				if (array.Length > 0)
+				if (candidates.Length > 0)
 				{
-					Array.Sort<Creature>(array, ByTargetValue);
+					Array.Sort<Creature>(candidates, ByTargetValue);
 					if (tame.On())
 					{
-						if (CanRide(array[0]) || xpLevel > array[0].xpLevel - 2)
+						if (CanRide(candidates[0]) || xpLevel > candidates[0].xpLevel - 2)
 						{
-							targetCreature = array[0];
+							targetCreature = candidates[0];
 						}
 					}
 					else
 					{
-						targetCreature = array[0];
+						targetCreature = candidates[0];
 					}
 					if (Dungeon.instance.debugCreatureTargeting)
 					{
-						Creature[] array2 = array;
 						int i = 0;
-						for (int num4 = array2.Length; i < num4; i++)
+						for (int candidateCount = candidates.Length; i < candidateCount; i++)
 						{
 							if (!string.IsNullOrEmpty(text))
 							{
 								text += ", ";
 							}
-							text += array2[i].monsterType.Label1();
+							text += candidates[i].monsterType.Label1();
 						}
 					}
 				}
@@ -260,15 +259,15 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				{
 					inventory.Sort(Item.ByWeight);
 				}
-				foreach (Item item3 in inventory.items)
+				foreach (Item carriedItem in inventory.items)
 				{
-					if (!(item3.equipped) && (GrowlIfSensitive(item3) || burden.On()))
+					if (!(carriedItem.equipped) && (GrowlIfSensitive(carriedItem) || burden.On()))
 					{
 						if (Player.CanSeeLocation(this))
 						{
-							UI.DoQuickMessage(I("drop") + " " + item3.LabelA());
+							UI.DoQuickMessage(I("drop") + " " + carriedItem.LabelA());
 						}
-						item3.DropNear(this);
+						carriedItem.DropNear(this);
 						break;
 					}
 				}
@@ -279,231 +278,231 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				{
 					targetItem = null;
 				}
-				float num5 = 7f;
-				Inventory inventory2 = Inventory.AllInRange(this, num5, monsterType.ai.canSteal, null);
-				float num6 = 999f;
-				if (Dungeon.instance.debugCreatureTargeting && inventory2.items.Length > 0)
+				float searchRange = 7f;
+				Inventory nearbyItems = Inventory.AllInRange(this, searchRange, monsterType.ai.canSteal, null);
+				float closestDistance = 999f;
+				if (Dungeon.instance.debugCreatureTargeting && nearbyItems.items.Length > 0)
 				{
-					Debug.Log(LabelThe() + " considers " + inventory2.items.Length + " items...");
+					Debug.Log(LabelThe() + " considers " + nearbyItems.items.Length + " items...");
 				}
-				foreach (Item item4 in inventory2.items)
+				foreach (Item candidate in nearbyItems.items)
 				{
-					int num7 = (int)item4.type.category;
-					if (intelligence > 10 && tame.Off() && item4.IsProjectile() && item4.count == 1)
+					int categoryIndex = (int)candidate.type.category;
+					if (intelligence > 10 && tame.Off() && candidate.IsProjectile() && candidate.count == 1)
 					{
 						continue;
 					}
-					if (tame.Off() && num7 != 5 && num7 != 2 && num7 != 3 && !(hp >= (float)hpMax * 0.8f))
+					if (tame.Off() && categoryIndex != 5 && categoryIndex != 2 && categoryIndex != 3 && !(hp >= (float)hpMax * 0.8f))
 					{
 						continue;
 					}
-					bool flag2 = (int)hungerStatus > 2 && tame.On() && WillEat(item4);
-					if (Wants(item4) && (int)hungerStatus <= 2 || flag2)
+					bool wantsToEat = (int)hungerStatus > 2 && tame.On() && WillEat(candidate);
+					if (Wants(candidate) && (int)hungerStatus <= 2 || wantsToEat)
 					{
-						float num9 = DistanceTo(item4);
-						if ((num9 < num6 || flag2) && CanSee(item4))
+						float candidateDistance = DistanceTo(candidate);
+						if ((candidateDistance < closestDistance || wantsToEat) && CanSee(candidate))
 						{
 							if (Dungeon.instance.debugCreatureTargeting)
 							{
-								Debug.Log(LabelThe() + " targets " + item4.LabelThe());
+								Debug.Log(LabelThe() + " targets " + candidate.LabelThe());
 							}
-							num6 = num9;
-							targetItem = item4;
+							closestDistance = candidateDistance;
+							targetItem = candidate;
 						}
 						else if (Dungeon.instance.debugCreatureTargeting)
 						{
-							Debug.Log(LabelThe() + " doesn't go for " + item4.LabelThe() + " because " + ((!(num9 < num6)) ? "something closer" : "can't see it"));
+							Debug.Log(LabelThe() + " doesn't go for " + candidate.LabelThe() + " because " + ((!(candidateDistance < closestDistance)) ? "something closer" : "can't see it"));
 						}
 					}
 					else if (Dungeon.instance.debugCreatureTargeting)
 					{
-						Debug.Log(LabelThe() + " doesn't like " + item4.type.category);
+						Debug.Log(LabelThe() + " doesn't like " + candidate.type.category);
 					}
 				}
 			}
 			if (((bool)targetCreature || tame.On()) && !peace.On() && inventory.items.Length > 0 && !(rnd.NextSingle() <= 0.5f))
 			{
-				int num10 = rnd.Next(inventory.items.Length);
-				float num11 = 1f - hp / (float)hpMax;
+				int startIndex = rnd.Next(inventory.items.Length);
+				float damageFraction = 1f - hp / (float)hpMax;
 				for (int j = 0; !flag && j < inventory.items.Length; j++)
 				{
-					Item item5 = inventory.items[(j + num10) % inventory.items.Length];
-					int num12 = (int)item5.type.category;
-					if (item5.type.aiUse != ItemUse.SaveSelf && item5.type.aiUse != ItemUse.Useful && tame.On())
+					Item heldItem = inventory.items[(j + startIndex) % inventory.items.Length];
+					int categoryIndex = (int)heldItem.type.category;
+					if (heldItem.type.aiUse != ItemUse.SaveSelf && heldItem.type.aiUse != ItemUse.Useful && tame.On())
 					{
 						continue;
 					}
-					if (item5.type.aiUse == ItemUse.SaveSelf && !(num11 >= 0.25f))
+					if (heldItem.type.aiUse == ItemUse.SaveSelf && !(damageFraction >= 0.25f))
 					{
 						continue;
 					}
-					if (item5.type.aiUse == ItemUse.EmergencySaveSelf && !(num11 >= 0.66f) && flee.Off())
+					if (heldItem.type.aiUse == ItemUse.EmergencySaveSelf && !(damageFraction >= 0.66f) && flee.Off())
 					{
 						continue;
 					}
-					if (item5.type.aiUse == ItemUse.EmergencySuicide && !(num11 >= 0.9f))
+					if (heldItem.type.aiUse == ItemUse.EmergencySuicide && !(damageFraction >= 0.9f))
 					{
 						continue;
 					}
-					if (0 == (1 << (num12 & 0x1F) & monsterType.ai.likeItemCategories))
+					if (0 == (1 << (categoryIndex & 0x1F) & monsterType.ai.likeItemCategories))
 					{
 						continue;
 					}
-					if (item5.type.IsArmour())
+					if (heldItem.type.IsArmour())
 					{
-						if (tame.On() && !item5.equipped && TryEquip(item5) == EquipResult.Success)
+						if (tame.On() && !heldItem.equipped && TryEquip(heldItem) == EquipResult.Success)
 						{
 							if (Player.CanSee(this))
 							{
-								UI.DoQuickMessage(I() + " puts on " + item5.LabelA());
+								UI.DoQuickMessage(I() + " puts on " + heldItem.LabelA());
 							}
 							flag = true;
 						}
 					}
 					else
 					{
-						ItemCategory category = item5.type.category;
+						ItemCategory category = heldItem.type.category;
 						if (category == ItemCategory.Weapon)
 						{
-							if (!item5.equipped)
+							if (!heldItem.equipped)
 							{
-								if (item5.IsProjectile())
+								if (heldItem.IsProjectile())
 								{
-									if (TryEquip(item5) == EquipResult.Success)
+									if (TryEquip(heldItem) == EquipResult.Success)
 									{
 										UseTime(0.25f);
 										flag = true;
 									}
 								}
-								else if (item5 != item && (!item || item5.Goodness() > item.Goodness()) && (!item || item.buc != BUC.Cursed))
+								else if (heldItem != weapon && (!weapon || heldItem.Goodness() > weapon.Goodness()) && (!weapon || weapon.buc != BUC.Cursed))
 								{
-									if ((bool)item)
+									if ((bool)weapon)
 									{
-										Unequip(item);
+										Unequip(weapon);
 									}
-									if (TryEquip(item5) == EquipResult.Success)
+									if (TryEquip(heldItem) == EquipResult.Success)
 									{
-										item = item5;
+										weapon = heldItem;
 										if (Player.CanSee(this))
 										{
-											UI.DoQuickMessage(I() + " wields " + item5.LabelA());
+											UI.DoQuickMessage(I() + " wields " + heldItem.LabelA());
 										}
 										flag = true;
 									}
-									else if ((bool)item)
+									else if ((bool)weapon)
 									{
-										TryEquip(item);
+										TryEquip(weapon);
 									}
 								}
 							}
 						}
 						else if (category == ItemCategory.Ring)
 						{
-							if (!item5.equipped && (int)item5.type.aiUse >= 2 && IfEquip(item5) == EquipResult.Success)
+							if (!heldItem.equipped && (int)heldItem.type.aiUse >= 2 && IfEquip(heldItem) == EquipResult.Success)
 							{
 								if (Player.CanSee(this))
 								{
-									UI.DoQuickMessage(I("put") + " on " + item5.LabelA());
+									UI.DoQuickMessage(I("put") + " on " + heldItem.LabelA());
 								}
-								TryEquip(item5);
+								TryEquip(heldItem);
 								flag = true;
 							}
 						}
 						else if (category == ItemCategory.Wand)
 						{
-							if (item5.enchantment > 0 && (int)item5.type.aiUse > 0)
+							if (heldItem.enchantment > 0 && (int)heldItem.type.aiUse > 0)
 							{
-								if (!(item5.equipped))
+								if (!(heldItem.equipped))
 								{
-									if (Player.CanSee(this) || item5.type.aiUse != ItemUse.HarmOther)
+									if (Player.CanSee(this) || heldItem.type.aiUse != ItemUse.HarmOther)
 									{
-										if (item5.DoAction("Equip", false))
+										if (heldItem.DoAction("Equip", false))
 										{
 											if (Player.CanSee(this))
 											{
-												UI.DoMessage(LabelA(), I() + " wields " + item5.LabelA() + "!");
+												UI.DoMessage(LabelA(), I() + " wields " + heldItem.LabelA() + "!");
 											}
 											UseTime(0.5f);
 											flag = true;
 										}
 									}
 								}
-								else if (flee.On() && item5.type.effects.name.StartsWith("Teleport") && CanSeeLocation(Player.creature))
+								else if (flee.On() && heldItem.type.effects.name.StartsWith("Teleport") && CanSeeLocation(Player.creature))
 								{
 									if (Player.CanSeeLocation(this))
 									{
-										UI.DoQuickMessage(I() + " fires " + item5.LabelA() + " at " + Myself());
+										UI.DoQuickMessage(I() + " fires " + heldItem.LabelA() + " at " + Myself());
 									}
-									((Wand)item5).ZapOwner();
+									((Wand)heldItem).ZapOwner();
 									flag = true;
 								}
-								else if (item5.type.aiUse == ItemUse.HarmOther)
+								else if (heldItem.type.aiUse == ItemUse.HarmOther)
 								{
 									controlAttackLauncher = null;
-									controlAttackItem = item5;
+									controlAttackItem = heldItem;
 									if (FireWeapon())
 									{
 										flag = true;
 									}
 								}
-								else if ((int)item5.type.aiUse > 0)
+								else if ((int)heldItem.type.aiUse > 0)
 								{
 									if (Player.CanSeeLocation(this))
 									{
-										UI.DoQuickMessage(I() + " fires " + item5.LabelA() + " at " + Myself());
+										UI.DoQuickMessage(I() + " fires " + heldItem.LabelA() + " at " + Myself());
 									}
 									else if (Player.CanSee(targetCreature))
 									{
-										UI.DoQuickMessage("Something fires " + item5.LabelA() + " at " + targetCreature.Me());
+										UI.DoQuickMessage("Something fires " + heldItem.LabelA() + " at " + targetCreature.Me());
 									}
-									((Wand)item5).ZapOwner();
+									((Wand)heldItem).ZapOwner();
 									flag = true;
 								}
 							}
 						}
 						else if (category == ItemCategory.Potion)
 						{
-							if (item5.type.aiUse != ItemUse.HarmOther)
+							if (heldItem.type.aiUse != ItemUse.HarmOther)
 							{
-								bool flag3 = false;
-								if (item5.type.aiUse == ItemUse.Useful)
+								bool shouldQuaff = false;
+								if (heldItem.type.aiUse == ItemUse.Useful)
 								{
-									if (item5.type.identifiedName == "mana" && spells.Length > 0 && !(mana >= manaMax / 2))
+									if (heldItem.type.identifiedName == "mana" && spells.Length > 0 && !(mana >= manaMax / 2))
 									{
-										flag3 = true;
+										shouldQuaff = true;
 									}
 								}
-								else if ((int)item5.type.aiUse > 0)
+								else if ((int)heldItem.type.aiUse > 0)
 								{
-									flag3 = true;
+									shouldQuaff = true;
 								}
-								if (flag3)
+								if (shouldQuaff)
 								{
-									item5.DoAction("Quaff");
+									heldItem.DoAction("Quaff");
 									flag = true;
 								}
 							}
 						}
 						else if (category == ItemCategory.Scroll)
 						{
-							if (item5.type.aiUse != ItemUse.HarmOther && (int)item5.type.aiUse > 0)
+							if (heldItem.type.aiUse != ItemUse.HarmOther && (int)heldItem.type.aiUse > 0)
 							{
 								if (Player.CanSee(this))
 								{
-									UI.DoQuickMessage(I() + " reads " + item5.LabelA());
+									UI.DoQuickMessage(I() + " reads " + heldItem.LabelA());
 								}
-								item5.UseUpForEffect();
+								heldItem.UseUpForEffect();
 								flag = true;
 							}
 						}
 					}
-					if (!(flag) && tame.On() && WillEat(item5) && (int)hungerStatus > 2)
+					if (!(flag) && tame.On() && WillEat(heldItem) && (int)hungerStatus > 2)
 					{
-						item5.EatBy(this);
+						heldItem.EatBy(this);
 					}
 				}
 			}
-			if (!flag && (bool)item && item.buc != BUC.Cursed)
+			if (!flag && (bool)weapon && weapon.buc != BUC.Cursed)
 			{
 				if (!targetCreature && !targetItem)
 				{
@@ -514,7 +513,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 					Attack[] attacks = monsterType.attacks;
 					for (int k = 0; k < attacks.Length; k++)
 					{
-						if (attacks[k].name != string.Empty && !(attacks[k].range >= 0.8f) && item.buc != BUC.Cursed)
+						if (attacks[k].name != string.Empty && !(attacks[k].range >= 0.8f) && weapon.buc != BUC.Cursed)
 						{
 							flag = true;
 							break;
@@ -523,7 +522,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				}
 				if (flag)
 				{
-					Unequip(item);
+					Unequip(weapon);
 				}
 			}
 		}
@@ -573,8 +572,8 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		{
 			item = controlAttackItem;
 		}
-		Vector3 vector = targetCreature.HotSpot() - HotSpot();
-		if (!(vector.magnitude < controlAttackItem.type.weaponAttack.range * 0.9f))
+		Vector3 toTarget = targetCreature.HotSpot() - HotSpot();
+		if (!(toTarget.magnitude < controlAttackItem.type.weaponAttack.range * 0.9f))
 		{
 			return false;
 		}
@@ -597,9 +596,9 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 			UI.DoQuickMessage("Something fires " + controlAttackItem.Label1() + text + " at " + targetCreature.Me());
 		}
 		Quaternion quaternion = Quaternion.AngleAxis(num, Vector3.forward);
-		Vector3 vector2 = quaternion * vector;
-		float angle = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f + 90f;
-		Vector3 dest = HotSpot() + vector2;
+		Vector3 aimVector = quaternion * toTarget;
+		float angle = Mathf.Atan2(aimVector.y, aimVector.x) * 57.29578f + 90f;
+		Vector3 dest = HotSpot() + aimVector;
 		if ((bool)controlAttackLauncher)
 		{
 			SetBowAngle(angle, FindEquipmentIndex(item));
@@ -742,13 +741,12 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 
 	public virtual void AlertFriends(float r)
 	{
-		Creature[] array = OthersInRange(r, IsMyFriend);
+		Creature[] friends = OthersInRange(r, IsMyFriend);
 		int i = 0;
-		Creature[] array2 = array;
-		int num = array2.Length;
+		int num = friends.Length;
 		while (i < num)
 		{
-			Creature creature = array2[i];
+			Creature creature = friends[i];
 			if (creature.IsAlive())
 			{
 				creature.sleep.Set(false);
@@ -858,23 +856,22 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 
 	private static Creature[] AllInRange(Creature exclude, Vector3 pos, float range, Func<Creature, bool> filter)
 	{
-		Collider[] array = Physics.OverlapSphere(pos, range + 2f, Layers.AllCreatures | 8192);
-		Creature[] array2 = new Creature[0];
-		Collider[] array3 = array;
-		for (int i = 0; i < array3.Length; i++)
+		Collider[] colliders = Physics.OverlapSphere(pos, range + 2f, Layers.AllCreatures | 8192);
+		Creature[] found = new Creature[0];
+		for (int i = 0; i < colliders.Length; i++)
 		{
-			Creature creature = Util.GetComponentInParent(array3[i].gameObject, typeof(Creature)) as Creature;
+			Creature creature = Util.GetComponentInParent(colliders[i].gameObject, typeof(Creature)) as Creature;
 			if (!creature)
 			{
 				continue;
 			}
-			if (creature.DistanceTo(pos) > range || Array.IndexOf(array2, creature) >= 0 || exclude == creature || (filter != null && !filter(creature)))
+			if (creature.DistanceTo(pos) > range || Array.IndexOf(found, creature) >= 0 || exclude == creature || (filter != null && !filter(creature)))
 			{
 				continue;
 			}
-			array2 = (Creature[])RuntimeServices.AddArrays(typeof(Creature), array2, new Creature[1] { creature });
+			found = (Creature[])RuntimeServices.AddArrays(typeof(Creature), found, new Creature[1] { creature });
 		}
-		return array2;
+		return found;
 	}
 
 	private void TeleportMessages(bool vis)
@@ -906,10 +903,10 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 	{
 		Creature creature = this;
 		bool flag = Player.CanSee(this);
-		Room room = currentRoom;
+		Room fromRoom = currentRoom;
 		Vector3 fromLocation = HotSpot();
-		Room room2 = Dungeon.instance.RoomAt(p);
-		if (!room.teleportAllowed)
+		Room destRoom = Dungeon.instance.RoomAt(p);
+		if (!fromRoom.teleportAllowed)
 		{
 			if (IsPlayer())
 			{
@@ -917,7 +914,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 			}
 			return false;
 		}
-		if ((bool)room2 && !room2.teleportAllowed && !Player.InDebugMode())
+		if ((bool)destRoom && !destRoom.teleportAllowed && !Player.InDebugMode())
 		{
 			if (IsPlayer())
 			{
@@ -927,11 +924,11 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		if (IsPlayer())
 		{
-			if (!room2)
+			if (!destRoom)
 			{
 				return false;
 			}
-			int num = room2.depth / 3;
+			int num = destRoom.depth / 3;
 			if (num >= 3 && !UI.LoggedIn())
 			{
 				return false;
@@ -941,9 +938,9 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				Player.freezeCamera = true;
 			}
 		}
-		if ((bool)room2 && room != room2)
+		if ((bool)destRoom && fromRoom != destRoom)
 		{
-			room2.Resume();
+			destRoom.Resume();
 		}
 		UnstickFromAll();
 		if (!Dungeon.instance.MoveCreatureToNear(this, p))
@@ -953,14 +950,14 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 		}
 		if (visual)
 		{
-			StartCoroutine_Auto(DoTeleportVisual(fromLocation, IsPlayer() && room != currentRoom));
+			StartCoroutine_Auto(DoTeleportVisual(fromLocation, IsPlayer() && fromRoom != currentRoom));
 		}
 		if (IsPlayer())
 		{
 			currentRoom.PlayerEnter();
 			standingOnObject = null;
 			controller.Move(new Vector3(0f, -0.001f, 0f));
-			if (!MapLayer.SameSection(room, currentRoom))
+			if (!MapLayer.SameSection(fromRoom, currentRoom))
 			{
 				Player.OnChangeSection();
 			}
