@@ -223,10 +223,10 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			break;
 		
 		case Menu.ChooseGame:
-			var game2 = Dungeon.SavedGames();
-			spChooseGame.Begin( GUILayout.Height( (mobile ? 1.35f : 1.0f ) * Mathf.Min(190,55*game2.Length)) );
-			for( var i2 = 0; i2 < game2.Length; ++i2 ){
-				var info = game2[i2];
+			var savedGames = Dungeon.SavedGames();
+			spChooseGame.Begin( GUILayout.Height( (mobile ? 1.35f : 1.0f ) * Mathf.Min(190,55*savedGames.Length)) );
+			for( var i = 0; i < savedGames.Length; ++i ){
+				var info = savedGames[i];
 				if ( serverVersion == ServerVersion.OldSave && info.version != 216 )
 					continue;
 				if ( info.version != 216 || (serverVersion == ServerVersion.Next && info.build != buildVersion.text) )
@@ -299,34 +299,34 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 					}
 				if ( LoggedIn() && guildFriends != null && guildFriends.Length > 0 ){
 					spMultiplayer.Begin(GUILayout.Height(220));
-					for( var i3 = 0; i3 < guildFriends.Length; ++i3 ){
-						if ( guildFriends[i3].nick == guildNick )
+					for( var i = 0; i < guildFriends.Length; ++i ){
+						if ( guildFriends[i].nick == guildNick )
 							continue;
-						if ( guildFriends[i3].memberPending )
-							GUILayout.Label( new GUIContent( guildFriends[i3].nick, BusyIcon() ), "LabelIcon" );
-						else if ( guildFriends[i3].member ){
+						if ( guildFriends[i].memberPending )
+							GUILayout.Label( new GUIContent( guildFriends[i].nick, BusyIcon() ), "LabelIcon" );
+						else if ( guildFriends[i].member ){
 							string noSaveReason = null;
-							if ( guildFriends[i3].invitegameseed != 0 )
-								if ( guildFriends[i3].invitestatus == "invited" )
-									if ( guildFriends[i3].invitesaveversion == 216 ){
-										if ( input.Button( "Play "+gameModeLabel[(int)guildFriends[i3].invitetype]+" - "+guildFriends[i3].nick ) ){
-											var game5 = Dungeon.SavedGames();
-											if ( game5.Length == 3 ){
+							if ( guildFriends[i].invitegameseed != 0 )
+								if ( guildFriends[i].invitestatus == "invited" )
+									if ( guildFriends[i].invitesaveversion == 216 ){
+										if ( input.Button( "Play "+gameModeLabel[(int)guildFriends[i].invitetype]+" - "+guildFriends[i].nick ) ){
+											var games = Dungeon.SavedGames();
+											if ( games.Length == 3 ){
 												nextMenu = Menu.Multiplayer;
 												GoInto( Menu.DeleteGame );
 												}
 											else
-												StartCoroutine( UseFriendInvite( guildFriends[i3] ) );
+												StartCoroutine( UseFriendInvite( guildFriends[i] ) );
 											}
 										}
 									else
 										noSaveReason = "different version";
 								else {
 									noSaveReason = "you already finished";
-									foreach( var info4 in Dungeon.SavedGames() ){
-										if ( info4.seed == guildFriends[i3].invitegameseed ){
-											if ( GameButton( "", info4, gameModeLabel[(int)guildFriends[i3].invitetype]+" with "+guildFriends[i3].nick ) )
-												LoadGame(info4);
+									foreach( var savedGame in Dungeon.SavedGames() ){
+										if ( savedGame.seed == guildFriends[i].invitegameseed ){
+											if ( GameButton( "", savedGame, gameModeLabel[(int)guildFriends[i].invitetype]+" with "+guildFriends[i].nick ) )
+												LoadGame(savedGame);
 											noSaveReason = "";
 											}
 										}
@@ -334,7 +334,7 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 							else
 								noSaveReason = "no game started";
 							if ( !string.IsNullOrEmpty(noSaveReason) )
-								GUILayout.Label( guildFriends[i3].nick+" - "+noSaveReason );
+								GUILayout.Label( guildFriends[i].nick+" - "+noSaveReason );
 							}
 						}
 					spMultiplayer.End();
@@ -361,9 +361,9 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			if ( input.Toggle( gameMode == GameMode.Compete, gameModeLabel[2] ) )
 				gameMode = GameMode.Compete;
 			GUILayout.Label( gameModeDescription[(int)gameMode], labelSmallWrapStyle );
-			var game4 = Dungeon.SavedGames();
+			var existingGames = Dungeon.SavedGames();
 			if ( input.Button("Start") )
-				if ( game4.Length == 3 ){
+				if ( existingGames.Length == 3 ){
 					nextMenu = Menu.Starting;
 					GoInto( Menu.DeleteGame );
 					}
@@ -428,15 +428,15 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			if ( input.Button( "Join" ) ){
 				PlayerPrefs.SetString( "serverAddr", serverAddr );
 				StopNetwork();
-				var info6 = new HostData();
-				info6.useNat = false;
-				info6.ip = new string[] { serverAddr };
-				info6.port = serverPort;
-				info6.gameType = String.Empty;
-				info6.gameName = String.Empty;
-				info6.guid = String.Empty;
-				info6.comment = String.Empty;
-				e = Network.Connect( info6 );
+				var hostInfo = new HostData();
+				hostInfo.useNat = false;
+				hostInfo.ip = new string[] { serverAddr };
+				hostInfo.port = serverPort;
+				hostInfo.gameType = String.Empty;
+				hostInfo.gameName = String.Empty;
+				hostInfo.guid = String.Empty;
+				hostInfo.comment = String.Empty;
+				e = Network.Connect( hostInfo );
 				if ( e == NetworkConnectionError.NoError )
 					mode = UIMode.None;
 				else
@@ -776,29 +776,29 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 		case Menu.GuildHighScores:
 		case Menu.GuildFriendHighScores:
 		case Menu.UserHighScores:
-			var hs2 = guildHighScores;
+			var shownHighScores = guildHighScores;
 			if ( menu == Menu.GuildFriendHighScores )
-				hs2 = guildFriendHighScores;
+				shownHighScores = guildFriendHighScores;
 			else if ( menu == Menu.UserHighScores )
-				hs2 = userHighScores;
+				shownHighScores = userHighScores;
 			hsScroll.Begin();
-			var hsStyle2 = new GUIStyle("HighScore");
-			var hsEndingStyle2 = new GUIStyle(hsStyle2);
-			hsEndingStyle2.alignment += 2;
-			hsEndingStyle2.fontSize -= 2;
-			if ( hs2 != null ){
-				foreach( var hs3 in hs2 ){
+			var highScoreStyle = new GUIStyle("HighScore");
+			var highScoreEndingStyle = new GUIStyle(highScoreStyle);
+			highScoreEndingStyle.alignment += 2;
+			highScoreEndingStyle.fontSize -= 2;
+			if ( shownHighScores != null ){
+				foreach( var highScore in shownHighScores ){
 					GUILayout.BeginVertical();
 					GUILayout.BeginHorizontal();
-					GUILayout.Label( hs3.score.ToString(), hsStyle2, GUILayout.Width(35) );
-					var race2 = hs3.character+", level "+hs3.level+" "+hs3.race;
-					GUILayout.Label( race2, hsStyle2, GUILayout.Width(250) );
-					GUILayout.Label( Mathf.RoundToInt( (hs3.depth+9)*100/30 ) + "'", hsStyle2, GUILayout.Width(35) );
+					GUILayout.Label( highScore.score.ToString(), highScoreStyle, GUILayout.Width(35) );
+					var characterSummary = highScore.character+", level "+highScore.level+" "+highScore.race;
+					GUILayout.Label( characterSummary, highScoreStyle, GUILayout.Width(250) );
+					GUILayout.Label( Mathf.RoundToInt( (highScore.depth+9)*100/30 ) + "'", highScoreStyle, GUILayout.Width(35) );
 					GUILayout.EndHorizontal();
-					GUILayout.Label( hs3.end, hsEndingStyle2, GUILayout.Width( 320 ) );
+					GUILayout.Label( highScore.end, highScoreEndingStyle, GUILayout.Width( 320 ) );
 					GUILayout.EndVertical();
 					if ( menu != Menu.UserHighScores && GUI.Button( GUILayoutUtility.GetLastRect(), "", "OverButton") ){
-						hsUser = hs3.user;
+						hsUser = highScore.user;
 						StartCoroutine( RefreshUserHighScores() );
 						GoInto( Menu.UserHighScores );
 						}
@@ -847,12 +847,12 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			break;
 		case Menu.DeleteGame:		
 			GUILayout.Label("You can only have a maximum of "+(3)+" saved games.", labelCenterWrapStyle);
-			var game3 = Dungeon.SavedGames();
-			spChooseGame.Begin( GUILayout.Height( (mobile ? 1.35f : 1.0f ) * Mathf.Min(190,55*game3.Length)) );
-			for( var i1 = 0; i1 < game3.Length; ++i1 ){
-				var info0 = game3[i1];
-				if ( GameButton( "Delete ", info0 ) ){
-					Dungeon.DeleteSavedGame( info0.id );
+			var deletableGames = Dungeon.SavedGames();
+			spChooseGame.Begin( GUILayout.Height( (mobile ? 1.35f : 1.0f ) * Mathf.Min(190,55*deletableGames.Length)) );
+			for( var i = 0; i < deletableGames.Length; ++i ){
+				var savedGame = deletableGames[i];
+				if ( GameButton( "Delete ", savedGame ) ){
+					Dungeon.DeleteSavedGame( savedGame.id );
 					GoBackInMenu();
 					if ( menu != nextMenu )
 						GoInto( nextMenu );
@@ -1019,34 +1019,34 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 
 			var buttonFolder = new DualButtonFolder();
 			GUILayout.BeginHorizontal();
-			var v1 = input.Toggle( antiAliasingChoice, "MSAA", menuDualButtonStyle );
-			if ( v1 != antiAliasingChoice ){
-				antiAliasingChoice = v1;
-				PlayerPrefs.SetInt("antiAliasing", v1 ? 1 : 0 );
+			var antiAliasingOn = input.Toggle( antiAliasingChoice, "MSAA", menuDualButtonStyle );
+			if ( antiAliasingOn != antiAliasingChoice ){
+				antiAliasingChoice = antiAliasingOn;
+				PlayerPrefs.SetInt("antiAliasing", antiAliasingOn ? 1 : 0 );
 				StartCoroutine( UpdateQuality() );
 				}
 			buttonFolder.Next();
-			var v2 = input.Toggle( vsyncChoice, "VSync", menuDualButtonStyle );
-			if ( v2 != vsyncChoice ){
-				vsyncChoice = v2;
-				PlayerPrefs.SetInt("vsync", v2 ? 1 : 0 );
-				QualitySettings.vSyncCount = v2 ? 1 : 0;
+			var vsyncOn = input.Toggle( vsyncChoice, "VSync", menuDualButtonStyle );
+			if ( vsyncOn != vsyncChoice ){
+				vsyncChoice = vsyncOn;
+				PlayerPrefs.SetInt("vsync", vsyncOn ? 1 : 0 );
+				QualitySettings.vSyncCount = vsyncOn ? 1 : 0;
 				}
 			buttonFolder.Next();
 			if ( !mobile ){
-				var v3 = input.Toggle( ssaoChoice, "SSAO", menuDualButtonStyle );
-				if ( v3 != ssaoChoice ){
-					ssaoChoice = v3;
-					PlayerPrefs.SetInt("ssao", v3 ? 1 : 0 );
+				var ssaoOn = input.Toggle( ssaoChoice, "SSAO", menuDualButtonStyle );
+				if ( ssaoOn != ssaoChoice ){
+					ssaoChoice = ssaoOn;
+					PlayerPrefs.SetInt("ssao", ssaoOn ? 1 : 0 );
 					StartCoroutine(UpdateQuality());
 					}
 				buttonFolder.Next();
 				}
-			var v4 = input.Toggle( showFps, "Show FPS", menuDualButtonStyle );
-			if ( v4 != showFps ){
-				showFps = v4;
+			var showFpsOn = input.Toggle( showFps, "Show FPS", menuDualButtonStyle );
+			if ( showFpsOn != showFps ){
+				showFps = showFpsOn;
 				Application.targetFrameRate = showFps ? 500 : 60;
-				PlayerPrefs.SetInt("showFps", v4 ? 1 : 0 );
+				PlayerPrefs.SetInt("showFps", showFpsOn ? 1 : 0 );
 				}
 			if ( !mobile ) {
 				buttonFolder.Next();
@@ -1056,10 +1056,10 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 				buttonFolder.Next();
 				var fullCompactMode = true;
 				GUI.enabled = fullCompactMode;
-				var v6 = input.Toggle( compactMode, "Compact", menuDualButtonStyle );
-				if ( !fullCompactMode ) v6 = !fullCompactMode;
-				if ( v6 != compactMode ){
-					compactMode = v6;
+				var compactOn = input.Toggle( compactMode, "Compact", menuDualButtonStyle );
+				if ( !fullCompactMode ) compactOn = !fullCompactMode;
+				if ( compactOn != compactMode ){
+					compactMode = compactOn;
 					buttonBar = null;
 					PlayerPrefs.SetInt("compactMode", compactMode ? 1 : 0 );
 					}
@@ -1265,9 +1265,9 @@ if ( serverVersion >= ServerVersion.Emergency && menu == Menu.Main && !mobile ||
 			GUI.enabled = !welrevex.IsProcessing();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label( "Guild Email:" );
-			var email2 = input.TextField( guildEmail, 255, GUILayout.Width(190) ).Trim();
-			if ( email2 != guildEmail ){
-				guildEmail = email2;
+			var enteredEmail = input.TextField( guildEmail, 255, GUILayout.Width(190) ).Trim();
+			if ( enteredEmail != guildEmail ){
+				guildEmail = enteredEmail;
 				PlayerPrefs.SetString( "guildEmail", guildEmail );
 				}
 			GUILayout.EndHorizontal();

@@ -317,13 +317,13 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 								if (info.hit) {
 									// still hit, try without x
 									targetPos = transform.position + new Vector3(0, movement.y, movement.z);
-									var info2 = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
-									if (info2.hit) {
-										if (info2.creature && !info.creature) info = info2;
+									var withoutXInfo = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
+									if (withoutXInfo.hit) {
+										if (withoutXInfo.creature && !info.creature) info = withoutXInfo;
 										targetPos = transform.position + new Vector3(0, movement.y, 0);
-										var info3 = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
-										if (info3.hit) {
-											if (info3.creature && !info.creature) info = info3;
+										var onlyYInfo = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
+										if (onlyYInfo.hit) {
+											if (onlyYInfo.creature && !info.creature) info = onlyYInfo;
 											onlyMovingUpDown = true;
 										}
 									}
@@ -342,18 +342,18 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 								if (movement.x != 0 || movement.y != 0) {
 									// try without z
 									targetPos = transform.position + new Vector3(movement.x, movement.y, 0);
-									var info2 = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
-									if (info2.hit) {
-										if (info2.creature && !info.creature) info = info2;
+									var withoutZInfo = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
+									if (withoutZInfo.hit) {
+										if (withoutZInfo.creature && !info.creature) info = withoutZInfo;
 										onlyMovingUpDown = true;
 									}
 								}
 								if (((movement.x == 0 && movement.y == 0) || onlyMovingUpDown)) {
 									// try without x and y
 									targetPos = transform.position + new Vector3(0, 0, movement.z);
-									var info2 = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
-									if (info2.hit) {
-										if (info2.creature && !info.creature) info = info2;
+									var onlyZInfo = Dungeon.instance.TryMoveCreatureAt(transform.position, targetPos, this);
+									if (onlyZInfo.hit) {
+										if (onlyZInfo.creature && !info.creature) info = onlyZInfo;
 										// ok, really stuck; no path
 										onlyMovingUpDown = true;
 									}
