@@ -27,18 +27,18 @@ public class CameraShake : MonoBehaviour
 	public virtual void OnPreCull()
 	{
 		float time = Time.time;
-		float num = cameraShake;
-		float num2 = 2f * num;
-		float num3 = 2f * num;
-		float num4 = 2f * num;
-		Vector3 vector = Vector3.one * (1f * num);
-		float num5 = 0.2f * num;
-		float num6 = 123.45f;
-		float angle = SimplexNoise.Noise(num6, 200f + time * num4) * num2;
-		float angle2 = SimplexNoise.Noise(num6, 1000f + time * num4) * num3;
-		Quaternion quaternion = Quaternion.AngleAxis(angle, Vector3.up) * Quaternion.AngleAxis(angle2, Vector3.right);
-		Vector3 vector2 = Vector3.Scale(vector, new Vector3(SimplexNoise.Noise(num6, 2000f + time * num5), SimplexNoise.Noise(num6, 3000f + time * num5), SimplexNoise.Noise(num6, 4000f + time * num5)));
-		base.transform.position = startPos + vector2;
+		float shake = cameraShake;
+		float yawAmplitude = 2f * shake;
+		float pitchAmplitude = 2f * shake;
+		float rotationSpeed = 2f * shake;
+		Vector3 positionAmplitude = Vector3.one * (1f * shake);
+		float positionSpeed = 0.2f * shake;
+		float noiseSeed = 123.45f;
+		float yaw = SimplexNoise.Noise(noiseSeed, 200f + time * rotationSpeed) * yawAmplitude;
+		float pitch = SimplexNoise.Noise(noiseSeed, 1000f + time * rotationSpeed) * pitchAmplitude;
+		Quaternion quaternion = Quaternion.AngleAxis(yaw, Vector3.up) * Quaternion.AngleAxis(pitch, Vector3.right);
+		Vector3 shakeOffset = Vector3.Scale(positionAmplitude, new Vector3(SimplexNoise.Noise(noiseSeed, 2000f + time * positionSpeed), SimplexNoise.Noise(noiseSeed, 3000f + time * positionSpeed), SimplexNoise.Noise(noiseSeed, 4000f + time * positionSpeed)));
+		base.transform.position = startPos + shakeOffset;
 		base.transform.rotation = startRot * quaternion;
 	}
 

@@ -27,8 +27,7 @@ public class DoorInteraction : MonoBehaviour
 	{
 		Collider[] array = Physics.OverlapSphere(input.targetLocation, 0.5f, Layers.AllWalls);
 		Vector3 vector = (!input.activator) ? input.item.transform.position : input.activator.transform.position;
-		Collider[] array2 = array;
-		foreach (Collider collider in array2)
+		foreach (Collider collider in array)
 		{
 			if (!(collider.tag == "Door"))
 			{

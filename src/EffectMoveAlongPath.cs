@@ -183,10 +183,10 @@ public class EffectMoveAlongPath : MonoBehaviour
 			Destroy(vis.gameObject);
 		}
 		waiters = 0;
-		for (int num2 = 0; num2 < pes.Length; num2++)
+		for (int emitterIndex = 0; emitterIndex < pes.Length; emitterIndex++)
 		{
-			Component pe2 = pes[num2];
-			StartCoroutine(Stop(pe2 as ParticleEmitter));
+			Component emitterComponent = pes[emitterIndex];
+			StartCoroutine(Stop(emitterComponent as ParticleEmitter));
 		}
 		if ((bool)placeAtFinalLocation)
 		{

@@ -39,10 +39,10 @@ public class Enchant : MonoBehaviour
 		if (affect != EnchantAffectWhat.ItemsOnly)
 		{
 			Item item = null;
-			ItemCategory[] array2 = slots;
-			for (int i = 0; i < array2.Length; i++)
+			ItemCategory[] slotCategories = slots;
+			for (int i = 0; i < slotCategories.Length; i++)
 			{
-				item = input.target.FirstEquipped(array2[i]);
+				item = input.target.FirstEquipped(slotCategories[i]);
 				if ((bool)item)
 				{
 					break;

@@ -27,29 +27,28 @@ public class Explosion : MonoBehaviour
 	public virtual void Start()
 	{
 		Vector3 vector = base.transform.TransformPoint(offset);
-		Rigidbody[] array = null;
+		Rigidbody[] bodies = null;
 		if (childrenOnly)
 		{
-			array = GetComponentsInChildren<Rigidbody>();
+			bodies = GetComponentsInChildren<Rigidbody>();
 		}
 		else
 		{
-			array = new Rigidbody[0];
-			Collider[] array2 = Physics.OverlapSphere(vector, radius);
+			bodies = new Rigidbody[0];
+			Collider[] colliders = Physics.OverlapSphere(vector, radius);
 			int i = 0;
-			for (int num = array2.Length; i < num; i++)
+			for (int num = colliders.Length; i < num; i++)
 			{
-				if ((bool)array2[i].attachedRigidbody)
+				if ((bool)colliders[i].attachedRigidbody)
 				{
-					array = (Rigidbody[])RuntimeServices.AddArrays(typeof(Rigidbody), array, new Rigidbody[1] { array2[i].attachedRigidbody });
+					bodies = (Rigidbody[])RuntimeServices.AddArrays(typeof(Rigidbody), bodies, new Rigidbody[1] { colliders[i].attachedRigidbody });
 				}
 			}
 		}
 		int j = 0;
-		Rigidbody[] array3 = array;
-		for (int k = array3.Length; j < k; j++)
+		for (int k = bodies.Length; j < k; j++)
 		{
-			array3[j].AddExplosionForce(force, vector, radius, upwardsModifier, mode);
+			bodies[j].AddExplosionForce(force, vector, radius, upwardsModifier, mode);
 		}
 	}
 

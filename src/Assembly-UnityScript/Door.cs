@@ -47,7 +47,7 @@ public class Door : MonoBehaviour {
 	}
 	
 	public virtual void CopyFrom(Door d) {
-	    var door2 = this;
+	    var thisDoor = this;
 	    isOpen = d.isOpen;
 	    locked = d.locked;
 	    broken = d.broken;
@@ -57,8 +57,8 @@ public class Door : MonoBehaviour {
 	    positionInfoR = d.positionInfoR;
 	    if (built)
 	    {
-	        if (door) door.transform.localPosition = door2.DoorPosition();
-	        if (door) door.transform.localRotation = door2.DoorRotation();
+	        if (door) door.transform.localPosition = thisDoor.DoorPosition();
+	        if (door) door.transform.localRotation = thisDoor.DoorRotation();
 	        lockRenderer.enabled = locked;
 	        UpdatePositionInfo();
 	        if (door) door.GetComponent<Collider>().isTrigger = isOpen;
@@ -81,7 +81,7 @@ public class Door : MonoBehaviour {
 	}
 	
 	public virtual void Deserialize(TextTree t) {
-	    var door2 = this;
+	    var thisDoor = this;
 	    isOpen = t.GetBoolean("open");
 	    locked = t.GetBoolean("locked");
 	    broken = t.GetBoolean("broken");
@@ -92,8 +92,8 @@ public class Door : MonoBehaviour {
 	    }
 	    if (built)
 	    {
-	        if (door) door.transform.localPosition = door2.DoorPosition();
-	        if (door) door.transform.localRotation = door2.DoorRotation();
+	        if (door) door.transform.localPosition = thisDoor.DoorPosition();
+	        if (door) door.transform.localRotation = thisDoor.DoorRotation();
 	        lockRenderer.enabled = locked;
 	        UpdatePositionInfo();
 	        if (door) door.GetComponent<Collider>().isTrigger = isOpen;
@@ -174,8 +174,8 @@ public class Door : MonoBehaviour {
 	public virtual Creature CreatureBlockingClose() {
 	    var creature = positionInfoL.AnyCreatureAtX(transform.position.x, Room.creatureMinDoorDistance);
 	    creature = ((UnityEngine.Object)creature != (UnityEngine.Object)null) ?  creature : positionInfoR.AnyCreatureAtX(transform.position.x, Room.creatureMinDoorDistance);
-	    var creature2 = ((UnityEngine.Object)creature != (UnityEngine.Object)null) ?  creature : (openLeft) ? positionInfoL.AnyCreatureAtX(transform.position.x - 0.3f, 0.3f) : positionInfoR.AnyCreatureAtX(transform.position.x + 0.3f, 0.3f);
-	    return creature2;
+	    var blocker = ((UnityEngine.Object)creature != (UnityEngine.Object)null) ?  creature : (openLeft) ? positionInfoL.AnyCreatureAtX(transform.position.x - 0.3f, 0.3f) : positionInfoR.AnyCreatureAtX(transform.position.x + 0.3f, 0.3f);
+	    return blocker;
 	}
 	
 	public virtual void SetOpen(bool yes, Vector3 from) {
@@ -238,13 +238,13 @@ public class Door : MonoBehaviour {
 	}
 	
 	public virtual void PositionDoorImmediate() {
-	    var door2 = this;
+	    var thisDoor = this;
 	    if (!built || !door)
 	    {
 	        return;
 	    }
-	    door.transform.localPosition = door2.DoorPosition();
-	    door.transform.localRotation = door2.DoorRotation();
+	    door.transform.localPosition = thisDoor.DoorPosition();
+	    door.transform.localRotation = thisDoor.DoorRotation();
 	}
 	
 	private Quaternion DoorRotation() {

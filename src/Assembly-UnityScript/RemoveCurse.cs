@@ -17,33 +17,33 @@ public class RemoveCurse : MonoBehaviour
     public virtual void ActivateEffect(EffectInput input)
     {
         Item item = input.item;
-        BUC bUC = ((bool)item && !this.ignoreItemBUC) ? input.item.buc : this.bucDefault;
-        Item[] array = input.target.inventory.items;
-        Array array2 = new Array();
-        Array array3 = new Array();
-        foreach (Item item2 in array)
+        BUC effectiveBuc = ((bool)item && !this.ignoreItemBUC) ? input.item.buc : this.bucDefault;
+        Item[] inventoryItems = input.target.inventory.items;
+        Array cursedUnequipped = new Array();
+        Array cursedEquipped = new Array();
+        foreach (Item carriedItem in inventoryItems)
         {
-            if (item2.buc == BUC.Cursed)
+            if (carriedItem.buc == BUC.Cursed)
             {
-                if (item2.equipped)
+                if (carriedItem.equipped)
                 {
-                    array3.Add(item2);
+                    cursedEquipped.Add(carriedItem);
                 }
                 else
                 {
-                    array2.Add(item2);
+                    cursedUnequipped.Add(carriedItem);
                 }
             }
         }
-        Util.Shuffle(array2, input.target.rnd);
-        Util.Shuffle(array3, input.target.rnd);
-        Array array5 = null;
-        BUC bUC2 = bUC;
-        if (bUC2 == BUC.Blessed)
+        Util.Shuffle(cursedUnequipped, input.target.rnd);
+        Util.Shuffle(cursedEquipped, input.target.rnd);
+        Array toUncurse = null;
+        BUC bucCase = effectiveBuc;
+        if (bucCase == BUC.Blessed)
         {
-            array5 = array3.Concat(array2, new object[0]);
+            toUncurse = cursedEquipped.Concat(cursedUnequipped, new object[0]);
         }
-        else if (bUC2 == BUC.Cursed)
+        else if (bucCase == BUC.Cursed)
         {
             if ((bool)item)
             {
@@ -54,16 +54,16 @@ public class RemoveCurse : MonoBehaviour
         }
         else
         {
-            int num = input.target.rnd.Exp(1, 2, 1, ((System.Array)array).Length);
-            while (array3.length < num && array2.length > 0)
+            int num = input.target.rnd.Exp(1, 2, 1, ((System.Array)inventoryItems).Length);
+            while (cursedEquipped.length < num && cursedUnequipped.length > 0)
             {
-                array3.Add(array2.Pop());
+                cursedEquipped.Add(cursedUnequipped.Pop());
             }
-            array5 = array3;
+            toUncurse = cursedEquipped;
         }
-        if (bUC != BUC.Cursed)
+        if (effectiveBuc != BUC.Cursed)
         {
-            if (array5.length == 0)
+            if (toUncurse.length == 0)
             {
                 if (input.target == Player.creature)
                 {
@@ -83,18 +83,18 @@ public class RemoveCurse : MonoBehaviour
                 {
                     input.item.IdentifyAfterUse();
                 }
-                IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(array5);
+                IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(toUncurse);
                 while (enumerator.MoveNext())
                 {
                     object current = enumerator.Current;
-                    Item item3 = current as Item;
+                    Item cursedItem = current as Item;
                     UnityRuntimeServices.Update(enumerator, current);
-                    string text = item3.LabelX();
-                    item3.bucKnown = true;
-                    item3.buc = BUC.Uncursed;
+                    string text = cursedItem.LabelX();
+                    cursedItem.bucKnown = true;
+                    cursedItem.buc = BUC.Uncursed;
                     if (this.absorb)
                     {
-                        UI.DoQuickMessage(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(input.activator.My(), " "), input.activator.PluralVerb("absorb")), " the curse of "), item3.LabelYourNoBuc()));
+                        UI.DoQuickMessage(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(input.activator.My(), " "), input.activator.PluralVerb("absorb")), " the curse of "), cursedItem.LabelYourNoBuc()));
                         if (input.activator.hp <= 20)
                         {
                             if (input.activator.hp > 10)
@@ -108,7 +108,7 @@ public class RemoveCurse : MonoBehaviour
                     }
                     else
                     {
-                        UI.DoQuickMessage(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(item3.owner.My(), " "), text), " glows briefly."));
+                        UI.DoQuickMessage(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(cursedItem.owner.My(), " "), text), " glows briefly."));
                     }
                 }
             }

@@ -36,125 +36,125 @@ public class RemoveIntrinsic : MonoBehaviour
 
     public virtual void ActivateEffect(EffectInput input)
     {
-        bool flag = false;
+        bool anyRemoved = false;
         if (sickness)
         {
-            bool num = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num = input.target.sickness.On();
+                anyRemovedNow = input.target.sickness.On();
             }
-            flag = num;
+            anyRemoved = anyRemovedNow;
             input.target.sickness.Set(false, input.item);
         }
         if (blindness)
         {
-            bool num2 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num2 = input.target.blindness.On();
+                anyRemovedNow = input.target.blindness.On();
             }
-            flag = num2;
+            anyRemoved = anyRemovedNow;
             input.target.blindness.Set(false, input.item);
         }
         if (hallucination)
         {
-            bool num3 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num3 = input.target.hallucination.On();
+                anyRemovedNow = input.target.hallucination.On();
             }
-            flag = num3;
+            anyRemoved = anyRemovedNow;
             input.target.hallucination.Set(false, input.item);
         }
         if (confusion)
         {
-            bool num4 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num4 = input.target.confusion.On();
+                anyRemovedNow = input.target.confusion.On();
             }
-            flag = num4;
+            anyRemoved = anyRemovedNow;
             input.target.confusion.Set(false, input.item);
         }
         if (paralysis)
         {
-            bool num5 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num5 = input.target.paralysis.On();
+                anyRemovedNow = input.target.paralysis.On();
             }
-            flag = num5;
+            anyRemoved = anyRemovedNow;
             input.target.paralysis.Set(false, input.item);
         }
         if (sleep)
         {
-            bool num6 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num6 = input.target.sleep.On();
+                anyRemovedNow = input.target.sleep.On();
             }
-            flag = num6;
+            anyRemoved = anyRemovedNow;
             input.target.sleep.Set(false, input.item);
         }
         if (petrification)
         {
-            bool num7 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num7 = input.target.petrification.On();
+                anyRemovedNow = input.target.petrification.On();
             }
-            flag = num7;
+            anyRemoved = anyRemovedNow;
             input.target.petrification.Set(false, input.item);
         }
         if (invisibility)
         {
-            bool num8 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num8 = input.target.invisibility.On();
+                anyRemovedNow = input.target.invisibility.On();
             }
-            flag = num8;
+            anyRemoved = anyRemovedNow;
             input.target.invisibility.Set(false, input.item);
         }
         if (seeInvisible)
         {
-            bool num9 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num9 = input.target.seeInvisible.On();
+                anyRemovedNow = input.target.seeInvisible.On();
             }
-            flag = num9;
+            anyRemoved = anyRemovedNow;
             input.target.seeInvisible.Set(false, input.item);
         }
         if (speed)
         {
-            bool num10 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num10 = input.target.speed.On();
+                anyRemovedNow = input.target.speed.On();
             }
-            flag = num10;
+            anyRemoved = anyRemovedNow;
             input.target.speed.Set(false, input.item);
         }
         if (levitation)
         {
-            bool num11 = flag;
-            if (!flag)
+            bool anyRemovedNow = anyRemoved;
+            if (!anyRemoved)
             {
-                num11 = input.target.levitation.On();
+                anyRemovedNow = input.target.levitation.On();
             }
-            flag = num11;
+            anyRemoved = anyRemovedNow;
             input.target.levitation.Set(false, input.item);
         }
         if (lycanthropy && input.target.LycanthropyType() != null)
         {
-            flag = true;
+            anyRemoved = true;
             input.target.SetLycanthropy(null);
         }
         if (input.target.IsAlive())
         {
-            if (flag)
+            if (anyRemoved)
             {
                 if (input.target == Player.creature)
                 {

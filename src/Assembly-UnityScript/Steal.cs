@@ -37,13 +37,13 @@ public class Steal : MonoBehaviour
         if (!item && this.preferEquipped)
         {
             int i = 0;
-            ItemCategory[] array = this.preferences;
-            for (int length = array.Length; i < length; i++)
+            ItemCategory[] preferredCategories = this.preferences;
+            for (int categoryCount = preferredCategories.Length; i < categoryCount; i++)
             {
-                Item item2 = input.target.FirstEquipped(array[i]);
-                if ((bool)item2 && System.Array.IndexOf(this.materialPreferences, item2.type.mainMaterial) >= 0 || System.Array.IndexOf(this.materialPreferences, ItemMaterialType.Unknown) >= 0)
+                Item equippedItem = input.target.FirstEquipped(preferredCategories[i]);
+                if ((bool)equippedItem && System.Array.IndexOf(this.materialPreferences, equippedItem.type.mainMaterial) >= 0 || System.Array.IndexOf(this.materialPreferences, ItemMaterialType.Unknown) >= 0)
                 {
-                    item = item2;
+                    item = equippedItem;
                 }
                 if ((bool)item)
                 {
@@ -54,16 +54,16 @@ public class Steal : MonoBehaviour
         if (!item)
         {
             int j = 0;
-            ItemMaterialType[] array2 = this.materialPreferences;
-            for (int length2 = array2.Length; j < length2; j++)
+            ItemMaterialType[] preferredMaterials = this.materialPreferences;
+            for (int materialCount = preferredMaterials.Length; j < materialCount; j++)
             {
-                foreach (Item item3 in input.target.inventory.items)
+                foreach (Item carriedItem in input.target.inventory.items)
                 {
-                    if (array2[j] == ItemMaterialType.Unknown || item3.type.mainMaterial == array2[j])
+                    if (preferredMaterials[j] == ItemMaterialType.Unknown || carriedItem.type.mainMaterial == preferredMaterials[j])
                     {
-                        if (System.Array.IndexOf(this.preferences, item3.type.category) >= 0)
+                        if (System.Array.IndexOf(this.preferences, carriedItem.type.category) >= 0)
                         {
-                            item = item3;
+                            item = carriedItem;
                             break;
                         }
                     }

@@ -13,18 +13,17 @@ public class TeleportTame : MonoBehaviour
 
     public virtual void ActivateEffect(EffectInput input)
     {
-        Creature[] array = input.activator.OthersInRange(this.range, this.IsTame);
-        if (array.Length == 0)
+        Creature[] tameCreatures = input.activator.OthersInRange(this.range, this.IsTame);
+        if (tameCreatures.Length == 0)
         {
             UI.DoQuickMessage("It plays a sorrowful tune.");
         }
         else
         {
             int i = 0;
-            Creature[] array2 = array;
-            for (int length = array2.Length; i < length; i++)
+            for (int length = tameCreatures.Length; i < length; i++)
             {
-                array2[i].TeleportTo(input.activator.CurrentRoom());
+                tameCreatures[i].TeleportTo(input.activator.CurrentRoom());
             }
         }
     }

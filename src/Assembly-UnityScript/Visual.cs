@@ -30,10 +30,10 @@ public class Visual : MonoBehaviour
         GameObject obj = (GameObject)UnityEngine.Object.Instantiate(this.visualEffect, position, identity);
         if (input.itemType != null)
         {
-            float num = input.activator.SkillSpellPower(input.itemType);
-            if (num != 1f)
+            float spellPower = input.activator.SkillSpellPower(input.itemType);
+            if (spellPower != 1f)
             {
-                obj.transform.localScale = new Vector3(num, num, num);
+                obj.transform.localScale = new Vector3(spellPower, spellPower, spellPower);
             }
         }
         if (this.placement == VisualEffectLocation.AtTargetUnrotated && (bool)input.target)
@@ -55,11 +55,11 @@ public class Visual : MonoBehaviour
                 float num2 = 5f;
                 float num3 = 2.5f;
                 ParticleEmitter particleEmitter = array[i] as ParticleEmitter;
-                float num4 = Mathf.Sqrt(Mathf.Max(2f, magnitude));
-                particleEmitter.minEnergy *= num4 / num3;
-                particleEmitter.maxEnergy *= num4 / num3;
-                particleEmitter.localVelocity *= num4 / (num2 / num3);
-                particleEmitter.rndVelocity *= num4 / (num2 / num3);
+                float sqrtDistance = Mathf.Sqrt(Mathf.Max(2f, magnitude));
+                particleEmitter.minEnergy *= sqrtDistance / num3;
+                particleEmitter.maxEnergy *= sqrtDistance / num3;
+                particleEmitter.localVelocity *= sqrtDistance / (num2 / num3);
+                particleEmitter.rndVelocity *= sqrtDistance / (num2 / num3);
             }
             LineRenderer lineRenderer = obj.GetComponentInChildren(typeof(LineRenderer)) as LineRenderer;
             if ((bool)lineRenderer)

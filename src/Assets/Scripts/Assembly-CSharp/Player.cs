@@ -142,35 +142,35 @@ public partial class Player : MonoBehaviour
 
 	public static bool DoSpecialCharacterInteraction(Creature c, float deltaT)
 	{
-		float num = c.DistanceTo(creature);
-		int num2;
-		if (!(num <= 10f))
+		float distance = c.DistanceTo(creature);
+		int handled;
+		if (!(distance <= 10f))
 		{
-			num2 = 0;
+			handled = 0;
 		}
-		else if (!(num >= 4f) && c.peace.Off() && (bool)c.Shop() && (c.Shop().customerStatus != CustomerStatus.Bad || c.rnd.PerSecond(0.1f, deltaT)))
+		else if (!(distance >= 4f) && c.peace.Off() && (bool)c.Shop() && (c.Shop().customerStatus != CustomerStatus.Bad || c.rnd.PerSecond(0.1f, deltaT)))
 		{
 			DoShopkeeperDemandPayment(c);
-			num2 = 1;
+			handled = 1;
 		}
 		else
 		{
 			if (c.peace.On() && !string.IsNullOrEmpty(c.monsterType.ai.peacefulPlayerFunction))
 			{
 				instance.SendMessage(c.monsterType.ai.peacefulPlayerFunction, new CreatureAndTime(c, deltaT));
-				num2 = 0;
+				handled = 0;
 			}
-			else if (!(num >= 4f) && c == waz)
+			else if (!(distance >= 4f) && c == waz)
 			{
 				instance.DoWaz(deltaT);
-				num2 = 0;
+				handled = 0;
 			}
 			else
 			{
-				num2 = 0;
+				handled = 0;
 			}
 		}
-		return num2 != 0;
+		return handled != 0;
 	}
 
 	public virtual void TouchSpiderWeb(CreatureAndTime ct)
@@ -404,7 +404,7 @@ public partial class Player : MonoBehaviour
 			}
 			Vector3 to = default(Vector3);
 			Vector3 offset = default(Vector3);
-			float num = 1f;
+			float zoom = 1f;
 			if (UI.mode == UIMode.Location)
 			{
 				to = UI.chosenLocation;
@@ -426,32 +426,32 @@ public partial class Player : MonoBehaviour
 				else if (!UI.mobile || roomCameraExtra != null || threatRect.width == 0f)
 				{
 					to = creature.transform.position;
-					float num2 = focus.x * ((!UI.mobile) ? focusAheadX : focusAheadXMobile);
-					float num3 = focus.y * ((!UI.mobile) ? 1f : 1.2f);
-					offset = new Vector3(num2, num3 * ((!(focus.y < 0f)) ? focusAheadUp : focusAheadDown), 0f);
+					float aheadX = focus.x * ((!UI.mobile) ? focusAheadX : focusAheadXMobile);
+					float scaledFocusY = focus.y * ((!UI.mobile) ? 1f : 1.2f);
+					offset = new Vector3(aheadX, scaledFocusY * ((!(focus.y < 0f)) ? focusAheadUp : focusAheadDown), 0f);
 				}
 				else
 				{
-					num *= Mathf.Min(extraZoomFactor.x / threatRect.width, extraZoomFactor.y / threatRect.height);
-					if (num < 1f)
+					zoom *= Mathf.Min(extraZoomFactor.x / threatRect.width, extraZoomFactor.y / threatRect.height);
+					if (zoom < 1f)
 					{
-						num = 1f;
+						zoom = 1f;
 					}
-					if (num > 3f)
+					if (zoom > 3f)
 					{
-						num = 3f;
+						zoom = 3f;
 					}
 					to = threatRect.center;
-					offset = mobileLookOffset + mobileLookOffsetPerZoom * num;
+					offset = mobileLookOffset + mobileLookOffsetPerZoom * zoom;
 				}
 				if (roomCameraExtra != null)
 				{
-					num *= Mathf.Lerp(1f, roomCameraExtra.zoom, roomCameraExtra.influence);
+					zoom *= Mathf.Lerp(1f, roomCameraExtra.zoom, roomCameraExtra.influence);
 					to = Vector3.Lerp(to, roomCameraExtra.position, roomCameraExtra.influence);
 					offset *= 1f - roomCameraExtra.influence;
 				}
 			}
-			UI.cameraVisualControls.extraZoom = num;
+			UI.cameraVisualControls.extraZoom = zoom;
 			smoother.MoveTo(to + offset);
 		}
 	}

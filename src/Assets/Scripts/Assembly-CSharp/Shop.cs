@@ -449,29 +449,29 @@ public class Shop : SpecialWalls
 		{
 			places[i].itemTypes = new ItemType[0];
 			int j = 0;
-			string[] array = places[i].itemTypeNames;
-			for (int num = array.Length; j < num; j++)
+			string[] typeNames = places[i].itemTypeNames;
+			for (int typeNameCount = typeNames.Length; j < typeNameCount; j++)
 			{
-				ItemType[] array2 = Dungeon.ItemTypesNamed(array[j]);
-				if (array2 != null)
+				ItemType[] namedTypes = Dungeon.ItemTypesNamed(typeNames[j]);
+				if (namedTypes != null)
 				{
-					places[i].itemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)places[i].itemTypes, (Array)array2);
+					places[i].itemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)places[i].itemTypes, (Array)namedTypes);
 				}
 			}
 		}
 		forbiddenToBuyOrSellItemTypes = new ItemType[0];
 		int k = 0;
-		string[] array3 = forbiddenToBuyOrSell;
-		for (int num2 = array3.Length; k < num2; k++)
+		string[] forbiddenNames = forbiddenToBuyOrSell;
+		for (int forbiddenCount = forbiddenNames.Length; k < forbiddenCount; k++)
 		{
-			forbiddenToBuyOrSellItemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)forbiddenToBuyOrSellItemTypes, (Array)Dungeon.ItemTypesNamed(array3[k]));
+			forbiddenToBuyOrSellItemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)forbiddenToBuyOrSellItemTypes, (Array)Dungeon.ItemTypesNamed(forbiddenNames[k]));
 		}
 		notGeneratedItemTypes = new ItemType[0];
 		int l = 0;
-		string[] array4 = alsoNotGenerated;
-		for (int num3 = array4.Length; l < num3; l++)
+		string[] notGeneratedNames = alsoNotGenerated;
+		for (int notGeneratedCount = notGeneratedNames.Length; l < notGeneratedCount; l++)
 		{
-			notGeneratedItemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)notGeneratedItemTypes, (Array)Dungeon.ItemTypesNamed(array4[l]));
+			notGeneratedItemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)notGeneratedItemTypes, (Array)Dungeon.ItemTypesNamed(notGeneratedNames[l]));
 		}
 		notGeneratedItemTypes = (ItemType[])RuntimeServices.AddArrays(typeof(ItemType), (Array)notGeneratedItemTypes, (Array)forbiddenToBuyOrSellItemTypes);
 		if (mt == null && !string.IsNullOrEmpty(shopKeeperCreature))
@@ -759,20 +759,20 @@ public class Shop : SpecialWalls
 			shopKeeper.targetLocation = vector;
 			if ((bool)(UnityEngine.Object)shopKeeperNames)
 			{
-				string[] array = shopKeeperNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+				string[] names = shopKeeperNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 				if (shopKeeperNameRandomized)
 				{
-					shopKeeper.characterName = StartRoom.RandomName(array, (!shopKeeperFirstNames) ? 40 : 20, room.rnd);
+					shopKeeper.characterName = StartRoom.RandomName(names, (!shopKeeperFirstNames) ? 40 : 20, room.rnd);
 				}
 				else
 				{
-					shopKeeper.characterName = array[room.rnd.Next(array.Length)];
+					shopKeeper.characterName = names[room.rnd.Next(names.Length)];
 				}
 			}
 			if ((bool)(UnityEngine.Object)shopKeeperFirstNames)
 			{
-				string[] array3 = shopKeeperFirstNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-				shopKeeper.characterName = StartRoom.RandomName(array3, 19, room.rnd) + " " + shopKeeper.characterName;
+				string[] firstNames = shopKeeperFirstNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+				shopKeeper.characterName = StartRoom.RandomName(firstNames, 19, room.rnd) + " " + shopKeeper.characterName;
 			}
 			if (string.IsNullOrEmpty(shopKeeper.characterName))
 			{
@@ -790,16 +790,16 @@ public class Shop : SpecialWalls
 				}
 			}
 		}
-		int num = room.rnd.Dice(sellCountDice);
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int stockCount = room.rnd.Dice(sellCountDice);
+		int firstFreePlace = 0;
+		for (int i = 0; i < stockCount; i++)
 		{
-			int num3 = room.rnd.Next(sell.Length + sellItemTypes.Length);
+			int choice = room.rnd.Next(sell.Length + sellItemTypes.Length);
 			ItemCategory itemCategory;
 			ItemType itemType;
-			if (num3 < sell.Length)
+			if (choice < sell.Length)
 			{
-				itemCategory = sell[num3];
+				itemCategory = sell[choice];
 				itemType = ItemType.ChooseRandom(itemCategory, room.rnd);
 				while (Array.IndexOf(notGeneratedItemTypes, itemType) >= 0)
 				{
@@ -808,35 +808,35 @@ public class Shop : SpecialWalls
 			}
 			else
 			{
-				itemType = Dungeon.ItemTypeNamed(sellItemTypes[num3 - sell.Length], room.rnd);
+				itemType = Dungeon.ItemTypeNamed(sellItemTypes[choice - sell.Length], room.rnd);
 				itemCategory = itemType.category;
 			}
 			bool flag = false;
-			for (int j = num2; !flag && j < places.Length; j++)
+			for (int j = firstFreePlace; !flag && j < places.Length; j++)
 			{
 				if ((!places[j].lastItemPlaced || places[j].lastItemPlaced.shopOwner != this) && (Array.IndexOf(places[j].categories, itemCategory) >= 0 || Array.IndexOf(places[j].itemTypes, itemType) >= 0))
 				{
 					Vector3 position = places[j].transform.position;
 					Quaternion rotation = places[j].transform.rotation * Quaternion.Euler(Dungeon.categoryShopFormRotation[(int)itemCategory]);
-					Item item2 = itemType.Generate(position, rotation, room);
-					places[j].lastItemPlaced = item2;
-					if (identifyEnchantmentRate > room.rnd.NextSingle() && (!item2.type.unique || identifyUniqueItemEnchantment))
+					Item newItem = itemType.Generate(position, rotation, room);
+					places[j].lastItemPlaced = newItem;
+					if (identifyEnchantmentRate > room.rnd.NextSingle() && (!newItem.type.unique || identifyUniqueItemEnchantment))
 					{
-						item2.enchantmentKnown = true;
+						newItem.enchantmentKnown = true;
 					}
-					item2.enchantment += room.rnd.Next(extraEnchantment + 1);
-					if (forceNonCursed && item2.buc == BUC.Cursed)
+					newItem.enchantment += room.rnd.Next(extraEnchantment + 1);
+					if (forceNonCursed && newItem.buc == BUC.Cursed)
 					{
-						item2.buc = BUC.Uncursed;
+						newItem.buc = BUC.Uncursed;
 					}
-					item2.SetShopForm(true);
+					newItem.SetShopForm(true);
 					if (!string.IsNullOrEmpty(shopKeeperCreature))
 					{
-						item2.shopOwner = this;
+						newItem.shopOwner = this;
 					}
-					if (j == num2)
+					if (j == firstFreePlace)
 					{
-						num2++;
+						firstFreePlace++;
 					}
 					flag = true;
 				}
@@ -978,14 +978,14 @@ public class Shop : SpecialWalls
 					SellTaken(items);
 					continue;
 				}
-				string msg2 = "\"You " + ((!soldAny) ? string.Empty : "still ") + "owe me " + (total - storeCredit) + ".\"";
+				string demandMessage = "\"You " + ((!soldAny) ? string.Empty : "still ") + "owe me " + (total - storeCredit) + ".\"";
 				string[] options = new string[3] { (items.Length <= 0) ? "Sell Items" : "Return Items", "Run!", "Pay" };
 				if (Array.IndexOf(items, chest) >= 0)
 				{
-					msg2 = "\"Where are you going with my chest?\"";
+					demandMessage = "\"Where are you going with my chest?\"";
 					options = new string[2] { "Return Items", "Run!" };
 				}
-				yield return UI.DoModalDialog(shopKeeper.characterName, msg2, options);
+				yield return UI.DoModalDialog(shopKeeper.characterName, demandMessage, options);
 				if (UI.messageAnswer == 2)
 				{
 					soldAny = true;
@@ -1004,25 +1004,24 @@ public class Shop : SpecialWalls
 
 	public virtual void Steal(Item[] items)
 	{
-		int num = Price(items);
-		Item[] array = items;
-		foreach (Item item in array)
+		int stolenValue = Price(items);
+		foreach (Item item in items)
 		{
 			item.shopOwner = null;
 			if (item == chest)
 			{
-				num += Price(chest.inventory.items);
-				int num2 = 0;
-				Item[] array2 = chest.inventory.items;
-				for (int num3 = array2.Length; num2 < num3; num2++)
+				stolenValue += Price(chest.inventory.items);
+				int contentIndex = 0;
+				Item[] chestItems = chest.inventory.items;
+				for (int chestItemCount = chestItems.Length; contentIndex < chestItemCount; contentIndex++)
 				{
-					array2[num2].shopOwner = null;
+					chestItems[contentIndex].shopOwner = null;
 				}
 				chest = null;
-				num += 100;
+				stolenValue += 100;
 			}
 		}
-		storeCredit -= num;
+		storeCredit -= stolenValue;
 		if (ShopKeeperPresent())
 		{
 			shopKeeper.peace.Set(false);
@@ -1056,15 +1055,15 @@ public class Shop : SpecialWalls
 
 	public virtual int Price(Item it)
 	{
-		int num = it.ShopCost();
+		int baseCost = it.ShopCost();
 		int result;
 		if (it.type.category == ItemCategory.Coin)
 		{
-			result = num;
+			result = baseCost;
 		}
 		else
 		{
-			float num2 = CustomerFavourAdjustment() * Dungeon.commerceMarginMultiplier[(int)Player.commerce.Value()];
+			float margin = CustomerFavourAdjustment() * Dungeon.commerceMarginMultiplier[(int)Player.commerce.Value()];
 			bool flag = Array.IndexOf(sell, it.type.category) >= 0;
 			if (it.type.category == ItemCategory.Gem)
 			{
@@ -1074,14 +1073,14 @@ public class Shop : SpecialWalls
 			{
 				flag = true;
 			}
-			int num3 = 1;
-			if (it.shopOwner != this || num2 == 0f)
+			int roundTo = 1;
+			if (it.shopOwner != this || margin == 0f)
 			{
-				result = (int)(Mathf.CeilToInt((float)num * (1f - num2) / (float)num3) * num3 * ((!flag) ? buyUnsoldRate : 1f));
+				result = (int)(Mathf.CeilToInt((float)baseCost * (1f - margin) / (float)roundTo) * roundTo * ((!flag) ? buyUnsoldRate : 1f));
 			}
 			else
 			{
-				result = (int)(Mathf.CeilToInt((float)num * (1f + num2) / (float)num3) * num3 * ((!flag) ? sellUnsoldRate : 1f));
+				result = (int)(Mathf.CeilToInt((float)baseCost * (1f + margin) / (float)roundTo) * roundTo * ((!flag) ? sellUnsoldRate : 1f));
 			}
 		}
 		return result;
@@ -1090,8 +1089,7 @@ public class Shop : SpecialWalls
 	public virtual int Price(Item[] items)
 	{
 		int num = 0;
-		Item[] array = items;
-		foreach (Item item in array)
+		foreach (Item item in items)
 		{
 			if ((bool)(UnityEngine.Object)item)
 			{
@@ -1156,20 +1154,20 @@ public class Shop : SpecialWalls
 	{
 		Item[] array = new Item[0];
 		Item[] items = inv.items;
-		int num = 0;
-		int num2 = items.Length;
-		while (num < num2)
+		int i = 0;
+		int itemCount = items.Length;
+		while (i < itemCount)
 		{
-			if (items[num].shopOwner == this)
+			if (items[i].shopOwner == this)
 			{
-				array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, new Item[1] { items[num] });
+				array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, new Item[1] { items[i] });
 			}
-			Container container = items[num] as Container;
+			Container container = items[i] as Container;
 			if ((bool)(UnityEngine.Object)container)
 			{
 				array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, (Array)GetOwned(container.inventory));
 			}
-			num++;
+			i++;
 		}
 		return array;
 	}
@@ -1257,8 +1255,7 @@ public class Shop : SpecialWalls
 	public virtual void SellTaken(Item[] items)
 	{
 		int total = SellFlagged(items, null);
-		Item[] array = items;
-		foreach (Item item in array)
+		foreach (Item item in items)
 		{
 			if ((bool)(UnityEngine.Object)item)
 			{
@@ -1321,7 +1318,7 @@ public class Shop : SpecialWalls
 	private int SellFlagged(Item[] items, int[] flags)
 	{
 		bool flag = ShopKeeperPresent();
-		int num = 0;
+		int totalPrice = 0;
 		int credit = Player.creature.inventory.TotalCoins() + storeCredit;
 		for (int i = 0; i < items.Length; i++)
 		{
@@ -1339,14 +1336,14 @@ public class Shop : SpecialWalls
 			{
 				continue;
 			}
-			int num2 = Price(item);
+			int price = Price(item);
 			if (flags != null)
 			{
-				num2 *= flags[i];
+				price *= flags[i];
 			}
-			if (!(num + num2 > credit) || !flag)
+			if (!(totalPrice + price > credit) || !flag)
 			{
-				num += num2;
+				totalPrice += price;
 				continue;
 			}
 			UI.DoQuickMessage("You cannot afford " + item.LabelThe());
@@ -1359,7 +1356,7 @@ public class Shop : SpecialWalls
 				items[i] = null;
 			}
 		}
-		return num;
+		return totalPrice;
 	}
 
 	public virtual void Buy(Item[] items)
@@ -1375,8 +1372,8 @@ public class Shop : SpecialWalls
 
 	public virtual void BuyFlagged(Item[] items, int[] flags)
 	{
-		int num = 0;
-		Item[] array = new Item[0];
+		int payment = 0;
+		Item[] bought = new Item[0];
 		for (int i = 0; i < items.Length; i++)
 		{
 			Item item = items[i];
@@ -1394,13 +1391,13 @@ public class Shop : SpecialWalls
 			}
 			if (item.shopOwner != this)
 			{
-				num += Price(item) * ((flags == null) ? item.count : flags[i]);
+				payment += Price(item) * ((flags == null) ? item.count : flags[i]);
 			}
 			if (item.type.multiple != 0 && flags != null && flags[i] < item.count)
 			{
 				item = item.Unmerge(flags[i]);
 			}
-			array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, new Item[1] { item });
+			bought = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)bought, new Item[1] { item });
 			if (flags != null)
 			{
 				flags[i] = 0;
@@ -1410,55 +1407,55 @@ public class Shop : SpecialWalls
 				items[i] = null;
 			}
 		}
-		foreach (Item item2 in array)
+		foreach (Item boughtItem in bought)
 		{
-			item2.RemoveFromInventories();
-			AddToStock(item2);
+			boughtItem.RemoveFromInventories();
+			AddToStock(boughtItem);
 		}
-		if (storeCredit < 0 && num > 0)
+		if (storeCredit < 0 && payment > 0)
 		{
-			if (-storeCredit < num)
+			if (-storeCredit < payment)
 			{
-				num += storeCredit;
+				payment += storeCredit;
 				storeCredit = 0;
 				UI.DoQuickMessage("\"You have cleared your debt.\"");
 			}
 			else
 			{
-				storeCredit += num;
-				num = 0;
+				storeCredit += payment;
+				payment = 0;
 				UI.DoQuickMessage("\"You still owe me " + -storeCredit + " coins.\"");
 			}
 		}
-		if (num <= 0)
+		if (payment <= 0)
 		{
 			return;
 		}
-		int num2 = shopKeeper.inventory.TotalCoins();
+		int availableCoins = shopKeeper.inventory.TotalCoins();
 		if ((bool)(UnityEngine.Object)chest)
 		{
-			num2 += chest.inventory.TotalCoins();
+			availableCoins += chest.inventory.TotalCoins();
 		}
-		if (num > num2)
+		if (payment > availableCoins)
 		{
-			storeCredit += num - num2;
+			storeCredit += payment - availableCoins;
 			UI.DoQuickMessage("\"You now have store credit of " + storeCredit + " coins.\"");
 			customerStatus = CustomerStatus.Good;
-			num = num2;
+			payment = availableCoins;
 		}
-		if (num2 > 0)
+		if (availableCoins > 0)
 		{
-			int num3 = shopKeeper.inventory.RemoveCoins(num);
-			if (num3 != 0)
+			int shortfall = shopKeeper.inventory.RemoveCoins(payment);
+			if (shortfall != 0)
 			{
-				chest.inventory.RemoveCoins(num3);
+				chest.inventory.RemoveCoins(shortfall);
 			}
 		}
-		if (num > 0)
+		if (payment > 0)
 		{
 			Sound.coins.Play(Player.creature.HotSpot());
-			Player.creature.inventory.AddCoins(num);
-			UI.DoQuickMessage("\"Thank-you. " + ((num != 1) ? ("Here are " + num + " coins.\"") : "Have a coin.\""));
+			Player.creature.inventory.AddCoins(payment);
+			UI.DoQuickMessage("\"Thank-you. " + ((payment != 1) ? ("Here are " + payment + " coins.\"") : "Have a coin.\""));
 		}
 	}
 
@@ -1490,9 +1487,9 @@ public class Shop : SpecialWalls
 				list.Add(item);
 			}
 		}
-		foreach (Item item2 in list)
+		foreach (Item chestItem in list)
 		{
-			UnityEngine.Object.Destroy(item2);
+			UnityEngine.Object.Destroy(chestItem);
 		}
 	}
 }
