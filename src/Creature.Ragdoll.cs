@@ -54,7 +54,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 					ragdollInfo[0] = new RagdollInfo();
 					ragdollInfo[0].gameObject = rb.gameObject;
 					ragdollInfo[0].rigidbody = rb;
-					_animation.gameObject.layer = 13;
+					_animation.gameObject.layer = Layers.Corpse;
 					_animation[dieAnim].speed = dieAnimationSpeed;
 					_animation.Play(dieAnim);
 					yield break;
@@ -66,7 +66,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 			controller = null;
 			Component[] cols = GetComponentsInChildren(typeof(Collider));
 			foreach (Component col in cols) {
-				if (col.gameObject.layer == 14) Destroy(col);
+				if (col.gameObject.layer == Layers.CreatureVisualColliders) Destroy(col);
 			}
 			BroadcastMessage("OnRagdollize", this, SendMessageOptions.DontRequireReceiver);
 			if (ragdollInfo != null) {
@@ -132,15 +132,15 @@ public partial class Creature : MonoBehaviour, SimpleIndexable {
 							angularZ.limit = ragdollSwingLimit;
 							cj.angularZLimit = angularZ;
 						}
-						if (ragdollInfo[i].gameObject.layer == 0) ragdollInfo[i].gameObject.layer = 15;
+						if (ragdollInfo[i].gameObject.layer == 0) ragdollInfo[i].gameObject.layer = Layers.CorpseLimb;
 						ragdollInfo[i].gameObject.rigidbody.velocity = killforce*UnityEngine.Random.Range(1f, 2f);
 					}
 					else if (ragdollJointType == RagdollJointType.SkeletalFallAway) {
-						ragdollInfo[i].gameObject.layer = 15;
+						ragdollInfo[i].gameObject.layer = Layers.CorpseLimb;
 						ragdollInfo[i].gameObject.rigidbody.AddForce(new Vector3 (0, 0, -20), ForceMode.VelocityChange);
 					}
 					else {
-						ragdollInfo[i].gameObject.layer = 13;
+						ragdollInfo[i].gameObject.layer = Layers.Corpse;
 					}
 				}
 			}

@@ -509,7 +509,7 @@ public partial class Creature : UnityEngine.MonoBehaviour, SimpleIndexable {
         Decoration[] pieces = new Decoration[0];
         foreach (UnityEngine.MeshRenderer mr in renderers) {
             Decoration piece = mr.gameObject.AddComponent<Decoration>();
-            mr.gameObject.layer = 18;
+            mr.gameObject.layer = Layers.PhysicalDecoration;
             mr.transform.parent = null;
             pieces = (Decoration[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(Decoration), pieces, new Decoration[] { piece });
         }

@@ -156,7 +156,7 @@ public class Inventory {
 	
 	static bool InRangeHelper(Creature c, float range, bool steal, Shop currentShop, Inventory inv) {
 		ArrayList invItems = null;
-		var hitColliders = Physics.OverlapSphere(c.transform.position, range * 4f, Layers.AllItems | 8192);
+		var hitColliders = Physics.OverlapSphere(c.transform.position, range * 4f, Layers.AllItems | (1<<Layers.Corpse));
 		if (inv != null)
 			invItems = new ArrayList();
 		foreach (var hitCollider in hitColliders) {
@@ -203,7 +203,7 @@ public class Inventory {
 
 	public static Inventory FilteredInRange(UnityEngine.Vector3 pos, float range, Util.ItemFilter filter) {
 		var inv = new Inventory();
-		FilteredInRangeHelper(pos, range, filter, Layers.AllItems | 8192, inv);
+		FilteredInRangeHelper(pos, range, filter, Layers.AllItems | (1<<Layers.Corpse), inv);
 		return inv;
 	}
 	public static Inventory FilteredInRangeIncludingLiving(UnityEngine.Vector3 pos, float range, Util.ItemFilter filter) {
@@ -213,7 +213,7 @@ public class Inventory {
 	}
 
 	public static bool AnyInRange(Vector3 pos, float range, Util.ItemFilter filter) {
-		return FilteredInRangeHelper(pos, range, filter, Layers.AllItems | 8192, null);
+		return FilteredInRangeHelper(pos, range, filter, Layers.AllItems | (1<<Layers.Corpse), null);
 	}
 
 	static bool FilteredInRangeHelper(Vector3 pos, float range, Util.ItemFilter filter, int layerMask, Inventory inv) {

@@ -44,10 +44,10 @@ public class KillerCollider : MonoBehaviour {
 		}
 	}
 	public virtual void OnCollisionEnter(Collision col) {
-		if (col.gameObject.layer == 10) Kill(Player.creature);
+		if (col.gameObject.layer == Layers.Player) Kill(Player.creature);
 	}
 	public virtual void OnTriggerEnter(Collider col) {
-		if (col.gameObject.layer == 10) Kill(Player.creature);
+		if (col.gameObject.layer == Layers.Player) Kill(Player.creature);
 	}
 	public virtual void Kill(Creature c) {
 		if (c.IsAlive()) {

@@ -95,7 +95,7 @@ public partial class UI : MonoBehaviour {
 				int layer = h.gameObject.layer;
 				cursoredLocation = hit.point;
 				cursoredLocationCommand = string.Empty;
-				if (layer == 10) {
+				if (layer == Layers.Player) {
 					info = string.Empty;
 					score = 0;
 				} else if (0 != ((1 << (layer & 31)) & Layers.AllMonsters)) {

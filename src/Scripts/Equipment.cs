@@ -181,7 +181,7 @@ public class Equipment : Item {
 
 	public  static Hit[] GetHits(Vector3 from, Vector3 dir, Creature exclude, Creature excludeGear, float range, bool bounce) {
 		Hit[] results	= new Hit[0];
-		var thits = GetRaycastHits(from, dir, range, Layers.AllCreatures+Layers.AllItems+262144);
+		var thits = GetRaycastHits(from, dir, range, Layers.AllCreatures+Layers.AllItems+(1<<Layers.PhysicalDecoration));
 		if (thits != null && thits.Length > 0)
 			results = results.Concat(ConvertHits(from, .3f, thits, exclude, excludeGear, bounce, null)).ToArray();
 		if (bounce) {
@@ -260,7 +260,7 @@ public class Equipment : Item {
 					if ((!exclude || (creature != exclude && creature != exclude.mount)) && !hitCreatures.Contains(creature) && (!creature.Shop() || !creature.Shop().isSecure)) {
 						hitCreatures.Add(creature);
 						op.Add(new Hit(thit.point, thit.distance, creature));
-						if (creature.reflection.On() || thit.collider.gameObject.layer == 24)
+						if (creature.reflection.On() || thit.collider.gameObject.layer == Layers.VehicleShield)
 							break;
 					}
 				}
@@ -310,7 +310,7 @@ public class Equipment : Item {
 	static Vector3 tLoc;
 	public static Hit[] GetAreaHits(Vector3 location, float radius, Creature exclude, Room nearRoom) {
 		location.z = Dungeon.instance.creatureZ;
-		var moreHits = Physics.SphereCastAll(location-new Vector3(0,0,3+radius), radius, new Vector3(0,0,1), 6+radius*2, Layers.AllItems+Layers.AllCreatures+262144);
+		var moreHits = Physics.SphereCastAll(location-new Vector3(0,0,3+radius), radius, new Vector3(0,0,1), 6+radius*2, Layers.AllItems+Layers.AllCreatures+(1<<Layers.PhysicalDecoration));
 		tLoc = location;
 		Array.Sort(moreHits, ByDistanceFromTLoc);
 		return ConvertHits(location, 0, moreHits, exclude, exclude, false, nearRoom);

@@ -856,7 +856,7 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 
 	private static Creature[] AllInRange(Creature exclude, Vector3 pos, float range, Func<Creature, bool> filter)
 	{
-		Collider[] colliders = Physics.OverlapSphere(pos, range + 2f, Layers.AllCreatures | 8192);
+		Collider[] colliders = Physics.OverlapSphere(pos, range + 2f, Layers.AllCreatures | (1<<Layers.Corpse));
 		Creature[] found = new Creature[0];
 		for (int i = 0; i < colliders.Length; i++)
 		{

@@ -644,7 +644,7 @@ public partial class Creature : MonoBehaviour {
 		MeshRenderer[] mrs = GetComponentsInChildren<MeshRenderer>();
 		Decoration[] decos = new Decoration[0];
 		foreach (MeshRenderer mr in mrs) {
-			mr.gameObject.layer = 18;
+			mr.gameObject.layer = Layers.PhysicalDecoration;
 			mr.transform.parent = null;
 			Decoration added = mr.gameObject.AddComponent<Decoration>();
 			Array.Resize (ref decos, decos.Length + 1);

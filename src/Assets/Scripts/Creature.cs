@@ -614,10 +614,10 @@ public partial class Creature : MonoBehaviour, SimpleIndexable
 				hotSpot.transform.localRotation = Quaternion.identity;
 				Collider[] cs = item.GetComponentsInChildren<Collider>(true);
 				foreach (Collider c in cs)
-					if (c.gameObject.layer == 17)
-						c.gameObject.layer = 19;
-					else if (c.gameObject.layer == 12)
-						c.gameObject.layer = 17;
+					if (c.gameObject.layer == Layers.ItemNoCollide)
+						c.gameObject.layer = Layers.NoCollide;
+					else if (c.gameObject.layer == Layers.Item)
+						c.gameObject.layer = Layers.ItemNoCollide;
 				item.SetActive(true);
 			}
 			if (this == Player.creature)

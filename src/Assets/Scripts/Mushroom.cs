@@ -96,7 +96,7 @@ public class Mushroom : Food {
 	}
 	
 	public override void OnCollisionEnter(Collision collision) {
-		if (collision.gameObject.layer != 9) {
+		if (collision.gameObject.layer != Layers.Walls) {
 			return;
 		}
 		for(int i = 0, len = collision.contacts.Length; i < len; i++) {

@@ -86,7 +86,7 @@ public class Trap : MonoBehaviour {
     }
 
     public virtual void OnTriggerEnter(Collider other) {
-        bool inTrapMask = other.gameObject.layer == 10;
+        bool inTrapMask = other.gameObject.layer == Layers.Player;
         if (inTrapMask && Player.creature.time > nextActivationTime) {
             nextActivationTime = (float)(Player.creature.time + resetTime);
             Activate(other.GetComponent<Creature>());
