@@ -79,7 +79,7 @@ public partial class Player : MonoBehaviour {
 		int num;
 		if ((UnityEngine.Object) (it as Food) == (UnityEngine.Object) null)
 			num = 0;
-		else if ((bool)(UnityEngine.Object) it.shopOwner &&
+		else if ((bool)it.shopOwner &&
 		         it.shopOwner.ShopKeeperAlive () &&
 		         (UnityEngine.Object) (currentSpecialWalls as Shop) != (UnityEngine.Object) it.shopOwner)
 			num = 0;
@@ -341,7 +341,7 @@ public partial class Player : MonoBehaviour {
 			}
 		} else {
 			var anyToRead = creature.inventory.FindFirst (ItemCategory.Spellbook);
-			if ((bool) (UnityEngine.Object) anyToRead) {
+			if ((bool)anyToRead) {
 				yield return UI.DoModalDialog ("Spells", "You know no spells.", new string[] {
 					"Cancel",
 					"Read..."
@@ -384,17 +384,17 @@ public partial class Player : MonoBehaviour {
 		var trying = true;
 		while (trying) {
 			trying = false;
-			if ((bool) (UnityEngine.Object) ef && ef.CastStyle () == CastSty.Direction) {
+			if ((bool)ef && ef.CastStyle () == CastSty.Direction) {
 				yield return null;
 				CastDirectional (spell, manaSource);
 			} else {
-				var direct = (bool) (UnityEngine.Object) ef && ef.CastStyle () == CastSty.Target;
+				var direct = (bool)ef && ef.CastStyle () == CastSty.Target;
 				if (direct) {
 					yield return null;
 					CastDirect (spell, manaSource);
 				} else {
 					var manaRequired = spell.ManaRequired ();
-					if ((bool) (UnityEngine.Object) manaSource) {
+					if ((bool)manaSource) {
 						manaSource.mana = manaSource.mana - manaRequired;
 						DoStaffAttackStone (manaSource);
 					} else {
@@ -404,7 +404,7 @@ public partial class Player : MonoBehaviour {
 					var ei = new EffectInput (creature, "Fingers_L", spell);
 					eff.SendMessage ("ActivateEffect", ei, SendMessageOptions.RequireReceiver);
 					creature.UseTime (spell.weaponAttack.duration);
-					if ((bool) (UnityEngine.Object) ef && ef.WorthRecasting (ei) && !UI.ScreenBusy ()) {
+					if ((bool)ef && ef.WorthRecasting (ei) && !UI.ScreenBusy ()) {
 						yield return UI.DoModalDialog (spell.identifiedName, string.Empty, new string[] {
 							"Stop",
 							"Again"
@@ -418,7 +418,7 @@ public partial class Player : MonoBehaviour {
 
 	public virtual IEnumerator Loot (Container c, Door d)
 	{
-		var shopDanger = (bool) (UnityEngine.Object) c.shopOwner && c.shopOwner.ShopKeeperPresent () && c.shopOwner.ShopKeeperAlive ();
+		var shopDanger = (bool)c.shopOwner && c.shopOwner.ShopKeeperPresent () && c.shopOwner.ShopKeeperAlive ();
 		if (shopDanger) {
 			yield return UI.DoModalDialog (c.shopOwner.shopKeeper.characterName, "\"Leave that chest alone!\"", new string[] {
 				"OK",
@@ -430,7 +430,7 @@ public partial class Player : MonoBehaviour {
 		var key = creature.UnlockingTool (string.Empty);
 		var mayWantToLock = true;
 		if (c.locked) {
-			if ((bool) (UnityEngine.Object) key) {
+			if ((bool)key) {
 				yield return UI.DoModalDialog (c.LabelX (), RuntimeServices.op_Addition (c.LabelThe (), " is locked, do you want to unlock it?"), new string[] {
 					"No",
 					"Unlock"
@@ -478,7 +478,7 @@ public partial class Player : MonoBehaviour {
 		string lbl;
 		string[] actions;
 		string outtxt;
-		if (mayWantToLock && c.lockable && (bool) (UnityEngine.Object) key) {
+		if (mayWantToLock && c.lockable && (bool)key) {
 			lbl = c.LabelX ();
 			actions = new string[] {
 				"No",
@@ -658,7 +658,7 @@ public partial class Player : MonoBehaviour {
 
 	public virtual IEnumerator LockDoor ()
 	{
-		if ((bool) (UnityEngine.Object) creature.NearbyDoor ())
+		if ((bool)creature.NearbyDoor ())
 			yield return StartCoroutine_Auto (HandleDoor (creature.NearbyDoor (), false));
 	}
 
@@ -698,7 +698,7 @@ public partial class Player : MonoBehaviour {
 				UI.DoQuickMessage ("The door is broken. You cannot close it.");
 			else {
 				var blocker = d.CreatureBlockingClose ();
-				if ((bool) (UnityEngine.Object) blocker)
+				if ((bool)blocker)
 					UI.DoQuickMessage (RuntimeServices.op_Addition (blocker.IAm (), " blocking the doorway. You cannot close it."));
 				else {
 					d.SetOpen (false, creature.transform.position);
@@ -711,7 +711,7 @@ public partial class Player : MonoBehaviour {
 		while (!d.isOpen) {
 			var kick = false;
 			var force = false;
-			if ((bool) (UnityEngine.Object) key)
+			if ((bool)key)
 				if (d.locked) {
 					if (autoOpen)
 						UI.messageAnswer = 2;

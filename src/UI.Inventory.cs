@@ -359,7 +359,7 @@ public partial class UI : UnityEngine.MonoBehaviour
             else
                 flick.Label(new UnityEngine.GUIContent(text(io)), itemMenuHeadingStyle);
         }
-        if (!mobile && (bool)(UnityEngine.Object)icx)
+        if (!mobile && (bool)icx)
             UnityEngine.GUI.DrawTexture(iconrectfocus, icx);
         if (wantsActions2 && actionItemRect.width != ((float)(0)))
         {
@@ -421,7 +421,7 @@ public partial class UI : UnityEngine.MonoBehaviour
             messageAnswer = -1;
             StartCoroutine(EndMode());
         }
-        if ((bool)(UnityEngine.Object)inventoryShop && inventoryShopMode == ShopMode.Services)
+        if ((bool)inventoryShop && inventoryShopMode == ShopMode.Services)
         {
             int u = Player.creature.inventory.TotalCoins();
             string q = u.ToString();
@@ -454,7 +454,7 @@ public partial class UI : UnityEngine.MonoBehaviour
         if (inventoryLabelCache[i] == null)
         {
             string t = it.Label(it.count, false, true);
-            if ((bool)(UnityEngine.Object)inventoryShop && (inventoryShopMode == ShopMode.Sell || it.shopOwner == inventoryShop))
+            if ((bool)inventoryShop && (inventoryShopMode == ShopMode.Sell || it.shopOwner == inventoryShop))
                 t = t + (t.IndexOf("\n"[0]) >= 0 ? ", " : "\n") + inventoryShop.PriceLabel(it, it.count);
             inventoryLabelCache[i] = t;
         }
@@ -561,7 +561,7 @@ public partial class UI : UnityEngine.MonoBehaviour
         for (int i = 0; i < inv.flags.Length; ++i)
             if (inv.flags[i] != 0)
                 any = true;
-        if ((bool)(UnityEngine.Object)inventoryShop && multiple && (inventoryShopMode == ShopMode.Buy || inventoryShopMode == ShopMode.Sell))
+        if ((bool)inventoryShop && multiple && (inventoryShopMode == ShopMode.Buy || inventoryShopMode == ShopMode.Sell))
             UnityEngine.GUILayout.Label("Total: " + inventoryShop.Price(inv) + " coins", labelCenterStyle);
         UnityEngine.GUILayout.BeginHorizontal();
         if (!string.IsNullOrEmpty(inventoryCancelButton) && (UnityEngine.GUILayout.Button(inventoryCancelButton) || !actionMenuOpen && (Util.GetGUIButtonDown("Cancel") || input.back.DownEvent())))
@@ -637,7 +637,7 @@ public partial class UI : UnityEngine.MonoBehaviour
                     inventory.ClearFlags();
                     StartCoroutine(EndMode());
                     InventoryDoActionCallback f = inventoryCallBackDoAction;
-                    if (!(bool)(UnityEngine.Object)menuActionItem.owner)
+                    if (!(bool)menuActionItem.owner)
                     {
                         menuActionItem.RemoveFromInventories();
                         Player.creature.AddToInventory(menuActionItem);
@@ -869,7 +869,7 @@ public partial class UI : UnityEngine.MonoBehaviour
     {
         bool li = false;
         if (mobile)
-            li = InAppBilling.Owned(InAppBilling.fullProduct) || InAppBilling.OwnedClass(!(bool)(UnityEngine.Object)Player.originalCreature ? null : Player.originalCreature.monsterType.Label1()) || (AllowWebLogin() && instance.welrevex.IsRegistered());
+            li = InAppBilling.Owned(InAppBilling.fullProduct) || InAppBilling.OwnedClass(!(bool)Player.originalCreature ? null : Player.originalCreature.monsterType.Label1()) || (AllowWebLogin() && instance.welrevex.IsRegistered());
         else
             li = instance.welrevex.IsRegistered();
         return li;

@@ -20,7 +20,7 @@ public class BranchInfoGnomishMines : BranchInfo {
 	public Transform lift;
 	
 	public virtual bool AllBeastsKilled() {
-	    for (Room room = wineCellar; (bool)(UnityEngine.Object)room; room = room.PathLeft()) {
+	    for (Room room = wineCellar; (bool)room; room = room.PathLeft()) {
 	        if (!room.EverEnabled())
 	        {
 	            return false;

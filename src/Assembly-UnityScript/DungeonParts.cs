@@ -168,39 +168,39 @@ public class DungeonParts {
 	
 	public virtual void Fallback(DungeonParts fb) {
 	    spacingY = fb.spacingY;
-	    if (!(bool)(UnityEngine.Object)ceiling) ceiling = fb.ceiling;
-	    if (!(bool)(UnityEngine.Object)floor) floor = fb.floor;
-	    if (!(bool)(UnityEngine.Object)floorHigh) floorHigh = fb.floorHigh;
-	    if (!(bool)(UnityEngine.Object)floorFlat) floorFlat = fb.floorFlat;
-	    if (!(bool)(UnityEngine.Object)holeAbove) holeAbove = fb.holeAbove;
-	    if (!(bool)(UnityEngine.Object)holeBelow) holeBelow = fb.holeBelow;
-	    if (!(bool)(UnityEngine.Object)holeBelowSigned) holeBelowSigned = fb.holeBelowSigned;
-	    if (!(bool)(UnityEngine.Object)holeLeft) holeLeft = fb.holeLeft;
-	    if (!(bool)(UnityEngine.Object)holeRight) holeRight = fb.holeRight;
-	    if (!(bool)(UnityEngine.Object)ladderTop) ladderTop = fb.ladderTop;
-	    if (!(bool)(UnityEngine.Object)ladderBottom) ladderBottom = fb.ladderBottom;
-	    if (!(bool)(UnityEngine.Object)ladderBottomAndTop) ladderBottomAndTop = fb.ladderBottomAndTop;
-	    if (!(bool)(UnityEngine.Object)passage) passage = fb.passage;
-	    if (!(bool)(UnityEngine.Object)stairLeft) stairLeft = fb.stairLeft;
-	    if (!(bool)(UnityEngine.Object)stairRight) stairRight = fb.stairRight;
-	    if (!(bool)(UnityEngine.Object)wall) wall = fb.wall;
-	    if (!(bool)(UnityEngine.Object)wallLeft) wallLeft = fb.wallLeft;
-	    if (!(bool)(UnityEngine.Object)wallRight) wallRight = fb.wallRight;
-	    if (!(bool)(UnityEngine.Object)lightBlocker) lightBlocker = fb.lightBlocker;
-	    if (!(bool)(UnityEngine.Object)colliderCeiling) colliderCeiling = fb.colliderCeiling;
-	    if (!(bool)(UnityEngine.Object)colliderFloor) colliderFloor = fb.colliderFloor;
-	    if (!(bool)(UnityEngine.Object)colliderWall) colliderWall = fb.colliderWall;
-	    if (!(bool)(UnityEngine.Object)colliderWallBottom) colliderWallBottom = fb.colliderWallBottom;
-	    if (!(bool)(UnityEngine.Object)colliderPassageCeiling) colliderPassageCeiling = fb.colliderPassageCeiling;
-	    if (!(bool)(UnityEngine.Object)colliderPassageWall) colliderPassageWall = fb.colliderPassageWall;
+	    if (!(bool)ceiling) ceiling = fb.ceiling;
+	    if (!(bool)floor) floor = fb.floor;
+	    if (!(bool)floorHigh) floorHigh = fb.floorHigh;
+	    if (!(bool)floorFlat) floorFlat = fb.floorFlat;
+	    if (!(bool)holeAbove) holeAbove = fb.holeAbove;
+	    if (!(bool)holeBelow) holeBelow = fb.holeBelow;
+	    if (!(bool)holeBelowSigned) holeBelowSigned = fb.holeBelowSigned;
+	    if (!(bool)holeLeft) holeLeft = fb.holeLeft;
+	    if (!(bool)holeRight) holeRight = fb.holeRight;
+	    if (!(bool)ladderTop) ladderTop = fb.ladderTop;
+	    if (!(bool)ladderBottom) ladderBottom = fb.ladderBottom;
+	    if (!(bool)ladderBottomAndTop) ladderBottomAndTop = fb.ladderBottomAndTop;
+	    if (!(bool)passage) passage = fb.passage;
+	    if (!(bool)stairLeft) stairLeft = fb.stairLeft;
+	    if (!(bool)stairRight) stairRight = fb.stairRight;
+	    if (!(bool)wall) wall = fb.wall;
+	    if (!(bool)wallLeft) wallLeft = fb.wallLeft;
+	    if (!(bool)wallRight) wallRight = fb.wallRight;
+	    if (!(bool)lightBlocker) lightBlocker = fb.lightBlocker;
+	    if (!(bool)colliderCeiling) colliderCeiling = fb.colliderCeiling;
+	    if (!(bool)colliderFloor) colliderFloor = fb.colliderFloor;
+	    if (!(bool)colliderWall) colliderWall = fb.colliderWall;
+	    if (!(bool)colliderWallBottom) colliderWallBottom = fb.colliderWallBottom;
+	    if (!(bool)colliderPassageCeiling) colliderPassageCeiling = fb.colliderPassageCeiling;
+	    if (!(bool)colliderPassageWall) colliderPassageWall = fb.colliderPassageWall;
 	    if (colliderHoleWidth == 0) colliderHoleWidth = fb.colliderHoleWidth;
-	    if (!(bool)(UnityEngine.Object)door) door = fb.door;
-	    if (!(bool)(UnityEngine.Object)doorUnbuilt) doorUnbuilt = fb.doorUnbuilt;
+	    if (!(bool)door) door = fb.door;
+	    if (!(bool)doorUnbuilt) doorUnbuilt = fb.doorUnbuilt;
 	    other = (GameObject[])Boo.Lang.Runtime.RuntimeServices.AddArrays(typeof(GameObject), other, fb.other);
-	    if (!(bool)(UnityEngine.Object)startRoom) startRoom = fb.startRoom;
-	    if (!(bool)(UnityEngine.Object)roomContainer) roomContainer = fb.roomContainer;
-	    if (!(bool)(UnityEngine.Object)light) light = fb.light;
-	    if (!(bool)(UnityEngine.Object)lightPassage) lightPassage = fb.lightPassage;
+	    if (!(bool)startRoom) startRoom = fb.startRoom;
+	    if (!(bool)roomContainer) roomContainer = fb.roomContainer;
+	    if (!(bool)light) light = fb.light;
+	    if (!(bool)lightPassage) lightPassage = fb.lightPassage;
 	}
 	
 	public virtual Room StartRoom(float x) {
@@ -260,14 +260,14 @@ public class DungeonParts {
 	
 	public virtual GameObject Make(GameObject part, float x, float y) {
 	    var go = UnityEngine.Object.Instantiate(part, new Vector3(x, y*spacingY, (float)(0)), Quaternion.identity) as GameObject;
-	    if ((bool)(UnityEngine.Object)parent) go.transform.parent = parent;
+	    if ((bool)parent) go.transform.parent = parent;
 	    return go;
 	}
 	
 	public virtual GameObject Empty(string name, float x, int y) {
 	    var go = new GameObject(name);
 	    go.transform.position = new Vector3(x, y * spacingY, (float)(0));
-	    if ((bool)(UnityEngine.Object)parent) go.transform.parent = parent;
+	    if ((bool)parent) go.transform.parent = parent;
 	    return go;
 	}
 }

@@ -221,7 +221,7 @@ public class Shop : SpecialWalls
 
 	public virtual bool ShopKeeperAlive()
 	{
-		return (bool)(UnityEngine.Object)shopKeeper && shopKeeper.IsAlive();
+		return (bool)shopKeeper && shopKeeper.IsAlive();
 	}
 
 	// Alive and in the shop's room, minding the shop
@@ -232,7 +232,7 @@ public class Shop : SpecialWalls
 
 	public override Color MapColor()
 	{
-		if ((bool)(UnityEngine.Object)shopKeeper)
+		if ((bool)shopKeeper)
 		{
 			if (!shopKeeper.peace.Off())
 			{
@@ -268,7 +268,7 @@ public class Shop : SpecialWalls
 	public override void Deserialize(TextTree t)
 	{
 		shopKeeper = t.GetCreature("shopKeeper");
-		if ((bool)(UnityEngine.Object)shopKeeper)
+		if ((bool)shopKeeper)
 		{
 			shopKeeper.specialWalls = this;
 		}
@@ -711,7 +711,7 @@ public class Shop : SpecialWalls
 
 	public virtual void Update()
 	{
-		if ((bool)(UnityEngine.Object)shopKeeper && shopKeeper.IsAlive() && shopKeeper.peace.Off() && !shopKeeperInHall && shopKeeper.transform.position.z > 2f)
+		if ((bool)shopKeeper && shopKeeper.IsAlive() && shopKeeper.peace.Off() && !shopKeeperInHall && shopKeeper.transform.position.z > 2f)
 		{
 			shopKeeper.TeleportTo(room);
 		}
@@ -730,7 +730,7 @@ public class Shop : SpecialWalls
 		{
 			shopKeeper = Dungeon.instance.GenerateMonster(room, mt);
 		}
-		if ((bool)(UnityEngine.Object)shopKeeper)
+		if ((bool)shopKeeper)
 		{
 			shopKeeper.specialWalls = this;
 			shopKeeper.sleep.Set(false);
@@ -739,7 +739,7 @@ public class Shop : SpecialWalls
 			while (shopKeeperUnwield)
 			{
 				Item item = shopKeeper.FirstEquipped(ItemCategory.Weapon);
-				if ((bool)(UnityEngine.Object)item)
+				if ((bool)item)
 				{
 					shopKeeper.Unequip(item);
 					continue;
@@ -757,7 +757,7 @@ public class Shop : SpecialWalls
 				Debug.LogError("Shopkeeper cannot be positioned.");
 			}
 			shopKeeper.targetLocation = vector;
-			if ((bool)(UnityEngine.Object)shopKeeperNames)
+			if ((bool)shopKeeperNames)
 			{
 				string[] names = shopKeeperNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 				if (shopKeeperNameRandomized)
@@ -769,7 +769,7 @@ public class Shop : SpecialWalls
 					shopKeeper.characterName = names[room.rnd.Next(names.Length)];
 				}
 			}
-			if ((bool)(UnityEngine.Object)shopKeeperFirstNames)
+			if ((bool)shopKeeperFirstNames)
 			{
 				string[] firstNames = shopKeeperFirstNames.text.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 				shopKeeper.characterName = StartRoom.RandomName(firstNames, 19, room.rnd) + " " + shopKeeper.characterName;
@@ -1091,7 +1091,7 @@ public class Shop : SpecialWalls
 		int num = 0;
 		foreach (Item item in items)
 		{
-			if ((bool)(UnityEngine.Object)item)
+			if ((bool)item)
 			{
 				num += Price(item) * item.count;
 			}
@@ -1109,7 +1109,7 @@ public class Shop : SpecialWalls
 				continue;
 			}
 			Item item = inv.items[i];
-			if ((bool)(UnityEngine.Object)item)
+			if ((bool)item)
 			{
 				num += Price(item) * inv.flags[i];
 			}
@@ -1124,7 +1124,7 @@ public class Shop : SpecialWalls
 			return "not for sale";
 		}
 		Container container = it as Container;
-		if ((bool)(UnityEngine.Object)container && container.inventory.items.Length > 0)
+		if ((bool)container && container.inventory.items.Length > 0)
 		{
 			return "" + Price(it) + " coins (including contents)";
 		}
@@ -1163,7 +1163,7 @@ public class Shop : SpecialWalls
 				array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, new Item[1] { items[i] });
 			}
 			Container container = items[i] as Container;
-			if ((bool)(UnityEngine.Object)container)
+			if ((bool)container)
 			{
 				array = (Item[])RuntimeServices.AddArrays(typeof(Item), (Array)array, (Array)GetOwned(container.inventory));
 			}
@@ -1226,7 +1226,7 @@ public class Shop : SpecialWalls
 	public virtual Inventory GetInventory()
 	{
 		Inventory inventory = Inventory.FilteredInRange(Center(), Width() + 5, OwnsItemNotChest);
-		if ((bool)(UnityEngine.Object)chest)
+		if ((bool)chest)
 		{
 			Item[] items = chest.inventory.items;
 			foreach (Item item in items)
@@ -1257,7 +1257,7 @@ public class Shop : SpecialWalls
 		int total = SellFlagged(items, null);
 		foreach (Item item in items)
 		{
-			if ((bool)(UnityEngine.Object)item)
+			if ((bool)item)
 			{
 				Unown(item);
 			}
@@ -1432,7 +1432,7 @@ public class Shop : SpecialWalls
 			return;
 		}
 		int availableCoins = shopKeeper.inventory.TotalCoins();
-		if ((bool)(UnityEngine.Object)chest)
+		if ((bool)chest)
 		{
 			availableCoins += chest.inventory.TotalCoins();
 		}
