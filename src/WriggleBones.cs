@@ -28,7 +28,8 @@ public class WriggleBones : MonoBehaviour
 		foreach (Transform child in t) GetInitialRotation(child, ++index);
 	}
 
-	public virtual void Wriggle(Transform t, Vector3 w, int index){
+	// Returns the index after t's bones (initialRotation holds them depth first)
+	public virtual int Wriggle(Transform t, Vector3 w, int index){
 		var rot = initialRotation[index] + Vector3.Scale(w, new Vector3((float) SimplexNoise.Noise(space, 12.3f+time),
 			(float) SimplexNoise.Noise(space, 45.6f+time), (float) SimplexNoise.Noise(space, 7.89f+time)));
 		Quaternion qt = t.localRotation;
@@ -36,16 +37,8 @@ public class WriggleBones : MonoBehaviour
 		t.localRotation = qt;
 		var childW = Vector3.Scale(w, childWriggleMultiply) + childWriggleAdd;
 		int next = index + 1;
-		foreach (Transform child in t){
-			Wriggle(child, childW, next);
-			next += CountBones(child);
-		}
-	}
-
-	private int CountBones(Transform t){
-		int n = 1;
-		foreach (Transform child in t) n += CountBones(child);
-		return n;
+		foreach (Transform child in t) next = Wriggle(child, childW, next);
+		return next;
 	}
 	
 	public virtual void OnRagdollize(Creature c){Object.Destroy(this);}
