@@ -201,7 +201,7 @@ public class WelrevexEngine : MonoBehaviour
 			string text = www.text;
 			if (text.StartsWith("Verified "))
 			{
-				loggedInAdmin = name.EndsWith("admin@studio.example");
+				loggedInAdmin = name == "admin@studio.example";
 				loggedIn = true;
 				loginNames = text.Substring(9).Split(' ');
 			}

@@ -208,7 +208,8 @@ public class Staff : Weapon
                         AddMana(m);
                         break;
                     case StaffChargeStyle.FullHealth:
-                        AddMana(m * 5);
+                        if (owner.hp >= owner.hpMax)
+                            AddMana(m * 5);
                         break;
                     case StaffChargeStyle.BeingInLight:
                         if (owner.currentRoom.HasLight())
